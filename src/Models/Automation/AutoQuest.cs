@@ -1,0 +1,8 @@
+namespace Game.Models.Automation;
+
+/// <summary>
+/// No members are defined.
+/// </summary>
+public class AutoQuest
+{
+}
