@@ -1,0 +1,5 @@
+namespace Shared.DbModels;
+
+public class QuestTargetInfo : DbObject
+{
+}

@@ -1,0 +1,11 @@
+namespace Shared.FlatDatabase;
+
+public enum DbContextMode
+{
+    LoadOnly,
+    LoadSave,
+}
+
+public class DbContext
+{
+}

@@ -1,0 +1,6 @@
+namespace Shared.FlatDatabase.Interfaces;
+
+public interface IDbContextSettings
+{
+    string DatabasePath { get; }
+}

@@ -1,0 +1,5 @@
+namespace Shared.FlatDatabase;
+
+public static class SystemDataEncryption
+{
+}

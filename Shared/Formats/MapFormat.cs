@@ -1,0 +1,9 @@
+namespace Shared.Formats;
+
+public class MapFormat
+{
+}
+
+public class MapCell
+{
+}

@@ -1,0 +1,5 @@
+namespace Shared.Models;
+
+public class MarketHistory
+{
+}
