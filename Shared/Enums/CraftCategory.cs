@@ -1,0 +1,5 @@
+namespace Shared.Enums;
+
+public enum CraftCategory
+{
+}

@@ -1,0 +1,10 @@
+namespace Shared.Enums;
+
+public enum DeleteCharacterResult
+{
+    DoesNotExist,
+    TempDeleted,
+    NotInStory,
+    Success,
+    InvalidCharacter,
+}

@@ -1,0 +1,11 @@
+namespace Shared.Enums;
+
+public enum DisconnectReason
+{
+    NoActivity,
+    Banned,
+    ServerShuttingDown,
+    NewConnection,
+    NotConnected,
+    UserLogout,
+}

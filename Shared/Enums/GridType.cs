@@ -1,0 +1,30 @@
+namespace Shared.Enums;
+
+public enum GridType
+{
+    None,
+    Inventory,
+    Equipment,
+    AutoPotion,
+    AutoBuff,
+    Belt,
+    CharacterInspect,
+    GuildStorage,
+    HeroEquipment,
+    HeroInventory,
+    Inspect,
+    Market,
+    NPCSell,
+    NPCRepair,
+    Storage,
+    AutoPot,
+    DropItem,
+    TradeYour,
+    CraftMaterial,
+    SkillBar,
+    CompanionEquipment,
+    SellGrid,
+    Shop,
+    Quick,
+    PlayerEquipment,
+}

@@ -1,0 +1,6 @@
+namespace Shared.Enums;
+
+public enum ItemRarity
+{
+    Common,
+}

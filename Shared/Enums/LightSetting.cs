@@ -1,0 +1,8 @@
+namespace Shared.Enums;
+
+public enum LightSetting
+{
+    Normal,
+    Light,
+    Dawn,
+}

@@ -1,0 +1,10 @@
+namespace Shared.Enums;
+
+public enum MirClass
+{
+    None,
+    Warrior,
+    Wizard,
+    Taoist,
+    Assassin,
+}

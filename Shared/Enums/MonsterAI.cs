@@ -1,0 +1,14 @@
+namespace Shared.Enums;
+
+public enum MonsterAI
+{
+    GuardMob,
+    NPC,
+    Mob,
+    RacialMonster,
+    Pet,
+    Custom,
+    IdleWanderer,
+    Guard,
+    Wanderer,
+}

@@ -1,0 +1,7 @@
+namespace Shared.Enums;
+
+public enum MonsterAIType
+{
+    Guard,
+    Mongolian,
+}

@@ -1,0 +1,10 @@
+namespace Shared.Enums;
+
+public enum PickUpRule
+{
+    None,
+    Always,
+    Never,
+    Include,
+    IncludeNoStat,
+}

@@ -1,0 +1,6 @@
+namespace Shared.Enums;
+
+public enum QuestRepeat
+{
+    None,
+}

@@ -1,0 +1,19 @@
+namespace Shared.Enums;
+
+/// <summary>
+/// None is the zero value left out of the ranking list; 1 to 5 rank by level.
+/// </summary>
+public enum RankingType
+{
+    None,
+    Level,
+    HeroLevel,
+    HeroUnlocks,
+    Fishing,
+    Hybrid,
+    Experience,
+    Achievements,
+    Collections,
+    Bestiary,
+    AccountLevel,
+}

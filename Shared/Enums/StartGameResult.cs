@@ -1,0 +1,13 @@
+namespace Shared.Enums;
+
+public enum StartGameResult
+{
+    NoCharacter,
+    NotInStory,
+    DisconnectedUser,
+    Banned,
+    BannedPermanently,
+    BannedWithReason,
+    NotConnected,
+    Success,
+}
