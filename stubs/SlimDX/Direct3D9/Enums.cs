@@ -1,0 +1,117 @@
+// Stand-in for the SlimDX.Direct3D9 enums, with Direct3D 9's values.
+namespace SlimDX.Direct3D9;
+
+public enum Format
+{
+    Unknown = 0,
+    A8R8G8B8 = 21,
+    X8R8G8B8 = 22,
+    Dxt1 = 0x31545844,
+    Dxt3 = 0x33545844,
+    Dxt5 = 0x35545844,
+}
+
+[Flags]
+public enum Usage
+{
+    None = 0,
+    RenderTarget = 1,
+    Dynamic = 0x200,
+}
+
+public enum Pool
+{
+    Default = 0,
+    Managed = 1,
+    SystemMemory = 2,
+}
+
+[Flags]
+public enum LockFlags
+{
+    None = 0,
+    ReadOnly = 0x10,
+    Discard = 0x2000,
+}
+
+[Flags]
+public enum ClearFlags
+{
+    None = 0,
+    Target = 1,
+    ZBuffer = 2,
+    Stencil = 4,
+}
+
+public enum RenderState
+{
+    AlphaBlendEnable = 27,
+    SourceBlend = 19,
+    DestinationBlend = 20,
+    BlendOperation = 171,
+    BlendFactor = 193,
+}
+
+public enum Blend
+{
+    Zero = 1,
+    One = 2,
+    SourceColor = 3,
+    InverseSourceColor = 4,
+    SourceAlpha = 5,
+    InverseSourceAlpha = 6,
+    DestinationAlpha = 7,
+    InverseDestinationAlpha = 8,
+    DestinationColor = 9,
+    InverseDestinationColor = 10,
+    SourceAlphaSaturated = 11,
+    BlendFactor = 14,
+    InverseBlendFactor = 15,
+}
+
+public enum BlendOperation
+{
+    Add = 1,
+    Subtract = 2,
+    ReverseSubtract = 3,
+    Minimum = 4,
+    Maximum = 5,
+}
+
+[Flags]
+public enum SpriteFlags
+{
+    None = 0,
+    AlphaBlend = 16,
+}
+
+public enum DeviceType
+{
+    Hardware = 1,
+    Reference = 2,
+    Software = 3,
+}
+
+[Flags]
+public enum CreateFlags
+{
+    None = 0,
+    SoftwareVertexProcessing = 0x20,
+    HardwareVertexProcessing = 0x40,
+    MixedVertexProcessing = 0x80,
+}
+
+public enum SwapEffect
+{
+    Discard = 1,
+    Flip = 2,
+    Copy = 3,
+}
+
+[Flags]
+public enum PresentInterval
+{
+    Default = 0,
+    One = 1,
+    Immediate = unchecked((int)0x80000000),
+}
