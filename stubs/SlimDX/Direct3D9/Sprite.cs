@@ -52,11 +52,8 @@ public class Sprite : IDisposable
     public Result Draw(Texture texture, Color4 color)
         => Draw(texture, null, null, null, color);
 
-    public Result Draw(Texture texture, Rectangle sourceRectangle, Color4 color)
+    public Result Draw(Texture texture, Rectangle? sourceRectangle, Color4 color)
         => Draw(texture, sourceRectangle, null, null, color);
-
-    public Result Draw(Texture texture, Rectangle sourceRectangle, Vector3 center, Vector3 position, Color4 color)
-        => Draw(texture, (Rectangle?)sourceRectangle, center, position, color);
 
     /// <summary>The quad covers sourceRectangle (the whole texture when null), placed at position - center,
     /// then carried through Transform.</summary>

@@ -14,6 +14,11 @@ public class Surface : IDisposable
 
     public bool Disposed { get; private set; }
 
+    public DataRectangle LockRectangle(LockFlags flags)
+        => new(Buffer.Pitch, new DataStream(Buffer.Pixels, (long)Buffer.Pitch * Buffer.Height));
+
+    public void UnlockRectangle() { }
+
     /// <summary>Releases this reference; the pixels live while their texture does.</summary>
     public void Dispose() => Disposed = true;
 }
