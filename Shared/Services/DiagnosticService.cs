@@ -1,0 +1,8 @@
+namespace Shared.Services;
+
+/// <summary>
+/// Traffic counts of a connection.
+/// </summary>
+public class DiagnosticService
+{
+}
