@@ -1,5 +1,94 @@
+using Shared.DbModels;
+using Shared.Enums;
+
 namespace Shared.Models;
 
+/// <summary>
+/// A set of stat values. A stat not in the set reads 0, and a stat whose value comes to 0 is
+/// dropped, so Values holds only the stats that count and sets add up stat by stat.
+/// </summary>
 public class Stats
 {
+    /// <summary>The ranges shown as one "min-max" line, under the name of the third stat.</summary>
+    private static readonly (StatType Min, StatType Max, StatType Header)[] Pairs =
+    {
+        (StatType.MinAC, StatType.MaxAC, StatType.AC),
+        (StatType.MinMAC, StatType.MaxMAC, StatType.MAC),
+        (StatType.MinDC, StatType.MaxDC, StatType.DC),
+        (StatType.MinMC, StatType.MaxMC, StatType.MC),
+        (StatType.MinSC, StatType.MaxSC, StatType.SC),
+    };
+
+    public SortedDictionary<StatType, int> Values { get; set; } = new();
+
+    public Stats()
+    {
+    }
+
+    public Stats(Stats stats)
+    {
+        if (stats != null)
+            Values = new SortedDictionary<StatType, int>(stats.Values);
+    }
+
+    public int this[StatType stat] => Values.TryGetValue(stat, out int value) ? value : 0;
+
+    public int Count => Values.Count;
+
+    public bool IsEmpty => Values.Count == 0;
+
+    public void Set(StatType stat, int value)
+    {
+        if (value == 0)
+            Values.Remove(stat);
+        else
+            Values[stat] = value;
+    }
+
+    public void Add(StatType stat, int value) => Set(stat, this[stat] + value);
+
+    public void Add(Stats stats)
+    {
+        if (stats == null) return;
+
+        foreach (KeyValuePair<StatType, int> pair in stats.Values)
+            Add(pair.Key, pair.Value);
+    }
+
+    /// <summary>Adds the stat that each collection gives when completed.</summary>
+    public void Add(IEnumerable<CollectionInfo> collections)
+    {
+        foreach (CollectionInfo collection in collections)
+            Add(collection.StatType, collection.Value);
+    }
+
+    /// <summary>
+    /// Makes every range whole: a range with only one end set, or a top below its bottom, gets
+    /// its top raised to the bottom, so each range shows as "min-max".
+    /// </summary>
+    public void UpdatePairStats()
+    {
+        foreach ((StatType min, StatType max, _) in Pairs)
+            if (this[min] > this[max])
+                Set(max, this[min]);
+    }
+
+    /// <summary>
+    /// The shown line for a stat ("DC: 2-5", "Luck: +1"), or null for a stat shown on another
+    /// line (the bottom of a range) or not held.
+    /// </summary>
+    public string GetHeaderValue(LanguageFile language, StatType stat)
+    {
+        foreach ((StatType min, StatType max, StatType header) in Pairs)
+        {
+            if (stat == min) return null;
+            if (stat == max)
+                return this[min] == 0 && this[max] == 0 ? null : $"{language.GetEnumDescription(header)}: {this[min]}-{this[max]}";
+        }
+
+        int value = this[stat];
+        if (value == 0) return null;
+
+        return $"{language.GetEnumDescription(stat)}: {value:+#,##0;-#,##0}";
+    }
 }

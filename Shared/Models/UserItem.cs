@@ -1,5 +1,90 @@
+using Shared.DbModels;
+using Shared.Enums;
+
 namespace Shared.Models;
 
+/// <summary>An item a player holds: its kind (Info) and what is particular to this one.</summary>
 public class UserItem
 {
+    public long Id { get; set; }
+    public ItemInfo Info { get; set; }
+    public int Amount { get; set; } = 1;
+    public int Durability { get; set; }
+    public GridType Grid { get; set; }
+    public int Slot { get; set; }
+    public Stats Stats { get; set; } = new();
+    public Stats SealedStats { get; set; } = new();
+
+    public bool IsBound { get; set; }
+    public bool IsLocked { get; set; }
+    public bool IsGameStore { get; set; }
+    public bool IsWorthless { get; set; }
+    public bool IsNew { get; set; }
+
+    public UserItem()
+    {
+    }
+
+    public UserItem(ItemInfo info)
+    {
+        Info = info;
+        Durability = info?.Durability ?? 0;
+    }
+
+    /// <summary>A copy of another item, with copies of its stats.</summary>
+    public UserItem(UserItem item)
+    {
+        Id = item.Id;
+        Info = item.Info;
+        Amount = item.Amount;
+        Durability = item.Durability;
+        Grid = item.Grid;
+        Slot = item.Slot;
+        Stats = new Stats(item.Stats);
+        SealedStats = new Stats(item.SealedStats);
+        IsBound = item.IsBound;
+        IsLocked = item.IsLocked;
+        IsGameStore = item.IsGameStore;
+        IsWorthless = item.IsWorthless;
+        IsNew = item.IsNew;
+    }
+
+    /// <summary>An item can be given up for materials unless it is worthless or from the store.</summary>
+    public bool IsMaterial => !IsWorthless && !IsGameStore && Info != null;
+
+    /// <summary>
+    /// The value of this many of the item: the kind's price each, scaled down by the wear of an
+    /// item that has durability. Worthless items are worth nothing.
+    /// </summary>
+    public long GetPrice(long amount)
+    {
+        if (Info == null || IsWorthless) return 0;
+
+        long price = Info.Price * amount;
+
+        if (Info.Durability > 0 && Info.StackSize == 1)
+            price = price * Math.Max(0, Durability) / Info.Durability;
+
+        return price;
+    }
+
+    /// <summary>
+    /// Whether two items are the same kind with the same particulars, so they can stack;
+    /// checkDurability also asks for equal durability.
+    /// </summary>
+    public bool IsMatch(UserItem item, bool checkDurability)
+    {
+        if (item == null || Info != item.Info || IsBound != item.IsBound || IsGameStore != item.IsGameStore) return false;
+        if (checkDurability && Durability != item.Durability) return false;
+
+        return SameStats(Stats, item.Stats) && SameStats(SealedStats, item.SealedStats);
+    }
+
+    private static bool SameStats(Stats a, Stats b)
+    {
+        a ??= new Stats();
+        b ??= new Stats();
+
+        return a.Count == b.Count && a.Values.All(x => b[x.Key] == x.Value);
+    }
 }

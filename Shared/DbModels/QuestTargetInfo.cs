@@ -1,5 +1,0 @@
-namespace Shared.DbModels;
-
-public class QuestTargetInfo : DbObject
-{
-}

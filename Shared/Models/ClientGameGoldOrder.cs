@@ -1,5 +1,0 @@
-namespace Shared.Models;
-
-public class ClientGameGoldOrder
-{
-}
