@@ -1,0 +1,199 @@
+using System.Drawing;
+using DXLibrary.Envir;
+using DXLibrary.Helpers;
+using Shared.Enums;
+using SlimDX;
+using SlimDX.Direct3D9;
+
+namespace DXLibrary.Systems.Graphics;
+
+/// <summary>
+/// The device that draws into the game window, its sprite and the drawing state the controls and
+/// map objects switch: render target, opacity and additive blending.
+/// </summary>
+public sealed class DXGraphics : IDisposable
+{
+    private readonly DXManager _manager;
+    private readonly Direct3D _direct3D = new Direct3D();
+
+    public Device Device { get; }
+    public Sprite Sprite { get; private set; }
+
+    /// <summary>
+    /// The back buffer; drawing goes here unless a control switched to its own surface.
+    /// </summary>
+    public Surface MainSurface { get; private set; }
+    public Surface CurrentSurface { get; private set; }
+
+    /// <summary>
+    /// One white pixel: scaled and tinted it fills a rectangle with a colour.
+    /// </summary>
+    public DXTexture WhiteTexture { get; private set; }
+
+    public float Opacity { get; private set; } = 1F;
+    public bool Blending { get; private set; }
+    public float BlendRate { get; private set; } = 1F;
+
+    public DXGraphics(DXManager manager)
+    {
+        _manager = manager;
+
+        Device = new Device(_direct3D, 0, DeviceType.Hardware, manager.RenderControl.Handle, CreateFlags.HardwareVertexProcessing, CreateParameters());
+        LoadResources();
+    }
+
+    private PresentParameters CreateParameters()
+    {
+        return new PresentParameters
+        {
+            Windowed = _manager.Settings.ScreenMode != ScreenMode.Fullscreen,
+            BackBufferWidth = Math.Max(1, _manager.RenderControl.ClientSize.Width),
+            BackBufferHeight = Math.Max(1, _manager.RenderControl.ClientSize.Height),
+            BackBufferFormat = Format.X8R8G8B8,
+            SwapEffect = SwapEffect.Discard,
+            PresentationInterval = _manager.Settings.VSync ? PresentInterval.Default : PresentInterval.Immediate,
+            DeviceWindowHandle = _manager.RenderControl.Handle,
+        };
+    }
+
+    private void LoadResources()
+    {
+        Sprite = new Sprite(Device);
+
+        MainSurface = Device.GetBackBuffer(0, 0);
+        CurrentSurface = MainSurface;
+        Device.SetRenderTarget(0, MainSurface);
+
+        WhiteTexture = new DXTexture(Device, 1, 1, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
+        DataRectangle rectangle = WhiteTexture.LockRectangle(0, LockFlags.Discard);
+        TextureHelper.WritePixels(rectangle, [255, 255, 255, 255], 1, 1);
+        WhiteTexture.UnlockRectangle(0);
+
+        Opacity = 1F;
+        Blending = false;
+        BlendRate = 1F;
+        ApplyBlendState();
+    }
+
+    private void UnloadResources()
+    {
+        // Every tracked texture is released; each is created again the next time it is drawn.
+        foreach (IDXObject ob in _manager.DXObjects.ToArray())
+            ob.Resource_Dispose();
+
+        Sprite?.Dispose();
+        WhiteTexture?.Dispose();
+        MainSurface?.Dispose();
+    }
+
+    /// <summary>
+    /// Gives the window the settings' screen mode and size, and brings the device back with them
+    /// (and with VSync).
+    /// </summary>
+    public void ResetDevice()
+    {
+        _manager.ApplyWindowSettings();
+        Reset();
+    }
+
+    /// <summary>
+    /// Brings the device back with the window's current client size.
+    /// </summary>
+    internal void Reset()
+    {
+        UnloadResources();
+        Device.Reset(CreateParameters());
+        LoadResources();
+    }
+
+    /// <summary>
+    /// Begins a frame's sprite batch on the back buffer with plain alpha blending.
+    /// </summary>
+    internal void BeginSprite()
+    {
+        SetSurface(MainSurface);
+        Sprite.Begin(SpriteFlags.AlphaBlend);
+
+        Opacity = 1F;
+        Blending = false;
+        BlendRate = 1F;
+        ApplyBlendState();
+    }
+
+    public void SetSurface(Surface surface)
+    {
+        if (CurrentSurface == surface) return;
+
+        Sprite.Flush();
+        CurrentSurface = surface;
+        Device.SetRenderTarget(0, surface);
+    }
+
+    public void SetOpacity(float opacity = 1F)
+    {
+        if (Opacity == opacity) return;
+
+        Sprite.Flush();
+        Opacity = opacity;
+        ApplyBlendState();
+    }
+
+    /// <summary>
+    /// Switches additive blending on or off; <paramref name="rate"/> is how strongly the sprites
+    /// drawn next add to what is beneath them.
+    /// </summary>
+    public void SetBlend(bool value, float rate = 1F)
+    {
+        if (Blending == value && BlendRate == rate) return;
+
+        Sprite.Flush();
+        Blending = value;
+        BlendRate = rate;
+        ApplyBlendState();
+    }
+
+    private void ApplyBlendState()
+    {
+        Device.SetRenderState(RenderState.AlphaBlendEnable, true);
+
+        if (Blending)
+        {
+            float factor = BlendRate * Opacity;
+            Device.SetRenderState(RenderState.BlendFactor, new Color4(factor, factor, factor, factor).ToArgb());
+            Device.SetRenderState(RenderState.SourceBlend, Blend.BlendFactor);
+            Device.SetRenderState(RenderState.DestinationBlend, Blend.One);
+        }
+        else if (Opacity < 1F)
+        {
+            Device.SetRenderState(RenderState.BlendFactor, new Color4(Opacity, Opacity, Opacity, Opacity).ToArgb());
+            Device.SetRenderState(RenderState.SourceBlend, Blend.BlendFactor);
+            Device.SetRenderState(RenderState.DestinationBlend, Blend.InverseBlendFactor);
+        }
+        else
+        {
+            Device.SetRenderState(RenderState.SourceBlend, Blend.SourceAlpha);
+            Device.SetRenderState(RenderState.DestinationBlend, Blend.InverseSourceAlpha);
+        }
+    }
+
+    /// <summary>
+    /// A copy of the last frame drawn to the back buffer.
+    /// </summary>
+    public Bitmap GetScreenShot()
+    {
+        SurfaceDescription description = MainSurface.Description;
+
+        DataRectangle rectangle = MainSurface.LockRectangle(LockFlags.ReadOnly);
+        Bitmap bitmap = TextureHelper.ToBitmap(rectangle, description.Width, description.Height);
+        MainSurface.UnlockRectangle();
+
+        return bitmap;
+    }
+
+    public void Dispose()
+    {
+        UnloadResources();
+        Device.Dispose();
+        _direct3D.Dispose();
+    }
+}
