@@ -8,7 +8,6 @@ using DXLibrary;
 using DXLibrary.Controls;
 using DXLibrary.Enums;
 using DXLibrary.Systems.Graphics;
-using Game.Controls;
 using Game.Enums;
 using Game.Envir;
 using Game.Models;
@@ -26,33 +25,6 @@ namespace Game.Scenes
 {
     public partial class GameScene : DXSceneControl
     {
-        public GEnvir Envir { get; }
-        public UserObject User { get; set; }
-
-        public MainUI MainUI { get; set; }
-        public InventoryWindow InventoryWindow { get; }
-        public CharacterWindow CharacterWindow { get; }
-        public StorageWindow StorageWindow { get; }
-        public MiniMapWindow MiniMapWindow { get; }
-        public BigMapWindow BigMapWindow { get; }
-        public QuestWindow QuestWindow { get; }
-        public QuestTrackerWindow QuestTrackerWindow { get; }
-        public AchievementWindow AchievementWindow { get; }
-        public GroupWindow GroupWindow { get; }
-        public GuildWindow GuildWindow { get; }
-        public CollectionWindow CollectionWindow { get; }
-        public RankingWindow RankingWindow { get; }
-        public InspectWindow InspectWindow { get; }
-        public MarketWindow MarketWindow { get; }
-        public MarketSellOrderWindow MarketSellOrderWindow { get; }
-        public MarketPreOrderWindow MarketPreOrderWindow { get; set; }
-        public MenuWindow MenuWindow { get; }
-        public MailWindow MailWindow { get; }
-        public MailMessageWindow MailMessageWindow { get; }
-        public DurabilityWindow DurabilityWindow { get; }
-        
-        public ItemSelection MouseItem { get; set; }
-
         #region Quests
 
         /// <summary>

@@ -3,7 +3,6 @@ using DXLibrary.Controls;
 using Game.Envir;
 using Game.Models;
 using Game.Models.Automation;
-using Game.Scenes.Configs;
 using Game.Scenes.Game;
 using Shared;
 using Shared.DbModels;
@@ -200,8 +199,8 @@ namespace Game.Scenes
             set => SetProperty(ref field, value);
         }
 
-        public MagicInfo MouseMagic { get; set; }
-        public GuildSkillInfo MouseGuildSkill { get; set; }
+        private MagicInfo _mouseMagic;
+        private GuildSkillInfo _mouseGuildSkill;
         #endregion
 
         public DXMessageBoxControl DeathMessageBox;

@@ -1,5 +1,4 @@
 using DXLibrary;
-using Game.Map;
 using Game.Scenes;
 using Shared;
 using Shared.DbModels;

@@ -3,7 +3,6 @@ using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;
 using Game.Scenes;
-using Game.Scenes.Windows;
 
 namespace Game.Models.Automation;
 

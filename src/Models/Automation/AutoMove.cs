@@ -7,7 +7,6 @@ using Shared.Network.Game;
 using Shared.Network.Server;
 using Game.Scenes;
 using DXLibrary.Controls;
-using Game.Scenes.Windows;
 using Point = System.Drawing.Point;
 
 namespace Game.Models.Automation;

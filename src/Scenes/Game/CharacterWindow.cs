@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Client.Environment;
 using DXLibrary.Controls;
 using Shared;
 using Shared.Enums;

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Client;
 using DXLibrary.Controls;
 using Shared.Enums;
 using Shared.Models;

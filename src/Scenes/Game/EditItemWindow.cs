@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DXLibrary.Controls;
-using Game.Scenes.Dialogs;
 using Shared.Enums;
 using Shared.Models;
 

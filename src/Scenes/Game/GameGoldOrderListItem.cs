@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DXLibrary.Controls;
-using Game.Scenes.Dialogs;
 using Shared.Enums;
 using Shared.Models;
 using Shared.Network.Game;

@@ -1,13 +1,8 @@
 using Game.Envir;
-using Game.Network;
 using Game.Scenes;
-using Game.Scenes.Controls;
 using System.Collections.Generic;
-using Client.Content;
 using DXLibrary.Controls;
 using DXLibrary.Envir;
-using Client.Network;
-using Client.Envir;
 using System;
 using System.Drawing;
 using System.Linq;

@@ -1,17 +1,13 @@
 using Game.Envir;
-using Game.Network;
-using Game.Scenes.Controls;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Shared.Models;
 using DXLibrary.Controls;
 using DXLibrary.Envir;
-using Client.Envir;
 using Shared.Enums;
 using Shared.Network.Game;
 using Shared.Aura;
-using static Client.Envir.Chat;
 using Shared;
 
 namespace Game.Scenes.Game

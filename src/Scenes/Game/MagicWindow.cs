@@ -1,5 +1,4 @@
 using DXLibrary.Controls;
-using Client.UserModels;
 using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;

@@ -4,7 +4,6 @@ using DXLibrary.Envir;
 using Game.Envir;
 using Game.Models;
 using Game.Models.Automation;
-using Game.UserControls;
 using Shared;
 using Shared.DbModels;
 using Shared.Enums;
@@ -19,7 +18,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using static Game.Scenes.Game.GameScene;
+using static Game.Scenes.GameScene;
 
 namespace Game.Scenes.Game
 {
