@@ -114,7 +114,7 @@ public sealed class SoundPathTable
             int image = (id - Globals.MonsterSoundBase) / 50;
             SoundFile sound = (SoundFile)((id - Globals.MonsterSoundBase) % 50);
 
-            path = Enum.IsDefined(typeof(SoundFile), sound) && sound != SoundFile.None
+            path = sound >= SoundFile.PreBattle1 && sound <= SoundFile.MonsterDisappear
                 ? Path.Combine("Monster", image.ToString(), sound + ".wav")
                 : null;
         }
