@@ -9,6 +9,7 @@ public class AchievementInfo : DbObject
     public AchievementType AchievementType { get; set; }
     public int Order { get; set; }
     public int TargetAmount { get; set; } = 1;
+    public AchievementInfo PreviousAchievement { get; set; }
     public List<AchievementRewardInfo> Rewards { get; set; } = new();
 
     /// <summary>Set on the client when the player has it.</summary>

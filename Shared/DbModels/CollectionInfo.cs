@@ -32,6 +32,9 @@ public class CollectionTargetInfo : DbObject
     public bool Complete { get; set; }
     public bool HasItem { get; set; }
 
+    /// <summary>Whether an item of this kind can still fill this open target.</summary>
+    public bool IsMatch(ItemInfo info) => info != null && Item == info && !Complete;
+
     /// <summary>
     /// An item fills this target when it is the target's item, has at least the required
     /// durability and carries at least every stat the target asks for.

@@ -1,3 +1,4 @@
+using Shared.Enums;
 using Shared.Models;
 
 namespace Shared.DbModels;
@@ -6,6 +7,8 @@ public class CraftInfo : DbObject
 {
     public ItemInfo Result { get; set; }
     public int Amount { get; set; } = 1;
+    public CraftCategory Category { get; set; }
+    public int Order { get; set; }
     public Stats Stats { get; set; } = new();
     public List<CraftMaterialInfo> Materials { get; set; } = new();
 }

@@ -20,8 +20,12 @@ public class ItemInfo : DbObject
     public int StackSize { get; set; } = 1;
     public int Price { get; set; }
     public bool BreakOnDeath { get; set; }
+    public bool CanRepair { get; set; } = true;
+    public bool CanMarket { get; set; } = true;
+    public bool CanAutoBuff { get; set; }
     public int Extra { get; set; }
     public SetInfo Set { get; set; }
+    public List<CollectionTargetInfo> CollectionTargets { get; set; } = new();
 
     public List<ItemInfoStat> ItemStats { get; set; } = new();
 

@@ -14,6 +14,10 @@ public class MonsterInfo : DbObject
     public bool Undead { get; set; }
     public bool IsBoss { get; set; }
     public long HuntingLogExperience { get; set; }
+    /// <summary>Where the monster stands in the hunting log; 0 keeps it out.</summary>
+    public int HuntingLogOrder { get; set; }
+    /// <summary>The monster whose hunting log this one counts toward, when not its own.</summary>
+    public MonsterInfo HuntingLog { get; set; }
     public List<DropInfo> Drops { get; set; } = new();
 
     /// <summary>The player's hunting log for this monster, linked on the client when it arrives.</summary>

@@ -20,6 +20,7 @@ public class NPCRespawnInfo : DbObject
     public MapInfo Map { get; set; }
     public int X { get; set; }
     public int Y { get; set; }
+    public int Image { get; set; }
 
     public string NPCName => NPC?.Description;
 

@@ -29,6 +29,9 @@ public class QuestTargetInfo : DbObject
     public QuestInfo Quest { get; set; }
     public MapInfo Map { get; set; }
     public MonsterInfo Monster { get; set; }
+    public ItemInfo Item { get; set; }
+    public NPCRespawnInfo NPCRespawn { get; set; }
+    public WindowType Window { get; set; } = WindowType.None;
 }
 
 public class QuestRewardInfo : DbObject

@@ -33,6 +33,7 @@ public class HeroInformation
     public bool Dead { get; set; }
     public bool Summoned { get; set; }
     public bool AutoPot { get; set; }
+    public int AutoHPPercent { get; set; }
 }
 
 public class ClientPet
@@ -88,7 +89,8 @@ public class UserQuest
     public int Progress { get; set; }
     public int CompleteCount { get; set; }
     public bool IsAccepted { get; set; }
-    public bool Completed { get; set; }
+    public bool IsCompleted { get; set; }
+    public bool Track { get; set; }
 }
 
 public class UserHuntingLog

@@ -37,6 +37,7 @@ public class UserGuildMember
 
 public class UserGuildWar
 {
+    public int Id { get; set; }
     public string Guild1 { get; set; }
     public string Guild2 { get; set; }
     public int Guild1Kills { get; set; }
@@ -47,7 +48,8 @@ public class UserGuildWar
 /// <summary>A member's request for an item from the guild storage.</summary>
 public class UserStorageRequest
 {
-    public long Id { get; set; }
+    public int ItemId { get; set; }
+    public int CharacterId { get; set; }
     public string CharacterName { get; set; }
-    public ItemInfo Item { get; set; }
+    public UserItem Item { get; set; }
 }

@@ -37,6 +37,16 @@ public class Stats
 
     public bool IsEmpty => Values.Count == 0;
 
+    public void Clear() => Values.Clear();
+
+    /// <summary>Whether both hold the same stats with the same values.</summary>
+    public bool IsMatch(Stats stats)
+    {
+        stats ??= new Stats();
+
+        return Count == stats.Count && Values.All(x => stats[x.Key] == x.Value);
+    }
+
     public void Set(StatType stat, int value)
     {
         if (value == 0)

@@ -33,14 +33,14 @@ public class GameStoreSale
 /// <summary>An amount of an item, by the item's id.</summary>
 public class ItemAmount
 {
-    public long Id { get; set; }
+    public int Id { get; set; }
     public int Amount { get; set; }
 }
 
 /// <summary>An item identified by its id and the grid it lies in.</summary>
 public class ItemGrid
 {
-    public long Id { get; set; }
+    public int Id { get; set; }
     public GridType Grid { get; set; }
 }
 
@@ -53,7 +53,7 @@ public class DropFilter
 
 public class UserMail
 {
-    public long Id { get; set; }
+    public int Id { get; set; }
     public string Sender { get; set; }
     public string Subject { get; set; }
     public string Message { get; set; }
@@ -63,7 +63,7 @@ public class UserMail
 
 public class UserMarket
 {
-    public long Id { get; set; }
+    public int Id { get; set; }
     public UserItem Item { get; set; }
     public int Price { get; set; }
     public DateTime ExpiryDate { get; set; }

@@ -6,7 +6,7 @@ namespace Shared.Models;
 /// <summary>An item a player holds: its kind (Info) and what is particular to this one.</summary>
 public class UserItem
 {
-    public long Id { get; set; }
+    public int Id { get; set; }
     public ItemInfo Info { get; set; }
     public int Amount { get; set; } = 1;
     public int Durability { get; set; }
@@ -77,14 +77,6 @@ public class UserItem
         if (item == null || Info != item.Info || IsBound != item.IsBound || IsGameStore != item.IsGameStore) return false;
         if (checkDurability && Durability != item.Durability) return false;
 
-        return SameStats(Stats, item.Stats) && SameStats(SealedStats, item.SealedStats);
-    }
-
-    private static bool SameStats(Stats a, Stats b)
-    {
-        a ??= new Stats();
-        b ??= new Stats();
-
-        return a.Count == b.Count && a.Values.All(x => b[x.Key] == x.Value);
+        return (Stats ?? new Stats()).IsMatch(item.Stats) && (SealedStats ?? new Stats()).IsMatch(item.SealedStats);
     }
 }
