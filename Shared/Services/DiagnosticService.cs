@@ -1,8 +1,5 @@
 namespace Shared.Services;
 
-/// <summary>
-/// Traffic counts of a connection.
-/// </summary>
 public class DiagnosticService
 {
 }

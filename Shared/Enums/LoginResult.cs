@@ -1,0 +1,10 @@
+namespace Shared.Enums;
+
+public enum LoginResult
+{
+    Success,
+    AccountNotExists,
+    WrongPassword,
+    Banned,
+    AlreadyLoggedIn,
+}

@@ -1,0 +1,8 @@
+namespace Shared.Enums;
+
+public enum PasswordResetResult
+{
+    Success,
+    AccountNotExists,
+    KeyNotValid,
+}
