@@ -4,6 +4,7 @@ using Game.Scenes;
 using Game.Scenes.Game;
 using DXLibrary.Enums;
 using Shared;
+using Shared.DbModels;
 using Shared.Enums;
 using Shared.Network.Common;
 using Shared.Network.Game;

@@ -44,7 +44,7 @@ namespace Game.Models
             // memory, with a 4096-byte stride: 1024 pixels times 4 bytes.
             DataRectangle box = Texture.LockRectangle(0, LockFlags.Discard);
 
-            using (Bitmap image = new(Width, Height, 4096, PixelFormat.Format32bppArgb, box.Data.DataPointer))
+            using (Bitmap image = new(Width, Height, 4096, PixelFormat.Format32bppPArgb, box.Data.DataPointer))
             using (Graphics graphics = Graphics.FromImage(image))
             using (var p = new GraphicsPath())
             {

@@ -153,8 +153,10 @@ namespace Game.Scenes
             }
         }
 
-        public void UseMagic(UserMagic magic, MapObject target, Point targetLocation, bool userAction)
+        public void UseMagic(UserMagic magic, MapObject target = null, Point targetLocation = default, bool ignoreLock = true)
         {
+            // Only the player's own casts wait for the action lock; the automation's are already timed.
+            bool userAction = !ignoreLock;
             if (magic.Info.Type == MagicType.FlamingSword)
             {
                 // FlamingSword is toggled on the server instead of cast. The 300 ms ToggleTime
