@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace Shared.Enums;
 
 /// <summary>
@@ -6,9 +8,13 @@ namespace Shared.Enums;
 public enum GuildRank
 {
     None,
+    [Description("Leader")]
     RankLeader,
+    [Description("Vice Leader")]
     RankViceLeader,
+    [Description("Official")]
     RankOfficial,
+    [Description("Rank 3")]
     Rank3,
     Enforcer,
     Member,

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace Shared.Enums;
 
 /// <summary>
@@ -8,7 +10,9 @@ public enum ItemRequirementType
 {
     None = 0,
     Level = 1,
+    [Description("Max Level")]
     MaxLevel = 2,
+    [Description("Exact Level")]
     ExactLevel = Level | MaxLevel,
     Class = 4,
     AC = 8,

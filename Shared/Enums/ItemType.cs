@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace Shared.Enums;
 
 /// <summary>
@@ -23,18 +25,22 @@ public enum ItemType
     Potion,
     Format,
     Pets,
+    [Description("Hunting Log")]
     HuntingLog,
     Gem,
     Scroll,
     Ore,
     Hook,
     Flower,
+    [Description("Sub Weapon")]
     SubWeapon,
     Light,
     Spectacles,
+    [Description("Pet Egg")]
     PetEgg,
     Mining,
     Reels,
     Book,
+    [Description("Magic Item")]
     MagicItem,
 }

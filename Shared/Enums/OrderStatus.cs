@@ -1,8 +1,11 @@
+using System.ComponentModel;
+
 namespace Shared.Enums;
 
 public enum OrderStatus
 {
     Pending,
+    [Description("No Payment")]
     NoPayment,
     Paid,
     Cancelled,

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace Shared.Enums;
 
 /// <summary>
@@ -7,7 +9,9 @@ public enum RankingType
 {
     None,
     Level,
+    [Description("Hero Level")]
     HeroLevel,
+    [Description("Hero Unlocks")]
     HeroUnlocks,
     Fishing,
     Hybrid,
@@ -15,5 +19,6 @@ public enum RankingType
     Achievements,
     Collections,
     Bestiary,
+    [Description("Account Level")]
     AccountLevel,
 }
