@@ -1,3 +1,5 @@
+using System.Collections;
+using Newtonsoft.Json;
 using Shared.DbModels;
 using Shared.Enums;
 
@@ -5,9 +7,11 @@ namespace Shared.Models;
 
 /// <summary>
 /// A set of stat values. A stat not in the set reads 0, and a stat whose value comes to 0 is
-/// dropped, so Values holds only the stats that count and sets add up stat by stat.
+/// dropped, so Values holds only the stats that count and sets add up stat by stat. Enumerating
+/// gives the held stats in StatType order.
 /// </summary>
-public class Stats
+[JsonObject(MemberSerialization.OptIn)]
+public class Stats : IEnumerable<StatValue>
 {
     /// <summary>The ranges shown as one "min-max" line, under the name of the third stat.</summary>
     private static readonly (StatType Min, StatType Max, StatType Header)[] Pairs =
@@ -19,6 +23,7 @@ public class Stats
         (StatType.MinSC, StatType.MaxSC, StatType.SC),
     };
 
+    [JsonProperty]
     public SortedDictionary<StatType, int> Values { get; set; } = new();
 
     public Stats()
@@ -29,6 +34,12 @@ public class Stats
     {
         if (stats != null)
             Values = new SortedDictionary<StatType, int>(stats.Values);
+    }
+
+    /// <summary>The stats that these collections give when completed.</summary>
+    public Stats(IEnumerable<CollectionInfo> collections)
+    {
+        Add(collections);
     }
 
     public int this[StatType stat] => Values.TryGetValue(stat, out int value) ? value : 0;
@@ -100,5 +111,21 @@ public class Stats
         if (value == 0) return null;
 
         return $"{language.GetEnumDescription(stat)}: {value:+#,##0;-#,##0}";
+    }
+
+    public IEnumerator<StatValue> GetEnumerator() => Values.Select(x => new StatValue(x.Key, x.Value)).GetEnumerator();
+
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+}
+
+public class StatValue
+{
+    public StatType StatType { get; }
+    public int Value { get; }
+
+    public StatValue(StatType statType, int value)
+    {
+        StatType = statType;
+        Value = value;
     }
 }
