@@ -1,0 +1,87 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace DXLibrary.Controls;
+
+/// <summary>
+/// Shows the selected entry; a click drops List down below it (ExpandLineCount rows high) and
+/// picking an entry there selects it and closes the list.
+/// </summary>
+public class DXComboBoxControl<T> : DXControl
+{
+    public DXListBoxControl<T> List { get; }
+    private readonly DXLabelControl _label;
+
+    public int ExpandLineCount { get; set; } = 5;
+
+    public T SelectedItem
+    {
+        get => List.SelectedItem;
+        set => List.SelectedItem = value;
+    }
+
+    public bool IsExpanded => List.IsVisible;
+
+    public DXComboBoxControl()
+    {
+        BackColour = Color.FromArgb(16, 16, 16);
+        BorderColour = Color.FromArgb(198, 166, 99);
+        Width = 100;
+        Height = 20;
+
+        _label = new DXLabelControl(this)
+        {
+            X = 3,
+            YPercent = 0.5F,
+            YPivot = 0.5F,
+            Outline = false,
+            IsInteractable = false,
+        };
+
+        List = new DXListBoxControl<T>(this)
+        {
+            YPercent = 1F,
+            WidthPercent = 1F,
+            BackColour = Color.FromArgb(16, 16, 16),
+            FullItemWidth = true,
+            IsVisible = false,
+        };
+        List.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName != nameof(List.SelectedItem)) return;
+
+            T item = List.SelectedItem;
+            _label.Text = item is Enum en && Manager?.GetEnumDescription != null ? Manager.GetEnumDescription(en) : item?.ToString() ?? string.Empty;
+            List.IsVisible = false;
+            OnPropertyChanged(nameof(SelectedItem));
+        };
+    }
+
+    public DXComboBoxControl(DXControl parent) : this()
+    {
+        Parent = parent;
+    }
+
+    public override void OnMouseClick(MouseEventArgs e)
+    {
+        base.OnMouseClick(e);
+        if (!FinalEnabled) return;
+
+        if (IsExpanded)
+        {
+            List.IsVisible = false;
+            return;
+        }
+
+        List.Height = Math.Max(1, Math.Min(ExpandLineCount, Math.Max(1, List.Count))) * 18 + 2;
+        List.IsVisible = true;
+        List.UpdateScrollBar();
+        BringToFront();
+    }
+
+    public override void OnLostFocus()
+    {
+        base.OnLostFocus();
+        if (Manager?.FocusControl == null || !IsParentOf(Manager.FocusControl)) List.IsVisible = false;
+    }
+}

@@ -1,0 +1,823 @@
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using DXLibrary.Envir;
+using SlimDX;
+using SlimDX.Direct3D9;
+
+namespace DXLibrary.Controls;
+
+/// <summary>
+/// The base of every interface element. Area is relative to the parent: the parent's size times
+/// XPercent/YPercent/WidthPercent/HeightPercent, plus X/Y/Width/Height, less XPivot/YPivot times
+/// the final size. DisplayArea is the same rectangle in window pixels, through the parents' Scale.
+/// </summary>
+public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
+{
+    #region Tree
+
+    public DXManager Manager
+    {
+        get => _Manager ?? Parent?.Manager;
+        set => _Manager = value;
+    }
+    private DXManager _Manager;
+
+    public DXControl Parent
+    {
+        get => _Parent;
+        set
+        {
+            if (_Parent == value) return;
+
+            _Parent?.Children.Remove(this);
+            _Parent = value;
+            _Parent?.Children.Add(this);
+
+            CalculateArea();
+            OnPropertyChanged();
+        }
+    }
+    private DXControl _Parent;
+
+    public List<DXControl> Children { get; } = new();
+
+    public DXControl()
+    {
+    }
+
+    public DXControl(DXControl parent)
+    {
+        Parent = parent;
+    }
+
+    public DXControl(DXManager manager)
+    {
+        Manager = manager;
+    }
+
+    public bool IsParentOf(DXControl control)
+    {
+        for (DXControl c = control?.Parent; c != null; c = c.Parent)
+            if (c == this) return true;
+        return false;
+    }
+
+    /// <summary>Moves the control to the end of its parent's children, so it draws last and is hit first.</summary>
+    public void BringToFront()
+    {
+        if (Parent == null || Parent.Children[Parent.Children.Count - 1] == this) return;
+
+        Parent.Children.Remove(this);
+        Parent.Children.Add(this);
+    }
+
+    #endregion
+
+    #region Layout
+
+    public float X { get => _X; set => SetLayout(ref _X, value); }
+    private float _X;
+    public float Y { get => _Y; set => SetLayout(ref _Y, value); }
+    private float _Y;
+
+    /// <summary>Added to WidthPercent of the parent's width; a control with no percent is exactly this wide.</summary>
+    public float Width
+    {
+        get => _Width;
+        set { WidthSet = true; SetLayout(ref _Width, value); }
+    }
+    private float _Width;
+
+    public float Height
+    {
+        get => _Height;
+        set { HeightSet = true; SetLayout(ref _Height, value); }
+    }
+    private float _Height;
+
+    /// <summary>False until Width is set from outside, so auto-sized controls (labels, images) keep fitting their content.</summary>
+    protected bool WidthSet { get; set; }
+    protected bool HeightSet { get; set; }
+
+    public float XPercent { get => _XPercent; set => SetLayout(ref _XPercent, value); }
+    private float _XPercent;
+    public float YPercent { get => _YPercent; set => SetLayout(ref _YPercent, value); }
+    private float _YPercent;
+    public float XPivot { get => _XPivot; set => SetLayout(ref _XPivot, value); }
+    private float _XPivot;
+    public float YPivot { get => _YPivot; set => SetLayout(ref _YPivot, value); }
+    private float _YPivot;
+    public float WidthPercent { get => _WidthPercent; set => SetLayout(ref _WidthPercent, value); }
+    private float _WidthPercent;
+    public float HeightPercent { get => _HeightPercent; set => SetLayout(ref _HeightPercent, value); }
+    private float _HeightPercent;
+
+    public Point Location
+    {
+        get => new((int)X, (int)Y);
+        set { X = value.X; Y = value.Y; }
+    }
+
+    public Size Size
+    {
+        get => new((int)Width, (int)Height);
+        set { Width = value.Width; Height = value.Height; }
+    }
+
+    /// <summary>Scales this control and its children when drawn and hit-tested.</summary>
+    public SizeF Scale { get => _Scale; set => SetProperty(ref _Scale, value); }
+    private SizeF _Scale = new(1F, 1F);
+
+    public SizeF DisplayScale
+    {
+        get
+        {
+            SizeF parent = Parent?.DisplayScale ?? new SizeF(1F, 1F);
+            return new SizeF(parent.Width * Scale.Width, parent.Height * Scale.Height);
+        }
+    }
+
+    public RectangleF Area { get; private set; }
+
+    public RectangleF DisplayArea
+    {
+        get
+        {
+            if (Parent == null)
+                return new RectangleF(Area.X, Area.Y, Area.Width * Scale.Width, Area.Height * Scale.Height);
+
+            RectangleF parent = Parent.DisplayArea;
+            SizeF parentScale = Parent.DisplayScale;
+            SizeF scale = DisplayScale;
+            return new RectangleF(parent.X + Area.X * parentScale.Width, parent.Y + Area.Y * parentScale.Height,
+                Area.Width * scale.Width, Area.Height * scale.Height);
+        }
+    }
+
+    private void SetLayout(ref float field, float value, [CallerMemberName] string propertyName = null)
+    {
+        if (field == value) return;
+        field = value;
+        CalculateArea();
+        OnPropertyChanged(propertyName);
+    }
+
+    /// <summary>Recomputes Area from the layout values and the parent's size, then re-lays the children if the size changed.</summary>
+    protected virtual void CalculateArea()
+    {
+        SizeF parent = Parent?.Area.Size ?? SizeF.Empty;
+
+        float width = Width + WidthPercent * parent.Width;
+        float height = Height + HeightPercent * parent.Height;
+
+        RectangleF area = new(X + XPercent * parent.Width - XPivot * width, Y + YPercent * parent.Height - YPivot * height, width, height);
+
+        if (area == Area) return;
+
+        bool resized = area.Size != Area.Size;
+        Area = area;
+
+        if (resized)
+        {
+            TextureValid = false;
+            foreach (DXControl child in Children.ToArray())
+                child.CalculateArea();
+        }
+
+        OnPropertyChanged(nameof(Area));
+    }
+
+    /// <summary>Fits the size around the children plus padding.</summary>
+    public void AutoSetSize(int padding = 0)
+    {
+        RectangleF bounds = ChildBounds();
+        Size = new Size((int)(bounds.Right + padding), (int)(bounds.Bottom + padding));
+    }
+
+    public void AutoSetHeight(int padding = 0)
+    {
+        Height = ChildBounds().Bottom + padding;
+    }
+
+    protected RectangleF ChildBounds()
+    {
+        float right = 0, bottom = 0;
+        foreach (DXControl child in Children)
+        {
+            if (!child.IsVisible) continue;
+            right = Math.Max(right, child.Area.Right);
+            bottom = Math.Max(bottom, child.Area.Bottom);
+        }
+        return new RectangleF(0, 0, right, bottom);
+    }
+
+    /// <summary>The window was resized: the scene fits itself to the new client size and every child is re-laid.</summary>
+    public virtual void ResolutionChanged()
+    {
+        CalculateArea();
+        foreach (DXControl child in Children.ToArray())
+            child.ResolutionChanged();
+    }
+
+    #endregion
+
+    #region State
+
+    public bool IsVisible
+    {
+        get => _IsVisible;
+        set
+        {
+            if (_IsVisible == value) return;
+            _IsVisible = value;
+            OnPropertyChanged();
+            FinalChanged(nameof(FinalVisible), c => c.IsVisible);
+        }
+    }
+    private bool _IsVisible = true;
+
+    public bool IsEnabled
+    {
+        get => _IsEnabled;
+        set
+        {
+            if (_IsEnabled == value) return;
+            _IsEnabled = value;
+            OnPropertyChanged();
+            FinalChanged(nameof(FinalEnabled), c => c.IsEnabled);
+        }
+    }
+    private bool _IsEnabled = true;
+
+    /// <summary>Visible here and in every parent.</summary>
+    public bool FinalVisible => IsVisible && (Parent?.FinalVisible ?? true);
+    public bool FinalEnabled => IsEnabled && (Parent?.FinalEnabled ?? true);
+
+    private void FinalChanged(string name, Func<DXControl, bool> own)
+    {
+        OnPropertyChanged(name);
+        foreach (DXControl child in Children.ToArray())
+            if (own(child))
+                child.FinalChanged(name, own);
+    }
+
+    /// <summary>False: neither this control nor its children take the mouse.</summary>
+    public bool IsInteractable { get; set; } = true;
+    /// <summary>True: the mouse goes through this control to what is behind it, but its children still take it.</summary>
+    public bool PassThrough { get; set; }
+    /// <summary>Children are drawn and hit only inside this control's area.</summary>
+    public bool ClipControls { get; set; }
+    /// <summary>The mouse can drag this control around its parent.</summary>
+    public bool CanMove { get; set; }
+    /// <summary>A click brings this control to the front of its parent.</summary>
+    public bool CanSort { get; set; } = true;
+
+    public bool IsMoving { get; private set; }
+    private Point _moveStart;
+
+    public string Hint { get => _Hint; set => SetProperty(ref _Hint, value); }
+    private string _Hint;
+
+    public virtual string Text { get => _Text; set => SetProperty(ref _Text, value); }
+    private string _Text;
+
+    public Color BackColour { get => _BackColour; set => SetProperty(ref _BackColour, value); }
+    private Color _BackColour = Color.Empty;
+    public Color BorderColour { get => _BorderColour; set => SetProperty(ref _BorderColour, value); }
+    private Color _BorderColour = Color.Empty;
+    public Color ForeColour { get => _ForeColour; set => SetProperty(ref _ForeColour, value); }
+    private Color _ForeColour = Color.White;
+    public float Opacity { get => _Opacity; set => SetProperty(ref _Opacity, value); }
+    private float _Opacity = 1F;
+
+    #endregion
+
+    #region Translation
+
+    /// <summary>The text comes from the manager's GetText for this key, formatted with TranslationParameters.</summary>
+    public Enum TranslationKey
+    {
+        get => _TranslationKey;
+        set
+        {
+            _TranslationKey = value;
+            RegisterKey();
+        }
+    }
+    private Enum _TranslationKey;
+
+    public object[] TranslationParameters
+    {
+        get => _TranslationParameters;
+        set
+        {
+            _TranslationParameters = value;
+            UpdateKeys();
+        }
+    }
+    private object[] _TranslationParameters;
+
+    protected void RegisterKey()
+    {
+        if (Manager?.RegisterKey != null) Manager.RegisterKey(this);
+        else UpdateKeys();
+    }
+
+    /// <summary>Applies the current language to the keyed texts.</summary>
+    public virtual void UpdateKeys()
+    {
+        if (TranslationKey == null) return;
+        Text = GetText(TranslationKey, TranslationParameters);
+    }
+
+    protected string GetText(Enum key, object[] parameters = null)
+    {
+        string text = Manager?.GetText != null ? Manager.GetText(key) : key.ToString();
+        if (parameters == null || parameters.Length == 0) return text;
+        try
+        {
+            return string.Format(text, parameters);
+        }
+        catch (FormatException)
+        {
+            return text;
+        }
+    }
+
+    #endregion
+
+    #region Property change
+
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+    {
+        switch (propertyName)
+        {
+            case nameof(Text):
+            case nameof(ForeColour):
+            case nameof(BackColour):
+            case nameof(BorderColour):
+                TextureValid = false;
+                break;
+        }
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+
+    protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value)) return false;
+        field = value;
+        OnPropertyChanged(propertyName);
+        return true;
+    }
+
+    #endregion
+
+    #region Events
+
+    public event MouseEventHandler MouseClick, MouseDoubleClick, MouseDown, MouseUp, MouseMove, MouseWheel;
+    public event EventHandler<EventArgs> MouseEnter, MouseLeave, GotFocus, LostFocus;
+    public event KeyPressEventHandler KeyPress;
+    public event KeyEventHandler KeyDown, KeyUp;
+    public event EventHandler<MouseDragEventArgs> OnDragging;
+    public event EventHandler<EventArgs> BeforeChildDraw, AfterRender, OnDisposed;
+
+    public virtual void OnMouseClick(MouseEventArgs e)
+    {
+        if (!FinalEnabled) return;
+        MouseClick?.Invoke(this, e);
+    }
+
+    public virtual void OnMouseDoubleClick(MouseEventArgs e)
+    {
+        if (!FinalEnabled) return;
+        MouseDoubleClick?.Invoke(this, e);
+    }
+
+    /// <summary>Raises MouseClick as a left click, as if the user had clicked.</summary>
+    public void InvokeMouseClick()
+    {
+        OnMouseClick(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+    }
+
+    public virtual void OnMouseDown(MouseEventArgs e)
+    {
+        if (!FinalEnabled) return;
+
+        if (CanSort) BringToFront();
+
+        if (CanMove && e.Button == MouseButtons.Left)
+        {
+            IsMoving = true;
+            _moveStart = e.Location;
+        }
+
+        MouseDown?.Invoke(this, e);
+    }
+
+    public virtual void OnMouseUp(MouseEventArgs e)
+    {
+        IsMoving = false;
+        if (!FinalEnabled) return;
+        MouseUp?.Invoke(this, e);
+    }
+
+    public virtual void OnMouseMove(MouseEventArgs e)
+    {
+        if (IsMoving)
+        {
+            SizeF scale = Parent?.DisplayScale ?? new SizeF(1F, 1F);
+            float dx = (e.X - _moveStart.X) / scale.Width, dy = (e.Y - _moveStart.Y) / scale.Height;
+            _moveStart = e.Location;
+            if (dx != 0 || dy != 0)
+            {
+                X += dx;
+                Y += dy;
+                OnDragging?.Invoke(this, new MouseDragEventArgs(e, dx, dy));
+            }
+        }
+
+        if (!FinalEnabled) return;
+        MouseMove?.Invoke(this, e);
+    }
+
+    /// <summary>True when this control uses the wheel itself instead of passing it to its parents.</summary>
+    public virtual bool HasMouseWheel() => MouseWheel != null;
+
+    public virtual void OnMouseWheel(MouseEventArgs e)
+    {
+        if (!FinalEnabled) return;
+        MouseWheel?.Invoke(this, e);
+    }
+
+    public virtual void OnMouseEnter()
+    {
+        MouseEnter?.Invoke(this, EventArgs.Empty);
+    }
+
+    public virtual void OnMouseLeave()
+    {
+        MouseLeave?.Invoke(this, EventArgs.Empty);
+    }
+
+    public virtual void OnFocus()
+    {
+        GotFocus?.Invoke(this, EventArgs.Empty);
+    }
+
+    public virtual void OnLostFocus()
+    {
+        IsMoving = false;
+        LostFocus?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>Key events go to the focused control and then up through its parents until one handles them.</summary>
+    public virtual void OnKeyPress(KeyPressEventArgs e)
+    {
+        if (!FinalEnabled) return;
+        KeyPress?.Invoke(this, e);
+    }
+
+    public virtual void OnKeyDown(KeyEventArgs e)
+    {
+        if (!FinalEnabled) return;
+        KeyDown?.Invoke(this, e);
+    }
+
+    public virtual void OnKeyUp(KeyEventArgs e)
+    {
+        if (!FinalEnabled) return;
+        KeyUp?.Invoke(this, e);
+    }
+
+    /// <summary>The topmost visible, interactable control under the point (window pixels), or null.</summary>
+    public virtual DXControl GetControl(Point location)
+    {
+        if (!IsVisible || !IsInteractable || IsDisposed) return null;
+
+        bool inside = DisplayArea.Contains(location);
+        if ((ClipControls || IsLayer) && !inside) return null;
+
+        for (int i = Children.Count - 1; i >= 0; i--)
+        {
+            DXControl control = Children[i].GetControl(location);
+            if (control != null) return control;
+        }
+
+        return !PassThrough && inside ? this : null;
+    }
+
+    #endregion
+
+    #region Process
+
+    /// <summary>Runs once per frame for this control and its children.</summary>
+    public virtual void Process()
+    {
+        foreach (DXControl child in Children.ToArray())
+            if (child.IsVisible && !child.IsDisposed)
+                child.Process();
+    }
+
+    #endregion
+
+    #region Drawing
+
+    /// <summary>A layer draws its children into its own render-target texture, which is then drawn as one image.</summary>
+    public bool IsLayer { get; set; }
+
+    public DXTexture ControlTexture { get; protected set; }
+    public Surface ControlSurface { get; protected set; }
+    public bool TextureValid { get; protected set; }
+    public DateTime ExpireTime { get; protected set; }
+
+    /// <summary>Where this control's top left falls in the surface currently drawn into.</summary>
+    public Point DrawOffset { get; private set; }
+    /// <summary>Scale from this control's units to the surface currently drawn into.</summary>
+    protected SizeF DrawScale { get; private set; } = new(1F, 1F);
+
+    /// <summary>The cached texture is rebuilt before the next draw.</summary>
+    public void DirtyTexture()
+    {
+        TextureValid = false;
+    }
+
+    /// <summary>Something drawn in this area changed: its texture and the layers around it are redrawn.</summary>
+    public void DirtyArea()
+    {
+        for (DXControl c = this; c != null; c = c.Parent)
+            if (c == this || c.IsLayer)
+                c.TextureValid = false;
+    }
+
+    /// <summary>Makes the control's texture. A layer gets a render target of its size; subclasses that draw their own pixels override this.</summary>
+    protected virtual void CreateTexture()
+    {
+        if (!IsLayer || Manager?.Graphics == null) return;
+
+        int width = Math.Max(1, (int)Math.Ceiling(Area.Width));
+        int height = Math.Max(1, (int)Math.Ceiling(Area.Height));
+
+        if (ControlTexture == null || ControlTexture.Width != width || ControlTexture.Height != height)
+        {
+            DisposeTexture();
+            ControlTexture = new DXTexture(Manager.Graphics.Device, width, height, 1, Usage.RenderTarget, Format.A8R8G8B8, Pool.Default);
+            ControlSurface = ControlTexture.GetSurfaceLevel(0);
+            Resource_Created();
+        }
+        TextureValid = true;
+    }
+
+    /// <summary>Makes a texture of the given size and lets the draw action paint it with System.Drawing.</summary>
+    protected void CreateBitmapTexture(int width, int height, Action<Graphics> draw)
+    {
+        if (Manager?.Graphics == null) return;
+
+        width = Math.Max(1, width);
+        height = Math.Max(1, height);
+
+        if (ControlTexture == null || ControlTexture.Width != width || ControlTexture.Height != height)
+        {
+            DisposeTexture();
+            ControlTexture = new DXTexture(Manager.Graphics.Device, width, height, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
+            Resource_Created();
+        }
+
+        DataRectangle rect = ControlTexture.LockRectangle(0, LockFlags.Discard);
+        using (Bitmap image = new(width, height, rect.Pitch, PixelFormat.Format32bppArgb, rect.Data.DataPointer))
+        using (Graphics graphics = Graphics.FromImage(image))
+        {
+            graphics.Clear(Color.Transparent);
+            draw(graphics);
+        }
+        ControlTexture.UnlockRectangle(0);
+        rect.Data.Dispose();
+
+        TextureValid = true;
+    }
+
+    protected void Resource_Created()
+    {
+        ExpireTime = DateTime.MaxValue;
+        if (Manager?.DXObjects != null && !Manager.DXObjects.Contains(this))
+            Manager.DXObjects.Add(this);
+    }
+
+    private void DisposeTexture()
+    {
+        ControlSurface?.Dispose();
+        ControlTexture?.Dispose();
+        ControlSurface = null;
+        ControlTexture = null;
+    }
+
+    /// <summary>Releases the texture (device reset or expiry); the next draw makes it again.</summary>
+    public virtual void Resource_Dispose()
+    {
+        DisposeTexture();
+        TextureValid = false;
+        Manager?.DXObjects?.Remove(this);
+    }
+
+    /// <summary>Draws this control and its children into the current surface.</summary>
+    public void Render()
+    {
+        Render(Point.Empty, new SizeF(1F, 1F), null);
+    }
+
+    private void Render(Point origin, SizeF originScale, DXControl layer)
+    {
+        if (!IsVisible || IsDisposed || Area.Width <= 0 || Area.Height <= 0) return;
+
+        RectangleF display = DisplayArea;
+        DrawOffset = new Point((int)Math.Round((display.X - origin.X) / originScale.Width), (int)Math.Round((display.Y - origin.Y) / originScale.Height));
+        SizeF scale = DisplayScale;
+        DrawScale = new SizeF(scale.Width / originScale.Width, scale.Height / originScale.Height);
+
+        var graphics = Manager?.Graphics;
+
+        if (IsLayer && graphics != null)
+        {
+            Point offset = DrawOffset;
+            SizeF drawScale = DrawScale;
+
+            if (!TextureValid || ControlSurface == null) CreateTexture();
+            if (ControlSurface == null) return;
+
+            Surface old = graphics.CurrentSurface;
+            graphics.SetSurface(ControlSurface);
+            graphics.Device.Clear(ClearFlags.Target, Color.Empty, 0, 0);
+
+            DrawOffset = Point.Empty;
+            DrawScale = new SizeF(1F, 1F);
+            Point layerOrigin = new((int)Math.Round(display.X), (int)Math.Round(display.Y));
+
+            Draw();
+            BeforeChildDraw?.Invoke(this, EventArgs.Empty);
+            foreach (DXControl child in Children.ToArray())
+                child.Render(layerOrigin, scale, this);
+            AfterRender?.Invoke(this, EventArgs.Empty);
+            DrawBorder();
+
+            graphics.SetSurface(old);
+
+            DrawOffset = offset;
+            DrawScale = drawScale;
+            graphics.SetOpacity(Opacity);
+            graphics.Sprite.Transform = Matrix.Scaling(DrawScale.Width, DrawScale.Height, 1F) * Matrix.Translation(DrawOffset.X, DrawOffset.Y, 0);
+            graphics.Sprite.Draw(ControlTexture, Color.White);
+            graphics.SetOpacity(1F);
+            return;
+        }
+
+        Draw();
+        BeforeChildDraw?.Invoke(this, EventArgs.Empty);
+        foreach (DXControl child in Children.ToArray())
+        {
+            if (ClipControls && !display.IntersectsWith(child.DisplayArea)) continue;
+            child.Render(origin, originScale, layer);
+        }
+        AfterRender?.Invoke(this, EventArgs.Empty);
+        DrawBorder();
+    }
+
+    /// <summary>Draws the control itself (background and its own texture) at DrawOffset; children follow.</summary>
+    public virtual void Draw()
+    {
+        if (BackColour.A > 0)
+            FillRectangle(new RectangleF(0, 0, Area.Width, Area.Height), BackColour);
+
+        if (IsLayer) return;
+
+        if (!TextureValid) CreateTexture();
+        DrawTexture();
+    }
+
+    /// <summary>Draws ControlTexture (made by CreateTexture) at the control's place.</summary>
+    protected void DrawTexture()
+    {
+        if (ControlTexture == null || Manager?.Graphics == null) return;
+
+        var graphics = Manager.Graphics;
+        graphics.SetOpacity(Opacity);
+        graphics.Sprite.Transform = Matrix.Scaling(DrawScale.Width, DrawScale.Height, 1F) * Matrix.Translation(DrawOffset.X, DrawOffset.Y, 0);
+        graphics.Sprite.Draw(ControlTexture, Color.White);
+        graphics.SetOpacity(1F);
+    }
+
+    /// <summary>Fills a rectangle given in this control's units with a colour.</summary>
+    protected void FillRectangle(RectangleF rect, Color colour)
+    {
+        var graphics = Manager?.Graphics;
+        if (graphics?.WhiteTexture == null) return;
+
+        graphics.SetOpacity(Opacity);
+        graphics.Sprite.Transform = Matrix.Scaling(rect.Width * DrawScale.Width, rect.Height * DrawScale.Height, 1F)
+                                    * Matrix.Translation(DrawOffset.X + rect.X * DrawScale.Width, DrawOffset.Y + rect.Y * DrawScale.Height, 0);
+        graphics.Sprite.Draw(graphics.WhiteTexture, colour);
+        graphics.SetOpacity(1F);
+    }
+
+    protected virtual void DrawBorder()
+    {
+        if (BorderColour.A == 0) return;
+
+        FillRectangle(new RectangleF(0, 0, Area.Width, 1), BorderColour);
+        FillRectangle(new RectangleF(0, Area.Height - 1, Area.Width, 1), BorderColour);
+        FillRectangle(new RectangleF(0, 0, 1, Area.Height), BorderColour);
+        FillRectangle(new RectangleF(Area.Width - 1, 0, 1, Area.Height), BorderColour);
+    }
+
+    #endregion
+
+    #region Copy
+
+    /// <summary>Takes the layout and look of another control (not its parent, children or events).</summary>
+    public virtual void CopyFrom(DXControl control)
+    {
+        _X = control.X;
+        _Y = control.Y;
+        _Width = control.Width;
+        _Height = control.Height;
+        WidthSet = control.WidthSet;
+        HeightSet = control.HeightSet;
+        _XPercent = control.XPercent;
+        _YPercent = control.YPercent;
+        _XPivot = control.XPivot;
+        _YPivot = control.YPivot;
+        _WidthPercent = control.WidthPercent;
+        _HeightPercent = control.HeightPercent;
+        _Scale = control.Scale;
+
+        BackColour = control.BackColour;
+        BorderColour = control.BorderColour;
+        ForeColour = control.ForeColour;
+        Opacity = control.Opacity;
+        IsVisible = control.IsVisible;
+        IsEnabled = control.IsEnabled;
+        IsInteractable = control.IsInteractable;
+        PassThrough = control.PassThrough;
+        CanMove = control.CanMove;
+        CanSort = control.CanSort;
+        ClipControls = control.ClipControls;
+        IsLayer = control.IsLayer;
+        Hint = control.Hint;
+
+        CalculateArea();
+    }
+
+    #endregion
+
+    #region Disposable
+
+    public bool IsDisposed { get; private set; }
+
+    public void Dispose()
+    {
+        if (IsDisposed) return;
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+
+    protected virtual void Dispose(bool disposing)
+    {
+        if (!disposing) return;
+
+        foreach (DXControl child in Children.ToArray())
+            child.Dispose();
+
+        DXManager manager = Manager;
+        if (manager != null)
+        {
+            if (manager.MouseControl == this || IsParentOf(manager.MouseControl)) manager.MouseControl = null;
+            if (manager.FocusControl == this || IsParentOf(manager.FocusControl)) manager.FocusControl = null;
+            if (manager.ActiveTextBox == this || IsParentOf(manager.ActiveTextBox)) manager.ActiveTextBox = null;
+        }
+
+        Resource_Dispose();
+        _Parent?.Children.Remove(this);
+        _Parent = null;
+        IsDisposed = true;
+
+        OnDisposed?.Invoke(this, EventArgs.Empty);
+    }
+
+    #endregion
+}
+
+/// <summary>How far a dragged control moved since the last mouse move.</summary>
+public class MouseDragEventArgs : MouseEventArgs
+{
+    public float DeltaX { get; }
+    public float DeltaY { get; }
+
+    public MouseDragEventArgs(MouseEventArgs e, float deltaX, float deltaY) : base(e.Button, e.Clicks, e.X, e.Y, e.Delta)
+    {
+        DeltaX = deltaX;
+        DeltaY = deltaY;
+    }
+}

@@ -1,0 +1,218 @@
+using DXLibrary.Envir;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace DXLibrary.Controls;
+
+/// <summary>
+/// The root of a screen. The manager hands it the window's input (Handle*) and draws it; it finds
+/// the control under the mouse, keeps Manager.MouseControl and FocusControl, and shows the hint of
+/// the control under the mouse.
+/// </summary>
+public class DXSceneControl : DXControl
+{
+    public DateTime GameTime => Manager.GameTime;
+
+    public DXLabelControl HintLabel { get; }
+
+    public DXSceneControl(DXManager manager) : base(manager)
+    {
+        Size = manager.RenderControl?.ClientSize ?? new Size(1024, 768);
+
+        HintLabel = new DXLabelControl(this)
+        {
+            BackColour = Color.FromArgb(200, 0, 0, 0),
+            BorderColour = Color.FromArgb(200, 198, 166, 99),
+            IsVisible = false,
+            IsInteractable = false,
+            Outline = false,
+            MaxWidth = 300,
+        };
+    }
+
+    public override void ResolutionChanged()
+    {
+        Size renderSize = Manager.RenderControl?.ClientSize ?? Size;
+        if (Area.Width > 0 && Area.Height > 0)
+            Scale = new SizeF(renderSize.Width / Area.Width, renderSize.Height / Area.Height);
+
+        base.ResolutionChanged();
+    }
+
+    public virtual string UpdateDebugLabel()
+    {
+        return $"Mouse: {Manager.MouseControl?.GetType().Name ?? "-"}\nFocus: {Manager.FocusControl?.GetType().Name ?? "-"}";
+    }
+
+    public virtual string GetScreenshotText()
+    {
+        return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+    }
+
+    public override void Process()
+    {
+        base.Process();
+        UpdateHint();
+    }
+
+    private void UpdateHint()
+    {
+        string hint = Manager.MouseControl?.Hint;
+        if (string.IsNullOrEmpty(hint) || !Manager.MouseControl.FinalVisible)
+        {
+            HintLabel.IsVisible = false;
+            return;
+        }
+
+        HintLabel.Text = hint;
+        HintLabel.BringToFront();
+        SizeF scale = DisplayScale;
+        float x = Manager.MouseLocation.X / scale.Width + 15, y = Manager.MouseLocation.Y / scale.Height + 15;
+        if (x + HintLabel.Area.Width > Area.Width) x = Area.Width - HintLabel.Area.Width;
+        if (y + HintLabel.Area.Height > Area.Height) y = Area.Height - HintLabel.Area.Height;
+        HintLabel.Location = new Point((int)Math.Max(0, x), (int)Math.Max(0, y));
+        HintLabel.IsVisible = true;
+    }
+
+    #region Input routing
+
+    /// <summary>The topmost modal control that is showing: while there is one, only it takes input.</summary>
+    private DXControl InputRoot
+    {
+        get
+        {
+            for (int i = Children.Count - 1; i >= 0; i--)
+                if (Children[i] is DXWindowControl { Modal: true, IsVisible: true } window && !window.IsDisposed)
+                    return window;
+            return this;
+        }
+    }
+
+    private DXControl ControlAt(Point location) => InputRoot.GetControl(location) ?? (InputRoot == this ? null : InputRoot);
+
+    public void HandleMouseMove(MouseEventArgs e)
+    {
+        DXControl moving = Manager.FocusControl is { IsMoving: true } ? Manager.FocusControl : null;
+        SetMouseControl(moving ?? ControlAt(e.Location));
+
+        moving?.OnMouseMove(e);
+        if (Manager.MouseControl != null && Manager.MouseControl != moving)
+            Manager.MouseControl.OnMouseMove(e);
+    }
+
+    public void SetMouseControl(DXControl control)
+    {
+        if (Manager.MouseControl == control) return;
+
+        DXControl old = Manager.MouseControl;
+        Manager.MouseControl = control;
+        old?.OnMouseLeave();
+        control?.OnMouseEnter();
+    }
+
+    public void SetFocus(DXControl control)
+    {
+        if (Manager.FocusControl == control) return;
+
+        DXControl old = Manager.FocusControl;
+        Manager.FocusControl = control;
+        old?.OnLostFocus();
+        control?.OnFocus();
+    }
+
+    /// <summary>The control a mouse down or up goes to once it has passed through the scene's OnMouseDown/OnMouseUp.</summary>
+    private DXControl _mouseTarget;
+
+    public void HandleMouseDown(MouseEventArgs e)
+    {
+        DXControl control = ControlAt(e.Location) ?? this;
+        SetMouseControl(control == this ? null : control);
+        SetFocus(control);
+
+        for (DXControl c = control.Parent; c != null; c = c.Parent)
+            if (c.CanSort) c.BringToFront();
+
+        _mouseTarget = control;
+        OnMouseDown(e);
+    }
+
+    public void HandleMouseUp(MouseEventArgs e)
+    {
+        DXControl focus = Manager.FocusControl;
+        _mouseTarget = focus is { IsMoving: true } ? focus : ControlAt(e.Location) ?? this;
+        OnMouseUp(e);
+    }
+
+    /// <summary>Mouse downs enter here first (a scene may take them) and go on to the control under the mouse.</summary>
+    public override void OnMouseDown(MouseEventArgs e)
+    {
+        DXControl target = _mouseTarget;
+        _mouseTarget = null;
+        if (target != null && target != this) target.OnMouseDown(e);
+        else base.OnMouseDown(e);
+    }
+
+    public override void OnMouseUp(MouseEventArgs e)
+    {
+        DXControl target = _mouseTarget;
+        _mouseTarget = null;
+        if (target != null && target != this) target.OnMouseUp(e);
+        else base.OnMouseUp(e);
+    }
+
+    /// <summary>A click reaches the control under the mouse if the press started on it too.</summary>
+    public void HandleMouseClick(MouseEventArgs e)
+    {
+        DXControl control = ControlAt(e.Location) ?? this;
+        if (control != (Manager.FocusControl ?? this)) return;
+        control.OnMouseClick(e);
+    }
+
+    public void HandleMouseDoubleClick(MouseEventArgs e)
+    {
+        (ControlAt(e.Location) ?? this).OnMouseDoubleClick(e);
+    }
+
+    /// <summary>The wheel goes to the first control from the mouse up that uses it.</summary>
+    public void HandleMouseWheel(MouseEventArgs e)
+    {
+        for (DXControl c = ControlAt(e.Location) ?? this; c != null; c = c.Parent)
+        {
+            if (!c.HasMouseWheel()) continue;
+            c.OnMouseWheel(e);
+            return;
+        }
+    }
+
+    /// <summary>Keys go to the focused control, then up its parents until handled; the scene last.</summary>
+    public void HandleKeyDown(KeyEventArgs e)
+    {
+        for (DXControl c = KeyTarget; c != null && !e.Handled; c = c.Parent)
+            c.OnKeyDown(e);
+    }
+
+    public void HandleKeyUp(KeyEventArgs e)
+    {
+        for (DXControl c = KeyTarget; c != null && !e.Handled; c = c.Parent)
+            c.OnKeyUp(e);
+    }
+
+    public void HandleKeyPress(KeyPressEventArgs e)
+    {
+        for (DXControl c = KeyTarget; c != null && !e.Handled; c = c.Parent)
+            c.OnKeyPress(e);
+    }
+
+    private DXControl KeyTarget
+    {
+        get
+        {
+            DXControl root = InputRoot;
+            DXControl focus = Manager.FocusControl;
+            if (focus != null && !focus.IsDisposed && (focus == root || root.IsParentOf(focus))) return focus;
+            return root;
+        }
+    }
+
+    #endregion
+}

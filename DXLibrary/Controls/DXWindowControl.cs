@@ -1,0 +1,204 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace DXLibrary.Controls;
+
+/// <summary>
+/// A framed window: Header (with Title and CloseButton) on top, Footer at the bottom, ClientArea
+/// between them for the content. It is dragged by any part that is not a control of its own, is
+/// centred in its parent until placed, and while Modal takes all input from the scene.
+/// </summary>
+public class DXWindowControl : DXControl
+{
+    public const int HeaderHeight = 28, FooterHeight = 40, BorderSize = 3;
+
+    public DXImageControl Border { get; }
+    public DXControl Header { get; }
+    public DXControl Footer { get; }
+    public DXControl ClientArea { get; }
+    public DXLabelControl Title { get; }
+    public DXButtonControl CloseButton { get; }
+
+    public bool Modal { get; set; }
+
+    /// <summary>True until the window is given a place of its own.</summary>
+    private bool _centred = true, _centring;
+
+    public DXWindowControl(DXControl parent) : base(parent)
+    {
+        BackColour = Color.FromArgb(230, 16, 16, 16);
+        BorderColour = DXButtonControl.FrameColour;
+        CanMove = true;
+        IsLayer = true;
+
+        Border = new DXImageControl(this)
+        {
+            WidthPercent = 1F,
+            HeightPercent = 1F,
+            IsInteractable = false,
+        };
+
+        Header = new DXControl(this)
+        {
+            WidthPercent = 1F,
+            Height = HeaderHeight,
+            PassThrough = true,
+        };
+
+        Title = new DXLabelControl(Header)
+        {
+            XPercent = 0.5F,
+            XPivot = 0.5F,
+            YPercent = 0.5F,
+            YPivot = 0.5F,
+            FontSize = 10F,
+            FontStyle = FontStyle.Bold,
+            FontColour = Color.FromArgb(198, 166, 99),
+            IsInteractable = false,
+        };
+
+        CloseButton = new DXButtonControl(Header)
+        {
+            XPercent = 1F,
+            XPivot = 1F,
+            X = -BorderSize - 2,
+            YPercent = 0.5F,
+            YPivot = 0.5F,
+            Width = 20,
+            Height = 20,
+            Text = "X",
+            Hint = "Close",
+        };
+        CloseButton.MouseClick += (_, _) => Hide();
+
+        Footer = new DXControl(this)
+        {
+            WidthPercent = 1F,
+            YPercent = 1F,
+            YPivot = 1F,
+            Height = FooterHeight,
+            PassThrough = true,
+        };
+
+        ClientArea = new DXControl(this)
+        {
+            X = BorderSize,
+            WidthPercent = 1F,
+            Width = -BorderSize * 2,
+            HeightPercent = 1F,
+            PassThrough = true,
+        };
+
+        Header.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IsVisible)) UpdateClientArea(); };
+        Footer.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IsVisible)) UpdateClientArea(); };
+
+        UpdateClientArea();
+        SetClientSize(300, 200);
+    }
+
+    /// <summary>Sizes the client area to the header and footer that are shown.</summary>
+    private void UpdateClientArea()
+    {
+        if (ClientArea == null) return;
+
+        float top = Header.IsVisible ? HeaderHeight : BorderSize;
+        float bottom = Footer.IsVisible ? FooterHeight : BorderSize;
+        ClientArea.Y = top;
+        ClientArea.Height = -(top + bottom);
+    }
+
+    private float ChromeWidth => BorderSize * 2;
+    private float ChromeHeight => (Header.IsVisible ? HeaderHeight : BorderSize) + (Footer.IsVisible ? FooterHeight : BorderSize);
+
+    /// <summary>Sizes the window so its client area is width by height.</summary>
+    public void SetClientSize(float width, float height)
+    {
+        Width = width + ChromeWidth;
+        Height = height + ChromeHeight;
+    }
+
+    /// <summary>Fits the client area's width to its content plus padding, at least minimumWidth.</summary>
+    public void AutoSetClientWidth(int padding = 10, int minimumWidth = 0)
+    {
+        float right = 0;
+        foreach (DXControl child in ClientArea.Children)
+            if (child.IsVisible && child.WidthPercent == 0)
+                right = Math.Max(right, child.Area.Right);
+
+        Width = Math.Max(minimumWidth, right + padding) + ChromeWidth;
+    }
+
+    public void AutoSetClientHeight(int padding = 10, int minimumHeight = 0)
+    {
+        float bottom = 0;
+        foreach (DXControl child in ClientArea.Children)
+            if (child.IsVisible && child.HeightPercent == 0)
+                bottom = Math.Max(bottom, child.Area.Bottom);
+
+        Height = Math.Max(minimumHeight, bottom + padding) + ChromeHeight;
+    }
+
+    public virtual void Show()
+    {
+        IsVisible = true;
+        BringToFront();
+    }
+
+    public virtual void Hide()
+    {
+        IsVisible = false;
+    }
+
+    public void Toggle()
+    {
+        if (IsVisible) Hide();
+        else Show();
+    }
+
+    protected override void OnPropertyChanged(string propertyName = null)
+    {
+        base.OnPropertyChanged(propertyName);
+
+        switch (propertyName)
+        {
+            case nameof(X):
+            case nameof(Y):
+            case nameof(XPercent):
+            case nameof(YPercent):
+            case nameof(XPivot):
+            case nameof(YPivot):
+                if (!_centring) _centred = false;
+                break;
+            case nameof(Area):
+            case nameof(Parent):
+                Centre();
+                break;
+        }
+    }
+
+    public override void ResolutionChanged()
+    {
+        base.ResolutionChanged();
+        Centre();
+    }
+
+    private void Centre()
+    {
+        if (!_centred || _centring || Parent == null || ClientArea == null) return;
+
+        _centring = true;
+        X = (int)((Parent.Area.Width - Area.Width) / 2);
+        Y = (int)((Parent.Area.Height - Area.Height) / 2);
+        _centring = false;
+    }
+
+    public override void OnKeyDown(KeyEventArgs e)
+    {
+        base.OnKeyDown(e);
+
+        if (e.Handled || e.KeyCode != Keys.Escape || !CloseButton.IsVisible || !CloseButton.FinalEnabled) return;
+
+        CloseButton.InvokeMouseClick();
+        e.Handled = true;
+    }
+}
