@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Text.RegularExpressions;
 using Shared.Enums;
+using Shared.Helpers;
 
 namespace Shared;
 
@@ -97,32 +98,4 @@ public static class Globals
     public const int MonsterSoundBase = 200000;
 
     public static readonly SoundPathTable SoundPaths = new SoundPathTable();
-}
-
-/// <summary>
-/// Each sound's file under the audio folder: "&lt;Name&gt;.wav", and for a monster's own sound
-/// "Monster\&lt;image&gt;\&lt;Name&gt;.wav".
-/// </summary>
-public sealed class SoundPathTable
-{
-    public bool TryGetValue(SoundFile file, out string path)
-    {
-        int id = (int)file;
-
-        if (id >= Globals.MonsterSoundBase)
-        {
-            int image = (id - Globals.MonsterSoundBase) / 50;
-            SoundFile sound = (SoundFile)((id - Globals.MonsterSoundBase) % 50);
-
-            path = sound >= SoundFile.PreBattle1 && sound <= SoundFile.MonsterDisappear
-                ? Path.Combine("Monster", image.ToString(), sound + ".wav")
-                : null;
-        }
-        else
-        {
-            path = Enum.IsDefined(typeof(SoundFile), file) && file != SoundFile.None ? file + ".wav" : null;
-        }
-
-        return path != null;
-    }
 }
