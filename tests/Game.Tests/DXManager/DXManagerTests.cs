@@ -199,4 +199,27 @@ public sealed class DXManagerTests : IDisposable
         Assert.Equal(Color.Lime.ToArgb(), shot.GetPixel(15, 15).ToArgb());
         Assert.Equal(Color.Black.ToArgb(), shot.GetPixel(50, 50).ToArgb());
     }
+
+    [Fact]
+    public void SoundVolumeScalesTheWaveSamples()
+    {
+        byte[] wave;
+        using (MemoryStream stream = new())
+        using (BinaryWriter writer = new(stream))
+        {
+            writer.Write("RIFF".ToCharArray()); writer.Write(40); writer.Write("WAVE".ToCharArray());
+            writer.Write("fmt ".ToCharArray()); writer.Write(16);
+            writer.Write((short)1); writer.Write((short)1); writer.Write(8000); writer.Write(16000); writer.Write((short)2); writer.Write((short)16);
+            writer.Write("data".ToCharArray()); writer.Write(4);
+            writer.Write((short)1000); writer.Write((short)-2000);
+            writer.Flush();
+            wave = stream.ToArray();
+        }
+
+        byte[] half = DXLibrary.Sound.WaveVolume.Apply(wave, 50);
+
+        Assert.Equal(500, BitConverter.ToInt16(half, 44));
+        Assert.Equal(-1000, BitConverter.ToInt16(half, 46));
+        Assert.Null(DXLibrary.Sound.WaveVolume.Apply([1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12], 50));
+    }
 }
