@@ -236,7 +236,7 @@ public class GuildUse : IPacket
 
 public class GuildStorageRequest : IPacket
 {
-    public long ItemId { get; set; }
+    public int ItemId { get; set; }
     public long Amount { get; set; }
 }
 
@@ -249,7 +249,7 @@ public class GuildStorageAccept : IPacket
 
 public class GuildStorageCancel : IPacket
 {
-    public long ItemId { get; set; }
+    public int ItemId { get; set; }
 }
 
 #endregion
@@ -317,7 +317,7 @@ public class ItemUse : IPacket
 
 public class ItemDrop : IPacket
 {
-    public long Id { get; set; }
+    public int Id { get; set; }
     public long Amount { get; set; }
 }
 
@@ -330,8 +330,8 @@ public class ItemLock : IPacket
 
 public class ItemCombine : IPacket
 {
-    public long ItemId { get; set; }
-    public long GemId { get; set; }
+    public int ItemId { get; set; }
+    public int GemId { get; set; }
 }
 
 public class ItemFilter : IPacket

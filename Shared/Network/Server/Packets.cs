@@ -18,6 +18,25 @@ public class PingResponse : IPacket
     public int Ping { get; set; }
 }
 
+/// <summary>Follows the <see cref="CharacterList"/> of a successful login.</summary>
+public class LoginResponse : IPacket
+{
+    public LoginResult Result { get; set; }
+    public string Message { get; set; }
+    /// <summary>How long a ban lasts.</summary>
+    public TimeSpan Duration { get; set; }
+}
+
+public class RequestPasswordResetResponse : IPacket
+{
+    public PasswordResetResult Result { get; set; }
+}
+
+public class ResetPasswordResponse : IPacket
+{
+    public PasswordResetResult Result { get; set; }
+}
+
 public class SharedSettings : IPacket
 {
     public DateTime ServerTime { get; set; }
@@ -396,7 +415,7 @@ public class ItemAmountChanged : IPacket
 {
     public GridType Grid { get; set; }
     public int Id { get; set; }
-    public long Amount { get; set; }
+    public int Amount { get; set; }
 }
 
 public class ItemSlotChanged : IPacket
@@ -851,12 +870,12 @@ public class MarketPreOrderSummary : IPacket
 
 public class GameStoreSaleList : IPacket
 {
-    public List<ClientSale> List { get; set; } = new();
+    public List<GameStoreSale> List { get; set; } = new();
 }
 
 public class GameStoreSaleUpdate : IPacket
 {
-    public ClientSale Sale { get; set; }
+    public GameStoreSale Sale { get; set; }
 }
 
 public class GameGoldOrderList : IPacket
