@@ -106,6 +106,7 @@ public sealed class DXManager : IDisposable
 
         DebugLabelControl = new DXLabelControl
         {
+            Manager = this,
             IsVisible = settings.ShowDebugLabel,
         };
     }
