@@ -6,7 +6,6 @@ using Game.Models;
 using Game.Models.Automation;
 using Game.Scenes;
 using Shared;
-using Shared.CustomItemData;
 using Shared.DbModels;
 using Shared.Enums;
 using Shared.FlatDatabase;

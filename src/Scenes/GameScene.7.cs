@@ -11,7 +11,6 @@ using DXLibrary.Scenes;
 using Shared;
 using Shared.DbModels;
 using Shared.Enums;
-using Shared.Extensions;
 using Shared.Models;
 using MouseButtons = System.Windows.Forms.MouseButtons;
 

@@ -7,8 +7,6 @@ using Game.Scenes.Game;
 using Shared;
 using Shared.DbModels;
 using Shared.Enums;
-using Shared.Messages.C2S;
-using Shared.Messages.S2C;
 using static Game.Envir.GEnvir;
 using Color = System.Drawing.Color;
 using Font = System.Drawing.Font;

@@ -8,7 +8,6 @@ using Game.Models;
 using Game.Models.Automation;
 using Shared.DbModels;
 using Shared.Enums;
-using Shared.Extensions;
 using Shared.Models;
 using Shared.Network.Game;
 using Shared.Network.Server;

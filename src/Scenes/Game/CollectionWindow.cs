@@ -2,7 +2,6 @@ using DXLibrary.Controls;
 using Shared;
 using Shared.DbModels;
 using Shared.Enums;
-using Shared.FlatDatabase.Extensions;
 using Shared.Models;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using DXLibrary.Controls;
 using DXLibrary.Envir;
 using Shared.Enums;
 using Shared.Network.Game;
-using Shared.Aura;
 using Shared;
 
 namespace Game.Scenes.Game

@@ -8,7 +8,6 @@ using Shared.Models;
 using Shared.Network.Game;
 using System.Linq;
 using System.Windows.Forms;
-using Shared.Models.Wikis;
 
 namespace Game.Scenes.Game
 {
