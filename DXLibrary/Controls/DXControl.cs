@@ -214,6 +214,34 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         return new RectangleF(0, 0, right, bottom);
     }
 
+    /// <summary>The control's top left in the units of its topmost parent (the scene).</summary>
+    public PointF LocationToScene()
+    {
+        DXControl root = this;
+        while (root.Parent != null) root = root.Parent;
+
+        RectangleF display = DisplayArea;
+        SizeF scale = root.DisplayScale;
+        return new PointF((display.X - root.Area.X) / scale.Width + root.Area.X, (display.Y - root.Area.Y) / scale.Height + root.Area.Y);
+    }
+
+    public virtual void Show()
+    {
+        IsVisible = true;
+        BringToFront();
+    }
+
+    public virtual void Hide()
+    {
+        IsVisible = false;
+    }
+
+    public void Toggle()
+    {
+        if (IsVisible) Hide();
+        else Show();
+    }
+
     /// <summary>The window was resized: the scene fits itself to the new client size and every child is re-laid.</summary>
     public virtual void ResolutionChanged()
     {
@@ -367,6 +395,12 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
+    /// <summary>Raises the change of a property whose setter keeps the old value itself.</summary>
+    protected void OnPropertyChanged(object oldValue, object newValue, [CallerMemberName] string propertyName = null)
+    {
+        OnPropertyChanged(propertyName);
+    }
+
     protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
     {
         if (EqualityComparer<T>.Default.Equals(field, value)) return false;
@@ -515,9 +549,17 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
 
     #region Process
 
+    public DateTime GameTime => Manager.GameTime;
+
+    /// <summary>Runs on every Process of this control (timers, countdowns) until cleared.</summary>
+    public Action ProcessAction { get; set; }
+
     /// <summary>Runs once per frame for this control and its children.</summary>
     public virtual void Process()
     {
+        ProcessAction?.Invoke();
+        if (IsDisposed) return;
+
         foreach (DXControl child in Children.ToArray())
             if (child.IsVisible && !child.IsDisposed)
                 child.Process();

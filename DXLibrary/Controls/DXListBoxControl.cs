@@ -53,7 +53,7 @@ public class DXListBoxControl<T> : DXControl
     private T _SelectedItem;
 
     /// <summary>The first entry in view.</summary>
-    public int CurrentIndex => ScrollBar.Value;
+    public int CurrentIndex => (int)ScrollBar.Value;
 
     /// <summary>How many rows fit in the list.</summary>
     public int DisplayCount { get; private set; } = 1;

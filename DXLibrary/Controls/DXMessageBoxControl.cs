@@ -26,9 +26,6 @@ public class DXMessageBoxControl : DXWindowControl
     private Action _NoAction;
     public Action CancelAction { get; set; }
 
-    /// <summary>Runs on every Process while the box is open (countdowns, timed closes).</summary>
-    public Action ProcessAction { get; set; }
-
     public DXMessageBoxControl(DXControl parent, Enum titleKey, Enum messageKey, DXMessageButton buttons = DXMessageButton.Ok) : base(parent)
     {
         Modal = true;
@@ -107,12 +104,6 @@ public class DXMessageBoxControl : DXWindowControl
         }
 
         SetClientSize(width, y + 24 + 15);
-    }
-
-    public override void Process()
-    {
-        base.Process();
-        ProcessAction?.Invoke();
     }
 
     public override void OnKeyPress(KeyPressEventArgs e)

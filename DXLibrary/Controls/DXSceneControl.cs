@@ -1,3 +1,4 @@
+using DXLibrary.Controls.HUD;
 using DXLibrary.Envir;
 using System.Drawing;
 using System.Windows.Forms;
@@ -13,21 +14,13 @@ public class DXSceneControl : DXControl
 {
     public DateTime GameTime => Manager.GameTime;
 
-    public DXLabelControl HintLabel { get; }
+    public DXHintControl HintLabel { get; }
 
     public DXSceneControl(DXManager manager) : base(manager)
     {
         Size = manager.RenderControl?.ClientSize ?? new Size(1024, 768);
 
-        HintLabel = new DXLabelControl(this)
-        {
-            BackColour = Color.FromArgb(200, 0, 0, 0),
-            BorderColour = Color.FromArgb(200, 198, 166, 99),
-            IsVisible = false,
-            IsInteractable = false,
-            Outline = false,
-            MaxWidth = 300,
-        };
+        HintLabel = new DXHintControl(this);
     }
 
     public override void ResolutionChanged()
@@ -52,26 +45,7 @@ public class DXSceneControl : DXControl
     public override void Process()
     {
         base.Process();
-        UpdateHint();
-    }
-
-    private void UpdateHint()
-    {
-        string hint = Manager.MouseControl?.Hint;
-        if (string.IsNullOrEmpty(hint) || !Manager.MouseControl.FinalVisible)
-        {
-            HintLabel.IsVisible = false;
-            return;
-        }
-
-        HintLabel.Text = hint;
-        HintLabel.BringToFront();
-        SizeF scale = DisplayScale;
-        float x = Manager.MouseLocation.X / scale.Width + 15, y = Manager.MouseLocation.Y / scale.Height + 15;
-        if (x + HintLabel.Area.Width > Area.Width) x = Area.Width - HintLabel.Area.Width;
-        if (y + HintLabel.Area.Height > Area.Height) y = Area.Height - HintLabel.Area.Height;
-        HintLabel.Location = new Point((int)Math.Max(0, x), (int)Math.Max(0, y));
-        HintLabel.IsVisible = true;
+        if (!HintLabel.IsVisible) HintLabel.Process();
     }
 
     #region Input routing

@@ -14,28 +14,33 @@ public class DXScrollBarControl : DXControl
 
     public Orientation Orientation { get; }
 
-    public int MinValue { get => _MinValue; set { if (SetProperty(ref _MinValue, value)) Value = _Value; } }
-    private int _MinValue;
+    public float MinValue { get => _MinValue; set { if (SetProperty(ref _MinValue, value)) Value = _Value; } }
+    private float _MinValue;
 
-    public int MaxValue { get => _MaxValue; set { if (SetProperty(ref _MaxValue, value)) Value = _Value; } }
-    private int _MaxValue = 100;
+    public float MaxValue { get => _MaxValue; set { if (SetProperty(ref _MaxValue, value)) Value = _Value; } }
+    private float _MaxValue = 100;
 
     /// <summary>How much of the range is shown at once (rows of a list, pixels of a panel).</summary>
-    public int VisibleValue { get => _VisibleValue; set { if (SetProperty(ref _VisibleValue, value)) Value = _Value; } }
-    private int _VisibleValue;
+    public float VisibleValue { get => _VisibleValue; set { if (SetProperty(ref _VisibleValue, value)) Value = _Value; } }
+    private float _VisibleValue;
 
     /// <summary>The largest value: the last page starts here.</summary>
-    public int TopValue => Math.Max(MinValue, MaxValue - VisibleValue);
+    public float TopValue => Math.Max(MinValue, MaxValue - VisibleValue);
 
-    public int Value
+    public float Value
     {
         get => _Value;
         set => SetProperty(ref _Value, Math.Max(MinValue, Math.Min(TopValue, value)));
     }
-    private int _Value;
+    private float _Value;
 
-    /// <summary>The step of the arrow buttons and of one wheel notch.</summary>
-    public int Change => Math.Max(1, VisibleValue / 10);
+    /// <summary>The step of the arrow buttons and of one wheel notch (a tenth of the view unless set).</summary>
+    public float Change
+    {
+        get => _Change > 0 ? _Change : Math.Max(1, (int)(VisibleValue / 10));
+        set => _Change = value;
+    }
+    private float _Change;
 
     public DXButtonControl UpButton { get; }
     public DXButtonControl DownButton { get; }
@@ -119,7 +124,7 @@ public class DXScrollBarControl : DXControl
 
         float along = vertical ? (location.Y - area.Y) / scale.Height : (location.X - area.X) / scale.Width;
         float fraction = (along - DefaultSize - DefaultSize / 2F) / track;
-        Value = MinValue + (int)Math.Round(fraction * (TopValue - MinValue));
+        Value = MinValue + (float)Math.Round(fraction * (TopValue - MinValue));
     }
 
     private float TrackLength => (Orientation == Orientation.Vertical ? Area.Height : Area.Width) - DefaultSize * 3;
@@ -128,7 +133,7 @@ public class DXScrollBarControl : DXControl
     {
         if (PositionBar == null) return;
 
-        float fraction = TopValue == MinValue ? 0 : (Value - MinValue) / (float)(TopValue - MinValue);
+        float fraction = TopValue == MinValue ? 0 : (Value - MinValue) / (TopValue - MinValue);
         float position = DefaultSize + Math.Max(0, TrackLength) * fraction;
 
         if (Orientation == Orientation.Vertical) PositionBar.Y = position;

@@ -17,7 +17,7 @@ public class DXWindowControl : DXControl
     public DXControl Footer { get; }
     public DXControl ClientArea { get; }
     public DXLabelControl Title { get; }
-    public DXButtonControl CloseButton { get; }
+    public DXButtonControl CloseButton { get; set; }
 
     public bool Modal { get; set; }
 
@@ -118,7 +118,7 @@ public class DXWindowControl : DXControl
     }
 
     /// <summary>Fits the client area's width to its content plus padding, at least minimumWidth.</summary>
-    public void AutoSetClientWidth(int padding = 10, int minimumWidth = 0)
+    public void AutoSetClientWidth(float padding = 10, float minimumWidth = 0)
     {
         float right = 0;
         foreach (DXControl child in ClientArea.Children)
@@ -128,7 +128,7 @@ public class DXWindowControl : DXControl
         Width = Math.Max(minimumWidth, right + padding) + ChromeWidth;
     }
 
-    public void AutoSetClientHeight(int padding = 10, int minimumHeight = 0)
+    public void AutoSetClientHeight(float padding = 10, float minimumHeight = 0)
     {
         float bottom = 0;
         foreach (DXControl child in ClientArea.Children)
@@ -136,23 +136,6 @@ public class DXWindowControl : DXControl
                 bottom = Math.Max(bottom, child.Area.Bottom);
 
         Height = Math.Max(minimumHeight, bottom + padding) + ChromeHeight;
-    }
-
-    public virtual void Show()
-    {
-        IsVisible = true;
-        BringToFront();
-    }
-
-    public virtual void Hide()
-    {
-        IsVisible = false;
-    }
-
-    public void Toggle()
-    {
-        if (IsVisible) Hide();
-        else Show();
     }
 
     protected override void OnPropertyChanged(string propertyName = null)
@@ -196,7 +179,7 @@ public class DXWindowControl : DXControl
     {
         base.OnKeyDown(e);
 
-        if (e.Handled || e.KeyCode != Keys.Escape || !CloseButton.IsVisible || !CloseButton.FinalEnabled) return;
+        if (e.Handled || e.KeyCode != Keys.Escape || CloseButton is not { IsVisible: true, FinalEnabled: true }) return;
 
         CloseButton.InvokeMouseClick();
         e.Handled = true;
