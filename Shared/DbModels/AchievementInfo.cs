@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Shared.Enums;
 using Shared.Models;
 
@@ -13,6 +14,7 @@ public class AchievementInfo : DbObject
     public List<AchievementRewardInfo> Rewards { get; set; } = new();
 
     /// <summary>Set on the client when the player has it.</summary>
+    [JsonIgnore]
     public bool Achieved { get; set; }
 
     public override string ToString() => Title;

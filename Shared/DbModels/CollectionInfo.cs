@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Shared.Enums;
 using Shared.Models;
 
@@ -13,9 +14,11 @@ public class CollectionInfo : DbObject
     public List<CollectionTargetInfo> Targets { get; set; } = new();
 
     /// <summary>Set on the client from the player's collection progress.</summary>
+    [JsonIgnore]
     public bool Complete { get; set; }
 
     /// <summary>Set on the client: the player carries an item for a target still open.</summary>
+    [JsonIgnore]
     public bool HasItem { get; set; }
 
     public override string ToString() => CollectionName;
@@ -29,7 +32,9 @@ public class CollectionTargetInfo : DbObject
     public int Durability { get; set; }
     public Stats Stats { get; set; } = new();
 
+    [JsonIgnore]
     public bool Complete { get; set; }
+    [JsonIgnore]
     public bool HasItem { get; set; }
 
     /// <summary>Whether an item of this kind can still fill this open target.</summary>

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Shared.Enums;
 using Shared.Models;
 
@@ -14,5 +15,6 @@ public class GameStoreInfo : DbObject
     public int Stock { get; set; }
 
     /// <summary>The player's purchases of this item, linked on the client when they arrive.</summary>
+    [JsonIgnore]
     public GameStoreSale Sale { get; set; }
 }

@@ -51,7 +51,7 @@ public class ItemInfo : DbObject
 }
 
 /// <summary>One base stat of an item, for the classes and from the level it names.</summary>
-public class ItemInfoStat : DbObject
+public class ItemInfoStat
 {
     public StatType Stat { get; set; }
     public int Amount { get; set; }

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Shared.Enums;
 using Shared.Models;
 
@@ -21,6 +22,7 @@ public class MonsterInfo : DbObject
     public List<DropInfo> Drops { get; set; } = new();
 
     /// <summary>The player's hunting log for this monster, linked on the client when it arrives.</summary>
+    [JsonIgnore]
     public UserHuntingLog ClientHuntingLog { get; set; }
 
     public override string ToString() => MonsterName;

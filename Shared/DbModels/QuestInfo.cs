@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Shared.Enums;
 using Shared.Models;
 
@@ -19,6 +20,7 @@ public class QuestInfo : DbObject
     public List<QuestRewardInfo> Rewards { get; set; } = new();
 
     /// <summary>The player's progress on this quest, linked on the client when it arrives.</summary>
+    [JsonIgnore]
     public UserQuest ClientQuest { get; set; }
 
     public override string ToString() => QuestName;
