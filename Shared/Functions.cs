@@ -44,6 +44,11 @@ public static class Functions
     public static int Distance(this Point a, Point b) => Math.Max(Math.Abs(a.X - b.X), Math.Abs(a.Y - b.Y));
 
     /// <summary>
+    /// The X gap plus the Y gap.
+    /// </summary>
+    public static int TotalDistance(this Point a, Point b) => Math.Abs(a.X - b.X) + Math.Abs(a.Y - b.Y);
+
+    /// <summary>
     /// Straight-line distance in screen space.
     /// </summary>
     public static double Distance(PointF a, PointF b)
@@ -215,7 +220,7 @@ public static class Functions
     /// string.Format that gives back the format itself when it does not fit the arguments, so a
     /// bad translation shows its text instead of throwing.
     /// </summary>
-    public static string TryFormat(string format, params object[] args)
+    public static string TryFormat(this string format, params object[] args)
     {
         try
         {

@@ -1,7 +1,10 @@
 namespace Shared.Enums;
 
-public enum MonsterAIType
+/// <summary>
+/// The guard kinds of MonsterAI, which the maps colour yellow.
+/// </summary>
+public static class MonsterAIType
 {
-    Guard,
-    Mongolian,
+    public const MonsterAI Guard = MonsterAI.Guard;
+    public const MonsterAI Mongolian = (MonsterAI)2;
 }
