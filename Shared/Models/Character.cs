@@ -98,5 +98,11 @@ public class UserHuntingLog
     public MonsterInfo Monster { get; set; }
     public long Experience { get; set; }
     public ItemRarity Grade { get; set; }
+    public int KillCount { get; set; }
+    public int DeathCount { get; set; }
+    public long DamageDealt { get; set; }
+    public long DamageTaken { get; set; }
+    /// <summary>The bonus percent the log gives against this monster.</summary>
+    public int Power { get; set; }
     public bool Complete { get; set; }
 }

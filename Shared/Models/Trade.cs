@@ -80,6 +80,7 @@ public class MarketHistory
 
 public class ClientGameGoldOrder
 {
+    public int Id { get; set; }
     public DateTime OrderDate { get; set; }
     public int OrderAmount { get; set; }
     public decimal OrderCost { get; set; }

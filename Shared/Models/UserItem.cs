@@ -31,6 +31,17 @@ public class UserItem
         Durability = info?.Durability ?? 0;
     }
 
+    /// <summary>One of the items an NPC good sells.</summary>
+    public UserItem(NPCGoodInfo good) : this(good.Item)
+    {
+    }
+
+    /// <summary>What one purchase of a game store item gives.</summary>
+    public UserItem(GameStoreInfo store) : this(store.Item)
+    {
+        Amount = store.Amount;
+    }
+
     /// <summary>A copy of another item, with copies of its stats.</summary>
     public UserItem(UserItem item)
     {
