@@ -9,6 +9,14 @@ namespace Shared.Services;
 /// </summary>
 public class SettingsService
 {
+    /// <summary>
+    /// Lists and objects read from the file replace a setting's defaults instead of adding to them.
+    /// </summary>
+    private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings
+    {
+        ObjectCreationHandling = ObjectCreationHandling.Replace,
+    });
+
     private readonly LogService LogService;
     private readonly JObject Settings;
 
@@ -47,7 +55,7 @@ public class SettingsService
 
         try
         {
-            return token.ToObject<T>();
+            return token.ToObject<T>(Serializer);
         }
         catch (Exception ex) when (ex is JsonException or ArgumentException or FormatException)
         {
@@ -58,7 +66,7 @@ public class SettingsService
 
     public void SetSetting<T>(string key, T value)
     {
-        Settings[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+        Settings[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
     }
 
     public void SaveSettings()

@@ -8,7 +8,7 @@ public class ServiceTests
     private class Sample
     {
         public string Name { get; set; }
-        public List<int> Values { get; set; } = [];
+        public List<int> Values { get; set; } = [9];
         public TimeSpan Duration { get; set; }
     }
 
