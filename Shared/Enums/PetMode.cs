@@ -9,6 +9,7 @@ public enum PetMode
 {
     [Description("No Mode")]
     NoMode,
+    Both,
     [Description("Focus Pet Protection")]
     FocusPetProtection,
 }
