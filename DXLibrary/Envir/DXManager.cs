@@ -19,6 +19,7 @@ public sealed class DXManager : IDisposable
     private readonly Action<string> _addLog;
     private readonly Action<Exception> _addException;
     private readonly FrameCounter _frames = new FrameCounter();
+    private bool _mouseClipped;
 
     public IDXSettings Settings { get; }
     public Control RenderControl { get; }
@@ -175,8 +176,12 @@ public sealed class DXManager : IDisposable
             if (ob.ExpireTime < GameTime)
                 ob.Resource_Dispose();
 
-        if (Settings.ClipMouse && Form.ActiveForm == RenderControl)
-            Cursor.Clip = RenderControl.RectangleToScreen(RenderControl.ClientRectangle);
+        // The cursor is held inside the window only while it is active, so it can still leave it
+        // once the player switches away.
+        bool clip = Settings.ClipMouse && Form.ActiveForm == RenderControl;
+        if (clip || _mouseClipped)
+            Cursor.Clip = clip ? RenderControl.RectangleToScreen(RenderControl.ClientRectangle) : Rectangle.Empty;
+        _mouseClipped = clip;
 
         if (Scene == null) return;
 
