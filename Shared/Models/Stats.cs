@@ -95,16 +95,20 @@ public class Stats : IEnumerable<StatValue>
     }
 
     /// <summary>
-    /// The shown line for a stat ("DC: 2-5", "Luck: +1"), or null for a stat shown on another
-    /// line (the bottom of a range) or not held.
+    /// The shown line for a stat ("Luck: +1"). A range shows as one line ("DC: 2-5") under its
+    /// own name (DC) or its top (MaxDC), never under its bottom (MinDC); the top reads at least
+    /// the bottom. Null for a stat not held.
     /// </summary>
     public string GetHeaderValue(LanguageFile language, StatType stat)
     {
         foreach ((StatType min, StatType max, StatType header) in Pairs)
         {
             if (stat == min) return null;
-            if (stat == max)
-                return this[min] == 0 && this[max] == 0 ? null : $"{language.GetEnumDescription(header)}: {this[min]}-{this[max]}";
+            if (stat != max && stat != header) continue;
+
+            if (this[min] == 0 && this[max] == 0) return null;
+
+            return $"{language.GetEnumDescription(header)}: {this[min]}-{Math.Max(this[min], this[max])}";
         }
 
         int value = this[stat];

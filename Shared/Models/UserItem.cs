@@ -20,6 +20,8 @@ public class UserItem
     public bool IsGameStore { get; set; }
     public bool IsWorthless { get; set; }
     public bool IsNew { get; set; }
+    /// <summary>Whether the item may be used up as a crafting material.</summary>
+    public bool IsMaterial { get; set; } = true;
 
     public UserItem()
     {
@@ -58,26 +60,11 @@ public class UserItem
         IsGameStore = item.IsGameStore;
         IsWorthless = item.IsWorthless;
         IsNew = item.IsNew;
+        IsMaterial = item.IsMaterial;
     }
 
-    /// <summary>An item can be given up for materials unless it is worthless or from the store.</summary>
-    public bool IsMaterial => !IsWorthless && !IsGameStore && Info != null;
-
-    /// <summary>
-    /// The value of this many of the item: the kind's price each, scaled down by the wear of an
-    /// item that has durability. Worthless items are worth nothing.
-    /// </summary>
-    public long GetPrice(long amount)
-    {
-        if (Info == null || IsWorthless) return 0;
-
-        long price = Info.Price * amount;
-
-        if (Info.Durability > 0 && Info.StackSize == 1)
-            price = price * Math.Max(0, Durability) / Info.Durability;
-
-        return price;
-    }
+    /// <summary>The shop value of this many of the item, at the kind's price each.</summary>
+    public long GetPrice(long amount) => (Info?.Price ?? 0) * amount;
 
     /// <summary>
     /// Whether two items are the same kind with the same particulars, so they can stack;

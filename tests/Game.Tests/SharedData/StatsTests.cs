@@ -32,11 +32,12 @@ public class StatsTests
         stats.Add(StatType.MinDC, 3);
         stats.Add(StatType.Luck, 1);
 
+        Assert.EndsWith(": 3-3", stats.GetHeaderValue(english, StatType.DC));
         stats.UpdatePairStats();
 
         Assert.Equal(3, stats[StatType.MaxDC]);
         Assert.Null(stats.GetHeaderValue(english, StatType.MinDC));
-        Assert.EndsWith(": 3-3", stats.GetHeaderValue(english, StatType.MaxDC));
+        Assert.Equal(stats.GetHeaderValue(english, StatType.DC), stats.GetHeaderValue(english, StatType.MaxDC));
         Assert.EndsWith(": +1", stats.GetHeaderValue(english, StatType.Luck));
         Assert.Null(stats.GetHeaderValue(english, StatType.MaxAC));
     }
