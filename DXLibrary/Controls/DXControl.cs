@@ -629,7 +629,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
             Resource_Created();
         }
 
-        DataRectangle rect = ControlTexture.LockRectangle(0, LockFlags.Discard);
+        var rect = ControlTexture.LockRectangle(0, LockFlags.Discard);
         using (Bitmap image = new(width, height, rect.Pitch, PixelFormat.Format32bppArgb, rect.Data.DataPointer))
         using (Graphics graphics = Graphics.FromImage(image))
         {

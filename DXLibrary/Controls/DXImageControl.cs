@@ -209,11 +209,11 @@ public class DXCroppedImageControl : DXImageControl
 {
     public Orientation Orientation { get; }
 
-    public decimal Value { get => _Value; set { if (SetProperty(ref _Value, value)) UpdateLabel(); } }
-    private decimal _Value;
+    public double Value { get => _Value; set { if (SetProperty(ref _Value, value)) UpdateLabel(); } }
+    private double _Value;
 
-    public decimal MaxValue { get => _MaxValue; set { if (SetProperty(ref _MaxValue, value)) UpdateLabel(); } }
-    private decimal _MaxValue;
+    public double MaxValue { get => _MaxValue; set { if (SetProperty(ref _MaxValue, value)) UpdateLabel(); } }
+    private double _MaxValue;
 
     public string Format { get => _Format; set { if (SetProperty(ref _Format, value)) UpdateLabel(); } }
     private string _Format = "{0:n0}/{1:n0}";

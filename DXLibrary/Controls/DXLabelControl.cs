@@ -18,8 +18,6 @@ public class DXLabelControl : DXControl
     private static readonly StringFormat TextFormat = CreateTextFormat();
     private static readonly Regex Markup = new(@"<(C|ITEM|B)=([^>]*)>|</(C|B)>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
-    public static string FontName { get; set; } = FontFamily.GenericSansSerif.Name;
-
     public float FontSize { get => _FontSize; set { if (SetProperty(ref _FontSize, value)) UpdateLabel(); } }
     private float _FontSize = 9F;
 
@@ -84,7 +82,13 @@ public class DXLabelControl : DXControl
     {
     }
 
-    public Font CreateFont() => new(FontName, FontSize, FontStyle);
+    /// <summary>The settings' font at FontSize times the settings' FontScale.</summary>
+    public Font CreateFont()
+    {
+        string name = Manager?.Settings?.DefaultFontName;
+        float scale = Manager?.Settings?.FontScale ?? 1F;
+        return new Font(string.IsNullOrEmpty(name) ? FontFamily.GenericSansSerif.Name : name, FontSize * (scale > 0 ? scale : 1F), FontStyle);
+    }
 
     public override void OnMouseClick(MouseEventArgs e)
     {
@@ -99,6 +103,7 @@ public class DXLabelControl : DXControl
         switch (propertyName)
         {
             case nameof(Text):
+            case nameof(Parent):
                 UpdateLabel();
                 break;
             case nameof(Area):

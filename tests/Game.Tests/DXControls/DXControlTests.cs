@@ -1,0 +1,259 @@
+using System.Drawing;
+using System.Windows.Forms;
+using DXLibrary;
+using DXLibrary.Controls;
+using DXLibrary.Enums;
+using DXLibrary.Envir;
+using Shared.Enums;
+using Xunit;
+
+namespace Game.Tests.DXControls;
+
+public sealed class DXControlTests : IDisposable
+{
+    private sealed class TestSettings : IDXSettings
+    {
+        public ScreenMode ScreenMode => ScreenMode.Windowed_Decorated;
+        public bool Resizable => false;
+        public bool VSync => false;
+        public int ScreenWidth => 400;
+        public int ScreenHeight => 300;
+        public TimeSpan MemoryCacheDuration => TimeSpan.FromMinutes(1);
+        public string DefaultFontName => "Tahoma";
+        public float FontScale => 1F;
+        public bool UseTextRenderer => false;
+        public bool ShowDebugLabel => false;
+        public bool ClipMouse => false;
+        public bool SoundInBackground => true;
+    }
+
+    private readonly DXManager _manager;
+    private readonly DXSceneControl _scene;
+
+    public DXControlTests()
+    {
+        _manager = new DXManager(new TestSettings(), _ => { }, _ => { }, _ => { });
+        _scene = new DXSceneControl(_manager) { Size = new Size(400, 300) };
+        _manager.Scene = _scene;
+    }
+
+    public void Dispose()
+    {
+        _scene.Dispose();
+        _manager.Dispose();
+    }
+
+    private void ClickAt(DXControl control)
+    {
+        RectangleF area = control.DisplayArea;
+        MouseEventArgs e = new(MouseButtons.Left, 1, (int)(area.X + area.Width / 2), (int)(area.Y + area.Height / 2), 0);
+        _scene.HandleMouseMove(e);
+        _scene.HandleMouseDown(e);
+        _scene.HandleMouseUp(e);
+        _scene.HandleMouseClick(e);
+    }
+
+    private void Type(string text)
+    {
+        foreach (char c in text)
+            _scene.HandleKeyPress(new KeyPressEventArgs(c));
+    }
+
+    [Fact]
+    public void AnchoredLayout_FollowsParentSizeAndScale()
+    {
+        DXControl panel = new(_scene) { Width = 200, Height = 100 };
+        DXControl child = new(panel) { XPercent = 1, XPivot = 1, X = -10, YPercent = 0.5F, YPivot = 0.5F, Height = 20, WidthPercent = 0.5F, Width = -4 };
+
+        Assert.Equal(new RectangleF(94, 40, 96, 20), child.Area);
+
+        panel.Width = 400;
+        Assert.Equal(new RectangleF(194, 40, 196, 20), child.Area);
+
+        panel.X = 10;
+        panel.Scale = new SizeF(2F, 2F);
+        Assert.Equal(new RectangleF(10 + 194 * 2, 80, 392, 40), child.DisplayArea);
+    }
+
+    [Fact]
+    public void Label_FitsItsTextUntilGivenAWidth()
+    {
+        DXLabelControl label = new(_scene) { Text = "Hello" };
+        float shortWidth = label.Width;
+        label.Text = "Hello there, a much longer text";
+        Assert.True(shortWidth > 0 && label.Width > shortWidth);
+
+        label.Width = 50;
+        label.Text = "Another rather long text for the label";
+        Assert.Equal(50, label.Width);
+    }
+
+    [Fact]
+    public void VisibleAndEnabled_ComeThroughTheParents()
+    {
+        DXControl window = new(_scene) { Width = 100, Height = 100 };
+        DXButtonControl button = new(window) { Width = 50, Height = 20 };
+        List<string> changes = new();
+        button.PropertyChanged += (_, e) => changes.Add(e.PropertyName);
+        int clicks = 0;
+        button.MouseClick += (_, _) => clicks++;
+
+        window.IsEnabled = false;
+        Assert.True(button.IsEnabled);
+        Assert.False(button.FinalEnabled);
+        button.InvokeMouseClick();
+        Assert.Equal(0, clicks);
+
+        window.IsEnabled = true;
+        button.InvokeMouseClick();
+        Assert.Equal(1, clicks);
+
+        window.IsVisible = false;
+        Assert.False(button.FinalVisible);
+        Assert.Contains(nameof(DXControl.FinalVisible), changes);
+        Assert.NotSame(button, _scene.GetControl(new Point(10, 10)));
+    }
+
+    [Fact]
+    public void Click_ReachesTheTopmostControlThatTakesTheMouse()
+    {
+        DXButtonControl button = new(_scene) { X = 20, Y = 20, Width = 60, Height = 20 };
+        int clicks = 0;
+        button.MouseClick += (_, _) => clicks++;
+
+        new DXLabelControl(_scene) { X = 20, Y = 20, Width = 60, Height = 20, IsInteractable = false };
+        ClickAt(button);
+        Assert.Equal(1, clicks);
+
+        new DXControl(_scene) { Width = 200, Height = 200, PassThrough = true };
+        ClickAt(button);
+        Assert.Equal(2, clicks);
+
+        DXControl cover = new(_scene) { Width = 200, Height = 200 };
+        ClickAt(button);
+        Assert.Equal(2, clicks);
+        Assert.Same(cover, _manager.FocusControl);
+
+        // A press that starts on one control and ends on another clicks neither.
+        cover.Dispose();
+        DXButtonControl other = new(_scene) { X = 120, Y = 20, Width = 60, Height = 20 };
+        _scene.HandleMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 130, 25, 0));
+        _scene.HandleMouseClick(new MouseEventArgs(MouseButtons.Left, 1, 30, 25, 0));
+        Assert.Equal(2, clicks);
+    }
+
+    [Fact]
+    public void Keys_GoToTheFocusedControlThenUpItsParentsUntilHandled()
+    {
+        DXControl panel = new(_scene) { Width = 200, Height = 100 };
+        DXTextBoxControl box = new(panel) { MaxLength = 5 };
+        List<char> reachedPanel = new();
+        panel.KeyPress += (_, e) => reachedPanel.Add(e.KeyChar);
+        bool sceneKey = false;
+        _scene.KeyDown += (_, _) => sceneKey = true;
+
+        box.SetFocus();
+        Type("abcdefg");
+        Assert.Equal("abcde", box.Text);
+
+        Type("\b\r");
+        Assert.Equal("abcd", box.Text);
+        Assert.Equal(new[] { '\r' }, reachedPanel);
+
+        _scene.HandleKeyDown(new KeyEventArgs(Keys.I));
+        Assert.False(sceneKey);
+
+        box.IsReadOnly = true;
+        Type("x");
+        Assert.Equal("abcd", box.Text);
+    }
+
+    [Fact]
+    public void NumberBox_KeepsTypedValuesInRange()
+    {
+        DXNumberBox<int> box = new(_scene, 1, 100);
+        List<int> values = new();
+        box.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(box.Value)) values.Add(box.Value); };
+
+        box.SetFocus();
+        box.TextBox.SelectAll();
+        Type("2x5");
+        Assert.Equal(25, box.Value);
+
+        Type("0");
+        Assert.Equal(100, box.Value);
+        Assert.Equal("100", box.Text);
+        Assert.Equal(new[] { 2, 25, 100 }, values);
+    }
+
+    [Fact]
+    public void ListBox_SelectsClickedRowsAndScrolls()
+    {
+        DXListBoxControl<string> list = new(_scene) { Width = 100, Height = 18 * 3 };
+        list.AddItems(new[] { "a", "b", "c", "d", "e" });
+
+        List<DXListBoxLabelItem<string>> Rows() => list.Children.OfType<DXListBoxLabelItem<string>>().Where(x => x.IsVisible).OrderBy(x => x.Y).ToList();
+
+        Assert.Equal(3, list.DisplayCount);
+        Assert.True(list.ScrollBar.IsVisible);
+        Assert.Equal(new[] { "a", "b", "c" }, Rows().Select(x => x.Item));
+
+        RectangleF area = list.DisplayArea;
+        _scene.HandleMouseWheel(new MouseEventArgs(MouseButtons.None, 0, (int)area.X + 5, (int)area.Y + 5, -120));
+        Assert.Equal(1, list.CurrentIndex);
+        Assert.Equal(new[] { "b", "c", "d" }, Rows().Select(x => x.Item));
+
+        DXListBoxLabelItem<string> row = Rows().Single(x => x.Item == "c");
+        ClickAt(row);
+        Assert.Equal("c", list.SelectedItem);
+        Assert.True(row.Selected);
+
+        list.RemoveItem("c");
+        Assert.Null(list.SelectedItem);
+
+        list.ScrollBar.Value = 10;
+        Assert.Equal(1, list.CurrentIndex);
+        Assert.Equal(new[] { "b", "d", "e" }, Rows().Select(x => x.Item));
+    }
+
+    [Fact]
+    public void MessageBox_ButtonsRunTheirActionsAndTakeInputWhileOpen()
+    {
+        _manager.GetText = key => LanguageKey.DeleteCharacter.Equals(key) ? "Delete {0}?" : key.ToString();
+        DXButtonControl behind = new(_scene) { Width = 400, Height = 300 };
+        int behindClicks = 0;
+        behind.MouseClick += (_, _) => behindClicks++;
+
+        int yes = 0, no = 0, ticks = 0;
+        DXMessageBoxControl box = new(_scene, LanguageKey.DeleteCharacterSelection, LanguageKey.DeleteCharacter, DXMessageButton.YesNo)
+        {
+            YesAction = () => yes++,
+            NoAction = () => no++,
+            ProcessAction = () => ticks++,
+        };
+        box.Message.TranslationParameters = ["Bob"];
+
+        Assert.Equal("Delete Bob?", box.Message.Text);
+        Assert.False(box.OKButton.IsVisible);
+        Assert.True(box.YesButton.IsVisible && box.NoButton.IsVisible);
+
+        _scene.Process();
+        Assert.Equal(1, ticks);
+
+        MouseEventArgs corner = new(MouseButtons.Left, 1, 2, 2, 0);
+        _scene.HandleMouseDown(corner);
+        _scene.HandleMouseUp(corner);
+        _scene.HandleMouseClick(corner);
+        Assert.Equal(0, behindClicks);
+
+        ClickAt(box.YesButton);
+        Assert.Equal((1, 0), (yes, no));
+        Assert.True(box.IsDisposed);
+
+        int ok = 0;
+        DXMessageBoxControl notice = new(_scene, LanguageKey.StartGame, LanguageKey.NotConnected) { OKAction = () => ok++ };
+        Type("\r");
+        Assert.Equal(1, ok);
+        Assert.True(notice.IsDisposed);
+    }
+}
