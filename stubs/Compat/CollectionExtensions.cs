@@ -1,4 +1,5 @@
-// Stand-in for .NET members that net48 lacks: IReadOnlyDictionary.GetValueOrDefault and Enumerable.MinBy.
+// Stand-in for .NET members that net48 lacks: IReadOnlyDictionary.GetValueOrDefault,
+// Dictionary.Remove(key, out value) and Enumerable.MinBy.
 namespace System.Collections.Generic
 {
     public static class CollectionExtensions
@@ -8,6 +9,10 @@ namespace System.Collections.Generic
 
         public static TValue GetValueOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => dictionary.TryGetValue(key, out TValue value) ? value : default;
+
+        /// <summary>Removes the key and hands back its value; false (and default) when absent.</summary>
+        public static bool Remove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, out TValue value)
+            => dictionary.TryGetValue(key, out value) ? dictionary.Remove(key) : false;
     }
 }
 

@@ -29,6 +29,7 @@ public class Device : IDisposable
     private readonly IntPtr _windowHandle;
     private PixelBuffer _backBuffer;
     private readonly Dictionary<RenderState, int> _renderStates = new();
+    private readonly Dictionary<(int, TextureStage), int> _stageStates = new();
 
     internal PixelBuffer Target;
 
@@ -51,6 +52,7 @@ public class Device : IDisposable
         _backBuffer = new PixelBuffer(size.Width, size.Height, Format.X8R8G8B8);
         Target = _backBuffer;
         _renderStates.Clear();
+        _stageStates.Clear();
         return ResultCode.Success;
     }
 
@@ -85,6 +87,20 @@ public class Device : IDisposable
     public Result SetRenderState<T>(RenderState state, T value) where T : struct => SetRenderState(state, Convert.ToInt32(value));
 
     internal int GetRenderState(RenderState state, int defaultValue) => _renderStates.TryGetValue(state, out int value) ? value : defaultValue;
+
+    public Result SetTextureStageState(int stage, TextureStage type, TextureOperation value)
+    {
+        _stageStates[(stage, type)] = (int)value;
+        return ResultCode.Success;
+    }
+
+    public Result SetTextureStageState(int stage, TextureStage type, TextureArgument value)
+    {
+        _stageStates[(stage, type)] = (int)value;
+        return ResultCode.Success;
+    }
+
+    internal int GetTextureStageState(int stage, TextureStage type, int defaultValue) => _stageStates.TryGetValue((stage, type), out int value) ? value : defaultValue;
 
     public Result BeginScene() => ResultCode.Success;
 

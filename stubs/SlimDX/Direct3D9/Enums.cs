@@ -50,6 +50,27 @@ public enum RenderState
     DestinationBlend = 20,
     BlendOperation = 171,
     BlendFactor = 193,
+    TextureFactor = 60,
+}
+
+public enum TextureStage
+{
+    AlphaOperation = 4,
+    AlphaArg1 = 5,
+    AlphaArg2 = 6,
+}
+
+public enum TextureOperation
+{
+    SelectArg1 = 2,
+    Modulate = 4,
+}
+
+public enum TextureArgument
+{
+    Diffuse = 0,
+    Texture = 2,
+    TFactor = 3,
 }
 
 public enum Blend

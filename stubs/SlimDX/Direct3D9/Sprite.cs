@@ -1,6 +1,7 @@
 // Stand-in for SlimDX.Direct3D9.Sprite: draws a texture, tinted by a colour, through Transform into the
 // device's current render target, blending with the device's blend states (point sampling, drawn at once,
-// so Flush has nothing left to do).
+// so Flush has nothing left to do). Of the texture stages, only stage 0's alpha modulated by the
+// texture factor is honoured.
 using System.Drawing;
 
 namespace SlimDX.Direct3D9;
@@ -103,6 +104,14 @@ public class Sprite : IDisposable
         int blendFactor = _device.GetRenderState(RenderState.BlendFactor, -1);
         bool sourceOver = sourceBlend == Blend.SourceAlpha && destinationBlend == Blend.InverseSourceAlpha && operation == BlendOperation.Add;
         bool opaqueSource = source.Format == Format.X8R8G8B8;
+
+        // Stage 0 alpha = texel alpha * diffuse alpha, times the texture factor's alpha when it is the second argument.
+        if (_device.GetTextureStageState(0, TextureStage.AlphaOperation, (int)TextureOperation.Modulate) == (int)TextureOperation.Modulate &&
+            _device.GetTextureStageState(0, TextureStage.AlphaArg2, (int)TextureArgument.Diffuse) == (int)TextureArgument.TFactor)
+        {
+            int factorAlpha = (_device.GetRenderState(RenderState.TextureFactor, -1) >> 24) & 0xFF;
+            colour = (colour & 0xFFFFFF) | (((((colour >> 24) & 0xFF) * factorAlpha + 127) / 255) << 24);
+        }
 
         int ca = (colour >> 24) & 0xFF, cr = (colour >> 16) & 0xFF, cg = (colour >> 8) & 0xFF, cb = colour & 0xFF;
         bool white = colour == -1;
