@@ -48,7 +48,7 @@ public class UserGuildWar
 /// <summary>A member's request for an item from the guild storage.</summary>
 public class UserStorageRequest
 {
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
     public int CharacterId { get; set; }
     public string CharacterName { get; set; }
     public UserItem Item { get; set; }

@@ -33,14 +33,14 @@ public class GameStoreSale
 /// <summary>An amount of an item, by the item's id.</summary>
 public class ItemAmount
 {
-    public int Id { get; set; }
+    public long Id { get; set; }
     public int Amount { get; set; }
 }
 
 /// <summary>An item identified by its id and the grid it lies in.</summary>
 public class ItemGrid
 {
-    public int Id { get; set; }
+    public long Id { get; set; }
     public GridType Grid { get; set; }
 }
 

@@ -6,7 +6,7 @@ namespace Shared.Models;
 /// <summary>An item a player holds: its kind (Info) and what is particular to this one.</summary>
 public class UserItem
 {
-    public int Id { get; set; }
+    public long Id { get; set; }
     public ItemInfo Info { get; set; }
     public int Amount { get; set; } = 1;
     public int Durability { get; set; }
