@@ -35,19 +35,19 @@ public class DbContext
 
     private readonly Dictionary<Type, SortedDictionary<int, DbObject>> Tables = TableTypes.ToDictionary(x => x, x => new SortedDictionary<int, DbObject>());
 
-    public TimeService TimeService { get; }
     public DbContextMode Mode { get; }
     public IDbContextSettings Settings { get; }
-    public string UserDataFileName { get; }
 
     public string SystemDataPath => Path.Combine(Settings.DatabasePath, SystemDataFileName);
 
+    /// <summary>
+    /// The players' own data (userDataFileName) stays with the server, which keeps it in memory,
+    /// so neither it nor the clock is read here.
+    /// </summary>
     public DbContext(TimeService timeService, DbContextMode mode, IDbContextSettings settings, string userDataFileName)
     {
-        TimeService = timeService;
         Mode = mode;
         Settings = settings;
-        UserDataFileName = userDataFileName;
     }
 
     public IEnumerable<T> GetItems<T>() where T : DbObject => Tables[typeof(T)].Values.Cast<T>();
