@@ -1,5 +1,5 @@
 // Stand-in for .NET members that net48 lacks: Random.Shared, Random.NextInt64, Math.Clamp,
-// Enum.GetValues<T>(), string.Contains(string, StringComparison), string.Split(char, StringSplitOptions)
+// Enum.GetValues<T>(), int.TryParse(string, IFormatProvider, out int), string.Contains(string, StringComparison), string.Split(char, StringSplitOptions)
 // and StringSplitOptions.TrimEntries, each doing what the .NET member does.
 using System.Security.Cryptography;
 
@@ -42,6 +42,13 @@ public static class SystemExtensions
             if (min > max) throw new ArgumentException($"'{min}' cannot be greater than {max}.");
             return value < min ? min : value > max ? max : value;
         }
+    }
+
+    extension(int)
+    {
+        /// <summary>Parses an integer in the provider's format (NumberStyles.Integer), as .NET 7 does.</summary>
+        public static bool TryParse(string s, IFormatProvider provider, out int result)
+            => int.TryParse(s, Globalization.NumberStyles.Integer, provider, out result);
     }
 
     extension(Enum)
