@@ -2,6 +2,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using Game.Scenes;
 using Game.Scenes.Game;
+using DXLibrary.Controls;
 using DXLibrary.Enums;
 using Shared;
 using Shared.DbModels;

@@ -126,7 +126,7 @@ public class Effect
     /// Registering here means building an effect is enough to show it. Callers must not add it to
     /// MapControl.Effects a second time.
     /// </summary>
-    public Effect(GameScene scene, EffectType type)
+    public Effect(GameScene scene, EffectType type = default)
     {
         Scene = scene;
         Type = type;

@@ -11,9 +11,9 @@ using System.Drawing;
 namespace Game.Models;
 
 /// <summary>
-/// Something standing on the map: a player, monster, NPC, dropped item or spell. It joins
-/// MapControl.Objects when built and plays its actions one after another: an action runs for the
-/// total delay of its animation frames, then the next queued action (or standing) begins.
+/// Something standing on the map: a player, monster, NPC, dropped item or spell. It is on the map
+/// once added to MapControl.Objects, and plays its actions one after another: an action runs for
+/// the total delay of its animation frames, then the next queued action (or standing) begins.
 /// </summary>
 public abstract class MapObject
 {
@@ -86,6 +86,9 @@ public abstract class MapObject
     /// </summary>
     protected void LocationChanged()
     {
+        // An object that is not on the map (a preview) is filed nowhere.
+        if (!MapControl.Objects.Contains(this)) return;
+
         if (_rowLocation is Point old)
             MapControl.RemoveObjectRow(this, old);
 
@@ -108,8 +111,12 @@ public abstract class MapObject
 
     private Point _movementOrigin;
 
-    public int DrawX => (Location.X - MapControl.StartX) * CellWidth + MovementX - Scene.User.MovementX + ObjectArea.X;
-    public int DrawY => (Location.Y - MapControl.StartY) * CellHeight + MovementY - Scene.User.MovementY + ObjectArea.Y;
+    /// <summary>
+    /// Where the frame image is drawn on screen, worked out by Process; a preview drawn outside the
+    /// map sets them itself.
+    /// </summary>
+    public int DrawX { get; set; }
+    public int DrawY { get; set; }
 
     /// <summary>
     /// The map row after whose front tiles the object is drawn: while it slides down from a
@@ -158,7 +165,6 @@ public abstract class MapObject
     protected MapObject(GameScene scene)
     {
         Scene = scene;
-        MapControl.Objects.Add(this);
     }
 
     public virtual void Process()
@@ -169,6 +175,9 @@ public abstract class MapObject
             ChatText = null;
 
         Damages.RemoveAll(x => GameTime >= x.Time);
+
+        DrawX = (Location.X - MapControl.StartX) * CellWidth + MovementX - Scene.User.MovementX + ObjectArea.X;
+        DrawY = (Location.Y - MapControl.StartY) * CellHeight + MovementY - Scene.User.MovementY + ObjectArea.Y;
     }
 
     /// <summary>
@@ -324,7 +333,7 @@ public abstract class MapObject
     /// Draws text centred over the object, offsetY pixels below the name line. Labels are kept in
     /// GameScene.ObjectNameLabels and reused for the same text, style and colour.
     /// </summary>
-    public DXLabelControl DrawLabel(string text, FontStyle style, float size, int offsetY, Color colour)
+    public DXLabelControl DrawLabel(string text, FontStyle style, float size, float offsetY, Color colour)
     {
         if (string.IsNullOrEmpty(text)) return null;
 
@@ -346,7 +355,7 @@ public abstract class MapObject
         }
 
         int x = (Location.X - MapControl.StartX) * CellWidth + MovementX - Scene.User.MovementX + CellWidth / 2 - label.Size.Width / 2;
-        int y = (Location.Y - MapControl.StartY) * CellHeight + MovementY - Scene.User.MovementY - 50 + offsetY;
+        int y = (int)((Location.Y - MapControl.StartY) * CellHeight + MovementY - Scene.User.MovementY - 50 + offsetY);
 
         label.Location = new Point(x, y);
         label.Draw();

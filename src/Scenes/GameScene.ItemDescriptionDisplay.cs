@@ -90,35 +90,29 @@ public partial class GameScene : DXSceneControl
         // type height, so the next row starts below the type label with that gap included.
         float offset = itemNameLabel.Area.Bottom + 5;
 
-        DXLabelControl itemTypeLabel = new(InfoDisplayControl)
-        {
-            CopyFrom = itemNameLabel,
-            Y = itemNameLabel.Area.Bottom,
-            Text = Envir.Language.GetEnumDescription(item.Info.Type),
-            FontSize = 14F
-        };
+        DXLabelControl itemTypeLabel = new(InfoDisplayControl);
+        itemTypeLabel.CopyFrom(itemNameLabel);
+        itemTypeLabel.Y = itemNameLabel.Area.Bottom;
+        itemTypeLabel.Text = Envir.Language.GetEnumDescription(item.Info.Type);
+        itemTypeLabel.FontSize = 14F;
 
         offset += itemTypeLabel.Height;
 
         if (item.Info.StackSize != 1)
         {
-            DXLabelControl itemStackLabel = new(InfoDisplayControl)
-            {
-                CopyFrom = itemTypeLabel,
-                Y = offset,
-                Text = $"{Envir.Language[LanguageKey.Amount]}: {item.Amount:n0}"
-            };
+            DXLabelControl itemStackLabel = new(InfoDisplayControl);
+            itemStackLabel.CopyFrom(itemTypeLabel);
+            itemStackLabel.Y = offset;
+            itemStackLabel.Text = $"{Envir.Language[LanguageKey.Amount]}: {item.Amount:n0}";
 
             offset += itemStackLabel.Height;
         }
 
         if (item.Info.Durability > 0)
         {
-            DXLabelControl itemDurabilityLabel = new(InfoDisplayControl)
-            {
-                CopyFrom = itemTypeLabel,
-                Y = offset,
-            };
+            DXLabelControl itemDurabilityLabel = new(InfoDisplayControl);
+            itemDurabilityLabel.CopyFrom(itemTypeLabel);
+            itemDurabilityLabel.Y = offset;
 
             switch (item.Info.Type)
             {

@@ -20,6 +20,7 @@ public partial class GameScene
 
     public void Process(StartInformation p)
     {
+        if (!MapControl.Objects.Contains(User)) MapControl.Objects.Add(User);
         User.Load(p);
 
         Gold = p.Gold;
@@ -44,42 +45,40 @@ public partial class GameScene
 
     #region Objects coming into view
 
-    /// <summary>Drops an older copy of an object the server sends again.</summary>
-    private void Replace(long id)
+    /// <summary>Puts a new object on the map in place of any older copy with its id.</summary>
+    private T Add<T>(T ob, long id) where T : MapObject
     {
         MapObject old = FindObject(id);
         if (old != null && old != User) old.Remove();
+
+        MapControl.Objects.Add(ob);
+        return ob;
     }
 
     public void Process(ObjectPlayer p)
     {
         if (p.Id == User.Id) return;
-        Replace(p.Id);
-        new PlayerObject(this).Load(p);
+        Add(new PlayerObject(this), p.Id).Load(p);
     }
 
     public void Process(ObjectMonster p)
     {
-        Replace(p.Id);
-        new MonsterObject(this).Load(p);
+        Add(new MonsterObject(this), p.Id).Load(p);
     }
 
     public void Process(ObjectNPC p)
     {
-        Replace(p.Id);
-        new NPCObject(this).Load(p);
+        Add(new NPCObject(this), p.Id).Load(p);
     }
 
     public void Process(ObjectItem p)
     {
-        Replace(p.Id);
-        new ItemObject(this).Load(p);
+        Add(new ItemObject(this), p.Id).Load(p);
     }
 
     public void Process(ObjectSpell p)
     {
-        Replace(p.Id);
-        new SpellObject(this).Load(p);
+        Add(new SpellObject(this), p.Id).Load(p);
     }
 
     public void Process(ObjectRemove p)

@@ -121,6 +121,26 @@ namespace Game.Models.Automation
         }
 
         /// <summary>
+        /// Out of health potions, with the return for them switched on. Hybrid and mixed potions
+        /// count, since they heal too.
+        /// </summary>
+        private bool NeedHealthPotions()
+        {
+            if (!Scene.AutoSettingsWindow.NoHealthReturn)
+                return false;
+
+            return !HasPotionInBags(ItemEffect.HealthPotion, ItemEffect.HybridPotion, ItemEffect.MixPotion);
+        }
+
+        private bool NeedManaPotions()
+        {
+            if (!Scene.AutoSettingsWindow.NoManaReturn)
+                return false;
+
+            return !HasPotionInBags(ItemEffect.ManaPotion, ItemEffect.HybridPotion, ItemEffect.MixPotion);
+        }
+
+        /// <summary>
         /// Checks gear for zero durability and the game's repairability flag.
         /// </summary>
         private bool NeedRepair()

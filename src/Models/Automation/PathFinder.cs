@@ -203,7 +203,7 @@ public class PathFinder
     /// Finds the cheapest chain of map links from startMap to endMap. The same map is first tried
     /// as a direct walk. Returns null when either map is null or no route completes.
     /// </summary>
-    public (List<RouteFinderNode> nodes, LinkedList<Point> endPath, bool WasPartPath)? GetRoute(Point startLocation, Point endLocation, MapInfo startMap, MapInfo endMap)
+    public (List<RouteFinderNode> FuturePath, LinkedList<Point> Path, bool IgnoreMonsters)? GetRoute(Point startLocation, Point endLocation, MapInfo startMap, MapInfo endMap)
     {
         (List<RouteFinderNode> nodes, LinkedList<Point> endPath, bool WasPartPath)? route = null;
 
