@@ -113,6 +113,18 @@ public class LanguageFile
 
     private static readonly Dictionary<LanguageKey, string> English = new()
     {
+        [LanguageKey.LogIn] = "Log In",
+        [LanguageKey.EMailAddress] = "E-Mail Address:",
+        [LanguageKey.Password] = "Password:",
+        [LanguageKey.RememberDetails] = "Remember Details:",
+        [LanguageKey.RequestResetPasswordKey] = "Forgot password? Request a reset key",
+        [LanguageKey.SendResetPasswordKey] = "Send Reset Key",
+        [LanguageKey.ResetPasswordKeySent] = "A reset key has been sent to your e-mail address.",
+        [LanguageKey.PasswordChanged] = "Your password has been changed.",
+        [LanguageKey.ResetPasswordKeyNotValid] = "That reset key is not valid.",
+        [LanguageKey.AccountNotExists] = "No account with that e-mail address.",
+        [LanguageKey.WrongPassword] = "Wrong password.",
+        [LanguageKey.AlreadyLoggedIn] = "That account is already logged in.",
         [LanguageKey.AbandonQuestPrompt] = "Are you sure you want to abandon this quest?",
         [LanguageKey.AbandonQuestTitle] = "Abandon Quest",
         [LanguageKey.AcceptFriendsButton] = "Friend Requests: {0}",

@@ -141,15 +141,15 @@ public class KeyBindInfo
 
         switch (Action)
         {
-            case KeyBindAction.Character: Alt1 = true; Key1 = Keys.C; Key2 = Keys.F10; break;
-            case KeyBindAction.Inventory: Alt1 = true; Key1 = Keys.I; Key2 = Keys.F9; break;
-            case KeyBindAction.Magic: Alt1 = true; Key1 = Keys.S; Key2 = Keys.F11; break;
+            case KeyBindAction.Character: Alt1 = true; Key1 = Keys.C; break;
+            case KeyBindAction.Inventory: Alt1 = true; Key1 = Keys.I; break;
+            case KeyBindAction.Magic: Alt1 = true; Key1 = Keys.S; break;
             case KeyBindAction.MagicBar: Alt1 = true; Key1 = Keys.K; break;
             case KeyBindAction.Rankings: Alt1 = true; Key1 = Keys.R; break;
             case KeyBindAction.GameShop: Alt1 = true; Key1 = Keys.Y; break;
             case KeyBindAction.Belt: Alt1 = true; Key1 = Keys.Q; break;
             case KeyBindAction.Storage: Alt1 = true; Key1 = Keys.O; break;
-            case KeyBindAction.Options: Alt1 = true; Key1 = Keys.X; Key2 = Keys.F12; break;
+            case KeyBindAction.Options: Alt1 = true; Key1 = Keys.X; break;
             case KeyBindAction.Group: Alt1 = true; Key1 = Keys.P; break;
             case KeyBindAction.Guild: Alt1 = true; Key1 = Keys.G; break;
             case KeyBindAction.Social: Alt1 = true; Key1 = Keys.F; break;

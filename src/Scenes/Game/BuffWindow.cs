@@ -47,7 +47,6 @@ namespace Game.Scenes.Game
                 Index = -1,
                 Width = IconSize,
                 Height = IconSize,
-                Border = true,
                 BorderColour = buff.BuffType is BuffType.Curse or BuffType.Fear ? Color.IndianRed : Color.Gold,
                 BackColour = Color.FromArgb(150, Color.Black),
             };
@@ -93,7 +92,7 @@ namespace Game.Scenes.Game
         /// </summary>
         public void UpdateLocation()
         {
-            MiniMapWindow map = Scene.Controls.OfType<MiniMapWindow>().FirstOrDefault();
+            MiniMapWindow map = Scene.Children.OfType<MiniMapWindow>().FirstOrDefault();
 
             X = map is { FinalVisible: true } ? -(map.Width + 10) : -5;
         }

@@ -26,6 +26,87 @@ namespace Game.Scenes.Game
 
         public DXListBoxControl<ItemType> CategoryBox { get; set; }
 
+        /// <summary>
+        /// Categories on the left ((ItemType)100 lists every category), the stat filter
+        /// ((StatType)30000000 is any stat), search box, collections and progress in the middle,
+        /// and the bonus stats of completed collections on the right. Any filter change redraws.
+        /// </summary>
+        public CollectionWindow(GameScene scene) : base(scene)
+        {
+            Scene = scene;
+
+            Title.TranslationKey = LanguageKey.Collection;
+            Footer.IsVisible = false;
+            IsVisible = false;
+
+            CategoryBox = new DXListBoxControl<ItemType>(ClientArea, p => new CollectionCategoryListItem(p, Scene))
+            {
+                X = 10,
+                Y = 10,
+                Width = 140,
+                Height = 400,
+            };
+            CategoryBox.AddItem((ItemType)100);
+            CategoryBox.AddItems(Scene.Envir.Context.GetItems<CollectionTargetInfo>().Where(x => x.Item != null).Select(x => x.Item.Type).Distinct().OrderBy(x => x));
+            CategoryBox.SelectedItem = (ItemType)100;
+            CategoryBox.PropertyChanged += (o, e) =>
+            {
+                if (e.PropertyName == nameof(CategoryBox.SelectedItem)) UpdateDisplay();
+            };
+
+            FilterComboBox = new DXComboBoxControl<StatType>(ClientArea)
+            {
+                X = CategoryBox.Area.Right + 10,
+                Y = 10,
+                Width = 160,
+                Height = 25,
+            };
+            FilterComboBox.List.AddItem((StatType)30000000);
+            FilterComboBox.List.AddItems(Scene.Envir.Context.GetItems<CollectionInfo>().Select(x => x.StatType).Distinct().OrderBy(x => x));
+            FilterComboBox.SelectedItem = (StatType)30000000;
+            FilterComboBox.PropertyChanged += (o, e) =>
+            {
+                if (e.PropertyName == nameof(FilterComboBox.SelectedItem)) UpdateDisplay();
+            };
+
+            SearchTextBox = new DXTextBoxControl(ClientArea)
+            {
+                X = FilterComboBox.Area.Right + 10,
+                Y = 10,
+                Width = 190,
+                Height = 25,
+            };
+            SearchTextBox.PropertyChanged += (o, e) =>
+            {
+                if (e.PropertyName == nameof(SearchTextBox.Text)) UpdateDisplay();
+            };
+
+            CollectionListBox = new DXListBoxControl<CollectionInfo>(ClientArea, p => new CollectionInfoListItem(p, Scene))
+            {
+                X = FilterComboBox.X,
+                Y = FilterComboBox.Area.Bottom + 10,
+                Width = SearchTextBox.Area.Right - FilterComboBox.X,
+                Height = CategoryBox.Height - 70,
+            };
+
+            ProgressLabel = new DXLabelControl(ClientArea)
+            {
+                X = CollectionListBox.X,
+                Y = CollectionListBox.Area.Bottom + 10,
+                TranslationKey = LanguageKey.NoticeLengthText,
+                TranslationParameters = new object[] { 0, 0 },
+            };
+
+            StatsLabel = new DXLabelControl(ClientArea)
+            {
+                X = CollectionListBox.Area.Right + 10,
+                Y = 10,
+                MaxWidth = 180,
+            };
+
+            SetClientSize(StatsLabel.X + 190, CategoryBox.Area.Bottom + 10);
+        }
+
         public void UpdateDisplay()
         {
             if (!IsVisible)

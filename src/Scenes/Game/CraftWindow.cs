@@ -35,6 +35,133 @@ public class CraftWindow : DXWindowControl
 
     public GameScene Scene { get; }
 
+    /// <summary>
+    /// Categories and their recipes on the left; on the right the chosen recipe's result, the
+    /// materials it needs (drop inventory items onto them) and the materials chosen so far
+    /// (click one to take it back), with auto-select, show-craftable and the craft button.
+    /// </summary>
+    public CraftWindow(GameScene scene) : base(scene)
+    {
+        Scene = scene;
+
+        Title.TranslationKey = LanguageKey.Craft;
+        Footer.IsVisible = false;
+        IsVisible = false;
+
+        CategoryBox = new DXListBoxControl<CraftCategory>(ClientArea, p => new CraftCategoryListItem(p))
+        {
+            X = 10,
+            Y = 10,
+            Width = 130,
+            Height = 330,
+        };
+        CategoryBox.AddItems(Enum.GetValues(typeof(CraftCategory)).Cast<CraftCategory>());
+        CategoryBox.PropertyChanged += (o, e) =>
+        {
+            if (e.PropertyName == nameof(CategoryBox.SelectedItem)) UpdateDisplay();
+        };
+
+        CraftingListBox = new DXListBoxControl<CraftInfo>(ClientArea, p => new CraftListItem(p, Scene))
+        {
+            X = CategoryBox.Area.Right + 5,
+            Y = 10,
+            Width = 230,
+            Height = CategoryBox.Height,
+        };
+        CraftingListBox.PropertyChanged += (o, e) =>
+        {
+            if (e.PropertyName != nameof(CraftingListBox.SelectedItem)) return;
+
+            UpdateRecipeDisplay();
+            AutoSelect();
+        };
+
+        RecipePanel = new DXControl(ClientArea)
+        {
+            X = CraftingListBox.Area.Right + 10,
+            Y = 10,
+            Width = 230,
+            Height = CategoryBox.Height,
+            IsEnabled = false,
+        };
+
+        ItemNameLabel = new DXLabelControl(RecipePanel) { X = 5, Y = 0, Text = "-" };
+
+        ResultItemGrid = new ItemGridControl(RecipePanel, Scene)
+        {
+            X = 5,
+            Y = 25,
+            GridType = GridType.None,
+            GridWidth = 1,
+            GridHeight = 1,
+            GridLength = 1,
+            ReadOnly = true,
+        };
+
+        MaterialsGrid = new ItemGridControl(RecipePanel, Scene)
+        {
+            X = 5,
+            Y = ResultItemGrid.Area.Bottom + 15,
+            GridType = GridType.CraftMaterial,
+            GridWidth = 5,
+            GridHeight = 2,
+            GridLength = 10,
+        };
+
+        SelectedMaterialsGrid = new ItemGridControl(RecipePanel, Scene)
+        {
+            X = 5,
+            Y = MaterialsGrid.Area.Bottom + 15,
+            GridType = GridType.None,
+            GridWidth = 5,
+            GridHeight = 2,
+            GridLength = 10,
+            LinkedGrid = true,
+        };
+
+        AutoSelectCheck = new DXCheckControl(RecipePanel)
+        {
+            X = 5,
+            Y = SelectedMaterialsGrid.Area.Bottom + 10,
+            Text = "Auto Select",
+            Checked = true,
+        };
+        AutoSelectCheck.PropertyChanged += (o, e) =>
+        {
+            if (e.PropertyName == nameof(AutoSelectCheck.Checked)) AutoSelect();
+        };
+
+        ShowCraftableCheck = new DXCheckControl(ClientArea)
+        {
+            X = CraftingListBox.X,
+            Y = CraftingListBox.Area.Bottom + 10,
+            Text = "Craftable Only",
+            Checked = Scene.Envir.Settings.ShowCraftableOnly,
+        };
+        ShowCraftableCheck.PropertyChanged += (o, e) =>
+        {
+            if (e.PropertyName != nameof(ShowCraftableCheck.Checked)) return;
+
+            Scene.Envir.Settings.ShowCraftableOnly = ShowCraftableCheck.Checked;
+            UpdateDisplay();
+        };
+
+        CraftButton = new DXButtonControl(RecipePanel)
+        {
+            X = 5,
+            Y = AutoSelectCheck.Area.Bottom + 10,
+            Width = 100,
+            Height = 25,
+            LabelTranslationKey = LanguageKey.Craft,
+        };
+        CraftButton.MouseClick += CraftButtonOnMouseClick;
+
+        CategoryBox.SelectedItem = CategoryBox.Items.FirstOrDefault();
+        UpdateDisplay();
+
+        SetClientSize(RecipePanel.Area.Right + 10, ShowCraftableCheck.Area.Bottom + 10);
+    }
+
     private void CraftButtonOnMouseClick(object sender, MouseEventArgs e)
     {
         if (CraftingListBox.SelectedItem == null) return;

@@ -148,7 +148,7 @@ namespace Game.Scenes.Game
             switch (e.Button)
             {
                 case System.Windows.Forms.MouseButtons.Right:
-                    Scene.Envir.Enqueue(new InspectPlayer { Name = Item.Name });
+                    Scene.Envir.Enqueue(new Shared.Network.Game.InspectPlayer { Name = Item.Name });
                     break;
                 case System.Windows.Forms.MouseButtons.Middle:
                     Scene.AutoMove.UserTargetLocation = Item.Location;

@@ -192,7 +192,7 @@ namespace Game.Scenes.Game
         /// Counts across every stack that matches the target. Amount 0 or below still returns false
         /// when there are no matches, because the return only runs inside the loop.
         /// </summary>
-        public bool HasCollectionItem(CollectionTargetInfo target, long amount)
+        public bool HasCollectionItem(CollectionTargetInfo target, long amount = 1)
         {
             foreach (var item in Grid.Items)
             {

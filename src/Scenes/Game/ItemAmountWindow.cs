@@ -29,9 +29,11 @@ namespace Game.Scenes.Game
 
         public DXNumberPadControl NumberPad;
 
+        public DXNumberBox<long> AmountTextBox => NumberPad.NumberBox;
+
         public DXButtonControl ConfirmButton;
 
-        public ItemAmountWindow(GameScene scene, UserItem item, LanguageKey key, int min, int max) : base(scene)
+        public ItemAmountWindow(GameScene scene, UserItem item, LanguageKey key, int min = 1, int max = 1) : base(scene)
         {
             Scene = scene;
             // Copied, so the preview grid never holds the caller's instance.

@@ -150,7 +150,6 @@ namespace Game.Scenes.Game
 
             GridBorder = new DXControl(this)
             {
-                Border = true,
                 BorderColour = Color.FromArgb(99, 99, 99),
                 IsInteractable = false,
             };
@@ -230,7 +229,7 @@ namespace Game.Scenes.Game
             ScrollBar.VisibleValue = visibleRows;
             ScrollBar.IsVisible = scrolls;
 
-            int firstRow = scrolls ? Math.Max(0, Math.Min(ScrollBar.Value, rows - visibleRows)) : 0;
+            int firstRow = scrolls ? Math.Max(0, Math.Min((int)ScrollBar.Value, rows - visibleRows)) : 0;
 
             if (AutoGrid)
             {

@@ -1,4 +1,5 @@
 using DXLibrary.Controls;
+using Shared.Enums;
 using Shared;
 using Shared.Models;
 using System.Drawing;

@@ -90,6 +90,71 @@ namespace Game.Scenes.Game
             AutoSetClientHeight();
         }
 
+        /// <summary>
+        /// The search tab: item types on the left, the name search, the pre-order switch and the
+        /// search button on top, and the listings found. The listings arrive as a count first;
+        /// scrolling marks the rows in view for Process to fetch.
+        /// </summary>
+        private void CreateSearchPage()
+        {
+            SearchPage = new DXTabPageControl(TabControl)
+            {
+                ButtonTranslationKey = LanguageKey.Search,
+            };
+
+            SearchCategoryBox = new DXListBoxControl<ItemType>(SearchPage, CreateItemTypeListItem)
+            {
+                X = 10,
+                Y = 45,
+                Width = 150,
+                Height = 440,
+            };
+            SearchCategoryBox.AddItems(Enum.GetValues(typeof(ItemType)).Cast<ItemType>());
+            SearchCategoryBox.PropertyChanged += SearchCategoryBox_PropertyChanged;
+
+            ItemNameSearchEdit = new DXTextBoxControl(SearchPage)
+            {
+                X = SearchCategoryBox.Area.Right + 10,
+                Y = 10,
+                Width = 200,
+                Height = 25,
+            };
+            ItemNameSearchEdit.TextBox.KeyPress += ItemNameSearchEdit_KeyPress;
+
+            SearchButton = new DXButtonControl(SearchPage)
+            {
+                X = ItemNameSearchEdit.Area.Right + 10,
+                Y = 10,
+                Width = 80,
+                Height = 25,
+                LabelTranslationKey = LanguageKey.Search,
+            };
+            SearchButton.MouseClick += SearchButton_MouseClick;
+
+            PreOrdersCheckEdit = new DXCheckControl(SearchPage)
+            {
+                X = SearchButton.Area.Right + 15,
+                Y = 13,
+                LabelTranslationKey = LanguageKey.MarketPreOrderButton,
+            };
+            PreOrdersCheckEdit.PropertyChanged += PreOrdersCheckEdit_PropertyChanged;
+
+            MarketListings = new DXListBoxControl<UserMarket>(SearchPage, CreateBuyListItem)
+            {
+                X = SearchCategoryBox.Area.Right + 10,
+                Y = SearchCategoryBox.Y,
+                Width = -(SearchCategoryBox.Area.Right + 20),
+                WidthPercent = 1F,
+                Height = SearchCategoryBox.Height,
+                FullItemWidth = true,
+                ArrayMode = true,
+            };
+            MarketListings.ScrollBar.PropertyChanged += (o, e) =>
+            {
+                if (e.PropertyName == nameof(DXScrollBarControl.Value)) NeedUpdate = true;
+            };
+        }
+
         private void CreateSellPage()
         {
             SellOrdersPage = new DXTabPageControl(TabControl)

@@ -393,8 +393,8 @@ namespace Game.Scenes.Game
 
                 switch (monsterOb.MonsterInfo.AI)
                 {
-                    case 1:
-                    case 2:
+                    case MonsterAIType.Guard:
+                    case MonsterAIType.Mongolian:
                         dotColour = Color.Yellow;
                         break;
                 }

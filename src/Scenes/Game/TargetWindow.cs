@@ -30,7 +30,6 @@ namespace Game.Scenes.Game
             Width = 220;
             Height = 48;
             BackColour = Color.FromArgb(150, Color.Black);
-            Border = true;
             BorderColour = Color.FromArgb(99, 99, 99);
             IsVisible = false;
             IsInteractable = false;

@@ -100,10 +100,8 @@ namespace Game.Scenes.Game
             {
                 X = grid.X,
                 Y = grid.Area.Bottom + 10,
-                AutoSize = false,
                 Width = grid.Width,
                 Height = 20,
-                Border = true,
                 BorderColour = Color.FromArgb(99, 99, 99),
                 Text = "0",
                 IsInteractable = false,
