@@ -1,6 +1,5 @@
 using DXLibrary.Helpers;
 using DXLibrary.UserModels;
-using SlimDX;
 using SlimDX.Direct3D9;
 
 namespace DXLibrary.Envir;
@@ -48,7 +47,7 @@ public sealed class DXImage : IDXObject
 
             Texture = new DXTexture(_library.Manager.Graphics.Device, Width, Height, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
             DataRectangle rectangle = Texture.LockRectangle(0, LockFlags.Discard);
-            TextureHelper.WritePixels(rectangle, pixels, Width, Height);
+            TextureHelper.WritePixels(rectangle.Data, rectangle.Pitch, pixels, Width, Height);
             Texture.UnlockRectangle(0);
         }
 

@@ -16,4 +16,10 @@ public class DXTexture : Texture
         Width = width;
         Height = height;
     }
+
+    public new DataRectangle LockRectangle(int level, LockFlags flags)
+    {
+        SlimDX.DataRectangle rectangle = base.LockRectangle(level, flags);
+        return new DataRectangle(rectangle.Pitch, rectangle.Data);
+    }
 }

@@ -9,36 +9,36 @@ namespace DXLibrary.Helpers;
 /// </summary>
 public static class TextureHelper
 {
-    public static void WritePixels(DataRectangle rectangle, byte[] pixels, int width, int height)
+    public static void WritePixels(DataStream data, int pitch, byte[] pixels, int width, int height)
     {
         int rowLength = width * 4;
 
         for (int y = 0; y < height; y++)
         {
-            rectangle.Data.Position = (long)y * rectangle.Pitch;
-            rectangle.Data.Write(pixels, y * rowLength, rowLength);
+            data.Position = (long)y * pitch;
+            data.Write(pixels, y * rowLength, rowLength);
         }
     }
 
-    public static Bitmap ToBitmap(DataRectangle rectangle, int width, int height)
+    public static Bitmap ToBitmap(DataStream data, int pitch, int width, int height)
     {
         Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-        BitmapData data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+        BitmapData bits = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 
         byte[] row = new byte[width * 4];
         for (int y = 0; y < height; y++)
         {
-            rectangle.Data.Position = (long)y * rectangle.Pitch;
-            rectangle.Data.Read(row, 0, row.Length);
+            data.Position = (long)y * pitch;
+            data.Read(row, 0, row.Length);
 
             // The back buffer's alpha byte is undefined (X8R8G8B8), so every pixel is made opaque.
             for (int i = 3; i < row.Length; i += 4)
                 row[i] = 255;
 
-            System.Runtime.InteropServices.Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, row.Length);
+            System.Runtime.InteropServices.Marshal.Copy(row, 0, bits.Scan0 + y * bits.Stride, row.Length);
         }
 
-        bitmap.UnlockBits(data);
+        bitmap.UnlockBits(bits);
         return bitmap;
     }
 }

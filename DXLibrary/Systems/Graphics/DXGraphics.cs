@@ -65,8 +65,8 @@ public sealed class DXGraphics : IDisposable
         Device.SetRenderTarget(0, MainSurface);
 
         WhiteTexture = new DXTexture(Device, 1, 1, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
-        DataRectangle rectangle = WhiteTexture.LockRectangle(0, LockFlags.Discard);
-        TextureHelper.WritePixels(rectangle, [255, 255, 255, 255], 1, 1);
+        var rectangle = WhiteTexture.LockRectangle(0, LockFlags.Discard);
+        TextureHelper.WritePixels(rectangle.Data, rectangle.Pitch, [255, 255, 255, 255], 1, 1);
         WhiteTexture.UnlockRectangle(0);
 
         Opacity = 1F;
@@ -156,18 +156,20 @@ public sealed class DXGraphics : IDisposable
     {
         Device.SetRenderState(RenderState.AlphaBlendEnable, true);
 
+        // Opacity scales each texel's alpha through the texture factor, so transparent pixels stay
+        // transparent.
+        int factor = new Color4(Opacity, 1F, 1F, 1F).ToArgb();
+        Device.SetRenderState(RenderState.TextureFactor, factor);
+        Device.SetTextureStageState(0, TextureStage.AlphaOperation, TextureOperation.Modulate);
+        Device.SetTextureStageState(0, TextureStage.AlphaArg1, TextureArgument.Texture);
+        Device.SetTextureStageState(0, TextureStage.AlphaArg2, Opacity < 1F ? TextureArgument.TFactor : TextureArgument.Diffuse);
+
         if (Blending)
         {
-            float factor = BlendRate * Opacity;
-            Device.SetRenderState(RenderState.BlendFactor, new Color4(factor, factor, factor, factor).ToArgb());
+            // Additive: the sprite adds its colour scaled by the rate; black adds nothing.
+            Device.SetRenderState(RenderState.BlendFactor, new Color4(BlendRate, BlendRate, BlendRate, BlendRate).ToArgb());
             Device.SetRenderState(RenderState.SourceBlend, Blend.BlendFactor);
             Device.SetRenderState(RenderState.DestinationBlend, Blend.One);
-        }
-        else if (Opacity < 1F)
-        {
-            Device.SetRenderState(RenderState.BlendFactor, new Color4(Opacity, Opacity, Opacity, Opacity).ToArgb());
-            Device.SetRenderState(RenderState.SourceBlend, Blend.BlendFactor);
-            Device.SetRenderState(RenderState.DestinationBlend, Blend.InverseBlendFactor);
         }
         else
         {
@@ -183,8 +185,8 @@ public sealed class DXGraphics : IDisposable
     {
         SurfaceDescription description = MainSurface.Description;
 
-        DataRectangle rectangle = MainSurface.LockRectangle(LockFlags.ReadOnly);
-        Bitmap bitmap = TextureHelper.ToBitmap(rectangle, description.Width, description.Height);
+        SlimDX.DataRectangle rectangle = MainSurface.LockRectangle(LockFlags.ReadOnly);
+        Bitmap bitmap = TextureHelper.ToBitmap(rectangle.Data, rectangle.Pitch, description.Width, description.Height);
         MainSurface.UnlockRectangle();
 
         return bitmap;

@@ -201,6 +201,24 @@ public sealed class DXManagerTests : IDisposable
     }
 
     [Fact]
+    public void LibraryDrawAppliesOpacityAndLeavesTransparentPixels()
+    {
+        DXImageLibrary library = new(_manager, WriteLibrary((2, 1, 0, 0, [new Point(0, 0)])));
+        _manager.Graphics.Device.Clear(SlimDX.Direct3D9.ClearFlags.Target, Color.Blue, 0, 0);
+
+        _manager.Graphics.Sprite.Begin(SlimDX.Direct3D9.SpriteFlags.AlphaBlend);
+        library.Draw(0, 10, 10, Color.White, false, 0.5F);
+        _manager.Graphics.Sprite.End();
+
+        using Bitmap shot = _manager.Graphics.GetScreenShot();
+        Color blended = shot.GetPixel(10, 10);
+        Assert.InRange(blended.R, 126, 129);
+        Assert.InRange(blended.B, 126, 129);
+        Assert.Equal(Color.Blue.ToArgb(), shot.GetPixel(11, 10).ToArgb());
+        Assert.Equal(1F, _manager.Graphics.Opacity);
+    }
+
+    [Fact]
     public void SoundVolumeScalesTheWaveSamples()
     {
         byte[] wave;
