@@ -44,10 +44,8 @@ public class ClientPet
 
 public class Buff
 {
-    public int Index { get; set; }
     public BuffType BuffType { get; set; }
     public TimeSpan Duration { get; set; }
-    public Stats Stats { get; set; } = new();
 }
 
 public class FriendInfo
@@ -84,7 +82,6 @@ public class ChatMessage
 
 public class UserQuest
 {
-    public int Index { get; set; }
     public QuestInfo Info { get; set; }
     public int Progress { get; set; }
     public int CompleteCount { get; set; }

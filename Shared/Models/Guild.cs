@@ -22,7 +22,6 @@ public class UserGuild
 
 public class UserGuildMember
 {
-    public int Index { get; set; }
     public string Name { get; set; }
     public MirClass Class { get; set; }
     public int Level { get; set; }

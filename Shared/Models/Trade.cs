@@ -55,7 +55,6 @@ public class UserMail
 {
     public int Id { get; set; }
     public string Sender { get; set; }
-    public string Subject { get; set; }
     public string Message { get; set; }
     public DateTime ExpiryDate { get; set; }
     public List<UserItem> Items { get; set; } = new();
