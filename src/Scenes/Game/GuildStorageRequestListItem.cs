@@ -1,5 +1,6 @@
 using DXLibrary;
 using DXLibrary.Controls;
+using DXLibrary.Envir;
 using Shared;
 using Shared.Enums;
 using Shared.Models;

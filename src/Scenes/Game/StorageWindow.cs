@@ -1,4 +1,5 @@
 using DXLibrary.Controls;
+using DXLibrary.Envir;
 using Shared.Enums;
 using Shared.Models;
 using Shared.Network.Game;
