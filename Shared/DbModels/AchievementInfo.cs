@@ -22,7 +22,6 @@ public class AchievementInfo : DbObject
 
 public class AchievementRewardInfo : DbObject
 {
-    public AchievementInfo Achievement { get; set; }
     public ItemInfo Item { get; set; }
     public int Amount { get; set; } = 1;
     public RequiredMirClass RequiredClass { get; set; } = RequiredMirClass.All;

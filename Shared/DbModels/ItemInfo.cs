@@ -24,7 +24,6 @@ public class ItemInfo : DbObject
     public bool CanMarket { get; set; } = true;
     public bool CanAutoBuff { get; set; }
     public int Extra { get; set; }
-    public SetInfo Set { get; set; }
     public List<CollectionTargetInfo> CollectionTargets { get; set; } = new();
 
     public List<ItemInfoStat> ItemStats { get; set; } = new();

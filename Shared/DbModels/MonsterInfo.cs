@@ -30,8 +30,5 @@ public class MonsterInfo : DbObject
 
 public class DropInfo : DbObject
 {
-    public MonsterInfo Monster { get; set; }
     public ItemInfo Item { get; set; }
-    public int Chance { get; set; }
-    public int Amount { get; set; } = 1;
 }

@@ -28,7 +28,6 @@ public class QuestInfo : DbObject
 
 public class QuestTargetInfo : DbObject
 {
-    public QuestInfo Quest { get; set; }
     public MapInfo Map { get; set; }
     public MonsterInfo Monster { get; set; }
     public ItemInfo Item { get; set; }
@@ -38,7 +37,6 @@ public class QuestTargetInfo : DbObject
 
 public class QuestRewardInfo : DbObject
 {
-    public QuestInfo Quest { get; set; }
     public ItemInfo Item { get; set; }
     public int Amount { get; set; } = 1;
     public RequiredMirClass RequiredClass { get; set; } = RequiredMirClass.All;

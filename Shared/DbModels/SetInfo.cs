@@ -14,7 +14,6 @@ public class SetInfo : DbObject
 /// <summary>One slot of a set, filled by any of up to three items.</summary>
 public class SetPartInfo : DbObject
 {
-    public SetInfo Set { get; set; }
     public ItemInfo Item { get; set; }
     public ItemInfo Item2 { get; set; }
     public ItemInfo Item3 { get; set; }
