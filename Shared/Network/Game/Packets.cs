@@ -230,26 +230,26 @@ public class GuildSkillUnlock : IPacket
 public class GuildUse : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public string GuildName { get; set; }
 }
 
 public class GuildStorageRequest : IPacket
 {
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
     public long Amount { get; set; }
 }
 
 public class GuildStorageAccept : IPacket
 {
     public int CharacterId { get; set; }
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
     public bool Accept { get; set; }
 }
 
 public class GuildStorageCancel : IPacket
 {
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
 }
 
 #endregion
@@ -294,7 +294,7 @@ public class ItemMove : IPacket
 {
     public GridType GridFrom { get; set; }
     public GridType GridTo { get; set; }
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
     public int SlotTo { get; set; }
     public long Amount { get; set; }
 }
@@ -302,7 +302,7 @@ public class ItemMove : IPacket
 public class ItemSplit : IPacket
 {
     public GridType Grid { get; set; }
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
     public int Slot { get; set; }
     public long Amount { get; set; }
 }
@@ -310,28 +310,28 @@ public class ItemSplit : IPacket
 public class ItemUse : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public int Slot { get; set; }
     public int UseAmount { get; set; }
 }
 
 public class ItemDrop : IPacket
 {
-    public int Id { get; set; }
+    public long Id { get; set; }
     public long Amount { get; set; }
 }
 
 public class ItemLock : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public bool Lock { get; set; }
 }
 
 public class ItemCombine : IPacket
 {
-    public int ItemId { get; set; }
-    public int GemId { get; set; }
+    public long ItemId { get; set; }
+    public long GemId { get; set; }
 }
 
 public class ItemFilter : IPacket
@@ -344,14 +344,14 @@ public class ItemFilter : IPacket
 public class ClassChange : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public MirClass ClassToChange { get; set; }
 }
 
 public class GenderChange : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public MirGender GenderToChange { get; set; }
 }
 
@@ -558,7 +558,7 @@ public class MarketGetListings : IPacket
 public class MarketPlaceSellOrder : IPacket
 {
     public GridType Grid { get; set; }
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
     public int Amount { get; set; }
     public int PriceEach { get; set; }
 }
@@ -579,7 +579,7 @@ public class MarketFillPreOrder : IPacket
 {
     public int Id { get; set; }
     public GridType Grid { get; set; }
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
     public long Amount { get; set; }
 }
 

@@ -414,28 +414,28 @@ public class HuntingLogList : IPacket
 public class ItemAmountChanged : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public int Amount { get; set; }
 }
 
 public class ItemSlotChanged : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public int Slot { get; set; }
 }
 
 public class ItemDurabilityChanged : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public int Durability { get; set; }
 }
 
 public class ItemInfoChanged : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public ItemInfo Info { get; set; }
     public bool GemSuccess { get; set; }
 }
@@ -443,7 +443,7 @@ public class ItemInfoChanged : IPacket
 public class ItemStatsChanged : IPacket
 {
     public GridType Grid { get; set; }
-    public int Id { get; set; }
+    public long Id { get; set; }
     public Stats Stats { get; set; }
     /// <summary>Null leaves the item's sealed stats as they are.</summary>
     public Stats SealedStats { get; set; }
@@ -687,7 +687,7 @@ public class GuildStorageRequest : IPacket
 public class GuildStorageRequestCancel : IPacket
 {
     public int CharacterId { get; set; }
-    public int ItemId { get; set; }
+    public long ItemId { get; set; }
 }
 
 public class GuildSkillUnlocked : IPacket
@@ -896,7 +896,7 @@ public class GameGoldOrderStatus : IPacket
 {
     public int Id { get; set; }
     public OrderStatus Status { get; set; }
-    public decimal OrderAmount { get; set; }
+    public int OrderAmount { get; set; }
     public decimal OrderCost { get; set; }
     public decimal CurrentBalance { get; set; }
     public decimal VerifyingBalance { get; set; }
