@@ -46,6 +46,7 @@ public class Buff
 {
     public BuffType BuffType { get; set; }
     public TimeSpan Duration { get; set; }
+    public Stats Stats { get; set; } = new();
 }
 
 public class FriendInfo
