@@ -12,4 +12,10 @@ public class TargetForm : Form
         SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.Opaque | ControlStyles.UserPaint, true);
         StartPosition = FormStartPosition.CenterScreen;
     }
+
+    /// <summary>
+    /// Every key reaches KeyDown, so arrows and Tab go to the game instead of moving focus between
+    /// the window's text boxes.
+    /// </summary>
+    protected override bool IsInputKey(Keys keyData) => true;
 }
