@@ -179,3 +179,47 @@ public class ConnectionTests
         b.Enqueue(new Ping());
     }
 }
+
+public class PacketSerializerTests
+{
+    /// <summary>An instance with every string, list and nested model filled, two levels down.</summary>
+    private static object Fill(Type type, int depth)
+    {
+        if (type == typeof(string)) return "x";
+        if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+        if (type.IsValueType || typeof(DbObject).IsAssignableFrom(type) || depth > 2) return null;
+
+        object value = Activator.CreateInstance(type);
+        if (value is System.Collections.IList list && type.IsGenericType)
+        {
+            Type itemType = type.GetGenericArguments()[0];
+            list.Add(Fill(itemType, depth + 1) ?? (itemType.IsValueType ? Activator.CreateInstance(itemType) : null));
+            return value;
+        }
+        if (value is System.Collections.IDictionary) return value;
+
+        foreach (var property in type.GetProperties().Where(p => p.CanWrite && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0))
+        {
+            object filled = Fill(property.PropertyType, depth + 1);
+            if (filled != null) property.SetValue(value, filled);
+        }
+        return value;
+    }
+
+    [Fact]
+    public void EveryPacketTypeReadsBackWhatWasWritten()
+    {
+        DbContext context = new(new TimeService(), DbContextMode.LoadSave, null, null);
+        Type[] packets = typeof(IPacket).Assembly.GetTypes().Where(t => typeof(IPacket).IsAssignableFrom(t) && !t.IsInterface && !t.IsAbstract).ToArray();
+        Assert.True(packets.Length > 200);
+
+        foreach (Type type in packets)
+        {
+            byte[] frame = PacketSerializer.Serialize((IPacket)Fill(type, 0));
+            IPacket read = PacketSerializer.Deserialize(frame.Skip(4).ToArray(), context);
+
+            Assert.IsType(type, read);
+            Assert.Equal(frame, PacketSerializer.Serialize(read));
+        }
+    }
+}
