@@ -141,14 +141,16 @@ public sealed class DXManager : IDisposable
     {
         Form form = (Form)RenderControl;
 
+        form.WindowState = FormWindowState.Normal;
+
         if (Settings.ScreenMode == ScreenMode.Fullscreen)
         {
             form.FormBorderStyle = FormBorderStyle.None;
+            form.ClientSize = new Size(Settings.ScreenWidth, Settings.ScreenHeight);
             form.WindowState = FormWindowState.Maximized;
             return;
         }
 
-        form.WindowState = FormWindowState.Normal;
         form.FormBorderStyle = Settings.Resizable ? FormBorderStyle.Sizable : FormBorderStyle.FixedSingle;
         form.MaximizeBox = Settings.Resizable;
         form.ClientSize = new Size(Settings.ScreenWidth, Settings.ScreenHeight);
