@@ -629,15 +629,25 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
             Resource_Created();
         }
 
-        var rect = ControlTexture.LockRectangle(0, LockFlags.Discard);
-        using (Bitmap image = new(width, height, rect.Pitch, PixelFormat.Format32bppArgb, rect.Data.DataPointer))
+        // Drawn on a bitmap of its own and copied in: libgdiplus does not draw through to memory it was handed.
+        using Bitmap image = new(width, height, PixelFormat.Format32bppArgb);
         using (Graphics graphics = Graphics.FromImage(image))
         {
             graphics.Clear(Color.Transparent);
             draw(graphics);
         }
+
+        BitmapData bits = image.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+        var rect = ControlTexture.LockRectangle(0, LockFlags.Discard);
+        byte[] row = new byte[width * 4];
+        for (int y = 0; y < height; y++)
+        {
+            System.Runtime.InteropServices.Marshal.Copy(bits.Scan0 + y * bits.Stride, row, 0, row.Length);
+            System.Runtime.InteropServices.Marshal.Copy(row, 0, rect.Data.DataPointer + y * rect.Pitch, row.Length);
+        }
         ControlTexture.UnlockRectangle(0);
         rect.Data.Dispose();
+        image.UnlockBits(bits);
 
         TextureValid = true;
     }
@@ -671,7 +681,8 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         Render(Point.Empty, new SizeF(1F, 1F), null);
     }
 
-    private void Render(Point origin, SizeF originScale, DXControl layer)
+    /// <summary>Draws into the surface whose top left is origin (window pixels); inside a ClipControls parent only what fits in clip is drawn.</summary>
+    private void Render(Point origin, SizeF originScale, RectangleF? clip)
     {
         if (!IsVisible || IsDisposed || Area.Width <= 0 || Area.Height <= 0) return;
 
@@ -701,7 +712,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
             Draw();
             BeforeChildDraw?.Invoke(this, EventArgs.Empty);
             foreach (DXControl child in Children.ToArray())
-                child.Render(layerOrigin, scale, this);
+                child.Render(layerOrigin, scale, ClipControls ? display : null);
             AfterRender?.Invoke(this, EventArgs.Empty);
             DrawBorder();
 
@@ -716,15 +727,17 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
             return;
         }
 
-        Draw();
+        bool inside = clip == null || RectangleF.Inflate(clip.Value, 0.5F, 0.5F).Contains(display);
+        if (inside) Draw();
         BeforeChildDraw?.Invoke(this, EventArgs.Empty);
+
+        RectangleF? childClip = clip;
+        if (ClipControls) childClip = clip == null ? display : RectangleF.Intersect(clip.Value, display);
         foreach (DXControl child in Children.ToArray())
-        {
-            if (ClipControls && !display.IntersectsWith(child.DisplayArea)) continue;
-            child.Render(origin, originScale, layer);
-        }
+            child.Render(origin, originScale, childClip);
+
         AfterRender?.Invoke(this, EventArgs.Empty);
-        DrawBorder();
+        if (inside) DrawBorder();
     }
 
     /// <summary>Draws the control itself (background and its own texture) at DrawOffset; children follow.</summary>

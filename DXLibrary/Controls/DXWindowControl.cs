@@ -23,6 +23,7 @@ public class DXWindowControl : DXControl
 
     /// <summary>True until the window is given a place of its own.</summary>
     private bool _centred = true, _centring;
+    private SizeF _centredSize;
 
     public DXWindowControl(DXControl parent) : base(parent)
     {
@@ -153,6 +154,8 @@ public class DXWindowControl : DXControl
                 if (!_centring) _centred = false;
                 break;
             case nameof(Area):
+                if (Area.Size != _centredSize) Centre();
+                break;
             case nameof(Parent):
                 Centre();
                 break;
@@ -170,6 +173,7 @@ public class DXWindowControl : DXControl
         if (!_centred || _centring || Parent == null || ClientArea == null) return;
 
         _centring = true;
+        _centredSize = Area.Size;
         X = (int)((Parent.Area.Width - Area.Width) / 2);
         Y = (int)((Parent.Area.Height - Area.Height) / 2);
         _centring = false;
