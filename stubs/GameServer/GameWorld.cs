@@ -165,10 +165,11 @@ public class GameWorld
         attacker.Character.Experience += experience;
         attacker.Connection.Send(new GainExperience { Amount = experience });
 
+        // Every drop falls, each one in two times; gold comes as a handful by the monster's level.
         foreach (DropInfo drop in monster.Info.Drops)
         {
-            if (Random.Next(100) >= drop.Chance) continue;
-            int amount = drop.Item.Effect == ItemEffect.Gold ? drop.Amount + Random.Next(drop.Amount) : drop.Amount;
+            if (Random.Next(2) == 0) continue;
+            int amount = drop.Item.Effect == ItemEffect.Gold ? monster.Info.Level * 10 + Random.Next(monster.Info.Level * 10) : 1;
             DropItem(new UserItem(drop.Item) { Id = NextItemId(), Amount = amount }, monster.Map, monster.Location);
         }
     }

@@ -16,7 +16,7 @@ using Shared.Network.Server;
 
 namespace GameServer;
 
-public class PlayerConnection : Connection
+public partial class PlayerConnection : Connection
 {
     private readonly GameWorld _world;
     private readonly Stopwatch _pingTimer = new();
@@ -465,11 +465,7 @@ public class PlayerConnection : Connection
             return;
         }
 
-        UserItem item = ob.Item;
-        item.Grid = GridType.Inventory;
-        item.Slot = Functions.GetFreeSlot(Player.Character.Items.Where(x => x.Grid == GridType.Inventory));
-        Player.Character.Items.Add(item);
-        Send(new ItemGained { Item = item, Gained = true });
+        GiveItem(ob.Item, true);
     }
 
     /// <summary>Said aloud: the sender and everyone on its map see it.</summary>

@@ -59,12 +59,10 @@ public static class WorldBuilder
         set.SetName = "Novice Set";
         set.Stats.Set(StatType.MaxAC, 1);
         SetPartInfo part = db.CreateObject<SetPartInfo>();
-        part.Set = set;
         part.Item = robe;
         part.Item2 = helmet;
         part.Item3 = shoes;
         set.Parts.Add(part);
-        robe.Set = helmet.Set = shoes.Set = set;
 
         // A monster that drops gold and ore.
         MonsterInfo boar = db.CreateObject<MonsterInfo>();
@@ -74,8 +72,8 @@ public static class WorldBuilder
         boar.ViewRange = 7;
         boar.MoveSpeed = 1500;
         boar.HuntingLogExperience = 100;
-        Drop(db, boar, gold, 100, 25);
-        Drop(db, boar, ore, 50, 1);
+        Drop(db, boar, gold);
+        Drop(db, boar, ore);
 
         // An NPC in town with goods to buy, who buys and repairs.
         NPCInfo merchant = db.CreateObject<NPCInfo>();
@@ -115,13 +113,11 @@ public static class WorldBuilder
         quest.QuestType = QuestType.KillMonster;
         quest.TaskCount = 3;
         QuestTargetInfo target = db.CreateObject<QuestTargetInfo>();
-        target.Quest = quest;
         target.Map = forest;
         target.Monster = boar;
         target.NPCRespawn = stall;
         quest.Targets.Add(target);
         QuestRewardInfo questReward = db.CreateObject<QuestRewardInfo>();
-        questReward.Quest = quest;
         questReward.Item = healthPotion;
         questReward.Amount = 5;
         quest.Rewards.Add(questReward);
@@ -154,7 +150,6 @@ public static class WorldBuilder
         achievement.AchievementType = AchievementType.Kill_Counter;
         achievement.TargetAmount = 1;
         AchievementRewardInfo achievementReward = db.CreateObject<AchievementRewardInfo>();
-        achievementReward.Achievement = achievement;
         achievementReward.Item = gem;
         achievement.Rewards.Add(achievementReward);
 
@@ -230,13 +225,10 @@ public static class WorldBuilder
         return item;
     }
 
-    private static void Drop(DbContext db, MonsterInfo monster, ItemInfo item, int chance, int amount)
+    private static void Drop(DbContext db, MonsterInfo monster, ItemInfo item)
     {
         DropInfo drop = db.CreateObject<DropInfo>();
-        drop.Monster = monster;
         drop.Item = item;
-        drop.Chance = chance;
-        drop.Amount = amount;
         monster.Drops.Add(drop);
     }
 

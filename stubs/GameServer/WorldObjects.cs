@@ -38,6 +38,8 @@ public class CharacterRecord
     public List<UserItem> Items { get; } = new();
     public List<UserMagic> Magics { get; } = new();
 
+    public UserItem FindItem(GridType grid, long id) => Items.FirstOrDefault(x => x.Grid == grid && x.Id == id);
+
     public SelectCharacterInfo ToSelectInfo(bool online) => new()
     {
         Id = Id, Name = Name, Class = Class, Gender = Gender, Level = Level, Location = Map, LastAccess = LastAccess, IsOnline = online,

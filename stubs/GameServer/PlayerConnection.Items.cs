@@ -1,0 +1,347 @@
+// Stand-in game server: the requests about items, the NPC's shop and trading between players.
+using System.Drawing;
+using Shared;
+using Shared.DbModels;
+using Shared.Enums;
+using Shared.Models;
+using Shared.Network.Game;
+using Shared.Network.Server;
+
+namespace GameServer;
+
+public partial class PlayerConnection
+{
+    /// <summary>The grids a request may move items between; the rest the stand-in doesn't keep.</summary>
+    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage];
+
+    private NPCObject _npc;
+    private Trade _trade;
+
+    private void ChangeGold(long amount)
+    {
+        Player.Character.Gold += amount;
+        Send(new GainGold { Amount = amount });
+    }
+
+    /// <summary>Adds an item to the inventory, stacking onto a stack of the same kind with room.</summary>
+    private void GiveItem(UserItem item, bool gained)
+    {
+        List<UserItem> inventory = Player.Character.Items.Where(x => x.Grid == GridType.Inventory).ToList();
+        UserItem stack = inventory.FirstOrDefault(x => x.Info == item.Info && x.Amount + item.Amount <= item.Info.StackSize && x.IsMatch(item, false));
+
+        if (stack != null)
+        {
+            stack.Amount += item.Amount;
+            Send(new ItemAmountChanged { Grid = GridType.Inventory, Id = (int)stack.Id, Amount = stack.Amount });
+            return;
+        }
+
+        item.Grid = GridType.Inventory;
+        item.Slot = Functions.GetFreeSlot(inventory);
+        Player.Character.Items.Add(item);
+        Send(new ItemGained { Item = item, Gained = gained });
+    }
+
+    /// <summary>Takes amount off an item; the client drops a stack that reaches 0.</summary>
+    private void TakeItem(UserItem item, int amount)
+    {
+        item.Amount -= amount;
+        if (item.Amount <= 0) Player.Character.Items.Remove(item);
+        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = Math.Max(0, item.Amount) });
+    }
+
+    #region Items
+
+    /// <summary>Drinks a potion: its HP and MP stats heal, up to the maximum.</summary>
+    public void Process(ItemUse p)
+    {
+        if (Player == null) return;
+
+        UserItem item = Player.Character.FindItem(p.Grid, p.Id);
+        if (item == null || Player.Dead || item.Info.Type != ItemType.Potion) return;
+
+        Stats potion = item.Info.GetStats(Player.Character.Class, Player.Character.Level);
+        Stats stats = Player.Character.GetStats();
+        TakeItem(item, 1);
+
+        int health = Math.Min(potion[StatType.HP], stats[StatType.HP] - Player.Health);
+        if (health > 0)
+        {
+            Player.Health += health;
+            _world.Broadcast(Player.Map, new HealthChanged { ObjectId = Player.ObjectId, Change = health });
+        }
+
+        int mana = Math.Min(potion[StatType.MP], stats[StatType.MP] - Player.Mana);
+        if (mana > 0)
+        {
+            Player.Mana += mana;
+            Send(new ManaChanged { Change = mana });
+        }
+    }
+
+    /// <summary>Puts (part of) an inventory stack on the ground under the user.</summary>
+    public void Process(ItemDrop p)
+    {
+        if (Player == null) return;
+
+        UserItem item = Player.Character.FindItem(GridType.Inventory, p.Id);
+        if (item == null || p.Amount <= 0 || p.Amount > item.Amount || item.IsLocked) return;
+
+        UserItem dropped = new(item) { Id = p.Amount == item.Amount ? item.Id : _world.NextItemId(), Amount = (int)p.Amount, Grid = GridType.None };
+        TakeItem(item, (int)p.Amount);
+        _world.DropItem(dropped, Player.Map, Player.Location);
+    }
+
+    /// <summary>
+    /// Moves an item to a slot of the inventory, belt or storage (swapping with what is there), or
+    /// offers it in the open trade.
+    /// </summary>
+    public void Process(ItemMove p)
+    {
+        if (Player == null) return;
+
+        UserItem item = Player.Character.FindItem(p.GridFrom, p.ItemId);
+        if (item == null || item.IsLocked) return;
+
+        if (p.GridTo == GridType.TradeYour)
+        {
+            OfferItem(item);
+            return;
+        }
+
+        if (!MovableGrids.Contains(p.GridFrom) || !MovableGrids.Contains(p.GridTo) || p.SlotTo < 0) return;
+
+        UserItem occupant = Player.Character.Items.FirstOrDefault(x => x.Grid == p.GridTo && x.Slot == p.SlotTo && x != item);
+
+        if (p.GridFrom == p.GridTo)
+        {
+            if (occupant != null)
+            {
+                occupant.Slot = item.Slot;
+                Send(new ItemSlotChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Slot = occupant.Slot });
+            }
+
+            item.Slot = p.SlotTo;
+            Send(new ItemSlotChanged { Grid = item.Grid, Id = (int)item.Id, Slot = item.Slot });
+            return;
+        }
+
+        // Across grids the slot must be free; the item leaves one grid and arrives in the other.
+        if (occupant != null) return;
+
+        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+        item.Grid = p.GridTo;
+        item.Slot = p.SlotTo;
+        Send(new ItemGained { Item = item, Gained = false });
+    }
+
+    #endregion
+
+    #region NPC
+
+    private NPCResponse NPCPage(string say) => new()
+    {
+        Info = _npc?.Respawn,
+        Say = say,
+    };
+
+    /// <summary>Talks to an NPC standing near on the user's map.</summary>
+    public void Process(NPCOpen p)
+    {
+        if (Player == null) return;
+
+        _npc = _world.FindObject(p.Id) as NPCObject;
+        if (_npc == null || _npc.Map != Player.Map || !_npc.Location.InRange(Player.Location, 10) || Player.Dead)
+        {
+            _npc = null;
+            Send(new NPCResponse { Say = string.Empty });
+            return;
+        }
+
+        Send(NPCPage("Welcome, $USERNAME. What can $NPCNAME do for you?\n\n<B=1>Buy</B>\n<B=2>Sell</B>\n" +
+                     (_npc.Respawn.NPC.Flag == NPCFlag.Repair ? "<B=3>Repair</B>\n" : string.Empty) + "<B=0>Goodbye</B>"));
+    }
+
+    /// <summary>1 shows the goods, 2 takes items to sell, 3 repairs, 0 ends the talk.</summary>
+    public void Process(NPCButton p)
+    {
+        if (Player == null || _npc == null) return;
+
+        switch (p.Button)
+        {
+            case 1:
+                NPCResponse goods = NPCPage("Have a look at my goods.\n\n<B=0>Goodbye</B>");
+                goods.Sales = _npc.Respawn.NPC.Sales.Select(x => new ClientSale { Info = x }).ToList();
+                Send(goods);
+                break;
+            case 2:
+                NPCResponse sell = NPCPage("Show me what you want to sell.\n\n<B=0>Goodbye</B>");
+                sell.CanSellItems = true;
+                Send(sell);
+                break;
+            case 3 when _npc.Respawn.NPC.Flag == NPCFlag.Repair:
+                NPCResponse repair = NPCPage("What needs mending?\n\n<B=0>Goodbye</B>");
+                repair.CanRepairItems = true;
+                Send(repair);
+                break;
+            default:
+                _npc = null;
+                Send(new NPCResponse { Say = string.Empty });
+                break;
+        }
+    }
+
+    public void Process(NPCClose p) => _npc = null;
+
+    /// <summary>Buys amount of one of the open NPC's goods, if the user has the gold.</summary>
+    public void Process(NPCBuyItem p)
+    {
+        if (Player == null || _npc == null) return;
+
+        NPCGoodInfo good = _npc.Respawn.NPC.Sales.FirstOrDefault(x => x.Index == p.Id);
+        if (good == null || p.Amount <= 0 || p.Amount > good.Item.StackSize) return;
+
+        long cost = good.Price * p.Amount;
+        if (cost > Player.Character.Gold) return;
+
+        ChangeGold(-cost);
+        GiveItem(new UserItem(good) { Id = _world.NextItemId(), Amount = (int)p.Amount }, true);
+    }
+
+    /// <summary>Sells inventory items to the open NPC for half their worth.</summary>
+    public void Process(NPCItemSell p)
+    {
+        if (Player == null || _npc == null) return;
+
+        long total = 0;
+        foreach (ItemAmount sale in p.Sales)
+        {
+            UserItem item = Player.Character.FindItem(GridType.Inventory, sale.Id);
+            if (item == null || item.IsLocked || sale.Amount <= 0 || sale.Amount > item.Amount) continue;
+
+            total += item.GetPrice(sale.Amount) / 2;
+            TakeItem(item, sale.Amount);
+        }
+
+        if (total > 0) ChangeGold(total);
+    }
+
+    /// <summary>Mends worn items back to full durability for the share of their price that was worn.</summary>
+    public void Process(NPCItemRepair p)
+    {
+        if (Player == null || _npc?.Respawn.NPC.Flag != NPCFlag.Repair) return;
+
+        foreach (ItemGrid repair in p.Repairs)
+        {
+            UserItem item = Player.Character.FindItem(repair.Grid, repair.Id);
+            if (item == null || !item.Info.CanRepair || item.Info.Durability <= 0 || item.Durability >= item.Info.Durability) continue;
+
+            long cost = Math.Max(1, (long)item.Info.Price * (item.Info.Durability - item.Durability) / item.Info.Durability);
+            if (cost > Player.Character.Gold) break;
+
+            ChangeGold(-cost);
+            item.Durability = item.Info.Durability;
+            Send(new ItemDurabilityChanged { Grid = item.Grid, Id = (int)item.Id, Durability = item.Durability });
+        }
+    }
+
+    #endregion
+
+    #region Trade
+
+    /// <summary>Two players' open trade: what each offers and whether each has confirmed.</summary>
+    private class Trade
+    {
+        public PlayerConnection First, Second;
+        public readonly Dictionary<PlayerConnection, List<UserItem>> Items = new();
+        public readonly Dictionary<PlayerConnection, long> Gold = new();
+        public readonly HashSet<PlayerConnection> Confirmed = new();
+
+        public PlayerConnection Partner(PlayerConnection connection) => connection == First ? Second : First;
+    }
+
+    /// <summary>Opens a trade with the named player, who must stand near on the same map and not be trading.</summary>
+    public void Process(TradeOpen p)
+    {
+        if (Player == null || _trade != null || Player.Dead) return;
+
+        PlayerConnection partner = _world.PlayersOn(Player.Map)
+            .FirstOrDefault(x => x != Player && string.Equals(x.Character.Name, p.Name, StringComparison.OrdinalIgnoreCase))?.Connection;
+        if (partner == null || partner._trade != null || partner.Player.Dead || !partner.Player.Location.InRange(Player.Location, 3)) return;
+
+        Trade trade = new() { First = this, Second = partner };
+        foreach (PlayerConnection side in new[] { this, partner })
+        {
+            trade.Items[side] = new List<UserItem>();
+            trade.Gold[side] = 0;
+            side._trade = trade;
+            side.Send(new TradeOpen { Name = trade.Partner(side).Player.Character.Name });
+        }
+    }
+
+    private void OfferItem(UserItem item)
+    {
+        if (_trade == null || !MovableGrids.Contains(item.Grid)) return;
+
+        _trade.Confirmed.Clear();
+        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+        Player.Character.Items.Remove(item);
+        _trade.Items[this].Add(item);
+
+        Send(new ItemGained { Item = new UserItem(item) { Grid = GridType.TradeYour, Slot = _trade.Items[this].Count - 1 }, Gained = false });
+        _trade.Partner(this).Send(new TradePartnerItem { Item = item });
+    }
+
+    public void Process(TradeGold p)
+    {
+        if (_trade == null || p.Amount < 0 || p.Amount > Player.Character.Gold) return;
+
+        _trade.Confirmed.Clear();
+        _trade.Gold[this] = p.Amount;
+        Send(new TradeGold { Amount = p.Amount });
+        _trade.Partner(this).Send(new TradePartnerGold { Amount = p.Amount });
+    }
+
+    /// <summary>When both sides have confirmed, each gets what the other offered.</summary>
+    public void Process(TradeConfirm p)
+    {
+        if (_trade == null) return;
+
+        Trade trade = _trade;
+        trade.Confirmed.Add(this);
+        if (trade.Confirmed.Count < 2) return;
+
+        foreach (PlayerConnection side in new[] { trade.First, trade.Second })
+        {
+            PlayerConnection partner = trade.Partner(side);
+            long gold = trade.Gold[partner] - trade.Gold[side];
+            if (gold != 0) side.ChangeGold(gold);
+            foreach (UserItem item in trade.Items[partner])
+                side.GiveItem(item, true);
+            trade.Items[partner].Clear();
+        }
+
+        EndTrade();
+    }
+
+    public void Process(TradeClose p) => EndTrade();
+
+    /// <summary>Closes the trade on both sides; items still on offer go back to their owners.</summary>
+    private void EndTrade()
+    {
+        Trade trade = _trade;
+        if (trade == null) return;
+
+        foreach (PlayerConnection side in new[] { trade.First, trade.Second })
+        {
+            side._trade = null;
+            if (side.Player == null) continue;
+
+            foreach (UserItem item in trade.Items[side])
+                side.GiveItem(item, false);
+            side.Send(new TradeClose());
+        }
+    }
+
+    #endregion
+}
