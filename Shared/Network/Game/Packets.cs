@@ -155,7 +155,7 @@ public class GroupResponse : IPacket
     public bool Accept { get; set; }
 }
 
-/// <summary>Client to server: the member's character id. Server to client: the id that left.</summary>
+/// <summary>The character id of the member removed, both ways.</summary>
 public class GroupRemove : IPacket
 {
     public int Id { get; set; }

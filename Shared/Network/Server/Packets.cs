@@ -593,7 +593,6 @@ public class TradePartnerItem : IPacket
 public class GroupMember : IPacket
 {
     public int CharacterId { get; set; }
-    /// <summary>Map object id, 0 while the member is not on the client's map.</summary>
     public long Id { get; set; }
     public string Name { get; set; }
     public MirClass Class { get; set; }
