@@ -511,10 +511,12 @@ public partial class PlayerConnection : Connection
     private static string Format(object value) => value switch
     {
         null => "null",
-        string text => $"\"{text}\"",
+        string text => $"\"{text.Replace("\n", "\\n")}\"",
         DbObject row => $"#{row.Index}({row})",
         UserItem item => $"{item.Info?.ItemName}x{item.Amount}",
         SelectCharacterInfo character => character.Name,
+        ClientSale sale => sale.Info?.Item?.ItemName,
+        ItemAmount amount => $"{amount.Id}x{amount.Amount}",
         Stats stats => $"{{{string.Join(",", stats.Values.Select(x => $"{x.Key}:{x.Value}"))}}}",
         DateTime time => time.ToString("HH:mm:ss"),
         Point point => $"{point.X}:{point.Y}",
