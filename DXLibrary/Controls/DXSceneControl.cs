@@ -158,32 +158,45 @@ public class DXSceneControl : DXControl
         }
     }
 
-    /// <summary>Keys go to the focused control, then up its parents until handled; the scene last.</summary>
-    public void HandleKeyDown(KeyEventArgs e)
+    /// <summary>
+    /// Keys enter the scene's OnKeyDown/OnKeyUp/OnKeyPress, whose base passes them to the active
+    /// text box or the focused control and on up its parents until one handles them; the scene's
+    /// own handlers then see them (Handled tells whether a control took them).
+    /// </summary>
+    public void HandleKeyDown(KeyEventArgs e) => OnKeyDown(e);
+    public void HandleKeyUp(KeyEventArgs e) => OnKeyUp(e);
+    public void HandleKeyPress(KeyPressEventArgs e) => OnKeyPress(e);
+
+    public override void OnKeyDown(KeyEventArgs e)
     {
-        for (DXControl c = KeyTarget; c != null && !e.Handled; c = c.Parent)
+        for (DXControl c = KeyTarget; c != null && c != this && !e.Handled; c = c.Parent)
             c.OnKeyDown(e);
+        if (!e.Handled) base.OnKeyDown(e);
     }
 
-    public void HandleKeyUp(KeyEventArgs e)
+    public override void OnKeyUp(KeyEventArgs e)
     {
-        for (DXControl c = KeyTarget; c != null && !e.Handled; c = c.Parent)
+        for (DXControl c = KeyTarget; c != null && c != this && !e.Handled; c = c.Parent)
             c.OnKeyUp(e);
+        if (!e.Handled) base.OnKeyUp(e);
     }
 
-    public void HandleKeyPress(KeyPressEventArgs e)
+    public override void OnKeyPress(KeyPressEventArgs e)
     {
-        for (DXControl c = KeyTarget; c != null && !e.Handled; c = c.Parent)
+        for (DXControl c = KeyTarget; c != null && c != this && !e.Handled; c = c.Parent)
             c.OnKeyPress(e);
+        if (!e.Handled) base.OnKeyPress(e);
     }
 
+    /// <summary>The active text box, else the focused control, as long as it is inside the modal window that has the input.</summary>
     private DXControl KeyTarget
     {
         get
         {
             DXControl root = InputRoot;
-            DXControl focus = Manager.FocusControl;
-            if (focus != null && !focus.IsDisposed && (focus == root || root.IsParentOf(focus))) return focus;
+            foreach (DXControl control in new DXControl[] { Manager.ActiveTextBox, Manager.FocusControl })
+                if (control is { IsDisposed: false } && control.FinalVisible && (control == root || root.IsParentOf(control)))
+                    return control;
             return root;
         }
     }

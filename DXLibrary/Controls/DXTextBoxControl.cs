@@ -5,8 +5,8 @@ namespace DXLibrary.Controls;
 
 /// <summary>
 /// An edit box. Its text lives in a WinForms TextBox (TextBox: MaxLength, ReadOnly, selection and
-/// its KeyPress handlers all work as usual); the box is drawn by the control itself. It takes the
-/// keys while it is the manager's ActiveTextBox: printable characters, Backspace, Delete, the
+/// its KeyPress handlers all work as usual); the box is drawn by the control itself. It edits with
+/// the keys it gets while it is the manager's ActiveTextBox: printable characters, Backspace, Delete, the
 /// arrows, Home/End and Ctrl+A/C/X/V. Enter, Escape and Tab go on to the parents.
 /// </summary>
 public class DXTextBoxControl : DXControl
@@ -110,11 +110,11 @@ public class DXTextBoxControl : DXControl
 
     public override void OnKeyPress(KeyPressEventArgs e)
     {
-        TextBox.RaiseKeyPress(e);
+        if (IsActive) TextBox.RaiseKeyPress(e);
         if (e.Handled) return;
 
         base.OnKeyPress(e);
-        if (e.Handled || !FinalEnabled) return;
+        if (e.Handled || !FinalEnabled || !IsActive) return;
 
         switch (e.KeyChar)
         {
@@ -141,7 +141,7 @@ public class DXTextBoxControl : DXControl
     public override void OnKeyDown(KeyEventArgs e)
     {
         base.OnKeyDown(e);
-        if (e.Handled || !FinalEnabled) return;
+        if (e.Handled || !FinalEnabled || !IsActive) return;
 
         switch (e.KeyCode)
         {
