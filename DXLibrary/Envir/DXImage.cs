@@ -19,11 +19,12 @@ public sealed class DXImage : IDXObject
     public short OffsetX { get; }
     public short OffsetY { get; }
 
-    public DXTexture Texture { get; private set; }
-    public bool TextureValid => Texture != null;
+    private DXTexture _texture;
+
+    public bool TextureValid => _texture != null;
     public DateTime ExpireTime { get; private set; }
 
-    public DXImage(DXImageLibrary library, DxlImageInfo info)
+    internal DXImage(DXImageLibrary library, DxlImageInfo info)
     {
         _library = library;
         _dataPosition = info.DataPosition;
@@ -41,17 +42,17 @@ public sealed class DXImage : IDXObject
         texture = null;
         if (Width <= 0 || Height <= 0) return false;
 
-        if (Texture == null)
+        if (_texture == null)
         {
             byte[] pixels = LoadPixels();
 
-            Texture = new DXTexture(_library.Manager.Graphics.Device, Width, Height, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
-            DataRectangle rectangle = Texture.LockRectangle(0, LockFlags.Discard);
+            _texture = new DXTexture(_library.Manager.Graphics.Device, Width, Height, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
+            DataRectangle rectangle = _texture.LockRectangle(0, LockFlags.Discard);
             TextureHelper.WritePixels(rectangle.Data, rectangle.Pitch, pixels, Width, Height);
-            Texture.UnlockRectangle(0);
+            _texture.UnlockRectangle(0);
         }
 
-        texture = Texture;
+        texture = _texture;
         return true;
     }
 
@@ -87,8 +88,8 @@ public sealed class DXImage : IDXObject
 
     public void Resource_Dispose()
     {
-        Texture?.Dispose();
-        Texture = null;
+        _texture?.Dispose();
+        _texture = null;
         _pixels = null;
         ExpireTime = DateTime.MinValue;
 

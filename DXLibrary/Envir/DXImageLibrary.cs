@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.IO;
 using DXLibrary.UserModels;
-using SlimDX;
 
 namespace DXLibrary.Envir;
 
@@ -16,7 +15,7 @@ public sealed class DXImageLibrary
     private readonly FileStream _stream;
     private readonly DXImage[] _images = [];
 
-    public DXManager Manager { get; }
+    internal DXManager Manager { get; }
 
     public DXImageLibrary(DXManager manager, string fileName)
     {
@@ -69,10 +68,6 @@ public sealed class DXImageLibrary
             : new Rectangle(0, 0, image.Width, image.Height);
     }
 
-    public Size GetSize(int index) => GetArea(this, index).Size;
-
-    public Point GetOffSet(int index) => GetArea(this, index, true).Location;
-
     /// <summary>
     /// Whether the image shows a pixel at (<paramref name="x"/>, <paramref name="y"/>), given with
     /// the image's offset (as <see cref="GetArea"/> with useOffSet places it), or within
@@ -81,68 +76,6 @@ public sealed class DXImageLibrary
     public bool VisiblePixel(int index, int x, int y, int accuracy = 0)
     {
         return TryGetImage(index, out DXImage image) && image.VisiblePixel(x - image.OffsetX, y - image.OffsetY, accuracy);
-    }
-
-    public void Draw(int index, float x, float y, Color colour, bool useOffSet, float opacity)
-    {
-        if (!TryGetImage(index, out DXImage image) || !image.TryGetTexture(out DXTexture texture)) return;
-
-        if (useOffSet)
-        {
-            x += image.OffsetX;
-            y += image.OffsetY;
-        }
-
-        float oldOpacity = Manager.Graphics.Opacity;
-        Manager.Graphics.SetOpacity(opacity);
-
-        Manager.Graphics.Sprite.Transform = Matrix.Translation(x, y, 0);
-        Manager.Graphics.Sprite.Draw(texture, colour);
-
-        Manager.Graphics.SetOpacity(oldOpacity);
-    }
-
-    public void DrawBlend(int index, float x, float y, Color colour, bool useOffSet, float rate)
-    {
-        bool oldBlend = Manager.Graphics.Blending;
-        float oldRate = Manager.Graphics.BlendRate;
-
-        Manager.Graphics.SetBlend(true, rate);
-        Draw(index, x, y, colour, useOffSet, Manager.Graphics.Opacity);
-        Manager.Graphics.SetBlend(oldBlend, oldRate);
-    }
-
-    /// <summary>
-    /// Draws the image stretched over <paramref name="area"/>: the corners keep their size, the
-    /// edges stretch along one axis and the middle along both.
-    /// </summary>
-    public void DrawSliced(int index, Rectangle area, DXSlice slice, Color colour, float opacity)
-    {
-        if (!TryGetImage(index, out DXImage image) || !image.TryGetTexture(out DXTexture texture)) return;
-
-        int[] sourceX = [0, slice.Left, image.Width - slice.Right, image.Width];
-        int[] sourceY = [0, slice.Top, image.Height - slice.Bottom, image.Height];
-        int[] targetX = [area.Left, area.Left + slice.Left, area.Right - slice.Right, area.Right];
-        int[] targetY = [area.Top, area.Top + slice.Top, area.Bottom - slice.Bottom, area.Bottom];
-
-        float oldOpacity = Manager.Graphics.Opacity;
-        Manager.Graphics.SetOpacity(opacity);
-
-        for (int row = 0; row < 3; row++)
-            for (int column = 0; column < 3; column++)
-            {
-                Rectangle source = Rectangle.FromLTRB(sourceX[column], sourceY[row], sourceX[column + 1], sourceY[row + 1]);
-                int width = targetX[column + 1] - targetX[column];
-                int height = targetY[row + 1] - targetY[row];
-
-                if (source.Width <= 0 || source.Height <= 0 || width <= 0 || height <= 0) continue;
-
-                Manager.Graphics.Sprite.Transform = Matrix.Scaling(width / (float)source.Width, height / (float)source.Height, 1F)
-                                                    * Matrix.Translation(targetX[column], targetY[row], 0);
-                Manager.Graphics.Sprite.Draw(texture, source, colour);
-            }
-
-        Manager.Graphics.SetOpacity(oldOpacity);
     }
 
     internal byte[] ReadData(long position, int length)

@@ -48,16 +48,11 @@ public sealed class DXManager : IDisposable
     /// <summary>
     /// The mouse position in the window's client area.
     /// </summary>
-    public Point MouseLocation { get; set; }
+    public Point MouseLocation { get; private set; }
 
     public bool Shift { get; private set; }
     public bool Ctrl { get; private set; }
     public bool Alt { get; private set; }
-
-    /// <summary>
-    /// Frames drawn during the last second.
-    /// </summary>
-    public int FPS => _frames.FPS;
 
     /// <summary>
     /// Textures and surfaces in use; each is released once its ExpireTime has passed.
@@ -190,7 +185,7 @@ public sealed class DXManager : IDisposable
         Scene.Process();
 
         if (DebugLabelControl.IsVisible)
-            DebugLabelControl.Text = Scene.UpdateDebugLabel();
+            DebugLabelControl.Text = $"FPS: {_frames.FPS}\n{Scene.UpdateDebugLabel()}";
 
         Graphics.Device.Clear(ClearFlags.Target, Color.Black, 0, 0);
         Graphics.Device.BeginScene();

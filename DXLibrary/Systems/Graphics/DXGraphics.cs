@@ -22,7 +22,7 @@ public sealed class DXGraphics : IDisposable
     /// <summary>
     /// The back buffer; drawing goes here unless a control switched to its own surface.
     /// </summary>
-    public Surface MainSurface { get; private set; }
+    private Surface MainSurface { get; set; }
     public Surface CurrentSurface { get; private set; }
 
     /// <summary>
@@ -30,9 +30,9 @@ public sealed class DXGraphics : IDisposable
     /// </summary>
     public DXTexture WhiteTexture { get; private set; }
 
-    public float Opacity { get; private set; } = 1F;
-    public bool Blending { get; private set; }
-    public float BlendRate { get; private set; } = 1F;
+    private float Opacity { get; set; } = 1F;
+    private bool Blending { get; set; }
+    private float BlendRate { get; set; } = 1F;
 
     public DXGraphics(DXManager manager)
     {

@@ -129,7 +129,7 @@ public sealed class DXManagerTests : IDisposable
         DXImageLibrary library = new(_manager, DxlCompat.EnsureMarbleCompatible(path));
 
         Assert.False(library.TryGetImage(0, out _));
-        library.Draw(0, 0, 0, Color.White, true, 1F);
+        Assert.Equal(Rectangle.Empty, DXImageLibrary.GetArea(library, 0, true));
     }
 
     [Fact]
@@ -201,13 +201,18 @@ public sealed class DXManagerTests : IDisposable
     }
 
     [Fact]
-    public void LibraryDrawAppliesOpacityAndLeavesTransparentPixels()
+    public void OpacityHalvesAnImageAndLeavesItsTransparentPixels()
     {
         DXImageLibrary library = new(_manager, WriteLibrary((2, 1, 0, 0, [new Point(0, 0)])));
+        library.TryGetImage(0, out DXImage image);
+        image.TryGetTexture(out DXTexture texture);
         _manager.Graphics.Device.Clear(SlimDX.Direct3D9.ClearFlags.Target, Color.Blue, 0, 0);
 
         _manager.Graphics.Sprite.Begin(SlimDX.Direct3D9.SpriteFlags.AlphaBlend);
-        library.Draw(0, 10, 10, Color.White, false, 0.5F);
+        _manager.Graphics.SetOpacity(0.5F);
+        _manager.Graphics.Sprite.Transform = SlimDX.Matrix.Translation(10, 10, 0);
+        _manager.Graphics.Sprite.Draw(texture, Color.White);
+        _manager.Graphics.SetOpacity();
         _manager.Graphics.Sprite.End();
 
         using Bitmap shot = _manager.Graphics.GetScreenShot();
@@ -215,7 +220,6 @@ public sealed class DXManagerTests : IDisposable
         Assert.InRange(blended.R, 126, 129);
         Assert.InRange(blended.B, 126, 129);
         Assert.Equal(Color.Blue.ToArgb(), shot.GetPixel(11, 10).ToArgb());
-        Assert.Equal(1F, _manager.Graphics.Opacity);
     }
 
     [Fact]
