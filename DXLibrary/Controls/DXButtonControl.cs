@@ -38,6 +38,9 @@ public class DXButtonControl : DXImageControl
 
     public DXButtonControl(DXControl parent) : base(parent)
     {
+        // Kept until an image gives the button its size, so a button whose art is missing can still be clicked.
+        SetDefaultSize(60, 22);
+
         Label = new DXLabelControl(this)
         {
             XPercent = 0.5F,
@@ -45,6 +48,12 @@ public class DXButtonControl : DXImageControl
             YPercent = 0.5F,
             YPivot = 0.5F,
             IsInteractable = false,
+        };
+        Label.PropertyChanged += (_, e) =>
+        {
+            // A framed button with no set width grows to its caption.
+            if (e.PropertyName == nameof(Area) && !WidthSet && !TryGetImage(Index, out DXImage _))
+                SetDefaultSize(Math.Max(60, Label.Area.Width + 10), Height);
         };
     }
 
@@ -61,13 +70,13 @@ public class DXButtonControl : DXImageControl
         {
             if (Index < 0 || !FinalEnabled) return Index;
             int index = IsPressed || IsSelected ? Index + 2 : IsHovered ? Index + 1 : Index;
-            return TryGetImage(index, out _) ? index : Index;
+            return TryGetImage(index, out DXImage _) ? index : Index;
         }
     }
 
     public override void Draw()
     {
-        if (Index >= 0 && TryGetImage(Index, out _))
+        if (Index >= 0 && TryGetImage(Index, out DXImage _))
         {
             base.Draw();
             return;

@@ -190,6 +190,16 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         OnPropertyChanged(nameof(Area));
     }
 
+    /// <summary>A size for a control that otherwise fits its content: content found later (text, an image) still resizes it.</summary>
+    protected void SetDefaultSize(float width, float height)
+    {
+        bool widthSet = WidthSet, heightSet = HeightSet;
+        Width = width;
+        Height = height;
+        WidthSet = widthSet;
+        HeightSet = heightSet;
+    }
+
     /// <summary>Fits the size around the children plus padding.</summary>
     public void AutoSetSize(int padding = 0)
     {

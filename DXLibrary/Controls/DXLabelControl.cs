@@ -61,7 +61,7 @@ public class DXLabelControl : DXControl
     private readonly List<DXImageControl> _itemIcons = new();
 
     private List<Run> _runs = new();
-    private SizeF _textSize;
+    private SizeF _textSize, _textureSize;
     private bool _updating;
 
     private class Run
@@ -107,6 +107,11 @@ public class DXLabelControl : DXControl
                 UpdateLabel();
                 break;
             case nameof(Area):
+                if (Area.Size == _textureSize) break;
+                _textureSize = Area.Size;
+                if (!_updating) PlaceRuns();
+                TextureValid = false;
+                break;
             case nameof(TextX):
             case nameof(TextY):
             case nameof(TextXPercent):
