@@ -587,10 +587,25 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     public bool TextureValid { get; protected set; }
     public DateTime ExpireTime { get; protected set; }
 
-    /// <summary>Where this control's top left falls in the surface currently drawn into.</summary>
-    public Point DrawOffset { get; private set; }
+    /// <summary>
+    /// Where this control's top left falls in the surface currently drawn into: set while the tree
+    /// is rendered; a control drawn on its own (Draw() called by its owner) is at its Location.
+    /// </summary>
+    public Point DrawOffset
+    {
+        get => _rendering ? _drawOffset : new Point((int)Math.Round(Area.X), (int)Math.Round(Area.Y));
+        private set => _drawOffset = value;
+    }
+    private Point _drawOffset;
+
     /// <summary>Scale from this control's units to the surface currently drawn into.</summary>
-    protected SizeF DrawScale { get; private set; } = new(1F, 1F);
+    protected SizeF DrawScale
+    {
+        get => _rendering ? _drawScale : DisplayScale;
+        private set => _drawScale = value;
+    }
+    private SizeF _drawScale = new(1F, 1F);
+    private bool _rendering;
 
     /// <summary>The cached texture is rebuilt before the next draw.</summary>
     public void DirtyTexture()
@@ -696,6 +711,19 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     {
         if (!IsVisible || IsDisposed || Area.Width <= 0 || Area.Height <= 0) return;
 
+        _rendering = true;
+        try
+        {
+            RenderTree(origin, originScale, clip);
+        }
+        finally
+        {
+            _rendering = false;
+        }
+    }
+
+    private void RenderTree(Point origin, SizeF originScale, RectangleF? clip)
+    {
         RectangleF display = DisplayArea;
         DrawOffset = new Point((int)Math.Round((display.X - origin.X) / originScale.Width), (int)Math.Round((display.Y - origin.Y) / originScale.Height));
         SizeF scale = DisplayScale;
