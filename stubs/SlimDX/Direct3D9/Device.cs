@@ -17,7 +17,6 @@ public class PresentParameters
     public int BackBufferWidth { get; set; }
     public int BackBufferHeight { get; set; }
     public Format BackBufferFormat { get; set; }
-    public int BackBufferCount { get; set; }
     public bool Windowed { get; set; }
     public SwapEffect SwapEffect { get; set; }
     public PresentInterval PresentationInterval { get; set; }
@@ -33,7 +32,7 @@ public class Device : IDisposable
 
     internal PixelBuffer Target;
 
-    public bool Disposed { get; private set; }
+    private bool _disposed;
 
     public Device(Direct3D direct3D, int adapter, DeviceType deviceType, IntPtr controlHandle, CreateFlags createFlags, params PresentParameters[] presentParameters)
     {
@@ -56,11 +55,7 @@ public class Device : IDisposable
         return ResultCode.Success;
     }
 
-    public Result TestCooperativeLevel() => ResultCode.Success;
-
     public Surface GetBackBuffer(int swapChain, int backBuffer) => new(_backBuffer);
-
-    public Surface GetRenderTarget(int index) => new(Target);
 
     public Result SetRenderTarget(int index, Surface target)
     {
@@ -112,7 +107,7 @@ public class Device : IDisposable
         Control control = Control.FromHandle(_windowHandle);
         if (control == null || control.IsDisposed || !control.IsHandleCreated) return ResultCode.Success;
 
-        using Bitmap image = new(_backBuffer.Width, _backBuffer.Height, _backBuffer.Pitch, PixelFormat.Format32bppRgb, _backBuffer.Pixels);
+        using Bitmap image = new(_backBuffer.Width, _backBuffer.Height, _backBuffer.Pitch, PixelFormat.Format32bppArgb, _backBuffer.Pixels);
         using Graphics graphics = control.CreateGraphics();
         graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
         graphics.PixelOffsetMode = PixelOffsetMode.Half;
@@ -128,8 +123,8 @@ public class Device : IDisposable
 
     public void Dispose()
     {
-        if (Disposed) return;
-        Disposed = true;
+        if (_disposed) return;
+        _disposed = true;
         _backBuffer?.Free();
     }
 }

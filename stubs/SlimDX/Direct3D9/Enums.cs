@@ -3,12 +3,8 @@ namespace SlimDX.Direct3D9;
 
 public enum Format
 {
-    Unknown = 0,
     A8R8G8B8 = 21,
     X8R8G8B8 = 22,
-    Dxt1 = 0x31545844,
-    Dxt3 = 0x33545844,
-    Dxt5 = 0x35545844,
 }
 
 [Flags]
@@ -16,20 +12,17 @@ public enum Usage
 {
     None = 0,
     RenderTarget = 1,
-    Dynamic = 0x200,
 }
 
 public enum Pool
 {
     Default = 0,
     Managed = 1,
-    SystemMemory = 2,
 }
 
 [Flags]
 public enum LockFlags
 {
-    None = 0,
     ReadOnly = 0x10,
     Discard = 0x2000,
 }
@@ -37,10 +30,7 @@ public enum LockFlags
 [Flags]
 public enum ClearFlags
 {
-    None = 0,
     Target = 1,
-    ZBuffer = 2,
-    Stencil = 4,
 }
 
 public enum RenderState
@@ -62,7 +52,6 @@ public enum TextureStage
 
 public enum TextureOperation
 {
-    SelectArg1 = 2,
     Modulate = 4,
 }
 
@@ -109,30 +98,22 @@ public enum SpriteFlags
 public enum DeviceType
 {
     Hardware = 1,
-    Reference = 2,
-    Software = 3,
 }
 
 [Flags]
 public enum CreateFlags
 {
-    None = 0,
-    SoftwareVertexProcessing = 0x20,
     HardwareVertexProcessing = 0x40,
-    MixedVertexProcessing = 0x80,
 }
 
 public enum SwapEffect
 {
     Discard = 1,
-    Flip = 2,
-    Copy = 3,
 }
 
 [Flags]
 public enum PresentInterval
 {
     Default = 0,
-    One = 1,
     Immediate = unchecked((int)0x80000000),
 }

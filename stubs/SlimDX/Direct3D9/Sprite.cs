@@ -50,15 +50,10 @@ public class Sprite : IDisposable
 
     public Result Flush() => ResultCode.Success;
 
-    public Result Draw(Texture texture, Color4 color)
-        => Draw(texture, null, null, null, color);
+    public Result Draw(Texture texture, Color4 color) => Draw(texture, null, color);
 
+    /// <summary>The quad covers sourceRectangle (the whole texture when null) from (0, 0), carried through Transform.</summary>
     public Result Draw(Texture texture, Rectangle? sourceRectangle, Color4 color)
-        => Draw(texture, sourceRectangle, null, null, color);
-
-    /// <summary>The quad covers sourceRectangle (the whole texture when null), placed at position - center,
-    /// then carried through Transform.</summary>
-    public Result Draw(Texture texture, Rectangle? sourceRectangle, Vector3? center, Vector3? position, Color4 color)
     {
         if (texture == null || texture.Disposed) return ResultCode.Success;
 
@@ -66,13 +61,11 @@ public class Sprite : IDisposable
         Rectangle area = Rectangle.Intersect(sourceRectangle ?? new Rectangle(0, 0, source.Width, source.Height), new Rectangle(0, 0, source.Width, source.Height));
         if (area.Width <= 0 || area.Height <= 0) return ResultCode.Success;
 
-        float offsetX = (position?.X ?? 0) - (center?.X ?? 0);
-        float offsetY = (position?.Y ?? 0) - (center?.Y ?? 0);
-        Blit(source, area, offsetX, offsetY, color.ToArgb());
+        Blit(source, area, color.ToArgb());
         return ResultCode.Success;
     }
 
-    private unsafe void Blit(PixelBuffer source, Rectangle area, float offsetX, float offsetY, int colour)
+    private unsafe void Blit(PixelBuffer source, Rectangle area, int colour)
     {
         PixelBuffer target = _device.Target;
         if (target == null || target.Pixels == IntPtr.Zero || source.Pixels == IntPtr.Zero) return;
@@ -85,8 +78,8 @@ public class Sprite : IDisposable
         float minX = float.MaxValue, minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
         for (int corner = 0; corner < 4; corner++)
         {
-            float lx = offsetX + ((corner & 1) == 0 ? 0 : area.Width);
-            float ly = offsetY + ((corner & 2) == 0 ? 0 : area.Height);
+            float lx = (corner & 1) == 0 ? 0 : area.Width;
+            float ly = (corner & 2) == 0 ? 0 : area.Height;
             float tx = lx * m.M11 + ly * m.M21 + m.M41;
             float ty = lx * m.M12 + ly * m.M22 + m.M42;
             minX = Math.Min(minX, tx); maxX = Math.Max(maxX, tx);
@@ -104,6 +97,8 @@ public class Sprite : IDisposable
         int blendFactor = _device.GetRenderState(RenderState.BlendFactor, -1);
         bool sourceOver = sourceBlend == Blend.SourceAlpha && destinationBlend == Blend.InverseSourceAlpha && operation == BlendOperation.Add;
         bool opaqueSource = source.Format == Format.X8R8G8B8;
+        // A target without alpha (the back buffer) reads and keeps alpha as full.
+        int targetAlpha = target.Format == Format.X8R8G8B8 ? unchecked((int)0xFF000000) : 0;
 
         // Stage 0 alpha = texel alpha * diffuse alpha, times the texture factor's alpha when it is the second argument.
         if (_device.GetTextureStageState(0, TextureStage.AlphaOperation, (int)TextureOperation.Modulate) == (int)TextureOperation.Modulate &&
@@ -126,8 +121,8 @@ public class Sprite : IDisposable
         for (int y = y0; y < y1; y++)
         {
             float rx = x0 + 0.5F - m.M41, ry = y + 0.5F - m.M42;
-            float u = rx * dudx + ry * dudy - offsetX;
-            float v = rx * dvdx + ry * dvdy - offsetY;
+            float u = rx * dudx + ry * dudy;
+            float v = rx * dvdx + ry * dvdy;
             int* row = targetPixels + y * target.Width;
 
             for (int x = x0; x < x1; x++, u += dudx, v += dvdx)
@@ -140,7 +135,7 @@ public class Sprite : IDisposable
 
                 if (!blending)
                 {
-                    row[x] = texel;
+                    row[x] = texel | targetAlpha;
                     continue;
                 }
 
@@ -150,12 +145,12 @@ public class Sprite : IDisposable
                     if (alpha == 0) continue;
                     if (alpha == 255)
                     {
-                        row[x] = texel;
+                        row[x] = texel | targetAlpha;
                         continue;
                     }
                 }
 
-                row[x] = BlendPixel(texel, row[x], sourceBlend, destinationBlend, operation, blendFactor);
+                row[x] = BlendPixel(texel, row[x], sourceBlend, destinationBlend, operation, blendFactor) | targetAlpha;
             }
         }
     }
@@ -215,10 +210,6 @@ public class Sprite : IDisposable
         Blend.InverseBlendFactor => 255 - f,
         _ => 255,
     };
-
-    public void OnLostDevice() { }
-
-    public void OnResetDevice() { }
 
     public void Dispose() { }
 }

@@ -10,9 +10,7 @@ public class Surface : IDisposable
 
     internal Surface(PixelBuffer buffer) => Buffer = buffer;
 
-    public SurfaceDescription Description => new(Buffer.Width, Buffer.Height, Buffer.Format);
-
-    public bool Disposed { get; private set; }
+    public SurfaceDescription Description => new(Buffer.Width, Buffer.Height);
 
     public DataRectangle LockRectangle(LockFlags flags)
         => new(Buffer.Pitch, new DataStream(Buffer.Pixels, (long)Buffer.Pitch * Buffer.Height));
@@ -20,14 +18,13 @@ public class Surface : IDisposable
     public void UnlockRectangle() { }
 
     /// <summary>Releases this reference; the pixels live while their texture does.</summary>
-    public void Dispose() => Disposed = true;
+    public void Dispose() { }
 }
 
-public struct SurfaceDescription(int width, int height, Format format)
+public struct SurfaceDescription(int width, int height)
 {
     public int Width { get; } = width;
     public int Height { get; } = height;
-    public Format Format { get; } = format;
 }
 
 /// <summary>The pixels of a texture level or back buffer, in unmanaged memory so a Bitmap can wrap them.</summary>
@@ -59,6 +56,7 @@ internal sealed class PixelBuffer
     public unsafe void Fill(int argb)
     {
         if (Pixels == IntPtr.Zero) return;
+        if (Format == Format.X8R8G8B8) argb |= unchecked((int)0xFF000000);
         int* p = (int*)Pixels, end = p + Width * Height;
         while (p < end) *p++ = argb;
     }

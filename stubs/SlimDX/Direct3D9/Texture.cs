@@ -6,18 +6,12 @@ public class Texture : IDisposable
 {
     private readonly PixelBuffer _buffer;
 
-    public Usage Usage { get; }
-    public Pool Pool { get; }
-    public bool Disposed { get; private set; }
+    internal bool Disposed { get; private set; }
 
     public Texture(Device device, int width, int height, int levelCount, Usage usage, Format format, Pool pool)
     {
         _buffer = new PixelBuffer(width, height, format);
-        Usage = usage;
-        Pool = pool;
     }
-
-    public SurfaceDescription GetLevelDescription(int level) => new(_buffer.Width, _buffer.Height, _buffer.Format);
 
     public Surface GetSurfaceLevel(int level) => new(_buffer);
 

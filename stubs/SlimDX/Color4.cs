@@ -1,17 +1,7 @@
-// Stand-in for SlimDX.Vector2, Vector3 and Color4.
+// Stand-in for SlimDX.Color4.
 using System.Drawing;
 
 namespace SlimDX;
-
-public struct Vector2(float x, float y)
-{
-    public float X = x, Y = y;
-}
-
-public struct Vector3(float x, float y, float z)
-{
-    public float X = x, Y = y, Z = z;
-}
 
 /// <summary>A colour with float channels from 0 to 1.</summary>
 public struct Color4
@@ -28,13 +18,9 @@ public struct Color4
 
     public Color4(Color color) : this(color.A / 255F, color.R / 255F, color.G / 255F, color.B / 255F) { }
 
-    public Color4(int argb) : this(Color.FromArgb(argb)) { }
-
     public int ToArgb() => (Channel(Alpha) << 24) | (Channel(Red) << 16) | (Channel(Green) << 8) | Channel(Blue);
 
     private static int Channel(float value) => value <= 0 ? 0 : value >= 1 ? 255 : (int)(value * 255F + 0.5F);
 
     public static implicit operator Color4(Color color) => new(color);
-    public static implicit operator Color4(int argb) => new(argb);
-    public static implicit operator Color(Color4 color) => Color.FromArgb(color.ToArgb());
 }
