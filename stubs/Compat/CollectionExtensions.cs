@@ -1,12 +1,9 @@
-// Stand-in for .NET members that net48 lacks: IReadOnlyDictionary.GetValueOrDefault,
+// Stand-in for .NET members that net48 lacks: Dictionary.GetValueOrDefault,
 // Dictionary.Remove(key, out value) and Enumerable.MinBy.
 namespace System.Collections.Generic
 {
     public static class CollectionExtensions
     {
-        public static TValue GetValueOrDefault<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key)
-            => dictionary.TryGetValue(key, out TValue value) ? value : default;
-
         public static TValue GetValueOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => dictionary.TryGetValue(key, out TValue value) ? value : default;
 
