@@ -543,7 +543,7 @@ namespace Game.Models
             // The guild name sits below the name by the label height less 7 pixels, or at 0 when
             // no label came back.
             if (DrawLabel(Name, FontStyle.Regular, 12, 0, NameColour) is DXLabelControl label)
-                oX = label.Height - 7;
+                oX = (int)label.Height - 7;
             DrawLabel(GuildName, FontStyle.Regular, 12, oX, NameColour);
         }
 

@@ -31,6 +31,13 @@ public partial class GameScene
         UpdateSafeZoneBuff();
     }
 
+    /// <summary>Back to the character select; the character list the server sends next fills it.</summary>
+    public void Process(GameLogout p)
+    {
+        Manager.Scene = new SelectScene(Envir);
+        Dispose();
+    }
+
     public void Process(MapChanged p)
     {
         User.ChangeMap(p.MapInfo, p.Location, p.Direction);
