@@ -21,6 +21,7 @@ public partial class PlayerConnection : Connection
     private readonly GameWorld _world;
     private readonly Stopwatch _pingTimer = new();
     private DateTime _nextPingTime;
+    private bool _closed;
 
     public int Number { get; }
     public string DeviceId { get; private set; }
@@ -56,7 +57,8 @@ public partial class PlayerConnection : Connection
 
     protected override void Disconnect()
     {
-        if (!IsConnected && Account == null && Player == null) return;
+        if (_closed) return;
+        _closed = true;
 
         base.Disconnect();
         Console.WriteLine($"[{Number}] disconnected");
