@@ -63,6 +63,7 @@ public partial class PlayerConnection : Connection
         base.Disconnect();
         Console.WriteLine($"[{Number}] disconnected");
 
+        EndTrade();
         if (Player != null) _world.Leave(Player);
         Player = null;
         if (Account?.Connection == this) Account.Connection = null;
@@ -295,6 +296,7 @@ public partial class PlayerConnection : Connection
     {
         if (Player != null)
         {
+            EndTrade();
             _world.Leave(Player);
             Player = null;
             Send(new GameLogout());
