@@ -92,11 +92,6 @@ namespace Game.Scenes.Login
             AutoSetClientWidth(15, 300);
             AutoSetClientHeight();
 
-            XPercent = 0.5F;
-            XPivot = 0.5F;
-            YPercent = 0.5F;
-            YPivot = 0.5F;
-
             UpdateUI();
         }
 
