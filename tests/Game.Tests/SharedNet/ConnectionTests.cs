@@ -153,12 +153,12 @@ public class ConnectionTests
     [Fact]
     public void SilencePastTheTimeOutDisconnectsAndTellsThePeerWhy()
     {
-        (TestConnection a, TestConnection b) = Pair(new NetworkSettings { TimeOutDuration = TimeSpan.FromMilliseconds(300) }, NewContext(), NewContext());
+        (TestConnection a, TestConnection b) = Pair(new NetworkSettings { TimeOutDuration = TimeSpan.FromSeconds(1) }, NewContext(), NewContext());
 
         a.Process();
         Assert.True(a.IsConnected);
 
-        Thread.Sleep(400);
+        Thread.Sleep(1300);
         a.Process();
 
         Assert.True(a.Disconnected);
