@@ -21,8 +21,8 @@ public class DXWindowControl : DXControl
 
     public bool Modal { get; set; }
 
-    /// <summary>True until the window is given a place of its own.</summary>
-    private bool _centred = true, _centring;
+    /// <summary>True until the window is given a place of its own on that axis.</summary>
+    private bool _centredX = true, _centredY = true, _centring;
     private SizeF _centredSize;
 
     public DXWindowControl(DXControl parent) : base(parent)
@@ -58,20 +58,6 @@ public class DXWindowControl : DXControl
             IsInteractable = false,
         };
 
-        CloseButton = new DXButtonControl(Header)
-        {
-            XPercent = 1F,
-            XPivot = 1F,
-            X = -BorderSize - 2,
-            YPercent = 0.5F,
-            YPivot = 0.5F,
-            Width = 20,
-            Height = 20,
-            Text = "X",
-            Hint = "Close",
-        };
-        CloseButton.MouseClick += (_, _) => Hide();
-
         Footer = new DXControl(this)
         {
             WidthPercent = 1F,
@@ -89,6 +75,19 @@ public class DXWindowControl : DXControl
             HeightPercent = 1F,
             PassThrough = true,
         };
+
+        CloseButton = new DXButtonControl(this)
+        {
+            XPercent = 1F,
+            XPivot = 1F,
+            X = -BorderSize - 2,
+            Y = (HeaderHeight - 20) / 2,
+            Width = 20,
+            Height = 20,
+            Text = "X",
+            Hint = "Close",
+        };
+        CloseButton.MouseClick += (_, _) => Hide();
 
         Header.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IsVisible)) UpdateClientArea(); };
         Footer.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IsVisible)) UpdateClientArea(); };
@@ -146,12 +145,19 @@ public class DXWindowControl : DXControl
         switch (propertyName)
         {
             case nameof(X):
-            case nameof(Y):
             case nameof(XPercent):
-            case nameof(YPercent):
             case nameof(XPivot):
+                if (_centring || !_centredX) break;
+                _centredX = false;
+                // Anchored by percent or pivot instead: the centring offset is dropped.
+                if (propertyName != nameof(X)) X = 0;
+                break;
+            case nameof(Y):
+            case nameof(YPercent):
             case nameof(YPivot):
-                if (!_centring) _centred = false;
+                if (_centring || !_centredY) break;
+                _centredY = false;
+                if (propertyName != nameof(Y)) Y = 0;
                 break;
             case nameof(Area):
                 if (Area.Size != _centredSize) Centre();
@@ -170,12 +176,12 @@ public class DXWindowControl : DXControl
 
     private void Centre()
     {
-        if (!_centred || _centring || Parent == null || ClientArea == null) return;
+        if (!(_centredX || _centredY) || _centring || Parent == null || ClientArea == null) return;
 
         _centring = true;
         _centredSize = Area.Size;
-        X = (int)((Parent.Area.Width - Area.Width) / 2);
-        Y = (int)((Parent.Area.Height - Area.Height) / 2);
+        if (_centredX) X = (int)((Parent.Area.Width - Area.Width) / 2);
+        if (_centredY) Y = (int)((Parent.Area.Height - Area.Height) / 2);
         _centring = false;
     }
 
