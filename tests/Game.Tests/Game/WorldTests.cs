@@ -1,0 +1,113 @@
+using System.Drawing;
+using System.Net.Sockets;
+using Game.Envir;
+using Game.Models;
+using Game.Scenes;
+using Shared;
+using Shared.Enums;
+using Shared.Models;
+using Shared.Network.Game;
+using Shared.Network.Server;
+using Xunit;
+
+namespace Game.Tests.Game;
+
+/// <summary>
+/// The game scene placing what the server sends, and the user's own walks: started at once, sent
+/// to the server, kept when the server agrees and undone when it does not.
+/// </summary>
+[Collection("Client")]
+public class WorldTests : IDisposable
+{
+    private readonly StartClientFixture _client;
+    private readonly TcpListener _listener;
+    private readonly ServerEnd _server;
+    private readonly GameScene _scene;
+
+    public WorldTests(StartClientFixture client)
+    {
+        _client = client;
+        client.Reset();
+        _listener = ServerEnd.Listen(client.Settings);
+        TcpClient socket = new("127.0.0.1", client.Settings.Port);
+        _server = new ServerEnd(_listener.AcceptTcpClient());
+        client.Envir.Connection = new GConnection(client.Envir, socket);
+
+        _scene = new GameScene(client.Envir);
+        client.Envir.DXManager.Scene = _scene;
+
+        _scene.Process(new StartInformation
+        {
+            ObjectId = 1, CharacterId = 1, Name = "Ann", Level = 7, Class = MirClass.Warrior, Gender = MirGender.Female,
+            MapInfo = client.Map, Location = new Point(10, 10), Direction = MirDirection.Down, Health = 50, Mana = 20, Stats = new Stats(),
+        });
+        _scene.Process(new ObjectMonster
+        {
+            Id = 2, Info = client.Monster, MapInfo = client.Map, Location = new Point(13, 10), Direction = MirDirection.Left, Health = 30, MaxHealth = 30,
+        });
+    }
+
+    public void Dispose()
+    {
+        _listener.Stop();
+        _client.Reset();
+        _server.Client.Dispose();
+    }
+
+    /// <summary>Lets the frame loop run until the user may act again.</summary>
+    private void WaitUntilFree() => _client.PumpUntil(() => _client.Envir.DXManager.GameTime >= _scene.User.NextActionTime, _server);
+
+    private void Walk(MirDirection direction)
+    {
+        WaitUntilFree();
+        _scene.User.AttemptAction(new ActionInformation
+        {
+            Action = MirAction.Moving, Direction = direction, Location = _scene.User.Location.Move(direction, 1), MapInfo = _client.Map, Steps = 1,
+        });
+    }
+
+    [Fact]
+    public void EnteringTheMapPlacesTheUserAndWhatTheServerSent()
+    {
+        Assert.Same(_client.Map, _scene.MapControl.MapInfo);
+        Assert.Equal(40, _scene.MapControl.MapFormat.Width);
+        Assert.Equal(new Point(10, 10), _scene.User.Location);
+        Assert.Contains(_scene.User, _scene.MapControl.ObjectsRows[10, 10]);
+
+        MonsterObject boar = Assert.IsType<MonsterObject>(_scene.FindObject(2));
+        Assert.Equal("Boar", boar.Name);
+        Assert.Contains(boar, _scene.MapControl.ObjectsRows[13, 10]);
+        Assert.True(_scene.MapControl.IsBlocking(new Point(13, 10)));
+
+        // Leaving view takes it off the map.
+        _scene.Process(new ObjectRemove { ObjectId = 2 });
+        Assert.Null(_scene.FindObject(2));
+        Assert.False(_scene.MapControl.IsBlocking(new Point(13, 10)));
+    }
+
+    [Fact]
+    public void AConfirmedWalkStaysAndARefusedOneIsUndone()
+    {
+        Walk(MirDirection.Right);
+
+        Assert.Equal(new Point(11, 10), _scene.User.Location);
+        _client.PumpUntil(() => _server.Received.OfType<Walk>().Any(), _server);
+        Assert.Equal(MirDirection.Right, _server.Received.OfType<Walk>().Single().Direction);
+
+        // No second step goes out before the server has answered the first.
+        Walk(MirDirection.Right);
+        Assert.Equal(new Point(11, 10), _scene.User.Location);
+
+        _scene.Process(new UserLocation { Location = new Point(11, 10), Direction = MirDirection.Right });
+        Assert.Equal(new Point(11, 10), _scene.User.Location);
+
+        Walk(MirDirection.Up);
+        Assert.Equal(new Point(11, 9), _scene.User.Location);
+
+        _scene.Process(new UserLocation { Location = new Point(11, 10), Direction = MirDirection.Up });
+
+        Assert.Equal(new Point(11, 10), _scene.User.Location);
+        Assert.Contains(_scene.User, _scene.MapControl.ObjectsRows[11, 10]);
+        Assert.Null(_scene.MapControl.ObjectsRows[11, 9]);
+    }
+}
