@@ -343,6 +343,7 @@ public abstract class MapObject
         {
             label = new DXLabelControl
             {
+                Manager = Manager,
                 Text = text,
                 FontStyle = style,
                 FontSize = size,
