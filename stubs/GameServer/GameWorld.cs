@@ -38,6 +38,19 @@ public class GameWorld
 
     private long _nextObjectId;
     private int _nextCharacterId, _nextItemId, _nextConnectionId;
+    private TcpListener _listener;
+    private Thread _thread;
+    private volatile bool _stopping;
+
+    /// <summary>Builds the world and writes the client's data files into folder (Data/, Maps/).</summary>
+    public static GameWorld Create(string folder, int port)
+    {
+        TimeService time = new();
+        var (context, maps) = WorldBuilder.Build(folder, time);
+        Console.WriteLine($"Wrote {Path.Combine(folder, "Data")} and {maps.Count} maps in {Path.Combine(folder, "Maps")}");
+
+        return new GameWorld(new ServerSettings { Port = port, DatabasePath = Path.Combine(folder, "Data") }, time, context, maps);
+    }
 
     public GameWorld(ServerSettings settings, TimeService time, DbContext context, Dictionary<MapInfo, MapFormat> maps)
     {
@@ -189,18 +202,32 @@ public class GameWorld
             Broadcast(player.Map, new ObjectDied { ObjectId = player.ObjectId, Location = player.Location, Direction = player.Direction });
     }
 
-    /// <summary>Accepts clients on 127.0.0.1 and runs the world until the process ends.</summary>
-    public void Run()
+    /// <summary>Listens on 127.0.0.1 and runs the world on its own thread until Stop.</summary>
+    public void Start()
     {
-        TcpListener listener = new(IPAddress.Loopback, Settings.Port);
-        listener.Start();
+        _listener = new TcpListener(IPAddress.Loopback, Settings.Port);
+        _listener.Start();
         Console.WriteLine($"Listening on 127.0.0.1:{Settings.Port}");
 
-        while (true)
+        _thread = new Thread(Loop) { Name = "Game server" };
+        _thread.Start();
+    }
+
+    /// <summary>Closes every link and the listener, and waits for the world's thread to end.</summary>
+    public void Stop()
+    {
+        _stopping = true;
+        _thread?.Join();
+        _listener?.Stop();
+    }
+
+    private void Loop()
+    {
+        while (!_stopping)
         {
-            while (listener.Pending())
+            while (_listener.Pending())
             {
-                PlayerConnection connection = new(this, listener.AcceptTcpClient(), ++_nextConnectionId);
+                PlayerConnection connection = new(this, _listener.AcceptTcpClient(), ++_nextConnectionId);
                 Connections.Add(connection);
                 connection.Begin();
             }
@@ -208,6 +235,10 @@ public class GameWorld
             Process();
             Thread.Sleep(10);
         }
+
+        foreach (PlayerConnection connection in Connections.ToList())
+            connection.SendDisconnect(new Shared.Network.Common.Disconnect { Reason = DisconnectReason.ServerShuttingDown });
+        Connections.Clear();
     }
 
     public void Process()

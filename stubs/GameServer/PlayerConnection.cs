@@ -472,16 +472,62 @@ public partial class PlayerConnection : Connection
         GiveItem(ob.Item, true);
     }
 
-    /// <summary>Said aloud: the sender and everyone on its map see it.</summary>
+    /// <summary>
+    /// A chat line as the client writes it: "/Name text" whispers, "!text" shouts and "!@text" goes to
+    /// everyone online, "!#text" to the map, "!!" and "!~" to the group and guild (there are none here),
+    /// "@" starts a command (none here); anything else is said to the sender and everyone on its map.
+    /// </summary>
     public void Process(Chat p)
     {
         if (Player == null || string.IsNullOrWhiteSpace(p.Message)) return;
 
-        _world.Broadcast(Player.Map, new Chat
+        string name = Player.Character.Name, text = p.Message;
+        IEnumerable<PlayerObject> everyone = _world.Objects.OfType<PlayerObject>().ToList();
+
+        if (text.StartsWith("/"))
         {
-            Message = $"{Player.Character.Name}: {p.Message}", Sender = Player.Character.Name, Type = MessageType.Normal, Id = Player.ObjectId,
-        });
+            int space = text.IndexOf(' ');
+            string target = space < 0 ? text.Substring(1) : text.Substring(1, space - 1);
+            string message = space < 0 ? string.Empty : text.Substring(space + 1);
+            PlayerObject receiver = everyone.FirstOrDefault(x => string.Equals(x.Character.Name, target, StringComparison.OrdinalIgnoreCase));
+
+            if (receiver == null)
+            {
+                SystemMessage($"{target} is not online.");
+                return;
+            }
+
+            receiver.Connection.Send(new Chat { Message = $"{name}=> {message}", Sender = name, Type = MessageType.WhisperIn, Id = Player.ObjectId });
+            Send(new Chat { Message = $"{receiver.Character.Name}<= {message}", Sender = name, Type = MessageType.WhisperOut, Id = Player.ObjectId });
+            return;
+        }
+
+        if (text.StartsWith("!!") || text.StartsWith("!~"))
+        {
+            SystemMessage(text.StartsWith("!!") ? "You are not in a group." : "You are not in a guild.");
+            return;
+        }
+
+        if (text.StartsWith("@"))
+        {
+            SystemMessage($"Unknown command: {text.Substring(1).Split(' ')[0]}");
+            return;
+        }
+
+        (MessageType type, IEnumerable<PlayerObject> listeners, string said) = text switch
+        {
+            _ when text.StartsWith("!@") => (MessageType.Global, everyone, text.Substring(2)),
+            _ when text.StartsWith("!#") => (MessageType.Map, _world.PlayersOn(Player.Map), text.Substring(2)),
+            _ when text.StartsWith("!") => (MessageType.Shout, _world.PlayersOn(Player.Map), text.Substring(1)),
+            _ => (MessageType.Normal, _world.PlayersOn(Player.Map), text),
+        };
+
+        Chat chat = new() { Message = $"{name}: {said}", Sender = name, Type = type, Id = Player.ObjectId };
+        foreach (PlayerObject listener in listeners)
+            listener.Connection.Send(chat);
     }
+
+    private void SystemMessage(string text) => Send(new Chat { Message = text, Type = MessageType.System });
 
     /// <summary>A dead user comes back to life at the town's start.</summary>
     public void Process(TownRevive p)

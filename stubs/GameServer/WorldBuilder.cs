@@ -39,8 +39,13 @@ public static class WorldBuilder
         safeZone.Y = 10;
         safeZone.Size = 3;
 
-        // Items: gold and a few of each kind the windows show.
+        // Items: the currencies the client looks up by effect, and a few of each kind the windows show.
         ItemInfo gold = Item(db, "Gold", ItemType.Nothing, 0, 0, stackSize: int.MaxValue, effect: ItemEffect.Gold);
+        Item(db, "Fame", ItemType.Nothing, 0, 0, stackSize: int.MaxValue, effect: ItemEffect.Fame);
+        Item(db, "Experience", ItemType.Nothing, 0, 0, stackSize: int.MaxValue, effect: ItemEffect.Experience);
+        Item(db, "Game Gold", ItemType.Nothing, 0, 0, stackSize: int.MaxValue, effect: ItemEffect.GameGold);
+        Item(db, "Guild Funds", ItemType.Nothing, 0, 0, stackSize: int.MaxValue, effect: ItemEffect.GuildGold);
+        Item(db, "Guild Experience", ItemType.Nothing, 0, 0, stackSize: int.MaxValue, effect: ItemEffect.GuildExperience);
         ItemInfo sword = Item(db, "Wooden Sword", ItemType.Weapon, 30, 2000, stat: (StatType.MaxDC, 4));
         ItemInfo robe = Item(db, "Cloth Robe", ItemType.Armour, 40, 5000, stat: (StatType.MaxAC, 2));
         ItemInfo helmet = Item(db, "Leather Cap", ItemType.Helmet, 25, 3000, stat: (StatType.MaxAC, 1));
@@ -220,6 +225,9 @@ public static class WorldBuilder
         item.StackSize = stackSize;
         item.Effect = effect;
         item.Weight = type == ItemType.Nothing ? 0 : 1;
+        // No requirement: level 0 and up.
+        item.RequiredType = ItemRequirementType.Level;
+        item.RequiredAmount = 0;
         if (stat != null)
             item.ItemStats.Add(new ItemInfoStat { Stat = stat.Value.Stat, Amount = stat.Value.Amount });
         return item;

@@ -1,5 +1,6 @@
 // Stand-in for SlimDX.Direct3D9.Direct3D, PresentParameters and Device: a device that draws into a
 // back buffer in memory and, on Present, paints it into its window with System.Drawing.
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
@@ -29,6 +30,8 @@ public class Device : IDisposable
     private PixelBuffer _backBuffer;
     private readonly Dictionary<RenderState, int> _renderStates = new();
     private readonly Dictionary<(int, TextureStage), int> _stageStates = new();
+    private readonly Stopwatch _sinceLastPresent = Stopwatch.StartNew();
+    private bool _waitForVerticalBlank;
 
     internal PixelBuffer Target;
 
@@ -43,6 +46,7 @@ public class Device : IDisposable
     public Result Reset(params PresentParameters[] presentParameters)
     {
         PresentParameters parameters = presentParameters[0];
+        _waitForVerticalBlank = parameters.PresentationInterval == PresentInterval.Default;
         Size size = parameters.BackBufferWidth > 0 && parameters.BackBufferHeight > 0
             ? new Size(parameters.BackBufferWidth, parameters.BackBufferHeight)
             : WindowSize();
@@ -101,9 +105,19 @@ public class Device : IDisposable
 
     public Result EndScene() => ResultCode.Success;
 
-    /// <summary>Paints the back buffer into the window, stretched to its client area as Direct3D does.</summary>
+    /// <summary>
+    /// Paints the back buffer into the window, stretched to its client area as Direct3D does; with
+    /// PresentInterval.Default it first waits for the next 60 Hz refresh, as a vertical blank would.
+    /// </summary>
     public Result Present()
     {
+        if (_waitForVerticalBlank)
+        {
+            int wait = 16 - (int)_sinceLastPresent.ElapsedMilliseconds;
+            if (wait > 0) Thread.Sleep(wait);
+        }
+        _sinceLastPresent.Restart();
+
         Control control = Control.FromHandle(_windowHandle);
         if (control == null || control.IsDisposed || !control.IsHandleCreated) return ResultCode.Success;
 
