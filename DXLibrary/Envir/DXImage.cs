@@ -42,10 +42,10 @@ public sealed class DXImage : IDXObject
         texture = null;
         if (Width <= 0 || Height <= 0) return false;
 
+        byte[] pixels = LoadPixels();
+
         if (_texture == null)
         {
-            byte[] pixels = LoadPixels();
-
             _texture = new DXTexture(_library.Manager.Graphics.Device, Width, Height, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
             DataRectangle rectangle = _texture.LockRectangle(0, LockFlags.Discard);
             TextureHelper.WritePixels(rectangle.Data, rectangle.Pitch, pixels, Width, Height);

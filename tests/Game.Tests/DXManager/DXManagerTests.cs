@@ -140,11 +140,15 @@ public sealed class DXManagerTests : IDisposable
         library.TryGetImage(0, out DXImage image);
         image.TryGetTexture(out _);
 
+        // Used again in a frame 59 seconds later, so it is kept for another minute from then.
         _time = _time.AddSeconds(59);
+        _manager.Process();
+        image.TryGetTexture(out _);
+        _time = _time.AddSeconds(2);
         _manager.Process();
         Assert.True(image.TextureValid);
 
-        _time = _time.AddSeconds(2);
+        _time = _time.AddSeconds(59);
         _manager.Process();
         Assert.False(image.TextureValid);
         Assert.DoesNotContain(image, _manager.DXObjects);
