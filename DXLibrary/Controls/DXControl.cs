@@ -310,8 +310,8 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     public bool ClipControls { get; set; }
     /// <summary>The mouse can drag this control around its parent.</summary>
     public bool CanMove { get; set; }
-    /// <summary>A click brings this control to the front of its parent.</summary>
-    public bool CanSort { get; set; } = true;
+    /// <summary>A click on this control or inside it brings it to the front of its parent (windows do).</summary>
+    public bool CanSort { get; set; }
 
     public bool IsMoving { get; private set; }
     private Point _moveStart;

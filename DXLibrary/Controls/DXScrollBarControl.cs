@@ -83,7 +83,7 @@ public class DXScrollBarControl : DXControl
         };
         DownButton.MouseClick += (_, _) => Value += Change;
 
-        PositionBar = new DXButtonControl(this) { Width = DefaultSize, Height = DefaultSize, CanSort = false };
+        PositionBar = new DXButtonControl(this) { Width = DefaultSize, Height = DefaultSize };
         PositionBar.MouseDown += (_, _) => _dragging = true;
         PositionBar.MouseUp += (_, _) => _dragging = false;
         PositionBar.LostFocus += (_, _) => _dragging = false;

@@ -30,6 +30,7 @@ public class DXWindowControl : DXControl
         BackColour = Color.FromArgb(230, 16, 16, 16);
         BorderColour = DXButtonControl.FrameColour;
         CanMove = true;
+        CanSort = true;
         IsLayer = true;
 
         Border = new DXImageControl(this)
