@@ -22,7 +22,7 @@ public sealed class DXGraphics : IDisposable
     /// <summary>
     /// The back buffer; drawing goes here unless a control switched to its own surface.
     /// </summary>
-    private Surface MainSurface { get; set; }
+    private Surface _mainSurface;
     public Surface CurrentSurface { get; private set; }
 
     /// <summary>
@@ -30,9 +30,9 @@ public sealed class DXGraphics : IDisposable
     /// </summary>
     public DXTexture WhiteTexture { get; private set; }
 
-    private float Opacity { get; set; } = 1F;
-    private bool Blending { get; set; }
-    private float BlendRate { get; set; } = 1F;
+    private float _opacity = 1F;
+    private bool _blending;
+    private float _blendRate = 1F;
 
     public DXGraphics(DXManager manager)
     {
@@ -60,18 +60,18 @@ public sealed class DXGraphics : IDisposable
     {
         Sprite = new Sprite(Device);
 
-        MainSurface = Device.GetBackBuffer(0, 0);
-        CurrentSurface = MainSurface;
-        Device.SetRenderTarget(0, MainSurface);
+        _mainSurface = Device.GetBackBuffer(0, 0);
+        CurrentSurface = _mainSurface;
+        Device.SetRenderTarget(0, _mainSurface);
 
         WhiteTexture = new DXTexture(Device, 1, 1, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
         var rectangle = WhiteTexture.LockRectangle(0, LockFlags.Discard);
         TextureHelper.WritePixels(rectangle.Data, rectangle.Pitch, [255, 255, 255, 255], 1, 1);
         WhiteTexture.UnlockRectangle(0);
 
-        Opacity = 1F;
-        Blending = false;
-        BlendRate = 1F;
+        _opacity = 1F;
+        _blending = false;
+        _blendRate = 1F;
         ApplyBlendState();
     }
 
@@ -83,7 +83,7 @@ public sealed class DXGraphics : IDisposable
 
         Sprite?.Dispose();
         WhiteTexture?.Dispose();
-        MainSurface?.Dispose();
+        _mainSurface?.Dispose();
     }
 
     /// <summary>
@@ -111,12 +111,12 @@ public sealed class DXGraphics : IDisposable
     /// </summary>
     internal void BeginSprite()
     {
-        SetSurface(MainSurface);
+        SetSurface(_mainSurface);
         Sprite.Begin(SpriteFlags.AlphaBlend);
 
-        Opacity = 1F;
-        Blending = false;
-        BlendRate = 1F;
+        _opacity = 1F;
+        _blending = false;
+        _blendRate = 1F;
         ApplyBlendState();
     }
 
@@ -131,10 +131,10 @@ public sealed class DXGraphics : IDisposable
 
     public void SetOpacity(float opacity = 1F)
     {
-        if (Opacity == opacity) return;
+        if (_opacity == opacity) return;
 
         Sprite.Flush();
-        Opacity = opacity;
+        _opacity = opacity;
         ApplyBlendState();
     }
 
@@ -144,11 +144,11 @@ public sealed class DXGraphics : IDisposable
     /// </summary>
     public void SetBlend(bool value, float rate = 1F)
     {
-        if (Blending == value && BlendRate == rate) return;
+        if (_blending == value && _blendRate == rate) return;
 
         Sprite.Flush();
-        Blending = value;
-        BlendRate = rate;
+        _blending = value;
+        _blendRate = rate;
         ApplyBlendState();
     }
 
@@ -158,16 +158,16 @@ public sealed class DXGraphics : IDisposable
 
         // Opacity scales each texel's alpha through the texture factor, so transparent pixels stay
         // transparent.
-        int factor = new Color4(Opacity, 1F, 1F, 1F).ToArgb();
+        int factor = new Color4(_opacity, 1F, 1F, 1F).ToArgb();
         Device.SetRenderState(RenderState.TextureFactor, factor);
         Device.SetTextureStageState(0, TextureStage.AlphaOperation, TextureOperation.Modulate);
         Device.SetTextureStageState(0, TextureStage.AlphaArg1, TextureArgument.Texture);
-        Device.SetTextureStageState(0, TextureStage.AlphaArg2, Opacity < 1F ? TextureArgument.TFactor : TextureArgument.Diffuse);
+        Device.SetTextureStageState(0, TextureStage.AlphaArg2, _opacity < 1F ? TextureArgument.TFactor : TextureArgument.Diffuse);
 
-        if (Blending)
+        if (_blending)
         {
             // Additive: the sprite adds its colour scaled by the rate; black adds nothing.
-            Device.SetRenderState(RenderState.BlendFactor, new Color4(BlendRate, BlendRate, BlendRate, BlendRate).ToArgb());
+            Device.SetRenderState(RenderState.BlendFactor, new Color4(_blendRate, _blendRate, _blendRate, _blendRate).ToArgb());
             Device.SetRenderState(RenderState.SourceBlend, Blend.BlendFactor);
             Device.SetRenderState(RenderState.DestinationBlend, Blend.One);
         }
@@ -183,11 +183,11 @@ public sealed class DXGraphics : IDisposable
     /// </summary>
     public Bitmap GetScreenShot()
     {
-        SurfaceDescription description = MainSurface.Description;
+        SurfaceDescription description = _mainSurface.Description;
 
-        SlimDX.DataRectangle rectangle = MainSurface.LockRectangle(LockFlags.ReadOnly);
+        SlimDX.DataRectangle rectangle = _mainSurface.LockRectangle(LockFlags.ReadOnly);
         Bitmap bitmap = TextureHelper.ToBitmap(rectangle.Data, rectangle.Pitch, description.Width, description.Height);
-        MainSurface.UnlockRectangle();
+        _mainSurface.UnlockRectangle();
 
         return bitmap;
     }
