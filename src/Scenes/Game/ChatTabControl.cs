@@ -10,8 +10,9 @@ namespace Game.Scenes.Game
     /// <summary>
     /// The chat box at the bottom left: one tab per ChatSettings entry of the game settings (a
     /// "Chat" tab is made when there are none), and a line to type in. Enter sends the line in the
-    /// chosen ChatMode; the mode button steps through the modes. A line that starts with one of
-    /// the mode prefixes ("/name " to whisper, "!" to shout, "@" for a command) is sent as typed.
+    /// chosen ChatMode and gives the keyboard back to the game; the mode button steps through the
+    /// modes. A line that starts with one of the mode prefixes ("/name " to whisper, "!" to shout,
+    /// "@" for a command) is sent as typed.
     /// </summary>
     public class ChatTabControl : DXControl
     {
@@ -40,9 +41,9 @@ namespace Game.Scenes.Game
             YPercent = 1F;
             YPivot = 1F;
             X = 5;
-            Y = -110;
+            Y = -5;
             Width = 420;
-            Height = 200;
+            Height = 150;
             PassThrough = true;
 
             TabControl = new DXTabControl(this)
@@ -139,6 +140,9 @@ namespace Game.Scenes.Game
 
             string message = GetMessage(Mode, TextBox.Text);
             TextBox.Text = string.Empty;
+
+            // Sending hands the keyboard back to the game, so its key binds work again.
+            Scene.SetFocus(null);
 
             if (message != null)
                 Scene.Envir.Enqueue(new Chat { Message = message });

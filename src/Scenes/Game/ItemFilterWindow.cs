@@ -68,6 +68,7 @@ namespace Game.Scenes.Game
                 Y = TypeFilter.Area.Bottom + 10,
                 GridWidth = 10,
                 GridHeight = 6,
+                GridLength = 60,
                 ReadOnly = true,
                 ListMode = true,
             };
@@ -96,6 +97,8 @@ namespace Game.Scenes.Game
 
             AutoSetClientWidth();
             AutoSetClientHeight();
+
+            TypeFilter.SelectedItem = ItemType.Weapon;
         }
 
         private void FilterChanged(object sender, PropertyChangedEventArgs e)
@@ -125,11 +128,8 @@ namespace Game.Scenes.Game
             for (int i = 0; i < list.Count; i++)
                 Grid.Items.Add(new UserItem(list[i]) { Slot = i });
 
-            int length = Math.Max(Grid.GridWidth * Grid.GridHeight, (list.Count + Grid.GridWidth - 1) / Grid.GridWidth * Grid.GridWidth);
-            if (Grid.GridLength != length)
-                Grid.GridLength = length;
-            else
-                Grid.UpdateDisplay();
+            Grid.GridLength = Math.Max(Grid.GridWidth * Grid.GridHeight, (list.Count + Grid.GridWidth - 1) / Grid.GridWidth * Grid.GridWidth);
+            Grid.UpdateDisplay();
         }
 
         public override void Show()

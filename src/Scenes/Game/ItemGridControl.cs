@@ -190,7 +190,8 @@ namespace Game.Scenes.Game
                     break;
                 case nameof(AutoSort):
                 case nameof(ListMode):
-                    UpdateDisplay();
+                    // Only items move; an empty grid (one still being built) has nothing to redraw.
+                    if (Items.Count > 0) UpdateDisplay();
                     break;
             }
         }
@@ -213,8 +214,9 @@ namespace Game.Scenes.Game
                 Cells.Add(cell);
             }
 
+            // The cells stay empty until the owner fills Items and calls UpdateDisplay: a cell's
+            // display reads scene windows, which may be the very window building this grid.
             LayoutCells();
-            UpdateDisplay();
         }
 
         private void LayoutCells()
