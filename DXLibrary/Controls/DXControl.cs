@@ -159,10 +159,16 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
 
     private void SetLayout(ref float field, float value, [CallerMemberName] string propertyName = null)
     {
+        OnLayoutAssigned(propertyName);
         if (field == value) return;
         field = value;
         CalculateArea();
         OnPropertyChanged(propertyName);
+    }
+
+    /// <summary>A layout value was assigned, changed or not.</summary>
+    protected virtual void OnLayoutAssigned(string propertyName)
+    {
     }
 
     /// <summary>Recomputes Area from the layout values and the parent's size, then re-lays the children if the size changed.</summary>

@@ -145,10 +145,27 @@ public class DXWindowControl : DXControl
 
         switch (propertyName)
         {
+            case nameof(Area):
+                if (Area.Size != _centredSize) Centre();
+                break;
+            case nameof(Parent):
+                Centre();
+                break;
+        }
+    }
+
+    /// <summary>Any placement given to the window (even the value it already has) ends its centring on that axis.</summary>
+    protected override void OnLayoutAssigned(string propertyName)
+    {
+        base.OnLayoutAssigned(propertyName);
+        if (_centring) return;
+
+        switch (propertyName)
+        {
             case nameof(X):
             case nameof(XPercent):
             case nameof(XPivot):
-                if (_centring || !_centredX) break;
+                if (!_centredX) break;
                 _centredX = false;
                 // Anchored by percent or pivot instead: the centring offset is dropped.
                 if (propertyName != nameof(X)) X = 0;
@@ -156,15 +173,9 @@ public class DXWindowControl : DXControl
             case nameof(Y):
             case nameof(YPercent):
             case nameof(YPivot):
-                if (_centring || !_centredY) break;
+                if (!_centredY) break;
                 _centredY = false;
                 if (propertyName != nameof(Y)) Y = 0;
-                break;
-            case nameof(Area):
-                if (Area.Size != _centredSize) Centre();
-                break;
-            case nameof(Parent):
-                Centre();
                 break;
         }
     }
