@@ -11,7 +11,8 @@ namespace DXLibrary.Controls;
 /// </summary>
 public class DXButtonControl : DXImageControl
 {
-    public static readonly Color FlatColour = Color.FromArgb(48, 42, 32), HoverColour = Color.FromArgb(72, 62, 45), PressedColour = Color.FromArgb(30, 26, 20), FrameColour = Color.FromArgb(198, 166, 99);
+    public static readonly Color FlatColour = Color.FromArgb(48, 42, 32), HoverColour = Color.FromArgb(72, 62, 45), SelectedColour = Color.FromArgb(110, 90, 55),
+        PressedColour = Color.FromArgb(30, 26, 20), FrameColour = Color.FromArgb(198, 166, 99);
 
     public DXLabelControl Label { get; }
 
@@ -82,7 +83,7 @@ public class DXButtonControl : DXImageControl
             return;
         }
 
-        Color back = !FinalEnabled ? PressedColour : IsPressed || IsSelected ? PressedColour : IsHovered ? HoverColour : FlatColour;
+        Color back = !FinalEnabled || IsPressed ? PressedColour : IsSelected ? SelectedColour : IsHovered ? HoverColour : FlatColour;
         FillRectangle(new RectangleF(0, 0, Area.Width, Area.Height), back);
         FillRectangle(new RectangleF(0, 0, Area.Width, 1), FrameColour);
         FillRectangle(new RectangleF(0, Area.Height - 1, Area.Width, 1), FrameColour);
