@@ -20,7 +20,7 @@ namespace Game.Scenes.Game
         {
             Scene = scene;
 
-            Title.TranslationKey = LanguageKey.Class;
+            Title.TranslationKey = LanguageKey.SingleChangeClassWindowText;
             Footer.IsVisible = false;
             Modal = true;
 
@@ -57,8 +57,8 @@ namespace Game.Scenes.Game
 
         private void Choose(MirClass mirClass)
         {
-            DXMessageBoxControl box = new DXMessageBoxControl(Scene, LanguageKey.Class, LanguageKey.SingleChangeClassWindowText, DXMessageButton.YesNo);
-            box.Message.TranslationParameters = [Scene.Envir.Language.GetEnumDescription(mirClass)];
+            DXMessageBoxControl box = new DXMessageBoxControl(Scene, LanguageKey.SingleChangeClassWindowText, LanguageKey.Class, DXMessageButton.YesNo);
+            box.Message.Text = $"{Scene.Envir.Language[LanguageKey.Class]}: {Scene.Envir.Language.GetEnumDescription(mirClass)}";
 
             box.YesAction = () =>
             {

@@ -106,7 +106,7 @@ namespace Game.Scenes.Game
         /// <summary>
         /// The prefix the server reads the mode from; a whisper's prefix is followed by the name.
         /// </summary>
-        public static string GetPrefix(ChatMode mode) => mode switch
+        private static string GetPrefix(ChatMode mode) => mode switch
         {
             ChatMode.Whisper => "/",
             ChatMode.Shout => "!",
