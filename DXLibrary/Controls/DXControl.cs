@@ -32,6 +32,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         {
             if (_Parent == value) return;
 
+            InvalidateLayers();
             _Parent?.Children.Remove(this);
             _Parent = value;
             _Parent?.Children.Add(this);
@@ -72,6 +73,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
 
         Parent.Children.Remove(this);
         Parent.Children.Add(this);
+        InvalidateLayers();
     }
 
     #endregion
@@ -408,6 +410,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
                 TextureValid = false;
                 break;
         }
+        InvalidateLayers();
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
@@ -586,7 +589,18 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     #region Drawing
 
     /// <summary>A layer draws its children into its own render-target texture, which is then drawn as one image.</summary>
-    public bool IsLayer { get; set; }
+    public bool IsLayer
+    {
+        get => _IsLayer;
+        set
+        {
+            if (_IsLayer == value) return;
+            _IsLayer = value;
+            TextureValid = false;
+            InvalidateLayers();
+        }
+    }
+    private bool _IsLayer;
 
     public DXTexture ControlTexture { get; protected set; }
     public Surface ControlSurface { get; protected set; }
@@ -613,18 +627,28 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     private SizeF _drawScale = new(1F, 1F);
     private bool _rendering;
 
-    /// <summary>The cached texture is rebuilt before the next draw.</summary>
+    /// <summary>The cached texture (a label's text, a layer's content) is made again before the next draw, and so are the layers it is drawn into.</summary>
     public void DirtyTexture()
     {
         TextureValid = false;
+        InvalidateLayers();
     }
 
-    /// <summary>Something drawn in this area changed: its texture and the layers around it are redrawn.</summary>
+    /// <summary>Something drawn in this area changed: the layers it is drawn into draw their content again.</summary>
     public void DirtyArea()
     {
-        for (DXControl c = this; c != null; c = c.Parent)
-            if (c == this || c.IsLayer)
-                c.TextureValid = false;
+        if (IsLayer) TextureValid = false;
+        InvalidateLayers();
+    }
+
+    /// <summary>
+    /// A layer keeps its drawn content until something in it changes; every property change, a
+    /// change of the hovered, focused or pressed control, and DirtyTexture/DirtyArea come here.
+    /// </summary>
+    internal void InvalidateLayers()
+    {
+        for (DXControl c = Parent; c != null; c = c.Parent)
+            if (c.IsLayer) c.TextureValid = false;
     }
 
     /// <summary>Makes the control's texture. A layer gets a render target of its size; subclasses that draw their own pixels override this.</summary>
@@ -742,25 +766,29 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
             Point offset = DrawOffset;
             SizeF drawScale = DrawScale;
 
-            if (!TextureValid || ControlSurface == null) CreateTexture();
-            if (ControlSurface == null) return;
+            // The content is drawn again only when something in the layer changed.
+            if (!TextureValid || ControlSurface == null)
+            {
+                CreateTexture();
+                if (ControlSurface == null) return;
 
-            Surface old = graphics.CurrentSurface;
-            graphics.SetSurface(ControlSurface);
-            graphics.Device.Clear(ClearFlags.Target, Color.Empty, 0, 0);
+                Surface old = graphics.CurrentSurface;
+                graphics.SetSurface(ControlSurface);
+                graphics.Device.Clear(ClearFlags.Target, Color.Empty, 0, 0);
 
-            DrawOffset = Point.Empty;
-            DrawScale = new SizeF(1F, 1F);
-            Point layerOrigin = new((int)Math.Round(display.X), (int)Math.Round(display.Y));
+                DrawOffset = Point.Empty;
+                DrawScale = new SizeF(1F, 1F);
+                Point layerOrigin = new((int)Math.Round(display.X), (int)Math.Round(display.Y));
 
-            Draw();
-            BeforeChildDraw?.Invoke(this, EventArgs.Empty);
-            foreach (DXControl child in Children.ToArray())
-                child.Render(layerOrigin, scale, ClipControls ? display : null);
-            AfterRender?.Invoke(this, EventArgs.Empty);
-            DrawBorder();
+                Draw();
+                BeforeChildDraw?.Invoke(this, EventArgs.Empty);
+                foreach (DXControl child in Children.ToArray())
+                    child.Render(layerOrigin, scale, ClipControls ? display : null);
+                AfterRender?.Invoke(this, EventArgs.Empty);
+                DrawBorder();
 
-            graphics.SetSurface(old);
+                graphics.SetSurface(old);
+            }
 
             DrawOffset = offset;
             DrawScale = drawScale;
@@ -898,6 +926,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         }
 
         Resource_Dispose();
+        InvalidateLayers();
         _Parent?.Children.Remove(this);
         _Parent = null;
         IsDisposed = true;

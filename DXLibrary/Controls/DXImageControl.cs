@@ -27,7 +27,8 @@ public class DXImageControl : DXControl
     private bool _UseOffSet = true;
 
     /// <summary>Additive drawing, for glows and effects.</summary>
-    public bool Blend { get; set; }
+    public bool Blend { get => _Blend; set => SetProperty(ref _Blend, value); }
+    private bool _Blend;
 
     public DXSlice Slice { get => _Slice; set => SetProperty(ref _Slice, value); }
     private DXSlice _Slice;
@@ -144,7 +145,7 @@ public class DXImageControl : DXControl
         _Library = image._Library;
         _Index = image.Index;
         _UseOffSet = image.UseOffSet;
-        Blend = image.Blend;
+        _Blend = image.Blend;
         _Slice = image.Slice;
     }
 }
@@ -152,12 +153,19 @@ public class DXImageControl : DXControl
 /// <summary>Plays FrameCount images from StartIndex, one every FrameInterval from AnimationStart.</summary>
 public class DXAnimatedControl : DXImageControl
 {
-    public int StartIndex { get; set; }
-    public int FrameCount { get; set; }
-    public TimeSpan FrameInterval { get; set; } = TimeSpan.FromMilliseconds(100);
+    public int StartIndex { get => _StartIndex; set => SetProperty(ref _StartIndex, value); }
+    private int _StartIndex;
+    public int FrameCount { get => _FrameCount; set => SetProperty(ref _FrameCount, value); }
+    private int _FrameCount;
+    public TimeSpan FrameInterval { get => _FrameInterval; set => SetProperty(ref _FrameInterval, value); }
+    private TimeSpan _FrameInterval = TimeSpan.FromMilliseconds(100);
     /// <summary>False: the last frame stays once played.</summary>
-    public bool Loop { get; set; }
-    public DateTime AnimationStart { get; set; }
+    public bool Loop { get => _Loop; set => SetProperty(ref _Loop, value); }
+    private bool _Loop;
+    public DateTime AnimationStart { get => _AnimationStart; set => SetProperty(ref _AnimationStart, value); }
+    private DateTime _AnimationStart;
+
+    private int _shownFrame = -1;
 
     public DXAnimatedControl(DXControl parent) : base(parent)
     {
@@ -185,6 +193,12 @@ public class DXAnimatedControl : DXImageControl
     {
         base.Process();
         if (AnimationStart == DateTime.MinValue && Manager != null) AnimationStart = Manager.GameTime;
+
+        // A new frame has to reach the layer this is drawn in.
+        int frame = Frame;
+        if (frame == _shownFrame) return;
+        _shownFrame = frame;
+        InvalidateLayers();
     }
 
     public override void CopyFrom(DXControl control)
@@ -193,11 +207,11 @@ public class DXAnimatedControl : DXImageControl
 
         if (control is not DXAnimatedControl animation) return;
 
-        StartIndex = animation.StartIndex;
-        FrameCount = animation.FrameCount;
-        FrameInterval = animation.FrameInterval;
-        Loop = animation.Loop;
-        AnimationStart = animation.AnimationStart;
+        _StartIndex = animation.StartIndex;
+        _FrameCount = animation.FrameCount;
+        _FrameInterval = animation.FrameInterval;
+        _Loop = animation.Loop;
+        _AnimationStart = animation.AnimationStart;
     }
 }
 

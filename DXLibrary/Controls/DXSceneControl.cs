@@ -80,6 +80,8 @@ public class DXSceneControl : DXControl
 
         DXControl old = Manager.MouseControl;
         Manager.MouseControl = control;
+        old?.InvalidateLayers();
+        control?.InvalidateLayers();
         old?.OnMouseLeave();
         control?.OnMouseEnter();
     }
@@ -90,6 +92,8 @@ public class DXSceneControl : DXControl
 
         DXControl old = Manager.FocusControl;
         Manager.FocusControl = control;
+        old?.InvalidateLayers();
+        control?.InvalidateLayers();
         old?.OnLostFocus();
         control?.OnFocus();
     }
@@ -107,6 +111,7 @@ public class DXSceneControl : DXControl
             if (c.CanSort) c.BringToFront();
 
         _mouseTarget = control;
+        control.InvalidateLayers();
         OnMouseDown(e);
     }
 
@@ -114,6 +119,7 @@ public class DXSceneControl : DXControl
     {
         DXControl focus = Manager.FocusControl;
         _mouseTarget = focus is { IsMoving: true } ? focus : ControlAt(e.Location) ?? this;
+        focus?.InvalidateLayers();
         OnMouseUp(e);
     }
 

@@ -88,6 +88,19 @@ public class DXTextBoxControl : DXControl
         Manager.ActiveTextBox = this;
     }
 
+    private bool _caretShown;
+
+    /// <summary>The caret blinks twice a second while the box has the keyboard.</summary>
+    private bool CaretShown => IsActive && Manager != null && Manager.GameTime.Millisecond < 500;
+
+    public override void Process()
+    {
+        base.Process();
+        if (CaretShown == _caretShown) return;
+        _caretShown = CaretShown;
+        InvalidateLayers();
+    }
+
     public override void OnFocus()
     {
         base.OnFocus();
@@ -190,6 +203,7 @@ public class DXTextBoxControl : DXControl
         }
 
         e.Handled = true;
+        InvalidateLayers();
     }
 
     /// <summary>Replaces the selection with text, keeping to MaxLength and ReadOnly.</summary>
@@ -242,7 +256,7 @@ public class DXTextBoxControl : DXControl
     {
         base.Draw();
 
-        if (!IsActive || Manager == null || Manager.GameTime.Millisecond >= 500) return;
+        if (!CaretShown) return;
 
         string before = TextBox.Text.Substring(0, Math.Min(TextBox.SelectionStart, TextBox.TextLength));
         if (IsPassword) before = new string('*', before.Length);

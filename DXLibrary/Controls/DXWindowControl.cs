@@ -27,7 +27,7 @@ public class DXWindowControl : DXControl
 
     public DXWindowControl(DXControl parent) : base(parent)
     {
-        BackColour = Color.FromArgb(230, 16, 16, 16);
+        BackColour = Color.FromArgb(16, 16, 16);
         BorderColour = DXButtonControl.FrameColour;
         CanMove = true;
         CanSort = true;
