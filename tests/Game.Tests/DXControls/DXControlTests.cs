@@ -43,6 +43,17 @@ public sealed class DXControlTests : IDisposable
         _manager.Dispose();
     }
 
+    private sealed class CountingLayer(DXControl parent) : DXControl(parent)
+    {
+        public int Draws { get; private set; }
+
+        public override void Draw()
+        {
+            Draws++;
+            base.Draw();
+        }
+    }
+
     private void ClickAt(DXControl control)
     {
         RectangleF area = control.DisplayArea;
@@ -86,6 +97,26 @@ public sealed class DXControlTests : IDisposable
         label.Width = 50;
         label.Text = "Another rather long text for the label";
         Assert.Equal(50, label.Width);
+    }
+
+    [Fact]
+    public void Layer_DrawsItsContentAgainOnlyWhenSomethingInItChanged()
+    {
+        CountingLayer layer = new(_scene) { Width = 100, Height = 50, IsLayer = true };
+        DXLabelControl label = new(layer) { Text = "a" };
+
+        layer.Render();
+        layer.Render();
+        Assert.Equal(1, layer.Draws);
+
+        label.Text = "b";
+        layer.Render();
+        Assert.Equal(2, layer.Draws);
+
+        layer.DirtyTexture();
+        layer.Render();
+        layer.Render();
+        Assert.Equal(3, layer.Draws);
     }
 
     [Fact]
