@@ -220,8 +220,9 @@ public partial class PlayerConnection : Connection
         ItemInfo potion = _world.Context.GetItems<ItemInfo>().First(x => x.Effect == ItemEffect.HealthPotion);
         character.Items.Add(new UserItem(potion) { Id = _world.NextItemId(), Amount = 5, Grid = GridType.Inventory, Slot = 0 });
 
-        MagicInfo magic = _world.Context.GetItems<MagicInfo>().FirstOrDefault(x => Functions.IsCorrectClass(p.Class, x.RequiredClass));
-        if (magic != null) character.Magics.Add(new UserMagic { Info = magic, Level = 1, Key = 0 });
+        // The basic attack and the class's own spell, which goes on F1.
+        foreach (MagicInfo magic in _world.Context.GetItems<MagicInfo>().Where(x => Functions.IsCorrectClass(p.Class, x.RequiredClass)))
+            character.Magics.Add(new UserMagic { Info = magic, Level = 1, Key = magic.RequiredClass == RequiredMirClass.All ? -1 : 0 });
 
         Account.Characters.Add(character);
         SendCharacterList();
@@ -447,12 +448,16 @@ public partial class PlayerConnection : Connection
             _world.Damage(monster, power, Player);
     }
 
-    /// <summary>Picks up the item with that id from the user's own cell: gold goes to the purse, the rest to the bag.</summary>
+    /// <summary>
+    /// Picks up the item with that id (any, with id 0) from the user's own cell: gold goes to the
+    /// purse, the rest to the bag.
+    /// </summary>
     public void Process(PickUp p)
     {
         if (Player == null) return;
 
-        ItemObject ob = _world.Objects.OfType<ItemObject>().FirstOrDefault(x => x.ObjectId == p.Id && x.Map == Player.Map && x.Location == Player.Location);
+        ItemObject ob = _world.Objects.OfType<ItemObject>()
+            .FirstOrDefault(x => (p.Id == 0 || x.ObjectId == p.Id) && x.Map == Player.Map && x.Location == Player.Location);
         if (ob == null || Player.Dead)
         {
             Send(new PickUpFailed { Id = p.Id });
@@ -497,8 +502,9 @@ public partial class PlayerConnection : Connection
                 return;
             }
 
-            receiver.Connection.Send(new Chat { Message = $"{name}=> {message}", Sender = name, Type = MessageType.WhisperIn, Id = Player.ObjectId });
-            Send(new Chat { Message = $"{receiver.Character.Name}<= {message}", Sender = name, Type = MessageType.WhisperOut, Id = Player.ObjectId });
+            // The client puts the sender before the text ("Name: " in, "Name=> " out).
+            receiver.Connection.Send(new Chat { Message = message, Sender = name, Type = MessageType.WhisperIn, Id = Player.ObjectId });
+            Send(new Chat { Message = message, Sender = receiver.Character.Name, Type = MessageType.WhisperOut, Id = Player.ObjectId });
             return;
         }
 
@@ -522,7 +528,7 @@ public partial class PlayerConnection : Connection
             _ => (MessageType.Normal, _world.PlayersOn(Player.Map), text),
         };
 
-        Chat chat = new() { Message = $"{name}: {said}", Sender = name, Type = type, Id = Player.ObjectId };
+        Chat chat = new() { Message = said, Sender = name, Type = type, Id = Player.ObjectId };
         foreach (PlayerObject listener in listeners)
             listener.Connection.Send(chat);
     }
@@ -566,6 +572,7 @@ public partial class PlayerConnection : Connection
         UserItem item => $"{item.Info?.ItemName}x{item.Amount}",
         SelectCharacterInfo character => character.Name,
         ClientSale sale => sale.Info?.Item?.ItemName,
+        UserMagic magic => magic.Info?.Name,
         ItemAmount amount => $"{amount.Id}x{amount.Amount}",
         Stats stats => $"{{{string.Join(",", stats.Values.Select(x => $"{x.Key}:{x.Value}"))}}}",
         DateTime time => time.ToString("HH:mm:ss"),

@@ -104,7 +104,8 @@ public static class WorldBuilder
             merchant.Sales.Add(sale);
         }
 
-        // A spell per class.
+        // The basic attack every class strikes with (no extra power), and a spell per class.
+        Magic(db, "Basic Attack", MagicType.TwoHandSword, RequiredMirClass.All, 0, 0, 0, 0, 0);
         Magic(db, "Slaying", MagicType.Slaying, RequiredMirClass.Warrior, 0, 0, 2, 4);
         Magic(db, "Fire Ball", MagicType.FireBall, RequiredMirClass.Wizard, 1, 3, 6, 10);
         Magic(db, "Heal", MagicType.Heal, RequiredMirClass.Taoist, 1, 4, 8, 12);
@@ -240,7 +241,8 @@ public static class WorldBuilder
         monster.Drops.Add(drop);
     }
 
-    private static void Magic(DbContext db, string name, MagicType type, RequiredMirClass job, int baseCost, int levelCost, int minPower, int maxPower)
+    private static void Magic(DbContext db, string name, MagicType type, RequiredMirClass job, int baseCost, int levelCost, int minPower, int maxPower,
+        int levelPower = 1)
     {
         MagicInfo magic = db.CreateObject<MagicInfo>();
         magic.Name = name;
@@ -250,7 +252,7 @@ public static class WorldBuilder
         magic.LevelCost = levelCost;
         magic.MinBasePower = minPower;
         magic.MaxBasePower = maxPower;
-        magic.MinLevelPower = 1;
-        magic.MaxLevelPower = 2;
+        magic.MinLevelPower = levelPower;
+        magic.MaxLevelPower = levelPower * 2;
     }
 }

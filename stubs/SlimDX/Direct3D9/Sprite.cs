@@ -148,6 +148,9 @@ public class Sprite : IDisposable
                         row[x] = texel | targetAlpha;
                         continue;
                     }
+
+                    row[x] = SourceOver(texel, row[x], alpha) | targetAlpha;
+                    continue;
                 }
 
                 row[x] = BlendPixel(texel, row[x], sourceBlend, destinationBlend, operation, blendFactor) | targetAlpha;
@@ -161,6 +164,17 @@ public class Sprite : IDisposable
         int r = (((texel >> 16) & 0xFF) * cr + 127) / 255;
         int g = (((texel >> 8) & 0xFF) * cg + 127) / 255;
         int b = ((texel & 0xFF) * cb + 127) / 255;
+        return (a << 24) | (r << 16) | (g << 8) | b;
+    }
+
+    /// <summary>The usual state (SourceAlpha, InverseSourceAlpha, Add): source * a + destination * (1 - a).</summary>
+    private static int SourceOver(int source, int destination, int alpha)
+    {
+        int inverse = 255 - alpha;
+        int a = (alpha * alpha + ((destination >> 24) & 0xFF) * inverse + 127) / 255;
+        int r = (((source >> 16) & 0xFF) * alpha + ((destination >> 16) & 0xFF) * inverse + 127) / 255;
+        int g = (((source >> 8) & 0xFF) * alpha + ((destination >> 8) & 0xFF) * inverse + 127) / 255;
+        int b = ((source & 0xFF) * alpha + (destination & 0xFF) * inverse + 127) / 255;
         return (a << 24) | (r << 16) | (g << 8) | b;
     }
 
