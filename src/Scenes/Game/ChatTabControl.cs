@@ -2,7 +2,6 @@ using DXLibrary.Controls;
 using Game.Enums;
 using Shared.Enums;
 using Shared.Network.Game;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace Game.Scenes.Game

@@ -1,8 +1,6 @@
 using DXLibrary.Controls;
-using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
