@@ -174,6 +174,23 @@ public sealed class DXControlTests : IDisposable
     }
 
     [Fact]
+    public void Window_ComesToTheFrontWhenClickedAndIsDraggedByItsTitleBar()
+    {
+        DXWindowControl back = new(_scene) { Location = new Point(10, 10) };
+        DXWindowControl front = new(_scene) { Location = new Point(200, 10) };
+
+        Point title = new(20, 15);
+        _scene.HandleMouseDown(new MouseEventArgs(MouseButtons.Left, 1, title.X, title.Y, 0));
+        Assert.Same(back, _scene.Children.Last());
+
+        _scene.HandleMouseMove(new MouseEventArgs(MouseButtons.Left, 0, title.X + 30, title.Y + 20, 0));
+        _scene.HandleMouseUp(new MouseEventArgs(MouseButtons.Left, 1, title.X + 30, title.Y + 20, 0));
+        _scene.HandleMouseMove(new MouseEventArgs(MouseButtons.None, 0, title.X + 60, title.Y + 60, 0));
+        Assert.Equal(new Point(40, 30), back.Location);
+        Assert.Equal(new Point(200, 10), front.Location);
+    }
+
+    [Fact]
     public void Keys_GoToTheFocusedControlThenUpItsParentsUntilHandled()
     {
         DXControl panel = new(_scene) { Width = 200, Height = 100 };
