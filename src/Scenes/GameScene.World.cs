@@ -28,6 +28,15 @@ public partial class GameScene
         PetMode = p.PetMode;
         Connected = true;
 
+        // A reconnect (GConnection.AutoReconnect) carries the automation over to the new game.
+        if (Envir.StartAutoPlay)
+        {
+            Envir.StartAutoPlay = false;
+            AutoPlay = true;
+            AutoMove.ExploreMapInfo = Envir.ExploreMapInfo;
+            AutoControlWindow.UpdateDisplay();
+        }
+
         UpdateSafeZoneBuff();
     }
 
