@@ -1,6 +1,8 @@
+using Game.Enums;
 using Game.Scenes.Game;
 using Shared.DbModels;
 using Shared.Models;
+using System.Windows.Forms;
 
 namespace Game.Scenes;
 
@@ -41,5 +43,31 @@ public partial class GameScene
         }
 
         Envir.SaveKeyBinds();
+    }
+
+    /// <summary>
+    /// Enter opens the chat line; with ShiftOneOpenChat, Shift+1 ('!') opens it for a shout. Keys
+    /// typed into a text box are left to it.
+    /// </summary>
+    public override void OnKeyPress(KeyPressEventArgs e)
+    {
+        bool typing = Manager.ActiveTextBox != null;
+
+        base.OnKeyPress(e);
+
+        if (typing || e.Handled) return;
+
+        switch (e.KeyChar)
+        {
+            case '\r':
+                ChatTabControl.TextBox.SetFocus();
+                e.Handled = true;
+                break;
+            case '!' when Envir.Settings.ShiftOneOpenChat:
+                ChatTabControl.Mode = ChatMode.Shout;
+                ChatTabControl.TextBox.SetFocus();
+                e.Handled = true;
+                break;
+        }
     }
 }

@@ -28,6 +28,9 @@ public partial class GameScene
         PetMode = p.PetMode;
         Connected = true;
 
+        // The chat box stands from the start, not only once a message arrives.
+        ChatTabControl.IsVisible = true;
+
         // A reconnect (GConnection.AutoReconnect) carries the automation over to the new game.
         if (Envir.StartAutoPlay)
         {
