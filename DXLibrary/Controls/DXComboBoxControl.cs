@@ -34,7 +34,6 @@ public class DXComboBoxControl<T> : DXControl
             X = 3,
             YPercent = 0.5F,
             YPivot = 0.5F,
-            Outline = false,
             IsInteractable = false,
         };
 

@@ -28,7 +28,7 @@ public class DXLabelControl : DXControl
     private Color _FontColour = Color.White;
 
     public bool Outline { get => _Outline; set => SetProperty(ref _Outline, value); }
-    private bool _Outline = true;
+    private bool _Outline;
 
     public Color OutlineColour { get => _OutlineColour; set => SetProperty(ref _OutlineColour, value); }
     private Color _OutlineColour = Color.Black;
@@ -75,7 +75,6 @@ public class DXLabelControl : DXControl
 
     public DXLabelControl()
     {
-        BackColour = Color.Empty;
     }
 
     public DXLabelControl(DXControl parent) : base(parent)

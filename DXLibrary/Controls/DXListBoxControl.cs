@@ -217,7 +217,6 @@ public class DXListBoxLabelItem<T> : DXLabelControl, IDXListBoxItem<T>
         TextX = 3;
         TextYPercent = 0.5F;
         TextYPivot = 0.5F;
-        Outline = false;
     }
 
     protected override void OnPropertyChanged(string propertyName = null)

@@ -59,7 +59,6 @@ public class DXTextBoxControl : DXControl
             X = 3,
             YPercent = 0.5F,
             YPivot = 0.5F,
-            Outline = false,
             IsInteractable = false,
         };
 

@@ -11,7 +11,6 @@ public class DXHintControl : DXLabelControl
         BorderColour = Color.FromArgb(200, 198, 166, 99);
         IsVisible = false;
         IsInteractable = false;
-        Outline = false;
         MaxWidth = 300;
         TextX = 3;
         TextY = 2;
