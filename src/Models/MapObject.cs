@@ -333,6 +333,8 @@ public abstract class MapObject
     /// Draws text centred over the object, offsetY pixels below the name line. Labels are kept in
     /// GameScene.ObjectNameLabels and reused for the same text, style and colour.
     /// </summary>
+    private const int MaxLabels = 200;
+
     public DXLabelControl DrawLabel(string text, FontStyle style, float size, float offsetY, Color colour)
     {
         if (string.IsNullOrEmpty(text)) return null;
@@ -353,6 +355,13 @@ public abstract class MapObject
                 IsVisible = true,
             };
             Scene.ObjectNameLabels.Add(label);
+
+            // Chat lines and damage numbers keep bringing new texts; the oldest label goes.
+            if (Scene.ObjectNameLabels.Count > MaxLabels)
+            {
+                Scene.ObjectNameLabels[0].Dispose();
+                Scene.ObjectNameLabels.RemoveAt(0);
+            }
         }
 
         int x = (Location.X - MapControl.StartX) * CellWidth + MovementX - Scene.User.MovementX + CellWidth / 2 - label.Size.Width / 2;
