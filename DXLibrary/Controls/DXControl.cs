@@ -39,6 +39,9 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
 
             CalculateArea();
             OnPropertyChanged();
+
+            // A key given before the control had a manager is looked up again through the new one.
+            if (TranslationKey != null && _Manager == null) RegisterKey();
         }
     }
     private DXControl _Parent;
@@ -211,25 +214,39 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     /// <summary>Fits the size around the children plus padding.</summary>
     public void AutoSetSize(int padding = 0)
     {
-        RectangleF bounds = ChildBounds();
-        Size = new Size((int)(bounds.Right + padding), (int)(bounds.Bottom + padding));
+        SizeF size = ContentSize(padding);
+        Size = new Size((int)Math.Ceiling(size.Width), (int)Math.Ceiling(size.Height));
     }
 
     public void AutoSetHeight(int padding = 0)
     {
-        Height = ChildBounds().Bottom + padding;
+        Height = (float)Math.Ceiling(ContentSize(padding).Height);
     }
 
-    protected RectangleF ChildBounds()
+    /// <summary>
+    /// The size that holds every visible child with padding to spare: a child's place is worked
+    /// out from its percent and pivot, so anchored and centred children count too. Children sized
+    /// by percent follow this control and are left out.
+    /// </summary>
+    protected internal SizeF ContentSize(float padding)
     {
-        float right = 0, bottom = 0;
+        float width = 0, height = 0;
         foreach (DXControl child in Children)
         {
             if (!child.IsVisible) continue;
-            right = Math.Max(right, child.Area.Right);
-            bottom = Math.Max(bottom, child.Area.Bottom);
+            if (child.WidthPercent == 0) width = Math.Max(width, Needed(child.X, child.XPercent, child.XPivot, child.Area.Width, padding));
+            if (child.HeightPercent == 0) height = Math.Max(height, Needed(child.Y, child.YPercent, child.YPivot, child.Area.Height, padding));
         }
-        return new RectangleF(0, 0, right, bottom);
+        return new SizeF(width, height);
+    }
+
+    /// <summary>The parent length at which a child (offset, percent, pivot, length) ends padding short of the far edge and starts padding past the near one.</summary>
+    private static float Needed(float offset, float percent, float pivot, float length, float padding)
+    {
+        float needed = 0;
+        if (percent < 1) needed = (offset + (1 - pivot) * length + padding) / (1 - percent);
+        if (percent > 0) needed = Math.Max(needed, (pivot * length - offset + padding) / percent);
+        return needed;
     }
 
     /// <summary>The control's top left in the units of its topmost parent (the scene).</summary>

@@ -121,22 +121,12 @@ public class DXWindowControl : DXControl
     /// <summary>Fits the client area's width to its content plus padding, at least minimumWidth.</summary>
     public void AutoSetClientWidth(float padding = 10, float minimumWidth = 0)
     {
-        float right = 0;
-        foreach (DXControl child in ClientArea.Children)
-            if (child.IsVisible && child.WidthPercent == 0)
-                right = Math.Max(right, child.Area.Right);
-
-        Width = Math.Max(minimumWidth, right + padding) + ChromeWidth;
+        Width = (float)Math.Ceiling(Math.Max(minimumWidth, ClientArea.ContentSize(padding).Width)) + ChromeWidth;
     }
 
     public void AutoSetClientHeight(float padding = 10, float minimumHeight = 0)
     {
-        float bottom = 0;
-        foreach (DXControl child in ClientArea.Children)
-            if (child.IsVisible && child.HeightPercent == 0)
-                bottom = Math.Max(bottom, child.Area.Bottom);
-
-        Height = Math.Max(minimumHeight, bottom + padding) + ChromeHeight;
+        Height = (float)Math.Ceiling(Math.Max(minimumHeight, ClientArea.ContentSize(padding).Height)) + ChromeHeight;
     }
 
     protected override void OnPropertyChanged(string propertyName = null)
