@@ -192,6 +192,12 @@ public abstract class MapObject
             ActionList.Count > 0 && CurrentAction.Action is MirAction.Standing or MirAction.Dead)
             NextAction();
 
+        ShowFrame();
+    }
+
+    /// <summary>Sets the frame, the slide of a move and the image for the time into the action.</summary>
+    private void ShowFrame()
+    {
         TimeSpan elapsed = GameTime - FrameStartTime;
         int index = CurrentFrame.Count == 0 ? 0 : CurrentFrame.GetFrame(elapsed);
 
@@ -272,7 +278,8 @@ public abstract class MapObject
 
         FrameStartTime = GameTime;
         FrameIndex = -1;
-        UpdateFrame();
+        // Only the frame: an action without frames must not hand over again from in here.
+        ShowFrame();
     }
 
     /// <summary>Picks CurrentFrame and CurrentAnimation for CurrentAction.</summary>

@@ -79,6 +79,11 @@ public class WorldTests : IDisposable
         Assert.Contains(boar, _scene.MapControl.ObjectsRows[13, 10]);
         Assert.True(_scene.MapControl.IsBlocking(new Point(13, 10)));
 
+        // A spell whose image has no frames stands still instead of starting over and over.
+        _scene.Process(new ObjectSpell { Id = 3, MapInfo = _client.Map, Location = new Point(9, 9), Image = SpellImage.PoisonCloud });
+        _client.Envir.Process();
+        Assert.Equal(MirAction.Standing, Assert.IsType<SpellObject>(_scene.FindObject(3)).CurrentAction.Action);
+
         // Leaving view takes it off the map.
         _scene.Process(new ObjectRemove { ObjectId = 2 });
         Assert.Null(_scene.FindObject(2));
