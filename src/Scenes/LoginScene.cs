@@ -58,11 +58,13 @@ public class LoginScene : DXSceneControl
     /// </summary>
     private void Connect()
     {
-        if (_connecting != null)
+        // The connect callback may drop a failed attempt meanwhile, so it is read once.
+        TcpClient connecting = _connecting;
+        if (connecting != null)
         {
-            if (!_connecting.Connected) return;
+            if (!connecting.Connected) return;
 
-            Envir.Connection = new GConnection(Envir, _connecting);
+            Envir.Connection = new GConnection(Envir, connecting);
             _connecting = null;
             return;
         }
