@@ -41,13 +41,14 @@ public class LanguageFile
 
     /// <summary>
     /// The display text of an enum value: the file's "Type.Value" entry, else its Description
-    /// attribute, else the value's name.
+    /// attribute, else the value's name (two unnamed "every one" filter values read "All").
     /// </summary>
     public string GetEnumDescription(Enum value)
     {
         if (value == null) return string.Empty;
 
-        if (Names.TryGetValue($"{value.GetType().Name}.{value}", out string text)) return text;
+        string name = $"{value.GetType().Name}.{value}";
+        if (Names.TryGetValue(name, out string text) || EnglishNames.TryGetValue(name, out text)) return text;
 
         System.Reflection.FieldInfo field = value.GetType().GetField(value.ToString());
         DescriptionAttribute description = field == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
@@ -110,6 +111,16 @@ public class LanguageFile
 
         return builder.ToString();
     }
+
+    /// <summary>
+    /// Values that stand for "every one" in the collection window's filters and have no name of
+    /// their own.
+    /// </summary>
+    private static readonly Dictionary<string, string> EnglishNames = new()
+    {
+        ["ItemType.100"] = "All",
+        ["StatType.30000000"] = "All",
+    };
 
     private static readonly Dictionary<LanguageKey, string> English = new()
     {

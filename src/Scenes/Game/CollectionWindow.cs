@@ -45,6 +45,7 @@ namespace Game.Scenes.Game
                 Y = 10,
                 Width = 140,
                 Height = 400,
+                FullItemWidth = true,
             };
             CategoryBox.AddItem((ItemType)100);
             CategoryBox.AddItems(Scene.Envir.Context.GetItems<CollectionTargetInfo>().Where(x => x.Item != null).Select(x => x.Item.Type).Distinct().OrderBy(x => x));
@@ -87,6 +88,7 @@ namespace Game.Scenes.Game
                 Y = FilterComboBox.Area.Bottom + 10,
                 Width = SearchTextBox.Area.Right - FilterComboBox.X,
                 Height = CategoryBox.Height - 70,
+                FullItemWidth = true,
             };
 
             ProgressLabel = new DXLabelControl(ClientArea)

@@ -54,6 +54,7 @@ public class CraftWindow : DXWindowControl
             Y = 10,
             Width = 130,
             Height = 330,
+            FullItemWidth = true,
         };
         CategoryBox.AddItems(Enum.GetValues(typeof(CraftCategory)).Cast<CraftCategory>());
         CategoryBox.PropertyChanged += (o, e) =>
@@ -67,6 +68,7 @@ public class CraftWindow : DXWindowControl
             Y = 10,
             Width = 230,
             Height = CategoryBox.Height,
+            FullItemWidth = true,
         };
         CraftingListBox.PropertyChanged += (o, e) =>
         {

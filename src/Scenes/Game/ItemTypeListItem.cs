@@ -23,6 +23,9 @@ public class ItemTypeListItem : DXControl, IDXListBoxItem<ItemType>
         Height = 25;
 
         NameLabel = new DXLabelControl(this) { X = 5, YPercent = 0.5F, YPivot = 0.5F, IsInteractable = false };
+
+        // A row given the first type (the default value) sees no change of Item, so it shows it now.
+        UpdateDisplay();
     }
 
     public void UpdateDisplay()

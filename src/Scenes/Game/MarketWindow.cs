@@ -108,6 +108,7 @@ namespace Game.Scenes.Game
                 Y = 45,
                 Width = 150,
                 Height = 440,
+                FullItemWidth = true,
             };
             SearchCategoryBox.AddItems(Enum.GetValues(typeof(ItemType)).Cast<ItemType>());
             SearchCategoryBox.PropertyChanged += SearchCategoryBox_PropertyChanged;
