@@ -84,6 +84,14 @@ public sealed class DXControlTests : IDisposable
         panel.X = 10;
         panel.Scale = new SizeF(2F, 2F);
         Assert.Equal(new RectangleF(10 + 194 * 2, 80, 392, 40), child.DisplayArea);
+
+        // Fitting a window counts centred children whole and leaves out those that follow its width.
+        DXWindowControl window = new(_scene);
+        new DXControl(window.ClientArea) { X = 10, Width = 100, Height = 20 };
+        new DXControl(window.ClientArea) { XPercent = 0.5F, XPivot = 0.5F, Width = 200, Height = 20 };
+        new DXControl(window.ClientArea) { WidthPercent = 1F, Width = 500, Height = 20 };
+        window.AutoSetClientWidth(10);
+        Assert.Equal(220, window.ClientArea.Area.Width);
     }
 
     [Fact]
