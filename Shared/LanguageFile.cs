@@ -124,6 +124,7 @@ public class LanguageFile
 
     private static readonly Dictionary<LanguageKey, string> English = new()
     {
+        [LanguageKey.None] = "",
         [LanguageKey.LogIn] = "Log In",
         [LanguageKey.EMailAddress] = "E-Mail Address:",
         [LanguageKey.Password] = "Password:",
@@ -161,7 +162,7 @@ public class LanguageFile
         [LanguageKey.Achievements_Title] = "Achievements",
         [LanguageKey.AmountVariable] = "Amount: {0}",
         [LanguageKey.AttackModeIcon] = "Attack Mode: {0}",
-        [LanguageKey.AutoBuffHelp] = "Items placed here are used whenever their buff runs out.",
+        [LanguageKey.AutoBuffHelp] = "Used when their buff runs out.",
         [LanguageKey.AutoBuffInTown] = "Use buffs in town",
         [LanguageKey.AutoBuyCount] = "Auto buy: {0}",
         [LanguageKey.AutoBuyTown] = "Buy supplies in town",
@@ -264,6 +265,7 @@ public class LanguageFile
         [LanguageKey.GetExperienceWithTax] = "You gained {1:n0} {2} ({4:n0} went to your guild).",
         [LanguageKey.GlobalMute] = "Mute all sound",
         [LanguageKey.GroundScurried] = "Ground Scurry",
+        [LanguageKey.GroupBox] = "Group",
         [LanguageKey.GroupInvite] = "Enter the name of the player to invite.",
         [LanguageKey.GroupJoin] = "{0} has joined the group.",
         [LanguageKey.GroupLeave] = "{0} has left the group.",
@@ -358,7 +360,7 @@ public class LanguageFile
         [LanguageKey.NPC_Sell] = "Sell",
         [LanguageKey.NameTextBox] = "Name",
         [LanguageKey.NewConnection] = "You have been disconnected: the account logged in elsewhere.",
-        [LanguageKey.NextRankingUpdate] = "Next Update:",
+        [LanguageKey.NextRankingUpdate] = "Soon",
         [LanguageKey.NoCharacter] = "Select a character first.",
         [LanguageKey.NotConnected] = "Not connected to the server.",
         [LanguageKey.NotExist] = "That character does not exist.",
