@@ -41,6 +41,7 @@ public class GameWorld
     private TcpListener _listener;
     private Thread _thread;
     private volatile bool _stopping;
+    private LightSetting _light;
 
     /// <summary>Builds the world and writes the client's data files into folder (Data/, Maps/).</summary>
     public static GameWorld Create(string folder, int port)
@@ -114,6 +115,9 @@ public class GameWorld
 
     public bool InSafeZone(MapInfo map, Point location) =>
         Context.GetItems<SafeZoneInfo>().Any(x => x.Map == map && location.InRange(new Point(x.X, x.Y), x.Size));
+
+    /// <summary>Daylight from 6:00 to 18:00 server time, dim light otherwise (maps with their own light keep it).</summary>
+    public LightSetting Light => Time.CurrentTime.Hour is >= 6 and < 18 ? LightSetting.Light : LightSetting.Normal;
 
     public MovementInfo FindMovement(MapInfo map, Point location) =>
         Context.GetItems<MovementInfo>().FirstOrDefault(x => x.SourceArea?.Map == map && x.SourceArea.Points.Contains(location));
@@ -261,6 +265,11 @@ public class GameWorld
 
         foreach (MonsterObject monster in Objects.OfType<MonsterObject>().ToList())
             ProcessMonster(monster);
+
+        if (_light == Light) return;
+        _light = Light;
+        foreach (PlayerObject player in Objects.OfType<PlayerObject>().ToList())
+            player.Connection.Send(new LightChanged { Light = _light });
     }
 
     /// <summary>

@@ -288,6 +288,7 @@ public partial class PlayerConnection : Connection
             Equipment = character.Items.Where(x => x.Grid == GridType.Equipment).ToList(),
         });
         Send(new MagicList { Magics = character.Magics.ToList() });
+        Send(new LightChanged { Light = _world.Light });
 
         _world.Enter(Player);
     }
