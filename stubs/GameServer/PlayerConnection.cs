@@ -280,7 +280,7 @@ public partial class PlayerConnection : Connection
             ObjectId = Player.ObjectId, CharacterId = character.Id, Name = character.Name, Level = character.Level, Class = character.Class,
             Gender = character.Gender, MapInfo = Player.Map, Location = Player.Location, Direction = Player.Direction, Health = Player.Health,
             Mana = Player.Mana, Stats = stats, Experience = character.Experience, Gold = character.Gold, Dead = Player.Dead,
-            AttackMode = AttackMode.Peace, PetMode = PetMode.Both,
+            AttackMode = character.AttackMode, PetMode = character.PetMode,
         });
         Send(new CharacterItems
         {
@@ -535,6 +535,33 @@ public partial class PlayerConnection : Connection
     }
 
     private void SystemMessage(string text) => Send(new Chat { Message = text, Type = MessageType.System });
+
+    public void Process(ChangeAttackMode p)
+    {
+        if (Player == null || !Enum.IsDefined(typeof(AttackMode), p.Mode)) return;
+
+        Player.Character.AttackMode = p.Mode;
+        Send(new AttackModeChanged { Mode = p.Mode });
+    }
+
+    public void Process(ChangePetMode p)
+    {
+        if (Player == null || !Enum.IsDefined(typeof(PetMode), p.Mode)) return;
+
+        Player.Character.PetMode = p.Mode;
+        Send(new PetModeChanged { Mode = p.Mode });
+    }
+
+    /// <summary>Puts a known spell on a bar key, taking the key from any spell that had it.</summary>
+    public void Process(MagicKeyBind p)
+    {
+        UserMagic magic = Player?.Character.Magics.FirstOrDefault(x => x.Info.Type == p.MagicType);
+        if (magic == null) return;
+
+        foreach (UserMagic other in Player.Character.Magics.Where(x => x.Key == p.Key))
+            other.Key = -1;
+        magic.Key = p.Key;
+    }
 
     /// <summary>A dead user comes back to life at the town's start.</summary>
     public void Process(TownRevive p)

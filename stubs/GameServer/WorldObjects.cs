@@ -32,6 +32,8 @@ public class CharacterRecord
     public MapInfo Map { get; set; }
     public Point Location { get; set; }
     public MirDirection Direction { get; set; } = MirDirection.Down;
+    public AttackMode AttackMode { get; set; }
+    public PetMode PetMode { get; set; } = PetMode.Both;
     public int Health { get; set; } = -1;
     public int Mana { get; set; } = -1;
     public DateTime LastAccess { get; set; }
