@@ -344,7 +344,7 @@ public class SelectScene : DXSceneControl
                 CharacterListWindow.CharacterList.SelectedItem = character;
                 CharacterListWindow.StartGame();
                 AutoCharacterId = string.Empty;
-                CharacterListWindow.CharacterList.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
+                CharacterListWindow.CharacterLimitLabel.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
             }
         }
     }
@@ -367,13 +367,13 @@ public class SelectScene : DXSceneControl
         UpdateCharacters();
         // The list caption shows the used and maximum character slots; it is refreshed after every
         // list change.
-        CharacterListWindow.CharacterList.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
+        CharacterListWindow.CharacterLimitLabel.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
     }
           
     public void Process(SelectUpdate a)
     {
         UpdateCharacters();
-        CharacterListWindow.CharacterList.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
+        CharacterListWindow.CharacterLimitLabel.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
     }
 
     public void Process(CharacterSlotChanged p)
@@ -381,7 +381,7 @@ public class SelectScene : DXSceneControl
         // The slot limit is stored before the caption is rebuilt, so the caption shows the new
         // maximum.
         Envir.MaxCharacters = p.MaxCharacters;
-        CharacterListWindow.CharacterList.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
+        CharacterListWindow.CharacterLimitLabel.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
     }
 
     public void Process(CreateCharacterResponse p)

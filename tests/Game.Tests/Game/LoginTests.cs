@@ -110,6 +110,7 @@ public class LoginTests : IDisposable
         CreateCharacter sent = _server.Received.OfType<CreateCharacter>().Single();
         Assert.Equal("Bran", sent.Name);
         Assert.Contains(_client.Envir.Characters, x => x.Name == "Bran");
+        Assert.Equal([2, 4], select.CharacterListWindow.CharacterLimitLabel.TranslationParameters);
         Assert.True(select.CharacterListWindow.IsVisible);
     }
 }
