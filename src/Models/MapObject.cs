@@ -119,8 +119,8 @@ public abstract class MapObject
     public int DrawY { get; set; }
 
     /// <summary>
-    /// The map row after whose front tiles the object is drawn: while it slides down from a
-    /// lower row, the row it is still drawn over.
+    /// The map row after whose front tiles the object is drawn: while it walks up out of a lower
+    /// row, the row it is still drawn over.
     /// </summary>
     public virtual int MapDrawY => Location.Y + (MovementY > 0 ? (MovementY + CellHeight - 1) / CellHeight : 0);
 
