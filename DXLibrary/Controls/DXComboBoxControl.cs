@@ -78,9 +78,13 @@ public class DXComboBoxControl<T> : DXControl
         BringToFront();
     }
 
-    public override void OnLostFocus()
+    /// <summary>Pressing the mouse anywhere else closes the open list.</summary>
+    public override void Process()
     {
-        base.OnLostFocus();
-        if (Manager?.FocusControl == null || !IsParentOf(Manager.FocusControl)) List.IsVisible = false;
+        base.Process();
+
+        DXControl pressed = Manager?.FocusControl;
+        if (IsExpanded && pressed != null && pressed != this && !IsParentOf(pressed))
+            List.IsVisible = false;
     }
 }

@@ -545,23 +545,49 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         LostFocus?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>Key events go to the focused control and then up through its parents until one handles them.</summary>
+    /// <summary>
+    /// Keys go through the shown, enabled tree: first the children, topmost first, then this
+    /// control's own event, until one handles them (a control that takes a key marks it Handled).
+    /// </summary>
     public virtual void OnKeyPress(KeyPressEventArgs e)
     {
         if (!FinalEnabled) return;
-        KeyPress?.Invoke(this, e);
+        foreach (DXControl child in KeyChildren())
+        {
+            if (e.Handled) return;
+            child.OnKeyPress(e);
+        }
+        if (!e.Handled) KeyPress?.Invoke(this, e);
     }
 
     public virtual void OnKeyDown(KeyEventArgs e)
     {
         if (!FinalEnabled) return;
-        KeyDown?.Invoke(this, e);
+        foreach (DXControl child in KeyChildren())
+        {
+            if (e.Handled) return;
+            child.OnKeyDown(e);
+        }
+        if (!e.Handled) KeyDown?.Invoke(this, e);
     }
 
     public virtual void OnKeyUp(KeyEventArgs e)
     {
         if (!FinalEnabled) return;
-        KeyUp?.Invoke(this, e);
+        foreach (DXControl child in KeyChildren())
+        {
+            if (e.Handled) return;
+            child.OnKeyUp(e);
+        }
+        if (!e.Handled) KeyUp?.Invoke(this, e);
+    }
+
+    private IEnumerable<DXControl> KeyChildren()
+    {
+        DXControl[] children = Children.ToArray();
+        for (int i = children.Length - 1; i >= 0; i--)
+            if (children[i].IsVisible && children[i].IsEnabled && !children[i].IsDisposed)
+                yield return children[i];
     }
 
     /// <summary>The topmost visible, interactable control under the point (window pixels), or null.</summary>

@@ -217,6 +217,14 @@ public class DXListBoxLabelItem<T> : DXLabelControl, IDXListBoxItem<T>
         TextX = 3;
         TextYPercent = 0.5F;
         TextYPivot = 0.5F;
+
+        // The first entry may equal default(T) (an enum's first value), which sets Item without a change.
+        ShowItem();
+    }
+
+    private void ShowItem()
+    {
+        Text = Item is Enum e && Manager?.GetEnumDescription != null ? Manager.GetEnumDescription(e) : Item?.ToString() ?? string.Empty;
     }
 
     protected override void OnPropertyChanged(string propertyName = null)
@@ -226,7 +234,7 @@ public class DXListBoxLabelItem<T> : DXLabelControl, IDXListBoxItem<T>
         switch (propertyName)
         {
             case nameof(Item):
-                Text = Item is Enum e && Manager?.GetEnumDescription != null ? Manager.GetEnumDescription(e) : Item?.ToString() ?? string.Empty;
+                ShowItem();
                 break;
             case nameof(Selected):
                 BackColour = Selected ? Color.FromArgb(128, 64, 64) : Color.Empty;

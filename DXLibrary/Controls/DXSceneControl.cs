@@ -101,11 +101,24 @@ public class DXSceneControl : DXControl
     /// <summary>The control a mouse down or up goes to once it has passed through the scene's OnMouseDown/OnMouseUp.</summary>
     private DXControl _mouseTarget;
 
+    /// <summary>The control the button went down on: only it can be clicked.</summary>
+    private DXControl _pressed;
+
+    /// <summary>
+    /// FocusControl is the control the mouse button is held on, from mouse down to mouse up.
+    /// Pressing anything but the active text box takes the keyboard from it.
+    /// </summary>
     public void HandleMouseDown(MouseEventArgs e)
     {
         DXControl control = ControlAt(e.Location) ?? this;
         SetMouseControl(control == this ? null : control);
+        if (Manager.ActiveTextBox != null && control != Manager.ActiveTextBox)
+        {
+            Manager.ActiveTextBox.InvalidateLayers();
+            Manager.ActiveTextBox = null;
+        }
         SetFocus(control);
+        _pressed = control;
 
         for (DXControl c = control.Parent; c != null; c = c.Parent)
             if (c.CanSort) c.BringToFront();
@@ -121,6 +134,7 @@ public class DXSceneControl : DXControl
         _mouseTarget = focus is { IsMoving: true } ? focus : ControlAt(e.Location) ?? this;
         focus?.InvalidateLayers();
         OnMouseUp(e);
+        SetFocus(null);
     }
 
     /// <summary>Mouse downs enter here first (a scene may take them) and go on to the control under the mouse.</summary>
@@ -144,7 +158,9 @@ public class DXSceneControl : DXControl
     public void HandleMouseClick(MouseEventArgs e)
     {
         DXControl control = ControlAt(e.Location) ?? this;
-        if (control != (Manager.FocusControl ?? this)) return;
+        DXControl pressed = _pressed;
+        _pressed = null;
+        if (control != pressed) return;
         control.OnMouseClick(e);
     }
 
@@ -165,9 +181,8 @@ public class DXSceneControl : DXControl
     }
 
     /// <summary>
-    /// Keys enter the scene's OnKeyDown/OnKeyUp/OnKeyPress, whose base passes them to the active
-    /// text box or the focused control and on up its parents until one handles them; the scene's
-    /// own handlers then see them (Handled tells whether a control took them).
+    /// Keys enter the scene's OnKeyDown/OnKeyUp/OnKeyPress, whose base passes them through the
+    /// shown controls (only the modal window while one is open) before the scene's own handling.
     /// </summary>
     public void HandleKeyDown(KeyEventArgs e) => OnKeyDown(e);
     public void HandleKeyUp(KeyEventArgs e) => OnKeyUp(e);
@@ -175,36 +190,20 @@ public class DXSceneControl : DXControl
 
     public override void OnKeyDown(KeyEventArgs e)
     {
-        for (DXControl c = KeyTarget; c != null && c != this && !e.Handled; c = c.Parent)
-            c.OnKeyDown(e);
-        if (!e.Handled) base.OnKeyDown(e);
+        if (InputRoot == this) base.OnKeyDown(e);
+        else InputRoot.OnKeyDown(e);
     }
 
     public override void OnKeyUp(KeyEventArgs e)
     {
-        for (DXControl c = KeyTarget; c != null && c != this && !e.Handled; c = c.Parent)
-            c.OnKeyUp(e);
-        if (!e.Handled) base.OnKeyUp(e);
+        if (InputRoot == this) base.OnKeyUp(e);
+        else InputRoot.OnKeyUp(e);
     }
 
     public override void OnKeyPress(KeyPressEventArgs e)
     {
-        for (DXControl c = KeyTarget; c != null && c != this && !e.Handled; c = c.Parent)
-            c.OnKeyPress(e);
-        if (!e.Handled) base.OnKeyPress(e);
-    }
-
-    /// <summary>The active text box, else the focused control, as long as it is inside the modal window that has the input.</summary>
-    private DXControl KeyTarget
-    {
-        get
-        {
-            DXControl root = InputRoot;
-            foreach (DXControl control in new DXControl[] { Manager.ActiveTextBox, Manager.FocusControl })
-                if (control is { IsDisposed: false } && control.FinalVisible && (control == root || root.IsParentOf(control)))
-                    return control;
-            return root;
-        }
+        if (InputRoot == this) base.OnKeyPress(e);
+        else InputRoot.OnKeyPress(e);
     }
 
     #endregion

@@ -80,11 +80,11 @@ public class DXTextBoxControl : DXControl
     /// <summary>Gives the box the keyboard.</summary>
     public void SetFocus()
     {
-        if (Manager == null) return;
+        if (Manager == null || Manager.ActiveTextBox == this) return;
 
-        if (Manager.Scene != null) Manager.Scene.SetFocus(this);
-        else Manager.FocusControl = this;
+        Manager.ActiveTextBox?.InvalidateLayers();
         Manager.ActiveTextBox = this;
+        InvalidateLayers();
     }
 
     private bool _caretShown;
@@ -100,22 +100,10 @@ public class DXTextBoxControl : DXControl
         InvalidateLayers();
     }
 
-    public override void OnFocus()
-    {
-        base.OnFocus();
-        if (Manager != null) Manager.ActiveTextBox = this;
-    }
-
-    public override void OnLostFocus()
-    {
-        base.OnLostFocus();
-        if (Manager?.ActiveTextBox == this) Manager.ActiveTextBox = null;
-    }
-
     public override void OnMouseDown(MouseEventArgs e)
     {
         base.OnMouseDown(e);
-        if (Manager != null) Manager.ActiveTextBox = this;
+        SetFocus();
         TextBox.SelectionStart = TextBox.TextLength;
         TextBox.SelectionLength = 0;
     }
@@ -377,10 +365,11 @@ public class DXNumberBox<T> : DXTextBoxControl where T : struct, IComparable<T>
         base.Insert(text);
     }
 
-    public override void OnLostFocus()
+    /// <summary>Once the box no longer has the keyboard, its text shows Value again (an emptied box shows the value kept).</summary>
+    public override void Process()
     {
-        base.OnLostFocus();
-        Value = Value;
+        base.Process();
+        if (!IsActive && Text != Value.ToString()) Text = Value.ToString();
     }
 }
 

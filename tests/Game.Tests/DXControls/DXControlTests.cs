@@ -169,9 +169,11 @@ public sealed class DXControlTests : IDisposable
         Assert.Equal(2, clicks);
 
         DXControl cover = new(_scene) { Width = 200, Height = 200 };
+        int coverClicks = 0;
+        cover.MouseClick += (_, _) => coverClicks++;
         ClickAt(button);
-        Assert.Equal(2, clicks);
-        Assert.Same(cover, _manager.FocusControl);
+        Assert.Equal((2, 1), (clicks, coverClicks));
+        Assert.Null(_manager.FocusControl);
 
         // A press that starts on one control and ends on another clicks neither.
         cover.Dispose();
@@ -199,7 +201,7 @@ public sealed class DXControlTests : IDisposable
     }
 
     [Fact]
-    public void Keys_GoToTheFocusedControlThenUpItsParentsUntilHandled()
+    public void Keys_GoThroughTheShownControlsUntilOneTakesThem()
     {
         DXControl panel = new(_scene) { Width = 200, Height = 100 };
         DXTextBoxControl box = new(panel) { MaxLength = 5 };
@@ -207,6 +209,9 @@ public sealed class DXControlTests : IDisposable
         panel.KeyPress += (_, e) => reachedPanel.Add(e.KeyChar);
         bool sceneKey = false;
         _scene.KeyDown += (_, _) => sceneKey = true;
+        DXControl hidden = new(_scene) { IsVisible = false };
+        int hiddenKeys = 0;
+        hidden.KeyPress += (_, _) => hiddenKeys++;
 
         box.SetFocus();
         Type("abcdefg");
@@ -215,6 +220,7 @@ public sealed class DXControlTests : IDisposable
         Type("\b\r");
         Assert.Equal("abcd", box.Text);
         Assert.Equal(new[] { '\r' }, reachedPanel);
+        Assert.Equal(0, hiddenKeys);
 
         _scene.HandleKeyDown(new KeyEventArgs(Keys.I));
         Assert.False(sceneKey);
