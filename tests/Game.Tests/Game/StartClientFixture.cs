@@ -14,6 +14,10 @@ using Shared.Network.Interfaces;
 using Shared.Services;
 using Xunit;
 
+// The client's environment is process-wide (GEnvir.GlobalContext, SystemDataEncryption's key, the
+// manager's input state), so test classes must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Game.Tests.Game;
 
 /// <summary>
