@@ -31,6 +31,7 @@ public sealed class DXManagerTests : IDisposable
     private sealed class RecordingControl : DXControl
     {
         public List<string> Events { get; } = new();
+        public bool TakesKeys { get; set; }
         public bool ThrowOnKey { get; set; }
 
         public RecordingControl(DXControl parent) : base(parent) { }
@@ -44,6 +45,7 @@ public sealed class DXManagerTests : IDisposable
         public override void OnKeyDown(KeyEventArgs e)
         {
             if (ThrowOnKey) throw new InvalidOperationException("key failed");
+            if (!TakesKeys) return;
             Events.Add($"key {e.KeyCode}");
             e.Handled = true;
         }
@@ -161,31 +163,32 @@ public sealed class DXManagerTests : IDisposable
     }
 
     [Fact]
-    public void WindowInputReachesTheControlUnderTheMouseAndTheFocusedControl()
+    public void WindowInputReachesTheControlUnderTheMouseAndTheSceneTakesTheKeys()
     {
         DXSceneControl scene = new(_manager);
         _manager.Scene = scene;
         RecordingControl left = new(scene) { Location = new Point(0, 0), Size = new Size(100, 100) };
-        RecordingControl right = new(scene) { Location = new Point(200, 0), Size = new Size(100, 100) };
+        RecordingControl right = new(scene) { Location = new Point(200, 0), Size = new Size(100, 100), TakesKeys = true };
 
         Raise("OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 250, 50, 0));
         Assert.Same(right, _manager.MouseControl);
         Assert.Equal(new Point(250, 50), _manager.MouseLocation);
 
+        // The control the button goes down on takes the press and holds the focus until release.
         Raise("OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 50, 50, 0));
         Assert.Same(left, _manager.FocusControl);
         Assert.Equal(["down 50,50"], left.Events);
         Assert.Empty(right.Events);
+        Raise("OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 50, 50, 0));
+        Assert.Null(_manager.FocusControl);
 
-        // The pointer is over the right control, but keys go to the focused one.
-        Raise("OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 250, 50, 0));
         Raise("OnKeyDown", new KeyEventArgs(Keys.F | Keys.Shift));
-        Assert.Equal(["down 50,50", "key F"], left.Events);
+        Assert.Equal(["key F"], right.Events);
         Assert.True(_manager.Shift);
         Assert.False(_manager.Ctrl);
 
         // A control that fails on input is logged instead of breaking the window's message loop.
-        left.ThrowOnKey = true;
+        right.ThrowOnKey = true;
         Raise("OnKeyDown", new KeyEventArgs(Keys.G));
         Assert.IsType<InvalidOperationException>(Assert.Single(_exceptions));
     }
