@@ -11,7 +11,7 @@ namespace DXLibrary.Controls;
 /// </summary>
 public class DXButtonControl : DXImageControl
 {
-    public static readonly Color FlatColour = Color.FromArgb(48, 42, 32), HoverColour = Color.FromArgb(72, 62, 45), SelectedColour = Color.FromArgb(110, 90, 55),
+    internal static readonly Color FlatColour = Color.FromArgb(48, 42, 32), HoverColour = Color.FromArgb(72, 62, 45), SelectedColour = Color.FromArgb(110, 90, 55),
         PressedColour = Color.FromArgb(30, 26, 20), FrameColour = Color.FromArgb(198, 166, 99);
 
     public DXLabelControl Label { get; }
@@ -32,8 +32,8 @@ public class DXButtonControl : DXImageControl
     public bool IsSelected { get => _IsSelected; set => SetProperty(ref _IsSelected, value); }
     private bool _IsSelected;
 
-    public bool IsHovered => Manager?.MouseControl == this;
-    public bool IsPressed => Manager?.FocusControl == this && Control.MouseButtons.HasFlag(MouseButtons.Left) && IsHovered;
+    private bool IsHovered => Manager?.MouseControl == this;
+    private bool IsPressed => Manager?.FocusControl == this && Control.MouseButtons.HasFlag(MouseButtons.Left) && IsHovered;
 
     public DXSound Sound { get; set; }
 

@@ -20,7 +20,7 @@ public class DXComboBoxControl<T> : DXControl
         set => List.SelectedItem = value;
     }
 
-    public bool IsExpanded => List.IsVisible;
+    private bool IsExpanded => List.IsVisible;
 
     public DXComboBoxControl()
     {

@@ -338,7 +338,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     /// <summary>A click on this control or inside it brings it to the front of its parent (windows do).</summary>
     public bool CanSort { get; set; }
 
-    public bool IsMoving { get; private set; }
+    internal bool IsMoving { get; private set; }
     private Point _moveStart;
 
     public string Hint { get => _Hint; set => SetProperty(ref _Hint, value); }
@@ -582,11 +582,14 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         if (!e.Handled) KeyUp?.Invoke(this, e);
     }
 
+    /// <summary>The control the scene gave the current key first (the one the mouse is held on); it is not given it twice.</summary>
+    internal static DXControl KeyGivenFirst;
+
     private IEnumerable<DXControl> KeyChildren()
     {
         DXControl[] children = Children.ToArray();
         for (int i = children.Length - 1; i >= 0; i--)
-            if (children[i].IsVisible && children[i].IsEnabled && !children[i].IsDisposed)
+            if (children[i].IsVisible && children[i].IsEnabled && !children[i].IsDisposed && children[i] != KeyGivenFirst)
                 yield return children[i];
     }
 
@@ -645,8 +648,8 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     }
     private bool _IsLayer;
 
-    public DXTexture ControlTexture { get; protected set; }
-    public Surface ControlSurface { get; protected set; }
+    protected DXTexture ControlTexture { get; set; }
+    protected Surface ControlSurface { get; set; }
     public bool TextureValid { get; protected set; }
     public DateTime ExpireTime { get; protected set; }
 

@@ -175,7 +175,7 @@ public class DXAnimatedControl : DXImageControl
     {
     }
 
-    public int Frame
+    private int Frame
     {
         get
         {
@@ -234,7 +234,7 @@ public class DXCroppedImageControl : DXImageControl
 
     public DXLabelControl Label { get; }
 
-    public float Fraction => MaxValue <= 0 ? 0F : (float)Math.Max(0, Math.Min(1, Value / MaxValue));
+    private float Fraction => MaxValue <= 0 ? 0F : (float)Math.Max(0, Math.Min(1, Value / MaxValue));
 
     public DXCroppedImageControl(DXControl parent, Orientation orientation = Orientation.Horizontal) : base(parent)
     {

@@ -82,7 +82,7 @@ public class DXLabelControl : DXControl
     }
 
     /// <summary>The settings' font at FontSize times the settings' FontScale.</summary>
-    public Font CreateFont()
+    internal Font CreateFont()
     {
         string name = Manager?.Settings?.DefaultFontName;
         float scale = Manager?.Settings?.FontScale ?? 1F;

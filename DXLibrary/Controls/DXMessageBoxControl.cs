@@ -24,7 +24,6 @@ public class DXMessageBoxControl : DXWindowControl
     private Action _YesAction;
     public Action NoAction { get => _NoAction; set { _NoAction = value; if (value != null) ShowButton(NoButton); } }
     private Action _NoAction;
-    public Action CancelAction { get; set; }
 
     public DXMessageBoxControl(DXControl parent, Enum titleKey, Enum messageKey, DXMessageButton buttons = DXMessageButton.Ok) : base(parent)
     {
@@ -48,7 +47,7 @@ public class DXMessageBoxControl : DXWindowControl
         OKButton = CreateButton("OK", () => OKAction);
         YesButton = CreateButton("Yes", () => YesAction);
         NoButton = CreateButton("No", () => NoAction);
-        CancelButton = CreateButton("Cancel", () => CancelAction);
+        CancelButton = CreateButton("Cancel", () => null);
 
         OKButton.IsVisible = buttons.HasFlag(DXMessageButton.Ok);
         YesButton.IsVisible = buttons.HasFlag(DXMessageButton.Yes);

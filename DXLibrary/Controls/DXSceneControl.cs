@@ -14,7 +14,7 @@ public class DXSceneControl : DXControl
 {
     public DateTime GameTime => Manager.GameTime;
 
-    public DXHintControl HintLabel { get; }
+    private readonly DXHintControl HintLabel;
 
     public DXSceneControl(DXManager manager) : base(manager)
     {
@@ -74,7 +74,7 @@ public class DXSceneControl : DXControl
             Manager.MouseControl.OnMouseMove(e);
     }
 
-    public void SetMouseControl(DXControl control)
+    private void SetMouseControl(DXControl control)
     {
         if (Manager.MouseControl == control) return;
 
@@ -86,7 +86,7 @@ public class DXSceneControl : DXControl
         control?.OnMouseEnter();
     }
 
-    public void SetFocus(DXControl control)
+    private void SetFocus(DXControl control)
     {
         if (Manager.FocusControl == control) return;
 
@@ -181,29 +181,42 @@ public class DXSceneControl : DXControl
     }
 
     /// <summary>
-    /// Keys enter the scene's OnKeyDown/OnKeyUp/OnKeyPress, whose base passes them through the
-    /// shown controls (only the modal window while one is open) before the scene's own handling.
+    /// Keys enter the scene's OnKeyDown/OnKeyUp/OnKeyPress, whose base gives them first to the
+    /// control the mouse is held on, then through the shown controls (only the modal window while
+    /// one is open), before the scene's own handling.
     /// </summary>
     public void HandleKeyDown(KeyEventArgs e) => OnKeyDown(e);
     public void HandleKeyUp(KeyEventArgs e) => OnKeyUp(e);
     public void HandleKeyPress(KeyPressEventArgs e) => OnKeyPress(e);
 
-    public override void OnKeyDown(KeyEventArgs e)
-    {
-        if (InputRoot == this) base.OnKeyDown(e);
-        else InputRoot.OnKeyDown(e);
-    }
+    public override void OnKeyDown(KeyEventArgs e) => RouteKey(c => c.OnKeyDown(e), () => base.OnKeyDown(e), () => e.Handled);
 
-    public override void OnKeyUp(KeyEventArgs e)
-    {
-        if (InputRoot == this) base.OnKeyUp(e);
-        else InputRoot.OnKeyUp(e);
-    }
+    public override void OnKeyUp(KeyEventArgs e) => RouteKey(c => c.OnKeyUp(e), () => base.OnKeyUp(e), () => e.Handled);
 
-    public override void OnKeyPress(KeyPressEventArgs e)
+    public override void OnKeyPress(KeyPressEventArgs e) => RouteKey(c => c.OnKeyPress(e), () => base.OnKeyPress(e), () => e.Handled);
+
+    private void RouteKey(Action<DXControl> give, Action sceneBase, Func<bool> handled)
     {
-        if (InputRoot == this) base.OnKeyPress(e);
-        else InputRoot.OnKeyPress(e);
+        DXControl root = InputRoot;
+        DXControl held = Manager.FocusControl;
+        if (held == this || held == root || held is not { IsDisposed: false } || !held.FinalVisible || !root.IsParentOf(held)) held = null;
+
+        try
+        {
+            if (held != null)
+            {
+                give(held);
+                if (handled()) return;
+                DXControl.KeyGivenFirst = held;
+            }
+
+            if (root == this) sceneBase();
+            else give(root);
+        }
+        finally
+        {
+            DXControl.KeyGivenFirst = null;
+        }
     }
 
     #endregion

@@ -25,7 +25,7 @@ public class DXScrollBarControl : DXControl
     private float _VisibleValue;
 
     /// <summary>The largest value: the last page starts here.</summary>
-    public float TopValue => Math.Max(MinValue, MaxValue - VisibleValue);
+    private float TopValue => Math.Max(MinValue, MaxValue - VisibleValue);
 
     public float Value
     {
@@ -42,9 +42,7 @@ public class DXScrollBarControl : DXControl
     }
     private float _Change;
 
-    public DXButtonControl UpButton { get; }
-    public DXButtonControl DownButton { get; }
-    public DXButtonControl PositionBar { get; }
+    private readonly DXButtonControl UpButton, DownButton, PositionBar;
 
     private bool _dragging;
 

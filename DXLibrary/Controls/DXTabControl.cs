@@ -5,7 +5,7 @@ namespace DXLibrary.Controls;
 /// <summary>Pages under a row of tab buttons (ButtonContainer); the active page is the one shown.</summary>
 public class DXTabControl : DXControl
 {
-    public const int ButtonHeight = 22;
+    internal const int ButtonHeight = 22;
 
     public DXControl ButtonContainer { get; }
     public List<DXTabPageControl> Pages { get; } = new();

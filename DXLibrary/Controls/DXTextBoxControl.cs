@@ -43,9 +43,7 @@ public class DXTextBoxControl : DXControl
         set { TextBox.Multiline = value; OnPropertyChanged(); }
     }
 
-    public Color FontColour { get => _label.FontColour; set => _label.FontColour = value; }
-
-    public bool IsActive => Manager?.ActiveTextBox == this;
+    protected bool IsActive => Manager?.ActiveTextBox == this;
 
     public DXTextBoxControl(DXControl parent) : base(parent)
     {
@@ -272,7 +270,6 @@ public class DXTextBoxControl : DXControl
         IsReadOnly = box.IsReadOnly;
         MaxLength = box.MaxLength;
         MultiLine = box.MultiLine;
-        FontColour = box.FontColour;
     }
 
     protected override void Dispose(bool disposing)

@@ -10,7 +10,7 @@ namespace DXLibrary.Controls;
 /// </summary>
 public class DXWindowControl : DXControl
 {
-    public const int HeaderHeight = 28, FooterHeight = 40, BorderSize = 3;
+    private const int HeaderHeight = 28, FooterHeight = 40, BorderSize = 3;
 
     public DXImageControl Border { get; }
     public DXControl Header { get; }
