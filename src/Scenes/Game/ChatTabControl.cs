@@ -141,7 +141,7 @@ namespace Game.Scenes.Game
             TextBox.Text = string.Empty;
 
             // Sending hands the keyboard back to the game, so its key binds work again.
-            Scene.SetFocus(null);
+            Manager.ActiveTextBox = null;
 
             if (message != null)
                 Scene.Envir.Enqueue(new Chat { Message = message });
