@@ -115,4 +115,37 @@ public class WorldTests : IDisposable
         Assert.Contains(_scene.User, _scene.MapControl.ObjectsRows[11, 10]);
         Assert.Null(_scene.MapControl.ObjectsRows[11, 9]);
     }
+
+    [Fact]
+    public void AMonsterLosesHealthUntilItDiesAndThenNoLongerBlocks()
+    {
+        MonsterObject boar = (MonsterObject)_scene.FindObject(2);
+
+        _scene.Process(new ObjectStruck { ObjectId = 2, Location = boar.Location, Direction = MirDirection.Left, AttackerId = 1 });
+        _scene.Process(new HealthChanged { ObjectId = 2, Change = -12 });
+        Assert.Equal(18, boar.Health);
+
+        _scene.Process(new HealthChanged { ObjectId = 2, Change = -40 });
+        Assert.Equal(0, boar.Health);
+
+        _scene.Process(new ObjectDied { ObjectId = 2, Location = boar.Location, Direction = MirDirection.Left });
+        _client.PumpUntil(() => boar.CurrentAction.Action == MirAction.Dead, _server);
+
+        Assert.True(boar.Dead);
+        Assert.False(_scene.MapControl.IsBlocking(new Point(13, 10)));
+    }
+
+    [Fact]
+    public void ExperienceBeyondTheLevelsMaximumRaisesTheLevelAndCarriesTheRest()
+    {
+        _scene.User.Level = 1;
+        _scene.User.Experience = 0;
+        _scene.User.MaxExperience = UserObject.GetMaxExperienceForLevel(1);
+
+        _scene.Process(new GainExperience { Amount = UserObject.GetMaxExperienceForLevel(1) + 30 });
+
+        Assert.Equal(2, _scene.User.Level);
+        Assert.Equal(30, _scene.User.Experience);
+        Assert.Equal(UserObject.GetMaxExperienceForLevel(2), _scene.User.MaxExperience);
+    }
 }
