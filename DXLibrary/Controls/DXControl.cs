@@ -383,6 +383,9 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     }
     private object[] _TranslationParameters;
 
+    /// <summary>A key of value 0 (LanguageKey.None) is no key: the text set by hand stays.</summary>
+    protected bool HasTranslationKey => TranslationKey != null && Convert.ToInt64(TranslationKey) != 0;
+
     protected void RegisterKey()
     {
         if (Manager?.RegisterKey != null) Manager.RegisterKey(this);
@@ -392,7 +395,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     /// <summary>Applies the current language to the keyed texts.</summary>
     public virtual void UpdateKeys()
     {
-        if (TranslationKey == null) return;
+        if (!HasTranslationKey) return;
         Text = GetText(TranslationKey, TranslationParameters);
     }
 

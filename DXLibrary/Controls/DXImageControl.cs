@@ -70,7 +70,7 @@ public class DXImageControl : DXControl
 
     public override void UpdateKeys()
     {
-        if (TranslationKey == null) return;
+        if (!HasTranslationKey) return;
         Hint = GetText(TranslationKey, TranslationParameters);
     }
 
