@@ -143,14 +143,14 @@ public class UserObject : PlayerObject
     }
 
     /// <summary>
-    /// The server's word on where the user stands. Equal to the place the user has reached, it
-    /// confirms the last action; different, the user is put back there.
+    /// The server's word on where the user stands and faces. Equal to what the user has reached,
+    /// it confirms the last action; different, the user is put back there.
     /// </summary>
     public void ServerLocation(Point location, MirDirection direction)
     {
         ActionSentTime = DateTime.MinValue;
 
-        if (location == Location && ActionList.Count == 0) return;
+        if (location == Location && direction == Direction) return;
 
         ActionList.Clear();
         FinalLocation = location;
