@@ -113,4 +113,18 @@ public class LoginTests : IDisposable
         Assert.Equal([2, 4], select.CharacterListWindow.CharacterLimitLabel.TranslationParameters);
         Assert.True(select.CharacterListWindow.IsVisible);
     }
+
+    [Fact]
+    public void AnAutomaticLoginStartsTheNamedCharacter()
+    {
+        // As a reconnect (or ID= PASSWORD= CHARACTER= on the command line) sets it up.
+        _scene.AutoLoginId = "ann@test";
+        _scene.AutoLoginPassword = "right";
+        _scene.AutoLoginCharacter = "ann";
+
+        _client.PumpUntil(() => _server.Received.OfType<StartGame>().Any(), _server);
+
+        Assert.Equal(1, _server.Received.OfType<StartGame>().Single().Id);
+        Assert.IsType<SelectScene>(_client.Envir.DXManager.Scene);
+    }
 }
