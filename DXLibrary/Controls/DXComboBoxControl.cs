@@ -14,10 +14,15 @@ public class DXComboBoxControl<T> : DXControl
 
     public int ExpandLineCount { get; set; } = 5;
 
+    /// <summary>Shown in the box whenever the list holds it, also when it equals default(T) (an enum's first value).</summary>
     public T SelectedItem
     {
         get => List.SelectedItem;
-        set => List.SelectedItem = value;
+        set
+        {
+            List.SelectedItem = value;
+            ShowSelected();
+        }
     }
 
     private bool IsExpanded => List.IsVisible;
@@ -49,11 +54,17 @@ public class DXComboBoxControl<T> : DXControl
         {
             if (e.PropertyName != nameof(List.SelectedItem)) return;
 
-            T item = List.SelectedItem;
-            _label.Text = item is Enum en && Manager?.GetEnumDescription != null ? Manager.GetEnumDescription(en) : item?.ToString() ?? string.Empty;
+            ShowSelected();
             List.IsVisible = false;
             OnPropertyChanged(nameof(SelectedItem));
         };
+    }
+
+    private void ShowSelected()
+    {
+        T item = List.SelectedItem;
+        _label.Text = !List.Items.Contains(item) ? string.Empty
+            : item is Enum e && Manager?.GetEnumDescription != null ? Manager.GetEnumDescription(e) : item?.ToString() ?? string.Empty;
     }
 
     public DXComboBoxControl(DXControl parent) : this()

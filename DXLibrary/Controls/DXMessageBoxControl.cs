@@ -6,9 +6,10 @@ namespace DXLibrary.Controls;
 
 /// <summary>
 /// A modal question: Title and Message from language keys, and the OK/Yes/No/Cancel buttons the
-/// flags ask for (setting an action also shows its button). A button runs its action and closes
-/// the box; Enter answers OK or Yes, Escape answers Cancel or No. ProcessAction runs every frame
-/// while the box is open.
+/// flags ask for (setting an action also shows its button; a box made without flags shows OK, or
+/// Yes and No once it is given a YesAction). A button runs its action and closes the box; Enter
+/// answers OK or Yes, Escape answers Cancel or No. ProcessAction runs every frame while the box is
+/// open.
 /// </summary>
 public class DXMessageBoxControl : DXWindowControl
 {
@@ -20,12 +21,35 @@ public class DXMessageBoxControl : DXWindowControl
 
     public Action OKAction { get => _OKAction; set { _OKAction = value; if (value != null) ShowButton(OKButton); } }
     private Action _OKAction;
-    public Action YesAction { get => _YesAction; set { _YesAction = value; if (value != null) ShowButton(YesButton); } }
+    public Action YesAction
+    {
+        get => _YesAction;
+        set
+        {
+            _YesAction = value;
+            if (value == null) return;
+
+            if (_buttonsFromActions && OKAction == null)
+            {
+                OKButton.IsVisible = false;
+                NoButton.IsVisible = true;
+            }
+            ShowButton(YesButton);
+        }
+    }
     private Action _YesAction;
     public Action NoAction { get => _NoAction; set { _NoAction = value; if (value != null) ShowButton(NoButton); } }
     private Action _NoAction;
 
-    public DXMessageBoxControl(DXControl parent, Enum titleKey, Enum messageKey, DXMessageButton buttons = DXMessageButton.Ok) : base(parent)
+    /// <summary>True for a box made without button flags: its actions choose the buttons.</summary>
+    private readonly bool _buttonsFromActions;
+
+    public DXMessageBoxControl(DXControl parent, Enum titleKey, Enum messageKey) : this(parent, titleKey, messageKey, DXMessageButton.Ok)
+    {
+        _buttonsFromActions = true;
+    }
+
+    public DXMessageBoxControl(DXControl parent, Enum titleKey, Enum messageKey, DXMessageButton buttons) : base(parent)
     {
         Modal = true;
         Footer.IsVisible = false;

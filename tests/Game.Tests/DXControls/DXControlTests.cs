@@ -317,5 +317,9 @@ public sealed class DXControlTests : IDisposable
         Type("\r");
         Assert.Equal(1, ok);
         Assert.True(notice.IsDisposed);
+
+        // Made without button flags, a box given a YesAction asks Yes or No.
+        DXMessageBoxControl question = new(_scene, LanguageKey.StartGame, LanguageKey.NotConnected) { YesAction = () => yes++ };
+        Assert.Equal((false, true, true), (question.OKButton.IsVisible, question.YesButton.IsVisible, question.NoButton.IsVisible));
     }
 }
