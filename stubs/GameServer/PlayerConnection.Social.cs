@@ -1,11 +1,350 @@
-// Stand-in game server: friends, the block list and groups.
+// Stand-in game server: friends, the block list and groups, kept per character in memory.
+using System.Runtime.CompilerServices;
+using Shared.Enums;
+using Shared.Models;
+using Shared.Network.Game;
+using Shared.Network.Server;
+
 namespace GameServer;
+
+/// <summary>What the stand-in keeps of a character's ties to others (beside its CharacterRecord).</summary>
+public class SocialRecord
+{
+    public List<CharacterRecord> Friends { get; } = new();
+    public List<CharacterRecord> Blocked { get; } = new();
+    public bool AllowFriend { get; set; } = true;
+    public bool AllowGroup { get; set; } = true;
+    public bool AllowGuild { get; set; } = true;
+}
+
+/// <summary>Players in a group; the first is the leader.</summary>
+public class PlayerGroup
+{
+    public List<PlayerConnection> Members { get; } = new();
+    public AutoGainMode GainMode { get; set; }
+    public PlayerConnection Leader => Members[0];
+}
 
 public partial class PlayerConnection
 {
+    /// <summary>As many as the client lists (it hides its add button at 25).</summary>
+    public const int FriendLimit = 25;
+    /// <summary>The group size the server's SharedSettings gives the client.</summary>
+    public const int GroupMemberLimit = 11;
+
+    private static readonly ConditionalWeakTable<CharacterRecord, SocialRecord> SocialRecords = new();
+
+    private PlayerConnection _friendInviter, _groupInviter;
+    private PlayerGroup _group;
+
+    public static SocialRecord Social(CharacterRecord character) => SocialRecords.GetValue(character, _ => new SocialRecord());
+
+    /// <summary>The link playing this character now, or null when it is not in the game.</summary>
+    private static PlayerConnection Online(CharacterRecord character) =>
+        character.Account.Connection is { IsConnected: true, Player: { } player } connection && player.Character == character ? connection : null;
+
+    private CharacterRecord FindCharacter(string name) =>
+        _world.AllCharacters.FirstOrDefault(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>Whether the owner of this record has blocked that character.</summary>
+    private static bool Blocks(CharacterRecord owner, CharacterRecord other) => Social(owner).Blocked.Contains(other);
+
     /// <summary>Called once the player stands on its map (end of Process(StartGame)): sends its social, group, guild and mail state.</summary>
     partial void EnterGame();
 
     /// <summary>Called while Player is still set, before it leaves the game (logout or disconnect): tells friends, group and guild.</summary>
     partial void LeaveGame();
+
+    partial void EnterGame()
+    {
+        CharacterRecord me = Player.Character;
+        SocialRecord social = Social(me);
+
+        Send(new FriendSwitch { Allowed = social.AllowFriend });
+        Send(new GroupSwitch { Allowed = social.AllowGroup });
+        Send(new FriendList { List = social.Friends.Select(x => FriendOf(x, Online(x) != null)).ToList() });
+        Send(new BlockList { List = social.Blocked.Select(x => x.Name).ToList() });
+        TellFriends(true);
+
+        GuildOnline(true);
+        SendMailList();
+    }
+
+    partial void LeaveGame()
+    {
+        LeaveGroup();
+        _friendInviter = _groupInviter = null;
+        TellFriends(false);
+        GuildOnline(false);
+    }
+
+    #region Friends
+
+    private FriendInfo FriendOf(CharacterRecord character, bool online)
+    {
+        PlayerObject player = online ? Online(character).Player : null;
+        return new FriendInfo
+        {
+            Name = character.Name, Class = character.Class, IsOnline = online, LastOnline = online ? _world.Time.CurrentTime : character.LastAccess,
+            MapInfo = player?.Map ?? character.Map, Location = player?.Location ?? character.Location,
+        };
+    }
+
+    /// <summary>Everyone online who lists this character as a friend sees it come or go.</summary>
+    private void TellFriends(bool online)
+    {
+        CharacterRecord me = Player.Character;
+        if (!online) me.LastAccess = _world.Time.CurrentTime;
+
+        FriendUpdate update = new() { Friend = FriendOf(me, online) };
+        foreach (CharacterRecord friend in Social(me).Friends)
+            if (Social(friend).Friends.Contains(me))
+                Online(friend)?.Send(update);
+    }
+
+    /// <summary>Asks a player who is online, takes friends and hasn't blocked the user.</summary>
+    public void Process(FriendInvite p)
+    {
+        if (Player == null) return;
+
+        CharacterRecord me = Player.Character, target = FindCharacter(p.Name);
+        PlayerConnection other = target == null ? null : Online(target);
+
+        if (other == null) SystemMessage($"{p.Name} is not online.");
+        else if (target == me) SystemMessage("You cannot add yourself as a friend.");
+        else if (Social(me).Friends.Contains(target)) SystemMessage($"{target.Name} is already your friend.");
+        else if (Social(me).Friends.Count >= FriendLimit) SystemMessage("Your friend list is full.");
+        else if (!Social(target).AllowFriend || Blocks(target, me) || Social(target).Friends.Count >= FriendLimit || other._friendInviter != null)
+            SystemMessage($"{target.Name} is not taking friend requests.");
+        else
+        {
+            other._friendInviter = this;
+            other.Send(new FriendInvite { Name = me.Name });
+        }
+    }
+
+    /// <summary>An accepted request makes the two friends of each other.</summary>
+    public void Process(FriendResponse p)
+    {
+        PlayerConnection inviter = _friendInviter;
+        _friendInviter = null;
+        if (Player == null || inviter?.Player == null) return;
+
+        CharacterRecord me = Player.Character, them = inviter.Player.Character;
+        if (!p.Accept)
+        {
+            inviter.SystemMessage($"{me.Name} declined your friend request.");
+            return;
+        }
+
+        if (Social(me).Friends.Contains(them)) return;
+
+        Social(me).Friends.Add(them);
+        Social(them).Friends.Add(me);
+        Send(new FriendAdd { Friend = FriendOf(them, true) });
+        inviter.Send(new FriendAdd { Friend = FriendOf(me, true) });
+    }
+
+    /// <summary>Ends the friendship on both sides.</summary>
+    public void Process(FriendRemove p)
+    {
+        if (Player == null) return;
+
+        CharacterRecord me = Player.Character;
+        CharacterRecord friend = Social(me).Friends.FirstOrDefault(x => string.Equals(x.Name, p.Name, StringComparison.OrdinalIgnoreCase));
+        if (friend == null) return;
+
+        Social(me).Friends.Remove(friend);
+        Send(new FriendRemove { Name = friend.Name });
+        if (Social(friend).Friends.Remove(me))
+            Online(friend)?.Send(new FriendRemove { Name = me.Name });
+    }
+
+    public void Process(FriendSwitch p)
+    {
+        if (Player == null) return;
+
+        Social(Player.Character).AllowFriend = p.Allowed;
+        Send(new FriendSwitch { Allowed = p.Allowed });
+    }
+
+    #endregion
+
+    #region Block list
+
+    /// <summary>A blocked character can't ask the user to be friends, to group or to join a guild.</summary>
+    public void Process(BlockAdd p)
+    {
+        if (Player == null) return;
+
+        CharacterRecord me = Player.Character, target = FindCharacter(p.Name);
+
+        if (target == null) SystemMessage($"There is no character named {p.Name}.");
+        else if (target == me) SystemMessage("You cannot block yourself.");
+        else if (!Blocks(me, target))
+        {
+            Social(me).Blocked.Add(target);
+            Send(new BlockAdd { Name = target.Name });
+        }
+    }
+
+    public void Process(BlockRemove p)
+    {
+        if (Player == null) return;
+
+        SocialRecord social = Social(Player.Character);
+        CharacterRecord target = social.Blocked.FirstOrDefault(x => x.Name == p.Name);
+        if (target == null) return;
+
+        social.Blocked.Remove(target);
+        Send(new BlockRemove { Name = target.Name });
+    }
+
+    #endregion
+
+    #region Group
+
+    private GroupMember RowOf(PlayerConnection member) => new()
+    {
+        CharacterId = member.Player.Character.Id, Id = member.Player.ObjectId, Name = member.Player.Character.Name, Class = member.Player.Character.Class,
+        IsLeader = member == member._group.Leader, MapInfo = member.Player.Map, Location = member.Player.Location,
+    };
+
+    /// <summary>Every member gets every member's row (the client adds the new ones and updates the rest).</summary>
+    private static void SendGroup(PlayerGroup group)
+    {
+        foreach (PlayerConnection member in group.Members)
+        foreach (PlayerConnection row in group.Members)
+            member.Send(member.RowOf(row));
+    }
+
+    /// <summary>
+    /// Takes the user out of its group: everyone sees it go and it sees the others go; a group
+    /// left with one member ends, and a new leader is the next member.
+    /// </summary>
+    private void LeaveGroup()
+    {
+        PlayerGroup group = _group;
+        if (group == null) return;
+
+        bool leader = group.Leader == this;
+        foreach (PlayerConnection member in group.Members)
+            member.Send(new GroupRemove { Id = Player.Character.Id });
+
+        group.Members.Remove(this);
+        _group = null;
+        foreach (PlayerConnection member in group.Members)
+            Send(new GroupRemove { Id = member.Player.Character.Id });
+
+        if (group.Members.Count == 1)
+        {
+            PlayerConnection last = group.Members[0];
+            last.Send(new GroupRemove { Id = last.Player.Character.Id });
+            last._group = null;
+            group.Members.Clear();
+        }
+        else if (leader)
+            SendGroup(group);
+    }
+
+    public void Process(GroupSwitch p)
+    {
+        if (Player == null) return;
+
+        Social(Player.Character).AllowGroup = p.Allowed;
+        Send(new GroupSwitch { Allowed = p.Allowed });
+    }
+
+    /// <summary>The leader (or a player with no group) asks a player who takes groups and isn't in one.</summary>
+    public void Process(GroupInvite p)
+    {
+        if (Player == null) return;
+
+        CharacterRecord me = Player.Character, target = FindCharacter(p.Name);
+        PlayerConnection other = target == null ? null : Online(target);
+
+        if (other == null) SystemMessage($"{p.Name} is not online.");
+        else if (other == this) SystemMessage("You cannot invite yourself.");
+        else if (_group != null && _group.Leader != this) SystemMessage("Only the group leader can invite.");
+        else if (_group != null && _group.Members.Count >= GroupMemberLimit) SystemMessage("Your group is full.");
+        else if (other._group != null) SystemMessage($"{target.Name} is already in a group.");
+        else if (!Social(target).AllowGroup || Blocks(target, me) || other._groupInviter != null) SystemMessage($"{target.Name} is not taking group invitations.");
+        else
+        {
+            other._groupInviter = this;
+            other.Send(new GroupInvite { Name = me.Name });
+        }
+    }
+
+    /// <summary>Joins the inviter's group, made now with the inviter as leader if it had none.</summary>
+    public void Process(GroupResponse p)
+    {
+        PlayerConnection inviter = _groupInviter;
+        _groupInviter = null;
+        if (Player == null || inviter?.Player == null || _group != null) return;
+
+        if (!p.Accept)
+        {
+            inviter.SystemMessage($"{Player.Character.Name} declined your group invitation.");
+            return;
+        }
+
+        PlayerGroup group = inviter._group;
+        if (group != null && (group.Leader != inviter || group.Members.Count >= GroupMemberLimit)) return;
+
+        if (group == null)
+        {
+            group = new PlayerGroup();
+            group.Members.Add(inviter);
+            inviter._group = group;
+        }
+
+        group.Members.Add(this);
+        _group = group;
+        SendGroup(group);
+        Send(new GroupGainMode { Mode = group.GainMode });
+    }
+
+    /// <summary>The leader removes a member by character id; one's own id leaves.</summary>
+    public void Process(GroupRemove p)
+    {
+        if (Player == null || _group == null) return;
+
+        if (p.Id == Player.Character.Id)
+        {
+            LeaveGroup();
+            return;
+        }
+
+        if (_group.Leader != this) return;
+        _group.Members.FirstOrDefault(x => x.Player.Character.Id == p.Id)?.LeaveGroup();
+    }
+
+    public void Process(GroupLeave p)
+    {
+        if (Player != null) LeaveGroup();
+    }
+
+    /// <summary>The leader sets how the group shares what it gains; every member is told.</summary>
+    public void Process(GroupGainMode p)
+    {
+        if (Player == null || _group?.Leader != this) return;
+
+        _group.GainMode = p.Mode;
+        foreach (PlayerConnection member in _group.Members)
+            member.Send(new GroupGainMode { Mode = p.Mode });
+    }
+
+    /// <summary>A "!!" chat line: said to the user's group; false when it has none.</summary>
+    private bool GroupChat(string text)
+    {
+        if (_group == null) return false;
+
+        Chat chat = new() { Message = text, Sender = Player.Character.Name, Type = MessageType.Group, Id = Player.ObjectId };
+        foreach (PlayerConnection member in _group.Members)
+            member.Send(chat);
+        return true;
+    }
+
+    #endregion
 }

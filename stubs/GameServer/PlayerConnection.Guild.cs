@@ -1,0 +1,253 @@
+// Stand-in game server: guilds (creating, inviting, ranks, the notice, leaving), kept in memory per world.
+using System.Runtime.CompilerServices;
+using Shared;
+using Shared.Enums;
+using Shared.Models;
+using Shared.Network.Game;
+using Shared.Network.Server;
+
+namespace GameServer;
+
+public class GuildRecord
+{
+    public string Name { get; init; }
+    public string Notice { get; set; } = string.Empty;
+    public long Gold { get; set; }
+    public long Experience { get; set; }
+    public int GoldTax { get; set; }
+    public int ExperienceTax { get; set; }
+    public List<GuildMemberRecord> Members { get; } = new();
+}
+
+public class GuildMemberRecord
+{
+    public CharacterRecord Character { get; init; }
+    public GuildRank Rank { get; set; }
+}
+
+public partial class PlayerConnection
+{
+    // As the server's SharedSettings tell the client.
+    public const long GuildCreationCost = 100000;
+    public const int GuildCreationLevel = 20, GuildMemberLimit = 50, GuildNoticeLength = 500;
+    /// <summary>The slots the guild window's storage bar counts against (the stand-in keeps no guild storage).</summary>
+    public const int GuildStorageLimit = 100;
+
+    /// <summary>The ranks that may invite and edit the notice: the leaders and those the client lets do it.</summary>
+    private static readonly GuildRank[] InviteRanks = [GuildRank.RankLeader, GuildRank.RankViceLeader, GuildRank.Rank3, GuildRank.Enforcer];
+    /// <summary>The ranks that may change ranks and remove members (the client's edit button).</summary>
+    private static readonly GuildRank[] ManageRanks = [GuildRank.RankLeader, GuildRank.RankViceLeader];
+    /// <summary>The ranks the client's rank box doesn't offer.</summary>
+    private static readonly GuildRank[] UnassignableRanks = [GuildRank.None, GuildRank.RankLeader, GuildRank.RankOfficial];
+
+    private static readonly ConditionalWeakTable<GameWorld, List<GuildRecord>> WorldGuilds = new();
+
+    private PlayerConnection _guildInviter;
+
+    public List<GuildRecord> Guilds => WorldGuilds.GetValue(_world, _ => new List<GuildRecord>());
+
+    private GuildRecord GuildOf(CharacterRecord character) => Guilds.FirstOrDefault(x => x.Members.Any(m => m.Character == character));
+
+    private GuildMemberRecord Membership(GuildRecord guild) => guild?.Members.FirstOrDefault(x => x.Character == Player.Character);
+
+    private UserGuildMember RowOf(GuildMemberRecord member, bool online)
+    {
+        PlayerObject player = online ? Online(member.Character)?.Player : null;
+        return new UserGuildMember
+        {
+            Name = member.Character.Name, Class = member.Character.Class, Level = member.Character.Level, Rank = member.Rank, IsOnline = online,
+            LastOnline = online ? _world.Time.CurrentTime : member.Character.LastAccess,
+            MapInfo = player?.Map ?? member.Character.Map, Location = player?.Location ?? member.Character.Location,
+        };
+    }
+
+    private UserGuild InfoOf(GuildRecord guild) => new()
+    {
+        GuildName = guild.Name, GuildNotice = guild.Notice, GuildGold = guild.Gold, GuildExperience = guild.Experience, GoldTax = guild.GoldTax,
+        ExperienceTax = guild.ExperienceTax, StorageLimit = GuildStorageLimit,
+        Members = guild.Members.Select(x => RowOf(x, Online(x.Character) != null)).ToList(),
+    };
+
+    /// <summary>Sends the packet to every member in the game, but the one excepted.</summary>
+    private static void SendGuild(GuildRecord guild, Shared.Network.Interfaces.IPacket packet, CharacterRecord except = null)
+    {
+        foreach (GuildMemberRecord member in guild.Members)
+            if (member.Character != except)
+                Online(member.Character)?.Send(packet);
+    }
+
+    /// <summary>On entering the game the user gets its guild; on both, the other members see it come or go.</summary>
+    private void GuildOnline(bool online)
+    {
+        GuildRecord guild = GuildOf(Player.Character);
+
+        if (online)
+        {
+            Send(new Shared.Network.Server.GuildSwitch { Allowed = Social(Player.Character).AllowGuild });
+            if (guild != null) Send(new GuildUpdate { Guild = InfoOf(guild) });
+        }
+        else
+            _guildInviter = null;
+
+        if (guild != null)
+            SendGuild(guild, new GuildMemberUpdate { Member = RowOf(Membership(guild), online) }, Player.Character);
+    }
+
+    /// <summary>A character of the level with the gold founds a guild of a free name (checked as character names are) and leads it.</summary>
+    public void Process(GuildCreate p)
+    {
+        if (Player == null) return;
+
+        CharacterRecord me = Player.Character;
+        string name = p.GuildName?.Trim() ?? string.Empty;
+
+        if (GuildOf(me) != null) SystemMessage("You are already in a guild.");
+        else if (!Globals.CharacterRegex.IsMatch(name)) SystemMessage("A guild name is 3 to 15 letters or digits.");
+        else if (Guilds.Any(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase))) SystemMessage($"The guild {name} already exists.");
+        else if (me.Level < GuildCreationLevel) SystemMessage($"You need level {GuildCreationLevel} to found a guild.");
+        else if (me.Gold < GuildCreationCost) SystemMessage($"You need {GuildCreationCost:n0} gold to found a guild.");
+        else
+        {
+            ChangeGold(-GuildCreationCost);
+            GuildRecord guild = new() { Name = name };
+            guild.Members.Add(new GuildMemberRecord { Character = me, Rank = GuildRank.RankLeader });
+            Guilds.Add(guild);
+            Send(new GuildUpdate { Guild = InfoOf(guild) });
+        }
+    }
+
+    public void Process(Shared.Network.Game.GuildSwitch p)
+    {
+        if (Player == null) return;
+
+        Social(Player.Character).AllowGuild = p.Allowed;
+        Send(new Shared.Network.Server.GuildSwitch { Allowed = p.Allowed });
+    }
+
+    /// <summary>A member of an inviting rank asks a player who is online, in no guild and takes invitations.</summary>
+    public void Process(Shared.Network.Game.GuildInvite p)
+    {
+        if (Player == null) return;
+
+        CharacterRecord me = Player.Character, target = FindCharacter(p.Name);
+        PlayerConnection other = target == null ? null : Online(target);
+        GuildRecord guild = GuildOf(me);
+
+        if (guild == null || !InviteRanks.Contains(Membership(guild).Rank)) SystemMessage("You may not invite to a guild.");
+        else if (other == null) SystemMessage($"{p.Name} is not online.");
+        else if (GuildOf(target) != null) SystemMessage($"{target.Name} is already in a guild.");
+        else if (guild.Members.Count >= GuildMemberLimit) SystemMessage("Your guild is full.");
+        else if (!Social(target).AllowGuild || Blocks(target, me) || other._guildInviter != null) SystemMessage($"{target.Name} is not taking guild invitations.");
+        else
+        {
+            other._guildInviter = this;
+            other.Send(new Shared.Network.Server.GuildInvite { Name = me.Name, GuildName = guild.Name });
+        }
+    }
+
+    /// <summary>An accepted invitation joins the inviter's guild as a member; the others see the new row.</summary>
+    public void Process(GuildResponse p)
+    {
+        PlayerConnection inviter = _guildInviter;
+        _guildInviter = null;
+        if (Player == null || inviter?.Player == null) return;
+
+        CharacterRecord me = Player.Character;
+        GuildRecord guild = GuildOf(inviter.Player.Character);
+        if (!p.Accept)
+        {
+            inviter.SystemMessage($"{me.Name} declined your guild invitation.");
+            return;
+        }
+
+        if (guild == null || GuildOf(me) != null || guild.Members.Count >= GuildMemberLimit) return;
+
+        GuildMemberRecord member = new() { Character = me, Rank = GuildRank.Member };
+        guild.Members.Add(member);
+        Send(new GuildUpdate { Guild = InfoOf(guild) });
+        SendGuild(guild, new GuildMemberUpdate { Member = RowOf(member, true) }, me);
+    }
+
+    /// <summary>The notice (up to the length the client is told) and the taxes, as percentages, for every member.</summary>
+    public void Process(GuildEditNotice p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        if (guild == null || !InviteRanks.Contains(Membership(guild).Rank) || (p.Notice?.Length ?? 0) > GuildNoticeLength ||
+            p.GoldTax is < 0 or > 100 || p.ExperienceTax is < 0 or > 100) return;
+
+        guild.Notice = p.Notice ?? string.Empty;
+        guild.GoldTax = p.GoldTax;
+        guild.ExperienceTax = p.ExperienceTax;
+        SendGuild(guild, new GuildNoticeUpdate { Notice = guild.Notice, GoldTax = guild.GoldTax, ExperienceTax = guild.ExperienceTax });
+    }
+
+    /// <summary>A leader gives another member (not the leader) one of the ranks the client offers.</summary>
+    public void Process(GuildEditMember p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        GuildMemberRecord target = guild?.Members.FirstOrDefault(x => x.Character.Name == p.Name);
+        if (target == null || !ManageRanks.Contains(Membership(guild).Rank) || target.Rank == GuildRank.RankLeader ||
+            !Enum.IsDefined(typeof(GuildRank), p.Rank) || UnassignableRanks.Contains(p.Rank)) return;
+
+        target.Rank = p.Rank;
+        SendGuild(guild, new GuildMemberUpdate { Member = RowOf(target, Online(target.Character) != null) });
+    }
+
+    /// <summary>A leader removes another member (not the leader).</summary>
+    public void Process(GuildRemove p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        GuildMemberRecord target = guild?.Members.FirstOrDefault(x => x.Character.Name == p.Name);
+        if (target == null || target.Character == Player.Character || !ManageRanks.Contains(Membership(guild).Rank) || target.Rank == GuildRank.RankLeader) return;
+
+        RemoveFromGuild(guild, target);
+        SendMail(target.Character, Player.Character.Name, $"You have been removed from the guild {guild.Name}.", new List<UserItem>());
+    }
+
+    public void Process(GuildLeave p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        if (guild != null) RemoveFromGuild(guild, Membership(guild));
+    }
+
+    /// <summary>
+    /// The member goes (and loses the guild window); a leader who leaves hands the guild to the
+    /// highest ranked member left, and the last one out ends the guild.
+    /// </summary>
+    private void RemoveFromGuild(GuildRecord guild, GuildMemberRecord member)
+    {
+        guild.Members.Remove(member);
+        Online(member.Character)?.Send(new GuildUpdate { Guild = null });
+
+        if (guild.Members.Count == 0)
+        {
+            Guilds.Remove(guild);
+            return;
+        }
+
+        SendGuild(guild, new GuildMemberRemove { Name = member.Character.Name });
+        if (member.Rank != GuildRank.RankLeader) return;
+
+        GuildMemberRecord heir = guild.Members.OrderBy(x => x.Rank).First();
+        heir.Rank = GuildRank.RankLeader;
+        SendGuild(guild, new GuildMemberUpdate { Member = RowOf(heir, Online(heir.Character) != null) });
+    }
+
+    /// <summary>A "!~" chat line: said to the user's guild; false when it has none.</summary>
+    private bool GuildChat(string text)
+    {
+        GuildRecord guild = GuildOf(Player.Character);
+        if (guild == null) return false;
+
+        SendGuild(guild, new Chat { Message = text, Sender = Player.Character.Name, Type = MessageType.Guild, Id = Player.ObjectId });
+        return true;
+    }
+}
