@@ -78,6 +78,22 @@ public partial class PlayerConnection
         GuildOnline(false);
     }
 
+    /// <summary>After the user's place changes: its group, its guild and the friends who list it, in the game, see where it is now.</summary>
+    private void Moved()
+    {
+        CharacterRecord me = Player.Character;
+
+        if (_group != null)
+            foreach (PlayerConnection member in _group.Members)
+                member.Send(new GroupMemberLocation { Id = Player.ObjectId, MapInfo = Player.Map, Location = Player.Location });
+
+        foreach (CharacterRecord friend in Social(me).Friends.Where(x => Social(x).Friends.Contains(me)))
+            Online(friend)?.Send(new FriendLocation { Name = me.Name, MapInfo = Player.Map, Location = Player.Location });
+
+        GuildRecord guild = GuildOf(me);
+        if (guild != null) SendGuild(guild, new GuildMemberLocation { Name = me.Name, MapInfo = Player.Map, Location = Player.Location }, me);
+    }
+
     #region Friends
 
     private FriendInfo FriendOf(CharacterRecord character, bool online)
