@@ -181,6 +181,7 @@ public class GameWorld
         long experience = monster.Info.Level * 10L;
         attacker.Character.Experience += experience;
         attacker.Connection.Send(new GainExperience { Amount = experience });
+        attacker.Connection.MonsterKilled(monster);
 
         // Every drop falls, each one in two times; gold comes as a handful by the monster's level.
         foreach (DropInfo drop in monster.Info.Drops)

@@ -64,7 +64,11 @@ public partial class PlayerConnection : Connection
         Console.WriteLine($"[{Number}] disconnected");
 
         EndTrade();
-        if (Player != null) _world.Leave(Player);
+        if (Player != null)
+        {
+            LeaveGame();
+            _world.Leave(Player);
+        }
         Player = null;
         if (Account?.Connection == this) Account.Connection = null;
         Account = null;
@@ -291,6 +295,8 @@ public partial class PlayerConnection : Connection
         Send(new LightChanged { Light = _world.Light });
 
         _world.Enter(Player);
+        EnterGame();
+        SendTradeJobs();
     }
 
     /// <summary>From the game back to the character list; from the list back to the login.</summary>
@@ -299,6 +305,7 @@ public partial class PlayerConnection : Connection
         if (Player != null)
         {
             EndTrade();
+            LeaveGame();
             _world.Leave(Player);
             Player = null;
             Send(new GameLogout());
@@ -355,16 +362,18 @@ public partial class PlayerConnection : Connection
         _world.Broadcast(Player.Map, new ObjectMove { ObjectId = Player.ObjectId, Location = Player.Location, Direction = direction, Distance = distance }, Player);
 
         MovementInfo movement = _world.FindMovement(Player.Map, Player.Location);
-        if (movement?.DestinationArea == null) return;
+        Point destination = movement?.DestinationArea?.Points.FirstOrDefault(x => _world.IsFree(movement.DestinationArea.Map, x)) ?? Point.Empty;
 
-        Point destination = movement.DestinationArea.Points.FirstOrDefault(x => _world.IsFree(movement.DestinationArea.Map, x));
-        if (destination.IsEmpty) return;
+        if (!destination.IsEmpty)
+        {
+            _world.Leave(Player);
+            Player.Map = movement.DestinationArea.Map;
+            Player.Location = destination;
+            Send(new MapChanged { MapInfo = Player.Map, Location = Player.Location, Direction = Player.Direction });
+            _world.Enter(Player);
+        }
 
-        _world.Leave(Player);
-        Player.Map = movement.DestinationArea.Map;
-        Player.Location = destination;
-        Send(new MapChanged { MapInfo = Player.Map, Location = Player.Location, Direction = Player.Direction });
-        _world.Enter(Player);
+        Moved();
     }
 
     /// <summary>Hits the monster on the cell in front, outside safe zones.</summary>
@@ -480,7 +489,7 @@ public partial class PlayerConnection : Connection
 
     /// <summary>
     /// A chat line as the client writes it: "/Name text" whispers, "!text" shouts and "!@text" goes to
-    /// everyone online, "!#text" to the map, "!!" and "!~" to the group and guild (there are none here),
+    /// everyone online, "!#text" to the map, "!!" and "!~" to the user's group and guild,
     /// "@" starts a command (none here); anything else is said to the sender and everyone on its map.
     /// </summary>
     public void Process(Chat p)
@@ -509,9 +518,15 @@ public partial class PlayerConnection : Connection
             return;
         }
 
-        if (text.StartsWith("!!") || text.StartsWith("!~"))
+        if (text.StartsWith("!!"))
         {
-            SystemMessage(text.StartsWith("!!") ? "You are not in a group." : "You are not in a guild.");
+            if (!GroupChat(text.Substring(2))) SystemMessage("You are not in a group.");
+            return;
+        }
+
+        if (text.StartsWith("!~"))
+        {
+            if (!GuildChat(text.Substring(2))) SystemMessage("You are not in a guild.");
             return;
         }
 
@@ -577,6 +592,7 @@ public partial class PlayerConnection : Connection
         Send(new ObjectRevive { ObjectId = Player.ObjectId, Location = Player.Location });
         Send(new HealthChanged { ObjectId = Player.ObjectId, Change = health });
         _world.Enter(Player);
+        Moved();
     }
 
     #endregion
