@@ -130,6 +130,8 @@ public class MarketListItem : DXControl, IDXListBoxItem<UserMarket>
         ExpiryBox.X = ExpiryLabel.Area.Right + 5;
         ExpiryBox.Width = 69;
 
+        // A new row is shown empty (loading) until its entry arrives; an empty entry raises no change.
+        UpdateDisplay();
     }
 
     public void UpdateDisplay()

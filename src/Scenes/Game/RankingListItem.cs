@@ -102,6 +102,9 @@ namespace Game.Scenes.Game
             LevelLabel.CopyFrom(NameLabel);
             LevelLabel.X += NameLabel.Width;
             LevelLabel.Width = 100;
+
+            // A new row is shown empty (loading) until its entry arrives; an empty entry raises no change.
+            UpdateDisplay();
         }
 
         public void UpdateDisplay()
