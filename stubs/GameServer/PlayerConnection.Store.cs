@@ -59,7 +59,9 @@ public partial class PlayerConnection
         if (Player == null) return;
 
         GameStoreInfo info = _world.Context.GetItems<GameStoreInfo>().FirstOrDefault(x => x.Index == p.Id);
-        if (info?.Item == null || info.Currency == null || info.Item.Effect == ItemEffect.GameGold || p.Amount <= 0 || p.Amount > Math.Max(1, info.Item.StackSize)) return;
+        // One go buys up to the stack size or 20, whichever is smaller (50 for a stack size of 0), as the store window offers.
+        if (info?.Item == null || info.Currency == null || info.Item.Effect == ItemEffect.GameGold || p.Amount <= 0 ||
+            p.Amount > (info.Item.StackSize == 0 ? 50 : Math.Min(info.Item.StackSize, 20))) return;
 
         GameStoreSale sale = Sales.FirstOrDefault(x => x.Info == info);
         if (info.Restock != RestockType.Unlimited && (sale?.PurchaseCount ?? 0) + p.Amount > info.Stock) return;
