@@ -459,6 +459,8 @@ public partial class GameScene : DXSceneControl
 
     public virtual void Process(GainGold p)
     {
+        Gold += p.Amount;
+
         if (p.Amount > 0)
             Message(Functions.TryFormat(Envir.Language[LanguageKey.GetExperience],
                 Envir.GoldItemInfo.Id,
