@@ -2,5 +2,6 @@ namespace Shared.Enums;
 
 public enum FightSetting
 {
+    None,
     NoFight,
 }
