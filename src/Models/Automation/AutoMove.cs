@@ -242,9 +242,9 @@ public class AutoMove
             if (Scene.Manager.FocusControl != Scene.MapControl || AutoTown.DoingTown)
             {
                 var (nextDirection, nextSteps) = GetNextStep();
-                // Up is the "no step" value from GetNextStep. Getting it, or zero steps, drops the
-                // route so it is recalculated.
-                if (nextDirection == MirDirection.Up || nextSteps == 0)
+                // Zero steps is GetNextStep's "no step" (its direction is then the default Up, a
+                // real direction too): it drops the route so it is recalculated.
+                if (nextSteps == 0)
                 {
                     ClearPathFinding();
                     return;
