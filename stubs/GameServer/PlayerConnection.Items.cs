@@ -93,8 +93,8 @@ public partial class PlayerConnection
     }
 
     /// <summary>
-    /// Moves an item to a slot of the inventory, belt or storage (swapping with what is there), or
-    /// offers it in the open trade.
+    /// Moves an item to a slot of the inventory, belt or storage (swapping with what is there),
+    /// offers it in the open trade, or, let go over the map (no grid), drops it there.
     /// </summary>
     public void Process(ItemMove p)
     {
@@ -102,6 +102,13 @@ public partial class PlayerConnection
 
         UserItem item = Player.Character.FindItem(p.GridFrom, p.ItemId);
         if (item == null || item.IsLocked) return;
+
+        // An inventory item let go over the map falls under the user.
+        if (p.GridTo == GridType.None && p.GridFrom == GridType.Inventory)
+        {
+            Process(new ItemDrop { Id = item.Id, Amount = item.Amount });
+            return;
+        }
 
         if (p.GridTo == GridType.TradeYour)
         {

@@ -101,11 +101,13 @@ public static class WorldBuilder
             sale.Price = good.Price;
             sale.Order = order++;
             sale.CanAutoBuy = good.Type == ItemType.Potion;
+            // No stock limit on an NPC's goods.
+            sale.Restock = RestockType.None;
             merchant.Sales.Add(sale);
         }
 
         // The basic attack every class strikes with (no extra power), and a spell per class.
-        Magic(db, "Basic Attack", MagicType.TwoHandSword, RequiredMirClass.All, 0, 0, 0, 0, 0);
+        Magic(db, "Basic Attack", MagicType.TwoHandSword, RequiredMirClass.All, 0, 0, 0, 0, 0).CanAutoUse = true;
         Magic(db, "Slaying", MagicType.Slaying, RequiredMirClass.Warrior, 0, 0, 2, 4);
         Magic(db, "Fire Ball", MagicType.FireBall, RequiredMirClass.Wizard, 1, 3, 6, 10);
         Magic(db, "Heal", MagicType.Heal, RequiredMirClass.Taoist, 1, 4, 8, 12);
@@ -241,7 +243,7 @@ public static class WorldBuilder
         monster.Drops.Add(drop);
     }
 
-    private static void Magic(DbContext db, string name, MagicType type, RequiredMirClass job, int baseCost, int levelCost, int minPower, int maxPower,
+    private static MagicInfo Magic(DbContext db, string name, MagicType type, RequiredMirClass job, int baseCost, int levelCost, int minPower, int maxPower,
         int levelPower = 1)
     {
         MagicInfo magic = db.CreateObject<MagicInfo>();
@@ -254,5 +256,6 @@ public static class WorldBuilder
         magic.MaxBasePower = maxPower;
         magic.MinLevelPower = levelPower;
         magic.MaxLevelPower = levelPower * 2;
+        return magic;
     }
 }
