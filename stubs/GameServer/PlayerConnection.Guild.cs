@@ -1,6 +1,7 @@
-// Stand-in game server: guilds (creating, inviting, ranks, the notice, leaving), kept in memory per world.
+// Stand-in game server: guilds (creating, inviting, ranks, the notice, leaving, skills, wars), kept in memory per world.
 using System.Runtime.CompilerServices;
 using Shared;
+using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;
 using Shared.Network.Game;
@@ -17,6 +18,7 @@ public class GuildRecord
     public int GoldTax { get; set; }
     public int ExperienceTax { get; set; }
     public List<GuildMemberRecord> Members { get; } = new();
+    public List<GuildSkillInfo> Skills { get; } = new();
 }
 
 public class GuildMemberRecord
@@ -30,6 +32,9 @@ public partial class PlayerConnection
     // As the server's SharedSettings tell the client.
     public const long GuildCreationCost = 100000;
     public const int GuildCreationLevel = 20, GuildMemberLimit = 50, GuildNoticeLength = 500;
+    // As the server's SharedSettings tell the client.
+    public const long GuildWarGoldCost = 200000, GuildWarExperienceCost = 1000;
+    public static readonly TimeSpan GuildWarDuration = TimeSpan.FromHours(2);
     /// <summary>The slots the guild window's storage bar counts against (the stand-in keeps no guild storage).</summary>
     public const int GuildStorageLimit = 100;
 
@@ -41,10 +46,15 @@ public partial class PlayerConnection
     private static readonly GuildRank[] UnassignableRanks = [GuildRank.None, GuildRank.RankLeader, GuildRank.RankOfficial];
 
     private static readonly ConditionalWeakTable<GameWorld, List<GuildRecord>> WorldGuilds = new();
+    private static readonly ConditionalWeakTable<GameWorld, List<UserGuildWar>> WorldWars = new();
 
     private PlayerConnection _guildInviter;
 
     public List<GuildRecord> Guilds => WorldGuilds.GetValue(_world, _ => new List<GuildRecord>());
+    public List<UserGuildWar> GuildWars => WorldWars.GetValue(_world, _ => new List<UserGuildWar>());
+
+    private IEnumerable<UserGuildWar> WarsOf(GuildRecord guild) =>
+        GuildWars.Where(x => x.EndTime > _world.Time.CurrentTime && (x.Guild1 == guild.Name || x.Guild2 == guild.Name));
 
     private GuildRecord GuildOf(CharacterRecord character) => Guilds.FirstOrDefault(x => x.Members.Any(m => m.Character == character));
 
@@ -65,7 +75,7 @@ public partial class PlayerConnection
     {
         GuildName = guild.Name, GuildNotice = guild.Notice, GuildGold = guild.Gold, GuildExperience = guild.Experience, GoldTax = guild.GoldTax,
         ExperienceTax = guild.ExperienceTax, StorageLimit = GuildStorageLimit,
-        Members = guild.Members.Select(x => RowOf(x, Online(x.Character) != null)).ToList(),
+        Members = guild.Members.Select(x => RowOf(x, Online(x.Character) != null)).ToList(), Skills = guild.Skills.ToList(), GuildWars = WarsOf(guild).ToList(),
     };
 
     /// <summary>Sends the packet to every member in the game, but the one excepted.</summary>
@@ -239,6 +249,51 @@ public partial class PlayerConnection
         GuildMemberRecord heir = guild.Members.OrderBy(x => x.Rank).First();
         heir.Rank = GuildRank.RankLeader;
         SendGuild(guild, new GuildMemberUpdate { Member = RowOf(heir, Online(heir.Character) != null) });
+    }
+
+    /// <summary>A leader unlocks a skill the guild lacks (after the one before it) with the guild's gold and experience.</summary>
+    public void Process(GuildSkillUnlock p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        GuildSkillInfo skill = _world.Context.GetItems<GuildSkillInfo>().FirstOrDefault(x => x.Index == p.Id);
+        if (guild == null || skill == null || !ManageRanks.Contains(Membership(guild).Rank) || guild.Skills.Contains(skill)) return;
+
+        if ((skill.PreviousSkill != null && !guild.Skills.Contains(skill.PreviousSkill)) || guild.Gold < skill.GoldCost || guild.Experience < skill.ExperienceCost)
+        {
+            SystemMessage("Your guild cannot unlock that skill yet.");
+            return;
+        }
+
+        guild.Gold -= skill.GoldCost;
+        guild.Experience -= skill.ExperienceCost;
+        guild.Skills.Add(skill);
+        SendGuild(guild, new GuildStorageUpdate { GuildGold = guild.Gold, GuildExperience = guild.Experience });
+        SendGuild(guild, new GuildSkillUnlocked { Skill = skill });
+    }
+
+    /// <summary>A leader pays the guild's gold and experience to start a war with another guild it isn't at war with; both guilds are told.</summary>
+    public void Process(Shared.Network.Game.GuildWarStart p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        GuildRecord enemy = Guilds.FirstOrDefault(x => string.Equals(x.Name, p.GuildName, StringComparison.OrdinalIgnoreCase));
+        if (guild == null || !ManageRanks.Contains(Membership(guild).Rank)) SystemMessage("You may not start a guild war.");
+        else if (enemy == null || enemy == guild) SystemMessage($"There is no other guild named {p.GuildName}.");
+        else if (WarsOf(guild).Any(x => x.Guild1 == enemy.Name || x.Guild2 == enemy.Name)) SystemMessage($"You are already at war with {enemy.Name}.");
+        else if (guild.Gold < GuildWarGoldCost || guild.Experience < GuildWarExperienceCost) SystemMessage("Your guild cannot pay for a war.");
+        else
+        {
+            guild.Gold -= GuildWarGoldCost;
+            guild.Experience -= GuildWarExperienceCost;
+            UserGuildWar war = new() { Id = GuildWars.Count + 1, Guild1 = guild.Name, Guild2 = enemy.Name, EndTime = _world.Time.CurrentTime + GuildWarDuration };
+            GuildWars.Add(war);
+            SendGuild(guild, new GuildStorageUpdate { GuildGold = guild.Gold, GuildExperience = guild.Experience });
+            SendGuild(guild, new Shared.Network.Server.GuildWarStart { GuildWar = war });
+            SendGuild(enemy, new Shared.Network.Server.GuildWarStart { GuildWar = war });
+        }
     }
 
     /// <summary>A "!~" chat line: said to the user's guild; false when it has none.</summary>
