@@ -1,0 +1,214 @@
+using System.Net;
+using System.Net.Sockets;
+using Game.Envir;
+using Game.Scenes;
+using Game.Scenes.Game;
+using GameServer;
+using Shared.DbModels;
+using Shared.Enums;
+using Shared.FlatDatabase;
+using Shared.Models;
+using Shared.Network.Game;
+using Xunit;
+
+namespace Game.Tests.Game;
+
+/// <summary>
+/// The market, game store, rankings, quests and crafting, driven through the client's windows
+/// against the stand-in server's world (its data and maps loaded by the client as its own).
+/// </summary>
+[Collection("Client")]
+public class TradeJobTests : IDisposable
+{
+    private readonly StartClientFixture _client;
+    private readonly DbContext _fixtureContext;
+    private readonly string _fixtureMapPath;
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "jobs-trade-" + Guid.NewGuid().ToString("N"));
+    private readonly GameWorld _world;
+    private readonly TcpListener _listener;
+    private readonly GameScene _scene;
+    private readonly List<TcpClient> _sockets = new();
+
+    public TradeJobTests(StartClientFixture client)
+    {
+        _client = client;
+        client.Reset();
+
+        // The world keeps the fixture's key, and the client reads the world's data and maps.
+        Directory.CreateDirectory(Path.Combine(_folder, "Data"));
+        File.Copy(Path.Combine(client.Settings.DatabasePath, SystemDataEncryption.KeyFileName), Path.Combine(_folder, "Data", SystemDataEncryption.KeyFileName));
+        _world = GameWorld.Create(_folder, 0);
+        _fixtureContext = GEnvir.GlobalContext;
+        _fixtureMapPath = client.Settings.MapPath;
+        GEnvir.GlobalContext = _world.Context;
+        client.Settings.MapPath = Path.Combine(_folder, "Maps") + Path.DirectorySeparatorChar;
+
+        _listener = new TcpListener(IPAddress.Loopback, 0);
+        _listener.Start();
+        client.Envir.Connection = new GConnection(client.Envir, Accept().Socket);
+
+        _scene = new GameScene(client.Envir);
+        client.Envir.DXManager.Scene = _scene;
+    }
+
+    public void Dispose()
+    {
+        _client.Reset();
+        foreach (PlayerConnection connection in _world.Connections) connection.Client.Dispose();
+        foreach (TcpClient socket in _sockets) socket.Dispose();
+        _listener.Stop();
+        GEnvir.GlobalContext = _fixtureContext;
+        _client.Settings.MapPath = _fixtureMapPath;
+        Directory.Delete(_folder, true);
+    }
+
+    /// <summary>A new link to the world: the client's socket and the server's connection.</summary>
+    private (TcpClient Socket, PlayerConnection Server) Accept()
+    {
+        TcpClient socket = new("127.0.0.1", ((IPEndPoint)_listener.LocalEndpoint).Port);
+        PlayerConnection connection = new(_world, _listener.AcceptTcpClient(), _world.Connections.Count + 1);
+        _world.Connections.Add(connection);
+        connection.Begin();
+        _sockets.Add(socket);
+        return (socket, connection);
+    }
+
+    /// <summary>Runs the client's frames and the world until the condition holds.</summary>
+    private void Pump(Func<bool> condition) => _client.PumpUntil(() =>
+    {
+        _world.Process();
+        return condition();
+    });
+
+    private T Find<T>(DXLibrary.Controls.DXControl parent) where T : DXLibrary.Controls.DXControl =>
+        parent.Children.OfType<T>().Concat(parent.Children.Select(x => Find<T>(x))).FirstOrDefault(x => x != null);
+
+    /// <summary>Logs the client in, makes its character (given what the test adds to it) and starts the game.</summary>
+    private CharacterRecord Start(Action<CharacterRecord> prepare = null)
+    {
+        _client.Envir.Characters.Clear();
+        _client.Envir.Enqueue(new Login { EMailAddress = "ann@test", Password = "pass" });
+        _client.Envir.Enqueue(new CreateCharacter { Name = "Ann", Class = MirClass.Warrior, Gender = MirGender.Female });
+        Pump(() => _client.Envir.Characters.Any(x => x.Name == "Ann"));
+
+        CharacterRecord character = _world.AllCharacters.Single(x => x.Name == "Ann");
+        prepare?.Invoke(character);
+        _client.Envir.Enqueue(new StartGame { Id = character.Id });
+        Pump(() => _scene.User?.Name == "Ann" && Held("Health Potion") == 5);
+        return character;
+    }
+
+    private UserItem Item(string name, int amount) =>
+        new(_world.Context.GetItems<ItemInfo>().Single(x => x.ItemName == name)) { Id = _world.NextItemId(), Amount = amount, Grid = GridType.Inventory, Slot = 10 };
+
+    private int Held(string name) => _scene.InventoryWindow.Grid.Items.Where(x => x.Info.ItemName == name).Sum(x => x.Amount);
+
+    private void Buy(DXLibrary.Controls.DXControl offer, int amount)
+    {
+        offer.InvokeMouseClick();
+        BuyItemAmountWindow window = Find<BuyItemAmountWindow>(_scene);
+        window.NumberPad.Value = amount;
+        window.ConfirmButton.InvokeMouseClick();
+    }
+
+    [Fact]
+    public void ASellOrderIsFoundBySearchAndBoughtTheSellerPaidLessTax()
+    {
+        // Bob, another player, puts 3 rubies up at 30 each.
+        PlayerConnection bob = Accept().Server;
+        bob.Process(new Login { EMailAddress = "bob@test", Password = "pass" });
+        bob.Process(new CreateCharacter { Name = "Bob", Class = MirClass.Wizard, Gender = MirGender.Male });
+        CharacterRecord seller = _world.AllCharacters.Single(x => x.Name == "Bob");
+        seller.Items.Add(Item("Ruby", 3));
+        bob.Process(new StartGame { Id = seller.Id });
+        bob.Process(new MarketPlaceSellOrder { Grid = GridType.Inventory, ItemId = seller.Items.Last().Id, Amount = 3, PriceEach = 30 });
+        Start();
+
+        _scene.MarketWindow.Show();
+        _scene.MarketWindow.ItemNameSearchEdit.Text = "rub";
+        Pump(() => _scene.MarketWindow.SearchButton.IsEnabled);
+        _scene.MarketWindow.SearchButton.InvokeMouseClick();
+        Pump(() => _scene.MarketWindow.MarketListings.Count == 1 && _scene.MarketWindow.MarketListings[0] != null);
+        Assert.Equal(30, _scene.MarketWindow.MarketListings[0].Price);
+
+        Buy(Find<MarketListItem>(_scene.MarketWindow.MarketListings), 2);
+        Pump(() => Held("Ruby") == 2);
+
+        Assert.Equal(100 - 60, _scene.Gold);
+        Assert.Equal(1, _scene.MarketWindow.MarketListings[0].Item.Amount);
+        Assert.Equal(100 + 60 - 4, seller.Gold);
+    }
+
+    [Fact]
+    public void TheStoreListsItsItemAndSellsItForGold()
+    {
+        Start(x => x.Gold = 1500);
+
+        _scene.GameStoreWindow.Show();
+        GameStoreInfo book = Assert.Single(_scene.GameStoreWindow.StoreItems);
+        Assert.Equal("Spell Book", book.Item.ItemName);
+
+        Buy(_scene.GameStoreWindow.ItemPanels[0], 1);
+        Pump(() => Held("Spell Book") == 1);
+
+        Assert.Equal(500, _scene.Gold);
+        Assert.Equal(1, book.Sale.PurchaseCount);
+    }
+
+    [Fact]
+    public void TheRankingsShowTheCharacter()
+    {
+        Start(x => x.Level = 5);
+
+        _scene.RankingWindow.Show();
+        Pump(() => _scene.RankingWindow.RankingsListBox.Count == 1 && _scene.RankingWindow.RankingsListBox[0] != null);
+
+        ClientRanking rank = _scene.RankingWindow.RankingsListBox[0];
+        Assert.Equal(("Ann", 5, true), (rank.Name, rank.Level, rank.Online));
+    }
+
+    [Fact]
+    public void AQuestIsAcceptedCountsItsKillsAndIsCompletedForItsReward()
+    {
+        Start();
+        QuestInfo quest = _world.Context.GetItems<QuestInfo>().Single();
+
+        _scene.QuestWindow.Show();
+        QuestInfoListItem row = Find<QuestInfoListItem>(_scene.QuestWindow.MissionList);
+        Assert.Same(quest, row.Item);
+        row.ActionButton.InvokeMouseClick();
+        Pump(() => quest.ClientQuest is { IsAccepted: true });
+
+        // The three boars the quest asks for, killed in the forest.
+        PlayerObject player = _world.Objects.OfType<PlayerObject>().Single();
+        for (int i = 0; i < quest.TaskCount; i++)
+        {
+            MonsterObject boar = new() { ObjectId = _world.NextObjectId(), Info = quest.Targets[0].Monster, Map = quest.Targets[0].Map, Health = 1 };
+            _world.Objects.Add(boar);
+            _world.Damage(boar, 1, player);
+        }
+        Pump(() => quest.ClientQuest.Progress == quest.TaskCount);
+
+        Find<ActiveQuestListItem>(_scene.QuestTrackerWindow.ActiveQuests).InvokeMouseClick();
+        Pump(() => quest.ClientQuest.IsCompleted);
+
+        Pump(() => Held("Health Potion") == 5 + 5);
+        Assert.Equal(1, quest.ClientQuest.CompleteCount);
+        Assert.Empty(_scene.QuestTrackerWindow.ActiveQuests.Items);
+    }
+
+    [Fact]
+    public void ACraftUsesTheChosenMaterialsAndGivesTheResult()
+    {
+        Start(x => x.Items.Add(Item("Iron Ore", 7)));
+
+        _scene.CraftWindow.Show();
+        _scene.CraftWindow.AutoSelectCheck.Checked = true;
+        _scene.CraftWindow.CraftingListBox.SelectedItem = _world.Context.GetItems<CraftInfo>().Single();
+        _scene.CraftWindow.AutoSelect();
+        _scene.CraftWindow.CraftButton.InvokeMouseClick();
+        Pump(() => Held("Silver Ring") == 1);
+
+        Assert.Equal(2, Held("Iron Ore"));
+    }
+}
