@@ -1,0 +1,197 @@
+using System.IO;
+using System.Net.Sockets;
+using DXLibrary.Controls;
+using Game.Envir;
+using Game.Scenes;
+using GameServer;
+using Shared.Enums;
+using Shared.FlatDatabase;
+using Shared.Models;
+using Shared.Network.Game;
+using Xunit;
+using ServerPackets = Shared.Network.Server;
+
+namespace Game.Tests.Game;
+
+/// <summary>
+/// Mail, friends, groups and guilds as the client's windows use them, against the stand-in
+/// server: the client plays Ann (logged in automatically), the test plays Bob on a second link.
+/// </summary>
+[Collection("Client")]
+public class SocialJobTests : IDisposable
+{
+    private readonly StartClientFixture _client;
+    private readonly DbContext _clientContext = GEnvir.GlobalContext;
+    private readonly string _mapPath;
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "jobs-social-" + Guid.NewGuid().ToString("N"));
+    private readonly GameWorld _world;
+    private readonly TcpListener _listener;
+    private readonly CharacterRecord _ann, _bob;
+    private readonly ServerEnd _bobLink;
+    private readonly GameScene _scene;
+
+    public SocialJobTests(StartClientFixture client)
+    {
+        _client = client;
+        client.Reset();
+
+        // Client and server read the same world: the server's database and maps.
+        _world = GameWorld.Create(_folder, 0);
+        GEnvir.GlobalContext = _world.Context;
+        _mapPath = client.Settings.MapPath;
+        client.Settings.MapPath = Path.Combine(_folder, "Maps") + Path.DirectorySeparatorChar;
+        _listener = ServerEnd.Listen(client.Settings);
+
+        _ann = AddCharacter("ann@test", "Ann", MirClass.Warrior);
+        _ann.Level = PlayerConnection.GuildCreationLevel;
+        _ann.Gold = PlayerConnection.GuildCreationCost + 500;
+        _bob = AddCharacter("bob@test", "Bob", MirClass.Wizard);
+
+        client.Envir.DXManager.Scene = new LoginScene(client.Envir) { AutoLoginId = "ann@test", AutoLoginPassword = "secret1", AutoLoginCharacter = "Ann" };
+        Pump(() => client.Envir.DXManager.Scene is GameScene { User: not null });
+        _scene = (GameScene)client.Envir.DXManager.Scene;
+
+        _bobLink = new ServerEnd(new TcpClient("127.0.0.1", client.Settings.Port));
+        _bobLink.Enqueue(new Login { EMailAddress = "bob@test", Password = "secret1" });
+        _bobLink.Enqueue(new StartGame { Id = _bob.Id });
+        Pump(() => _bobLink.Received.OfType<ServerPackets.StartInformation>().Any() && _bobLink.Received.OfType<ServerPackets.MailList>().Any());
+    }
+
+    public void Dispose()
+    {
+        _listener.Stop();
+        _client.Reset();
+        _bobLink?.Client.Dispose();
+        foreach (PlayerConnection connection in _world.Connections)
+            connection.Client.Dispose();
+        GEnvir.GlobalContext = _clientContext;
+        _client.Settings.MapPath = _mapPath;
+        Directory.Delete(_folder, true);
+    }
+
+    private CharacterRecord AddCharacter(string account, string name, MirClass mirClass)
+    {
+        Account owner = new() { EMailAddress = account, Password = "secret1" };
+        CharacterRecord character = new()
+        {
+            Id = _world.NextCharacterId(), Account = owner, Name = name, Class = mirClass, Gender = MirGender.Male, Map = _world.StartMap, Location = _world.StartLocation,
+        };
+        owner.Characters.Add(character);
+        _world.Accounts[account] = owner;
+        return character;
+    }
+
+    /// <summary>Runs the client's frame, the server's world and Bob's link until the condition holds.</summary>
+    private void Pump(Func<bool> condition)
+    {
+        _client.PumpUntil(() =>
+        {
+            while (_listener.Pending())
+            {
+                PlayerConnection connection = new(_world, _listener.AcceptTcpClient(), _world.Connections.Count + 1);
+                _world.Connections.Add(connection);
+                connection.Begin();
+            }
+
+            _world.Process();
+            _bobLink?.Process();
+            return condition();
+        });
+    }
+
+    /// <summary>Types the name into the box the button opened and confirms it.</summary>
+    private void AskFor(DXButtonControl button, string name)
+    {
+        button.InvokeMouseClick();
+        DXTextInputWindow box = _scene.Children.OfType<DXTextInputWindow>().Last();
+        box.InputBox.Text = name;
+        box.ConfirmButton.InvokeMouseClick();
+    }
+
+    /// <summary>The first packet of type T Bob has received, once it arrives.</summary>
+    private T WaitFor<T>()
+    {
+        Pump(() => _bobLink.Received.OfType<T>().Any());
+        return _bobLink.Received.OfType<T>().First();
+    }
+
+    [Fact]
+    public void TheWelcomeMailIsListedAndItsPotionsCollectedIntoTheBag()
+    {
+        Pump(() => _scene.MailWindow.MailListBox.Count == 1);
+        UserMail mail = _scene.MailWindow.MailListBox.Items.Single();
+        Assert.Equal(3, mail.Items.Sum(x => x.Amount));
+        Assert.True(_scene.MenuWindow.MailAlertIcon.IsVisible);
+
+        _scene.MailWindow.CollectAllButton.InvokeMouseClick();
+        Pump(() => mail.Items.Count == 0);
+
+        Assert.Equal(3, _ann.Items.Where(x => x.Grid == GridType.Inventory).Sum(x => x.Amount));
+        Assert.Equal(3, _scene.InventoryWindow.Grid.Items.Sum(x => x.Amount));
+        Assert.False(_scene.MenuWindow.MailAlertIcon.IsVisible);
+
+        _scene.MailWindow.DeleteAllButton.InvokeMouseClick();
+        Pump(() => _scene.MailWindow.MailListBox.Count == 0);
+    }
+
+    [Fact]
+    public void AnAcceptedFriendRequestListsBothAndABlockedPlayerCannotInvite()
+    {
+        AskFor(_scene.SocialWindow.AddFriendButton, "bob");
+        Assert.Equal("Ann", WaitFor<FriendInvite>().Name);
+        _bobLink.Enqueue(new FriendResponse { Accept = true });
+        Pump(() => _scene.SocialWindow.Friends.Count == 1);
+
+        FriendInfo friend = _scene.SocialWindow.Friends.Items.Single();
+        Assert.Equal("Bob", friend.Name);
+        Assert.True(friend.IsOnline);
+        Assert.Equal("Ann", _bobLink.Received.OfType<ServerPackets.FriendAdd>().Single().Friend.Name);
+
+        AskFor(_scene.SocialWindow.AddBlockButton, "Bob");
+        Pump(() => _scene.SocialWindow.Blocked.Count == 1);
+        Assert.Equal("Bob", _scene.SocialWindow.Blocked.Items.Single());
+
+        _bobLink.Enqueue(new GroupInvite { Name = "Ann" });
+        Pump(() => _bobLink.Received.OfType<Chat>().Any(x => x.Type == MessageType.System));
+        Assert.Equal("Ann is not taking group invitations.", _bobLink.Received.OfType<Chat>().Last().Message);
+    }
+
+    [Fact]
+    public void AnInvitedPlayerJoinsTheGroupAndAGroupOfOneEnds()
+    {
+        AskFor(_scene.GroupWindow.InviteButton, "Bob");
+        Assert.Equal("Ann", WaitFor<GroupInvite>().Name);
+        _bobLink.Enqueue(new GroupResponse { Accept = true });
+        Pump(() => _scene.GroupWindow.Members.Count == 2);
+
+        Assert.Equal(["Ann", "Bob"], _scene.GroupWindow.Members.Items.Select(x => x.Name));
+        Assert.True(_scene.GroupWindow.Members.Items.First().IsLeader);
+        Assert.Equal(_bob.Id, _scene.GroupWindow.Members.Items.Last().CharacterId);
+
+        _bobLink.Enqueue(new GroupLeave());
+        Pump(() => _scene.GroupWindow.Members.Count == 0);
+    }
+
+    [Fact]
+    public void AFoundedGuildTakesItsCostAndAnInvitedPlayerJoinsIt()
+    {
+        _scene.GuildWindow.CreateGuildNameTextBox.Text = "Wolves";
+        _scene.GuildWindow.CreateGuildButton.InvokeMouseClick();
+        Pump(() => _scene.GuildWindow.Guild != null);
+
+        Assert.Equal("Wolves", _scene.GuildWindow.Guild.GuildName);
+        Assert.Equal(500, _ann.Gold);
+        Assert.Equal(GuildRank.RankLeader, _scene.GuildWindow.Rank);
+        Assert.True(_scene.GuildWindow.MemberInviteButton.IsEnabled);
+
+        AskFor(_scene.GuildWindow.MemberInviteButton, "Bob");
+        Assert.Equal("Wolves", WaitFor<ServerPackets.GuildInvite>().GuildName);
+        _bobLink.Enqueue(new GuildResponse { Accept = true });
+        Pump(() => _scene.GuildWindow.Guild.Members.Count == 2);
+
+        UserGuildMember bob = _scene.GuildWindow.Guild.Members.Single(x => x.Name == "Bob");
+        Assert.Equal(GuildRank.Member, bob.Rank);
+        Assert.True(bob.IsOnline);
+        Assert.Equal(2, _bobLink.Received.OfType<ServerPackets.GuildUpdate>().Last().Guild.Members.Count);
+    }
+}
