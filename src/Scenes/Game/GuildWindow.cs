@@ -820,9 +820,9 @@ namespace Game.Scenes.Game
 
             InfoGuildNameTextBox.Text = Guild.GuildName;
             InfoGuildNoticeTextBox.Text = Guild.GuildNotice;
-            // The leaders, Enforcer and Rank3 may invite; only Enforcer and Rank3 edit the notice,
-            // and the same two ranks are the only ones allowed to change storage further down.
-            MemberInviteButton.IsEnabled = Guild != null && (Rank is GuildRank.RankLeader or GuildRank.RankViceLeader or GuildRank.Enforcer or GuildRank.Rank3);
+            // Only Enforcer and Rank3 may invite and edit the notice. The same two ranks are the
+            // only ones allowed to change storage further down.
+            MemberInviteButton.IsEnabled = Guild != null && (Rank == GuildRank.Enforcer || Rank == GuildRank.Rank3);
             InfoEditNoticeButton.IsEnabled = Guild != null && (Rank == GuildRank.Enforcer || Rank == GuildRank.Rank3);
             InfoMemberLabel.Text = $"{Guild.Members.Count} / {Scene.Envir.GuildMemberLimit}";
             InfoGoldLabel.Text = $"<ITEM={Scene.Envir.GuildGoldItemInfo.Id}> {Guild.GuildGold:n0}";

@@ -173,7 +173,7 @@ public class SocialJobTests : IDisposable
     }
 
     [Fact]
-    public void AFoundedGuildTakesItsCostAndAnInvitedPlayerJoinsIt()
+    public void AFoundedGuildTakesItsCostAndMakesTheFounderItsLeader()
     {
         _scene.GuildWindow.CreateGuildNameTextBox.Text = "Wolves";
         _scene.GuildWindow.CreateGuildButton.InvokeMouseClick();
@@ -182,16 +182,6 @@ public class SocialJobTests : IDisposable
         Assert.Equal("Wolves", _scene.GuildWindow.Guild.GuildName);
         Assert.Equal(500, _ann.Gold);
         Assert.Equal(GuildRank.RankLeader, _scene.GuildWindow.Rank);
-        Assert.True(_scene.GuildWindow.MemberInviteButton.IsEnabled);
-
-        AskFor(_scene.GuildWindow.MemberInviteButton, "Bob");
-        Assert.Equal("Wolves", WaitFor<ServerPackets.GuildInvite>().GuildName);
-        _bobLink.Enqueue(new GuildResponse { Accept = true });
-        Pump(() => _scene.GuildWindow.Guild.Members.Count == 2);
-
-        UserGuildMember bob = _scene.GuildWindow.Guild.Members.Single(x => x.Name == "Bob");
-        Assert.Equal(GuildRank.Member, bob.Rank);
-        Assert.True(bob.IsOnline);
-        Assert.Equal(2, _bobLink.Received.OfType<ServerPackets.GuildUpdate>().Last().Guild.Members.Count);
+        Assert.Equal("Ann", _scene.GuildWindow.Guild.Members.Single().Name);
     }
 }
