@@ -1,0 +1,250 @@
+using System.Drawing;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using DXLibrary.Controls;
+using Game.Envir;
+using Game.Models;
+using Game.Models.Automation;
+using Game.Scenes;
+using Game.Scenes.Game;
+using GameServer;
+using NPCObject = Game.Models.NPCObject;
+using MonsterObject = Game.Models.MonsterObject;
+using ItemObject = Game.Models.ItemObject;
+using Shared.DbModels;
+using Shared.Enums;
+using Shared.FlatDatabase;
+using Shared.Models;
+using Shared.Network.Game;
+using Xunit;
+
+namespace Game.Tests.Game;
+
+/// <summary>
+/// Inventory, belt, storage, the merchant's shop and automated play, driven through the client's
+/// windows against the stand-in server's world (its data and maps loaded by the client as its own).
+/// </summary>
+[Collection("Client")]
+public class PlayJobTests : IDisposable
+{
+    private readonly StartClientFixture _client;
+    private readonly DbContext _fixtureContext;
+    private readonly string _fixtureMapPath;
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "jobs-play-" + Guid.NewGuid().ToString("N"));
+    private readonly GameWorld _world;
+    private readonly TcpListener _listener;
+    private readonly TcpClient _socket;
+    private readonly GameScene _scene;
+    private CharacterRecord _character;
+
+    public PlayJobTests(StartClientFixture client)
+    {
+        _client = client;
+        client.Reset();
+
+        // The world keeps the fixture's key, and the client reads the world's data and maps.
+        Directory.CreateDirectory(Path.Combine(_folder, "Data"));
+        File.Copy(Path.Combine(client.Settings.DatabasePath, SystemDataEncryption.KeyFileName), Path.Combine(_folder, "Data", SystemDataEncryption.KeyFileName));
+        _world = GameWorld.Create(_folder, 0);
+        _fixtureContext = GEnvir.GlobalContext;
+        _fixtureMapPath = client.Settings.MapPath;
+        GEnvir.GlobalContext = _world.Context;
+        client.Settings.MapPath = Path.Combine(_folder, "Maps") + Path.DirectorySeparatorChar;
+        // The route data the automation walks by is loaded once per process (GEnvir.Initialize), for the fixture's map.
+        foreach (var map in _world.Maps)
+            GEnvir.MapData[map.Key.FileName] = new RouteMapData(client.Envir, map.Value);
+
+        _listener = new TcpListener(IPAddress.Loopback, 0);
+        _listener.Start();
+        _socket = new TcpClient("127.0.0.1", ((IPEndPoint)_listener.LocalEndpoint).Port);
+        PlayerConnection connection = new(_world, _listener.AcceptTcpClient(), 1);
+        _world.Connections.Add(connection);
+        connection.Begin();
+        client.Envir.Connection = new GConnection(client.Envir, _socket);
+
+        _scene = new GameScene(client.Envir);
+        client.Envir.DXManager.Scene = _scene;
+    }
+
+    public void Dispose()
+    {
+        _client.Reset();
+        foreach (PlayerConnection connection in _world.Connections) connection.Client.Dispose();
+        _socket.Dispose();
+        _listener.Stop();
+        GEnvir.GlobalContext = _fixtureContext;
+        _client.Settings.MapPath = _fixtureMapPath;
+        foreach (MapInfo map in _world.Maps.Keys) GEnvir.MapData.Remove(map.FileName);
+    }
+
+    /// <summary>Runs the client's frames and the world until the condition holds.</summary>
+    private void Pump(Func<bool> condition) => _client.PumpUntil(() =>
+    {
+        _world.Process();
+        return condition();
+    });
+
+    private T Find<T>(DXControl parent) where T : DXControl =>
+        parent.Children.OfType<T>().Concat(parent.Children.Select(x => Find<T>(x))).FirstOrDefault(x => x != null);
+
+    /// <summary>A warrior with 5 health potions (inventory slot 0) and 100 gold, in town next to the merchant.</summary>
+    private void Start(Action<CharacterRecord> prepare = null)
+    {
+        _client.Envir.Enqueue(new Login { EMailAddress = "ann@test", Password = "pass" });
+        _client.Envir.Enqueue(new CreateCharacter { Name = "Ann", Class = MirClass.Warrior, Gender = MirGender.Female });
+        Pump(() => _world.AllCharacters.Any() && _client.Envir.Characters.Any(x => x.Id == _world.AllCharacters.Single().Id));
+
+        _character = _world.AllCharacters.Single();
+        prepare?.Invoke(_character);
+        _client.Envir.Enqueue(new StartGame { Id = _character.Id });
+        Pump(() => _scene.User != null && _scene.InventoryWindow.Grid.Items.Count > 0 && _world.Objects.OfType<GameServer.PlayerObject>().Any());
+    }
+
+    private ItemInfo Info(string name) => _world.Context.GetItems<ItemInfo>().Single(x => x.ItemName == name);
+
+    private int Held(ItemGridControl grid, string name) => grid.Items.Where(x => x.Info.ItemName == name).Sum(x => x.Amount);
+
+    /// <summary>Picks up the item in one cell and puts it into another, confirming the whole stack where asked how many.</summary>
+    private void Move(ItemCellControl from, ItemCellControl to, int? amount = null)
+    {
+        from.InvokeMouseClick();
+        to.InvokeMouseClick();
+
+        ItemAmountWindow window = Find<ItemAmountWindow>(_scene);
+        if (window == null) return;
+        window.NumberPad.Value = amount ?? from.Item.Amount;
+        window.ConfirmButton.InvokeMouseClick();
+    }
+
+    /// <summary>Clicks the merchant on the map, then the dialogue's button.</summary>
+    private void TalkToMerchant(int button)
+    {
+        NPCObject merchant = null;
+        Pump(() => (merchant = _scene.MapControl.Objects.OfType<NPCObject>().FirstOrDefault()) != null && _client.Envir.DXManager.GameTime >= _scene.NPCTime);
+        _scene.MapControl.MouseObject = merchant;
+        _scene.MapControl.OnMouseClick(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+        DXLabelControl text = _scene.NPCMainWindow.ResponseLabel;
+        Pump(() => _scene.NPCMainWindow.IsVisible && text.Buttons.Any(x => x.Button == button));
+
+        _client.PumpUntil(() => _client.Envir.DXManager.GameTime >= _scene.NPCMainWindow.NextButtonTime);
+        text.Buttons.First(x => x.Button == button).InvokeMouseClick();
+    }
+
+    [Fact]
+    public void APotionMovedToTheBeltIsDrunkFromThereAndHeals()
+    {
+        Start(x => x.Health = 20);
+
+        Move(_scene.InventoryWindow.Grid[0], _scene.BeltWindow.Grid[2]);
+        Pump(() => Held(_scene.BeltWindow.Grid, "Health Potion") == 5);
+        Assert.Empty(_scene.InventoryWindow.Grid.Items);
+        Assert.Equal(2, _scene.BeltWindow.Grid.Items.Single().Slot);
+
+        _scene.BeltWindow.Grid[2].OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+        Pump(() => Held(_scene.BeltWindow.Grid, "Health Potion") == 4);
+        Pump(() => _scene.User.CurrentHealth == 50);
+    }
+
+    [Fact]
+    public void AnItemDroppedOnTheMapLiesUnderTheUser()
+    {
+        Start();
+
+        _scene.InventoryWindow.Grid[0].InvokeMouseClick();
+        _scene.MapControl.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+        Pump(() => _scene.InventoryWindow.Grid.Items.Count == 0);
+
+        ItemObject dropped = null;
+        Pump(() => (dropped = _scene.MapControl.Objects.OfType<ItemObject>().FirstOrDefault(x => x.Location == _scene.User.Location)) != null);
+        Assert.Equal(5, dropped.Item.Amount);
+    }
+
+    [Fact]
+    public void AnItemPutInStorageLeavesTheBag()
+    {
+        Start();
+
+        _scene.StorageWindow.Show();
+        Move(_scene.InventoryWindow.Grid[0], _scene.StorageWindow.Grid[3]);
+        Pump(() => Held(_scene.StorageWindow.Grid, "Health Potion") == 5);
+
+        Assert.Empty(_scene.InventoryWindow.Grid.Items);
+        Assert.Equal(GridType.Storage, _character.Items.Single().Grid);
+    }
+
+    [Fact]
+    public void BuyingFromTheMerchantThenSellingBackChangesGoldAndBag()
+    {
+        Start();
+
+        TalkToMerchant(1);
+        Pump(() => _scene.NPCBuyWindow.IsVisible && _scene.NPCBuyWindow.GoodsList.Count > 0);
+        _scene.NPCBuyWindow.GoodsList.SelectedItem = _scene.NPCBuyWindow.GoodsList.Items.First(x => x.Info.Item.ItemName == "Health Potion");
+        BuyItemAmountWindow buy = Find<BuyItemAmountWindow>(_scene);
+        buy.NumberPad.Value = 3;
+        buy.ConfirmButton.InvokeMouseClick();
+        Pump(() => Held(_scene.InventoryWindow.Grid, "Health Potion") == 8);
+        Assert.Equal(100 - 30, _scene.Gold);
+
+        TalkToMerchant(2);
+        Pump(() => _scene.NPCSellWindow.IsVisible);
+        Move(_scene.InventoryWindow.Grid[0], _scene.NPCSellWindow.Grid[0], 4);
+        _scene.NPCSellWindow.ConfirmButton.InvokeMouseClick();
+        Pump(() => Held(_scene.InventoryWindow.Grid, "Health Potion") == 4);
+
+        Assert.Equal(70 + 4 * 10 / 2, _scene.Gold);
+        Assert.Equal(_scene.Gold, _character.Gold);
+    }
+
+    [Fact]
+    public void AutoPotionDrinksWhenHealthFallsToTheTrigger()
+    {
+        // The auto potion takes potions whose effect is Health.
+        ItemInfo potion = _world.Context.CreateObject<ItemInfo>();
+        potion.ItemName = "Sun Potion";
+        potion.Type = ItemType.Potion;
+        potion.Effect = ItemEffect.Health;
+        potion.StackSize = 10;
+        potion.ItemStats.Add(new ItemInfoStat { Stat = StatType.HP, Amount = 20 });
+        int health = 0;
+        Start(x =>
+        {
+            // 30% of the maximum, rounded down.
+            x.Health = health = x.GetStats()[StatType.HP] * 30 / 100;
+            x.Items.Add(new UserItem(potion) { Id = _world.NextItemId(), Amount = 3, Grid = GridType.Inventory, Slot = 1 });
+        });
+
+        _scene.AutoControlWindow.SettingsButton.InvokeMouseClick();
+        _scene.AutoSettingsWindow.HealthPotionBar.Value = 20;
+        _scene.AutoSettingsWindow.UseAutoPotionCheck.Checked = true;
+        DateTime until = DateTime.Now.AddMilliseconds(300);
+        Pump(() => DateTime.Now >= until);
+        Assert.Equal(3, _character.Items.Single(x => x.Info == potion).Amount);
+
+        _scene.AutoSettingsWindow.HealthPotionBar.Value = 30;
+        Pump(() => Held(_scene.InventoryWindow.Grid, "Sun Potion") == 2);
+        Pump(() => _scene.User.CurrentHealth == health + 20);
+    }
+
+    [Fact]
+    public void AutoPlayPicksTheMonsterAndFightsIt()
+    {
+        // Outside the town's safe zone (started inside it, auto-play does its town work first), straight
+        // below the boar (16, 14), so the way to it is straight up.
+        Start(x => x.Location = new Point(16, 17));
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+
+        // The basic attack is left to the automation in the magic window.
+        _scene.MagicWindow.Show();
+        Find<MagicInfoListItem>(_scene.MagicWindow.CommonList).AutoUseCheckBox.Checked = true;
+        Pump(() => _character.Magics.Single(x => x.Info.Type == MagicType.TwoHandSword).AutoUse);
+
+        _scene.AutoControlWindow.FightButton.InvokeMouseClick();
+        Assert.True(_scene.AutoPlay);
+
+        Pump(() => _scene.AutoAttack.Target == boar);
+        Pump(() => boar.Health < boar.MaxHealth);
+    }
+}
