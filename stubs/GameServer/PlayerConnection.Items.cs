@@ -233,7 +233,10 @@ public partial class PlayerConnection
         if (total > 0) ChangeGold(total);
     }
 
-    /// <summary>Mends worn items back to full durability for the share of their price that was worn.</summary>
+    /// <summary>
+    /// Mends worn items back to full durability, each for the sum the repair window quotes: a third of
+    /// its worth times the share worn, three times that for a weapon.
+    /// </summary>
     public void Process(NPCItemRepair p)
     {
         if (Player == null || _npc?.Respawn.NPC.Flag != NPCFlag.Repair) return;
@@ -243,7 +246,8 @@ public partial class PlayerConnection
             UserItem item = Player.Character.FindItem(repair.Grid, repair.Id);
             if (item == null || !item.Info.CanRepair || item.Info.Durability <= 0 || item.Durability >= item.Info.Durability) continue;
 
-            long cost = Math.Max(1, (long)item.Info.Price * (item.Info.Durability - item.Durability) / item.Info.Durability);
+            long cost = (int)(item.GetPrice(item.Amount) / 3F / item.Info.Durability * (item.Info.Durability - item.Durability));
+            if (item.Info.Type == ItemType.Weapon) cost *= 3;
             if (cost > Player.Character.Gold) break;
 
             ChangeGold(-cost);

@@ -55,6 +55,8 @@ public static class WorldBuilder
         ItemInfo shoes = Item(db, "Straw Shoes", ItemType.Shoes, 20, 2000, stat: (StatType.MaxAC, 1));
         ItemInfo healthPotion = Item(db, "Health Potion", ItemType.Potion, 10, 0, stackSize: 100, effect: ItemEffect.HealthPotion, stat: (StatType.HP, 30));
         ItemInfo manaPotion = Item(db, "Mana Potion", ItemType.Potion, 10, 0, stackSize: 100, effect: ItemEffect.ManaPotion, stat: (StatType.MP, 30));
+        // The kind the client's auto potion drinks.
+        ItemInfo sunPotion = Item(db, "Sun Potion", ItemType.Potion, 25, 0, stackSize: 100, effect: ItemEffect.Health, stat: (StatType.HP, 50));
         ItemInfo scroll = Item(db, "Town Return Scroll", ItemType.Scroll, 50, 0, stackSize: 20, effect: ItemEffect.TownReturnScroll);
         ItemInfo book = Item(db, "Spell Book", ItemType.Book, 100, 0, effect: ItemEffect.SkillBook);
         ItemInfo ore = Item(db, "Iron Ore", ItemType.Ore, 15, 0, stackSize: 50);
@@ -92,7 +94,7 @@ public static class WorldBuilder
         stall.Y = 10;
         merchant.Respawns.Add(stall);
         int order = 0;
-        foreach (ItemInfo good in new[] { healthPotion, manaPotion, scroll, sword, robe })
+        foreach (ItemInfo good in new[] { healthPotion, manaPotion, sunPotion, scroll, sword, robe })
         {
             NPCGoodInfo sale = db.CreateObject<NPCGoodInfo>();
             sale.NPC = merchant;
