@@ -198,15 +198,27 @@ public class PlayJobTests : IDisposable
     }
 
     [Fact]
+    public void TheMerchantRepairsAWornSwordForWhatTheWindowQuotes()
+    {
+        Start(x => x.Items.Add(new UserItem(Info("Wooden Sword")) { Id = _world.NextItemId(), Durability = 500, Grid = GridType.Inventory, Slot = 1 }));
+
+        TalkToMerchant(3);
+        Pump(() => _scene.NPCRepairWindow.IsVisible);
+        Move(_scene.InventoryWindow.Grid[1], _scene.NPCRepairWindow.Grid[0]);
+        // A third of the price for the share worn (30 / 3 * 1500 / 2000 = 7), three times over for a weapon.
+        Assert.EndsWith(" 21", _scene.NPCRepairWindow.TotalCostLabel.Text);
+        _scene.NPCRepairWindow.ConfirmButton.InvokeMouseClick();
+        UserItem sword = _scene.InventoryWindow.Grid.Items.Single(x => x.Info.ItemName == "Wooden Sword");
+        Pump(() => sword.Durability == 2000);
+
+        Assert.Equal(100 - 21, _scene.Gold);
+    }
+
+    [Fact]
     public void AutoPotionDrinksWhenHealthFallsToTheTrigger()
     {
-        // The auto potion takes potions whose effect is Health.
-        ItemInfo potion = _world.Context.CreateObject<ItemInfo>();
-        potion.ItemName = "Sun Potion";
-        potion.Type = ItemType.Potion;
-        potion.Effect = ItemEffect.Health;
-        potion.StackSize = 10;
-        potion.ItemStats.Add(new ItemInfoStat { Stat = StatType.HP, Amount = 20 });
+        // The auto potion takes potions whose effect is Health, as the merchant's Sun Potion.
+        ItemInfo potion = Info("Sun Potion");
         int health = 0;
         Start(x =>
         {
@@ -224,7 +236,7 @@ public class PlayJobTests : IDisposable
 
         _scene.AutoSettingsWindow.HealthPotionBar.Value = 30;
         Pump(() => Held(_scene.InventoryWindow.Grid, "Sun Potion") == 2);
-        Pump(() => _scene.User.CurrentHealth == health + 20);
+        Pump(() => _scene.User.CurrentHealth == Math.Min(health + 50, _scene.User.Stats[StatType.HP]));
     }
 
     [Fact]
