@@ -622,7 +622,7 @@ public partial class PlayerConnection : Connection
         DateTime time => time.ToString("HH:mm:ss"),
         Point point => $"{point.X}:{point.Y}",
         IEnumerable list => $"[{string.Join(",", list.Cast<object>().Select(Format))}]",
-        _ when value.GetType().IsPrimitive || value is Enum || value is TimeSpan => value.ToString(),
+        _ when value.GetType().IsPrimitive || value is Enum || value is TimeSpan || value is decimal => value.ToString(),
         _ => value.GetType().Name,
     };
 }
