@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Game.Envir;
+using Game.Scenes;
 using Shared.DbModels;
 using Shared.Enums;
 using Shared.FlatDatabase;
@@ -139,5 +140,34 @@ public class ServerEnd : Connection
         listener.Start();
         settings.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
         return listener;
+    }
+}
+
+/// <summary>A game scene on the client whose connection ends at a server end that the test scripts.</summary>
+public abstract class ConnectedScene : IDisposable
+{
+    protected readonly StartClientFixture _client;
+    protected readonly TcpListener _listener;
+    protected readonly ServerEnd _server;
+    protected readonly GameScene _scene;
+
+    protected ConnectedScene(StartClientFixture client)
+    {
+        _client = client;
+        client.Reset();
+        _listener = ServerEnd.Listen(client.Settings);
+        TcpClient socket = new("127.0.0.1", client.Settings.Port);
+        _server = new ServerEnd(_listener.AcceptTcpClient());
+        client.Envir.Connection = new GConnection(client.Envir, socket);
+
+        _scene = new GameScene(client.Envir);
+        client.Envir.DXManager.Scene = _scene;
+    }
+
+    public void Dispose()
+    {
+        _listener.Stop();
+        _client.Reset();
+        _server.Client.Dispose();
     }
 }

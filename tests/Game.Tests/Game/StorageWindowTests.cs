@@ -1,4 +1,3 @@
-using System.Net.Sockets;
 using Game.Envir;
 using Game.Scenes;
 using Shared.DbModels;
@@ -14,31 +13,10 @@ namespace Game.Tests.Game;
 /// storage slots.
 /// </summary>
 [Collection("Client")]
-public class StorageWindowTests : IDisposable
+public class StorageWindowTests : ConnectedScene
 {
-    private readonly StartClientFixture _client;
-    private readonly TcpListener _listener;
-    private readonly ServerEnd _server;
-    private readonly GameScene _scene;
-
-    public StorageWindowTests(StartClientFixture client)
+    public StorageWindowTests(StartClientFixture client) : base(client)
     {
-        _client = client;
-        client.Reset();
-        _listener = ServerEnd.Listen(client.Settings);
-        TcpClient socket = new("127.0.0.1", client.Settings.Port);
-        _server = new ServerEnd(_listener.AcceptTcpClient());
-        client.Envir.Connection = new GConnection(client.Envir, socket);
-
-        _scene = new GameScene(client.Envir);
-        client.Envir.DXManager.Scene = _scene;
-    }
-
-    public void Dispose()
-    {
-        _listener.Stop();
-        _client.Reset();
-        _server.Client.Dispose();
     }
 
     private static ItemInfo Info(string name, ItemType type, int stack) => new ItemInfo { ItemName = name, Type = type, StackSize = stack };

@@ -1,4 +1,3 @@
-using System.Net.Sockets;
 using Game.Envir;
 using Game.Scenes;
 using Shared.DbModels;
@@ -15,31 +14,10 @@ namespace Game.Tests.Game;
 /// trade when the user closes it (but not when the server closed it).
 /// </summary>
 [Collection("Client")]
-public class TradeWindowTests : IDisposable
+public class TradeWindowTests : ConnectedScene
 {
-    private readonly StartClientFixture _client;
-    private readonly TcpListener _listener;
-    private readonly ServerEnd _server;
-    private readonly GameScene _scene;
-
-    public TradeWindowTests(StartClientFixture client)
+    public TradeWindowTests(StartClientFixture client) : base(client)
     {
-        _client = client;
-        client.Reset();
-        _listener = ServerEnd.Listen(client.Settings);
-        TcpClient socket = new("127.0.0.1", client.Settings.Port);
-        _server = new ServerEnd(_listener.AcceptTcpClient());
-        client.Envir.Connection = new GConnection(client.Envir, socket);
-
-        _scene = new GameScene(client.Envir);
-        client.Envir.DXManager.Scene = _scene;
-    }
-
-    public void Dispose()
-    {
-        _listener.Stop();
-        _client.Reset();
-        _server.Client.Dispose();
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Net.Sockets;
 using Game.Envir;
 using Game.Models;
 using Game.Scenes;
@@ -17,25 +16,10 @@ namespace Game.Tests.Game;
 /// to the server, kept when the server agrees and undone when it does not.
 /// </summary>
 [Collection("Client")]
-public class WorldTests : IDisposable
+public class WorldTests : ConnectedScene
 {
-    private readonly StartClientFixture _client;
-    private readonly TcpListener _listener;
-    private readonly ServerEnd _server;
-    private readonly GameScene _scene;
-
-    public WorldTests(StartClientFixture client)
+    public WorldTests(StartClientFixture client) : base(client)
     {
-        _client = client;
-        client.Reset();
-        _listener = ServerEnd.Listen(client.Settings);
-        TcpClient socket = new("127.0.0.1", client.Settings.Port);
-        _server = new ServerEnd(_listener.AcceptTcpClient());
-        client.Envir.Connection = new GConnection(client.Envir, socket);
-
-        _scene = new GameScene(client.Envir);
-        client.Envir.DXManager.Scene = _scene;
-
         _scene.Process(new StartInformation
         {
             ObjectId = 1, CharacterId = 1, Name = "Ann", Level = 7, Class = MirClass.Warrior, Gender = MirGender.Female,
@@ -45,13 +29,6 @@ public class WorldTests : IDisposable
         {
             Id = 2, Info = client.Monster, MapInfo = client.Map, Location = new Point(13, 10), Direction = MirDirection.Left, Health = 30, MaxHealth = 30,
         });
-    }
-
-    public void Dispose()
-    {
-        _listener.Stop();
-        _client.Reset();
-        _server.Client.Dispose();
     }
 
     /// <summary>Lets the frame loop run until the user may act again.</summary>
