@@ -1,6 +1,4 @@
 using System.Drawing;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using DXLibrary.Controls;
 using Game.Envir;
@@ -14,7 +12,6 @@ using MonsterObject = Game.Models.MonsterObject;
 using ItemObject = Game.Models.ItemObject;
 using Shared.DbModels;
 using Shared.Enums;
-using Shared.FlatDatabase;
 using Shared.Models;
 using Shared.Network.Game;
 using Xunit;
@@ -26,67 +23,28 @@ namespace Game.Tests.Game;
 /// windows against the stand-in server's world (its data and maps loaded by the client as its own).
 /// </summary>
 [Collection("Client")]
-public class PlayJobTests : IDisposable
+public class PlayJobTests : StandInWorld
 {
-    private readonly StartClientFixture _client;
-    private readonly DbContext _fixtureContext;
-    private readonly string _fixtureMapPath;
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "jobs-play-" + Guid.NewGuid().ToString("N"));
-    private readonly GameWorld _world;
-    private readonly TcpListener _listener;
-    private readonly TcpClient _socket;
     private readonly GameScene _scene;
     private CharacterRecord _character;
 
-    public PlayJobTests(StartClientFixture client)
+    public PlayJobTests(StartClientFixture client) : base(client)
     {
-        _client = client;
-        client.Reset();
-
-        // The world keeps the fixture's key, and the client reads the world's data and maps.
-        Directory.CreateDirectory(Path.Combine(_folder, "Data"));
-        File.Copy(Path.Combine(client.Settings.DatabasePath, SystemDataEncryption.KeyFileName), Path.Combine(_folder, "Data", SystemDataEncryption.KeyFileName));
-        _world = GameWorld.Create(_folder, 0);
-        _fixtureContext = GEnvir.GlobalContext;
-        _fixtureMapPath = client.Settings.MapPath;
-        GEnvir.GlobalContext = _world.Context;
-        client.Settings.MapPath = Path.Combine(_folder, "Maps") + Path.DirectorySeparatorChar;
         // The route data the automation walks by is loaded once per process (GEnvir.Initialize), for the fixture's map.
         foreach (var map in _world.Maps)
             GEnvir.MapData[map.Key.FileName] = new RouteMapData(client.Envir, map.Value);
 
-        _listener = new TcpListener(IPAddress.Loopback, 0);
-        _listener.Start();
-        _socket = new TcpClient("127.0.0.1", ((IPEndPoint)_listener.LocalEndpoint).Port);
-        PlayerConnection connection = new(_world, _listener.AcceptTcpClient(), 1);
-        _world.Connections.Add(connection);
-        connection.Begin();
-        client.Envir.Connection = new GConnection(client.Envir, _socket);
+        client.Envir.Connection = new GConnection(client.Envir, Accept().Socket);
 
         _scene = new GameScene(client.Envir);
         client.Envir.DXManager.Scene = _scene;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _client.Reset();
-        foreach (PlayerConnection connection in _world.Connections) connection.Client.Dispose();
-        _socket.Dispose();
-        _listener.Stop();
-        GEnvir.GlobalContext = _fixtureContext;
-        _client.Settings.MapPath = _fixtureMapPath;
+        base.Dispose();
         foreach (MapInfo map in _world.Maps.Keys) GEnvir.MapData.Remove(map.FileName);
     }
-
-    /// <summary>Runs the client's frames and the world until the condition holds.</summary>
-    private void Pump(Func<bool> condition) => _client.PumpUntil(() =>
-    {
-        _world.Process();
-        return condition();
-    });
-
-    private T Find<T>(DXControl parent) where T : DXControl =>
-        parent.Children.OfType<T>().Concat(parent.Children.Select(x => Find<T>(x))).FirstOrDefault(x => x != null);
 
     /// <summary>A warrior with 5 health potions (inventory slot 0) and 100 gold, in town next to the merchant.</summary>
     private void Start(Action<CharacterRecord> prepare = null)

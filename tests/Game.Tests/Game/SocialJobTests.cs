@@ -1,11 +1,9 @@
-using System.IO;
 using System.Net.Sockets;
 using DXLibrary.Controls;
 using Game.Envir;
 using Game.Scenes;
 using GameServer;
 using Shared.Enums;
-using Shared.FlatDatabase;
 using Shared.Models;
 using Shared.Network.Game;
 using Xunit;
@@ -18,30 +16,14 @@ namespace Game.Tests.Game;
 /// server: the client plays Ann (logged in automatically), the test plays Bob on a second link.
 /// </summary>
 [Collection("Client")]
-public class SocialJobTests : IDisposable
+public class SocialJobTests : StandInWorld
 {
-    private readonly StartClientFixture _client;
-    private readonly DbContext _clientContext = GEnvir.GlobalContext;
-    private readonly string _mapPath;
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "jobs-social-" + Guid.NewGuid().ToString("N"));
-    private readonly GameWorld _world;
-    private readonly TcpListener _listener;
     private readonly CharacterRecord _ann, _bob;
     private readonly ServerEnd _bobLink;
     private readonly GameScene _scene;
 
-    public SocialJobTests(StartClientFixture client)
+    public SocialJobTests(StartClientFixture client) : base(client)
     {
-        _client = client;
-        client.Reset();
-
-        // Client and server read the same world: the server's database and maps.
-        _world = GameWorld.Create(_folder, 0);
-        GEnvir.GlobalContext = _world.Context;
-        _mapPath = client.Settings.MapPath;
-        client.Settings.MapPath = Path.Combine(_folder, "Maps") + Path.DirectorySeparatorChar;
-        _listener = ServerEnd.Listen(client.Settings);
-
         _ann = AddCharacter("ann@test", "Ann", MirClass.Warrior);
         _ann.Level = PlayerConnection.GuildCreationLevel;
         _ann.Gold = PlayerConnection.GuildCreationCost + 500;
@@ -57,16 +39,10 @@ public class SocialJobTests : IDisposable
         Pump(() => _bobLink.Received.OfType<ServerPackets.StartInformation>().Any() && _bobLink.Received.OfType<ServerPackets.MailList>().Any());
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _listener.Stop();
-        _client.Reset();
         _bobLink?.Client.Dispose();
-        foreach (PlayerConnection connection in _world.Connections)
-            connection.Client.Dispose();
-        GEnvir.GlobalContext = _clientContext;
-        _client.Settings.MapPath = _mapPath;
-        Directory.Delete(_folder, true);
+        base.Dispose();
     }
 
     private CharacterRecord AddCharacter(string account, string name, MirClass mirClass)
@@ -82,22 +58,11 @@ public class SocialJobTests : IDisposable
     }
 
     /// <summary>Runs the client's frame, the server's world and Bob's link until the condition holds.</summary>
-    private void Pump(Func<bool> condition)
+    private new void Pump(Func<bool> condition) => base.Pump(() =>
     {
-        _client.PumpUntil(() =>
-        {
-            while (_listener.Pending())
-            {
-                PlayerConnection connection = new(_world, _listener.AcceptTcpClient(), _world.Connections.Count + 1);
-                _world.Connections.Add(connection);
-                connection.Begin();
-            }
-
-            _world.Process();
-            _bobLink?.Process();
-            return condition();
-        });
-    }
+        _bobLink?.Process();
+        return condition();
+    });
 
     /// <summary>Types the name into the box the button opened and confirms it.</summary>
     private void AskFor(DXButtonControl button, string name)

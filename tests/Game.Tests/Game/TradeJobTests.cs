@@ -1,12 +1,9 @@
-using System.Net;
-using System.Net.Sockets;
 using Game.Envir;
 using Game.Scenes;
 using Game.Scenes.Game;
 using GameServer;
 using Shared.DbModels;
 using Shared.Enums;
-using Shared.FlatDatabase;
 using Shared.Models;
 using Shared.Network.Game;
 using Xunit;
@@ -18,70 +15,17 @@ namespace Game.Tests.Game;
 /// against the stand-in server's world (its data and maps loaded by the client as its own).
 /// </summary>
 [Collection("Client")]
-public class TradeJobTests : IDisposable
+public class TradeJobTests : StandInWorld
 {
-    private readonly StartClientFixture _client;
-    private readonly DbContext _fixtureContext;
-    private readonly string _fixtureMapPath;
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "jobs-trade-" + Guid.NewGuid().ToString("N"));
-    private readonly GameWorld _world;
-    private readonly TcpListener _listener;
     private readonly GameScene _scene;
-    private readonly List<TcpClient> _sockets = new();
 
-    public TradeJobTests(StartClientFixture client)
+    public TradeJobTests(StartClientFixture client) : base(client)
     {
-        _client = client;
-        client.Reset();
-
-        // The world keeps the fixture's key, and the client reads the world's data and maps.
-        Directory.CreateDirectory(Path.Combine(_folder, "Data"));
-        File.Copy(Path.Combine(client.Settings.DatabasePath, SystemDataEncryption.KeyFileName), Path.Combine(_folder, "Data", SystemDataEncryption.KeyFileName));
-        _world = GameWorld.Create(_folder, 0);
-        _fixtureContext = GEnvir.GlobalContext;
-        _fixtureMapPath = client.Settings.MapPath;
-        GEnvir.GlobalContext = _world.Context;
-        client.Settings.MapPath = Path.Combine(_folder, "Maps") + Path.DirectorySeparatorChar;
-
-        _listener = new TcpListener(IPAddress.Loopback, 0);
-        _listener.Start();
         client.Envir.Connection = new GConnection(client.Envir, Accept().Socket);
 
         _scene = new GameScene(client.Envir);
         client.Envir.DXManager.Scene = _scene;
     }
-
-    public void Dispose()
-    {
-        _client.Reset();
-        foreach (PlayerConnection connection in _world.Connections) connection.Client.Dispose();
-        foreach (TcpClient socket in _sockets) socket.Dispose();
-        _listener.Stop();
-        GEnvir.GlobalContext = _fixtureContext;
-        _client.Settings.MapPath = _fixtureMapPath;
-        Directory.Delete(_folder, true);
-    }
-
-    /// <summary>A new link to the world: the client's socket and the server's connection.</summary>
-    private (TcpClient Socket, PlayerConnection Server) Accept()
-    {
-        TcpClient socket = new("127.0.0.1", ((IPEndPoint)_listener.LocalEndpoint).Port);
-        PlayerConnection connection = new(_world, _listener.AcceptTcpClient(), _world.Connections.Count + 1);
-        _world.Connections.Add(connection);
-        connection.Begin();
-        _sockets.Add(socket);
-        return (socket, connection);
-    }
-
-    /// <summary>Runs the client's frames and the world until the condition holds.</summary>
-    private void Pump(Func<bool> condition) => _client.PumpUntil(() =>
-    {
-        _world.Process();
-        return condition();
-    });
-
-    private T Find<T>(DXLibrary.Controls.DXControl parent) where T : DXLibrary.Controls.DXControl =>
-        parent.Children.OfType<T>().Concat(parent.Children.Select(x => Find<T>(x))).FirstOrDefault(x => x != null);
 
     /// <summary>Logs the client in, makes its character (given what the test adds to it) and starts the game.</summary>
     private CharacterRecord Start(Action<CharacterRecord> prepare = null)
