@@ -1,9 +1,6 @@
 using Game.Envir;
-using Game.Network;
-using Game.Scenes.Controls;
 using System.Windows.Forms;
 using Shared.Models;
 using DXLibrary.Controls;
 using Shared.Network.Server;
-using Client.Envir;
 using Shared.Network.Game;
