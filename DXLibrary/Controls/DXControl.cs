@@ -366,6 +366,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         get => _TranslationKey;
         set
         {
+            if (HasTranslationKey && Text == GetText(_TranslationKey, TranslationParameters)) Text = string.Empty;
             _TranslationKey = value;
             RegisterKey();
         }
@@ -383,7 +384,7 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
     }
     private object[] _TranslationParameters;
 
-    /// <summary>A key of value 0 (LanguageKey.None) is no key: the text set by hand stays.</summary>
+    /// <summary>A key of value 0 (LanguageKey.None) is no key: the text set by hand stays, the old key's text goes.</summary>
     protected bool HasTranslationKey => TranslationKey != null && Convert.ToInt64(TranslationKey) != 0;
 
     protected void RegisterKey()
@@ -433,6 +434,8 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         InvalidateLayers();
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
+
+    internal void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
 
     /// <summary>Raises the change of a property whose setter keeps the old value itself.</summary>
     protected void OnPropertyChanged(object oldValue, object newValue, [CallerMemberName] string propertyName = null)

@@ -155,7 +155,9 @@ public class DXListBoxControl<T> : DXControl
                     rowControl.Width = Area.Width - (ScrollBar.IsVisible ? ScrollBar.Area.Width : 0) - rowControl.X;
                 }
 
-                row.Item = this[index];
+                // A row given the entry it already shows is still redrawn, as the entry may have changed.
+                if (this[index] != null && EqualityComparer<T>.Default.Equals(row.Item, this[index])) rowControl.RaisePropertyChanged(nameof(row.Item));
+                else row.Item = this[index];
                 row.Selected = IsSelected(row.Item);
                 rowControl.Y = y;
                 rowControl.IsVisible = true;

@@ -278,6 +278,36 @@ public sealed class DXControlTests : IDisposable
         Assert.Equal(new[] { "b", "d", "e" }, Rows().Select(x => x.Item));
     }
 
+    private sealed class Entry
+    {
+        public string State = "new";
+        public override string ToString() => State;
+    }
+
+    [Fact]
+    public void RowsAndLabels_ShowTheNewStateOfWhatTheyHold()
+    {
+        Entry entry = new();
+        DXListBoxControl<Entry> list = new(_scene) { Width = 100, Height = 18 * 3 };
+        list.AddItem(entry);
+        DXListBoxLabelItem<Entry> row = list.Children.OfType<DXListBoxLabelItem<Entry>>().Single();
+
+        entry.State = "accepted";
+        list.UpdateDisplay();
+        Assert.Equal("accepted", row.Text);
+
+        // A key set back to None drops the text the old key gave, and keeps a text set by hand.
+        _manager.GetText = key => LanguageKey.QuestStatus.Equals(key) ? "Status: {0}" : key.ToString();
+        DXLabelControl label = new(_scene) { TranslationKey = LanguageKey.QuestStatus };
+        label.TranslationKey = LanguageKey.None;
+        Assert.Equal(string.Empty, label.Text);
+
+        label.TranslationKey = LanguageKey.QuestStatus;
+        label.Text = "Offline";
+        label.TranslationKey = LanguageKey.None;
+        Assert.Equal("Offline", label.Text);
+    }
+
     [Fact]
     public void MessageBox_ButtonsRunTheirActionsAndTakeInputWhileOpen()
     {
