@@ -45,7 +45,8 @@ public class DXSceneControl : DXControl
     public override void Process()
     {
         base.Process();
-        if (!HintLabel.IsVisible) HintLabel.Process();
+        // A scene disposed by one of its own controls (the reconnect countdown) stops here.
+        if (!IsDisposed && !HintLabel.IsVisible) HintLabel.Process();
     }
 
     #region Input routing
