@@ -143,9 +143,9 @@ public class LoginScene : DXSceneControl
         switch (p.Result)
         {
             case PasswordResetResult.Success:
-                ShowMessage(LanguageKey.ResetPasswordKeySent);
                 ResetPasswordKeyRequestWindow.Hide();
                 ResetPasswordWindow.Show();
+                ShowMessage(LanguageKey.ResetPasswordKeySent);
                 break;
             case PasswordResetResult.AccountNotExists:
                 ShowError(LanguageKey.AccountNotExists);
@@ -161,9 +161,9 @@ public class LoginScene : DXSceneControl
         switch (p.Result)
         {
             case PasswordResetResult.Success:
-                ShowMessage(LanguageKey.PasswordChanged);
                 ResetPasswordWindow.Clear();
                 LoginWindow.Show();
+                ShowMessage(LanguageKey.PasswordChanged);
                 break;
             case PasswordResetResult.KeyNotValid:
                 ShowError(LanguageKey.ResetPasswordKeyNotValid);
