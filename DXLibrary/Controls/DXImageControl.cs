@@ -68,13 +68,13 @@ public class DXImageControl : DXControl
         HeightSet = heightSet;
     }
 
-    /// <summary>A control whose image is missing and whose size is not set spans its children, so a panel of controls still lays them out.</summary>
+    /// <summary>A control left without a size by its missing image spans its children, so a panel of controls still lays them out.</summary>
     public override void Process()
     {
         base.Process();
-        if (WidthSet || HeightSet || TryGetImage(Index, out DXImage _)) return;
+        if (WidthSet || HeightSet || Area.Width > 0 || Area.Height > 0 || TryGetImage(Index, out DXImage _)) return;
         SizeF content = ContentSize(0);
-        SetDefaultSize(Math.Max(Width, content.Width), Math.Max(Height, content.Height));
+        SetDefaultSize(content.Width, content.Height);
     }
 
     public override void UpdateKeys()
