@@ -421,22 +421,27 @@ public class DXNumberPadControl : DXControl
         Height = max.Area.Bottom;
     }
 
+    /// <summary>At the start, after C, or after < on the last digit, the value shown is the minimum and the next digit replaces it.</summary>
+    private bool _emptied = true;
+
     private void Press(string key)
     {
         string text = NumberBox.Text ?? string.Empty;
         switch (key)
         {
             case "C":
-                NumberBox.Text = string.Empty;
+                _emptied = true;
                 Value = NumberBox.MinValue;
                 return;
             case "<":
                 text = text.Length > 1 ? text.Substring(0, text.Length - 1) : string.Empty;
+                _emptied = text.Length == 0;
                 if (text.Length == 0) Value = NumberBox.MinValue;
                 else NumberBox.Text = text;
                 return;
             default:
-                NumberBox.Text = text == "0" ? key : text + key;
+                NumberBox.Text = text == "0" || _emptied ? key : text + key;
+                _emptied = false;
                 return;
         }
     }
