@@ -37,6 +37,7 @@ namespace Game.Scenes
                 var old = _mouseMagic;
                 _mouseMagic = value;
                 OnPropertyChanged(old, value);
+                CreateMagicDisplayControl();
             }
         }
         public GuildSkillInfo MouseGuildSkill
@@ -322,6 +323,7 @@ namespace Game.Scenes
             NPCRepairWindow.UpdateTotal();
             MarketSellOrderWindow.UpdateDisplay();
             DurabilityWindow.UpdateDisplay();
+            CharacterWindow.UpdateStats();
         }
 
         // Rematch item info

@@ -538,7 +538,7 @@ namespace Game.Scenes
                     Envir.Enqueue(new ItemMove
                     {
                         GridFrom = item.Grid,
-                        GridTo = GridType.PlayerEquipment,
+                        GridTo = GridType.Equipment,
                         ItemId = item.Id,
                         SlotTo = (int)slot,
                         Amount = item.Amount,

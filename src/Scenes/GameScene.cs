@@ -164,7 +164,7 @@ namespace Game.Scenes
         public long Gold
         {
             get;
-            set => SetProperty(ref field, value);
+            set { if (SetProperty(ref field, value)) InventoryWindow.GoldLabel.Text = value.ToString("n0"); }
         }
         public long GameGold
         {
@@ -188,13 +188,13 @@ namespace Game.Scenes
 
         #region Mouse Item
         /// <summary>
-        /// The item carried by the mouse pointer, distinct from SelectedItem; setting it raises a
-        /// change notification but does not redraw any grid here.
+        /// The item under the mouse pointer, distinct from SelectedItem; setting it rebuilds the
+        /// hover description but does not redraw any grid here.
         /// </summary>
         public ItemSelection MouseItem
         {
             get;
-            set => SetProperty(ref field, value);
+            set { if (SetProperty(ref field, value)) CreateItemDisplayControl(); }
         }
 
         private MagicInfo _mouseMagic;

@@ -12,7 +12,7 @@ namespace GameServer;
 public partial class PlayerConnection
 {
     /// <summary>The grids a request may move items between; the rest the stand-in doesn't keep.</summary>
-    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage];
+    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage, GridType.Equipment];
 
     private NPCObject _npc;
     private Trade _trade;
@@ -48,6 +48,15 @@ public partial class PlayerConnection
         item.Amount -= amount;
         if (item.Amount <= 0) Player.Character.Items.Remove(item);
         Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = Math.Max(0, item.Amount) });
+    }
+
+    /// <summary>Takes amount off a stack into a new stack on a slot of a grid.</summary>
+    private void SplitItem(UserItem item, int amount, GridType grid, int slot)
+    {
+        UserItem part = new(item) { Id = _world.NextItemId(), Amount = amount, Grid = grid, Slot = slot };
+        TakeItem(item, amount);
+        Player.Character.Items.Add(part);
+        Send(new ItemGained { Item = part, Gained = false });
     }
 
     #region Items
@@ -93,8 +102,8 @@ public partial class PlayerConnection
     }
 
     /// <summary>
-    /// Moves an item to a slot of the inventory, belt or storage (swapping with what is there),
-    /// offers it in the open trade, or, let go over the map (no grid), drops it there.
+    /// Moves an item to a slot of the inventory, belt, storage or equipment (swapping with what is
+    /// there), offers it in the open trade, or, let go over the map (no grid), drops it there.
     /// </summary>
     public void Process(ItemMove p)
     {
@@ -117,6 +126,8 @@ public partial class PlayerConnection
         }
 
         if (!MovableGrids.Contains(p.GridFrom) || !MovableGrids.Contains(p.GridTo) || p.SlotTo < 0) return;
+        // An item is worn only on the slot of its kind (a ring on RingL or RingR).
+        if (p.GridTo == GridType.Equipment && !((EquipmentSlot)p.SlotTo).ToString().StartsWith(item.Info.Type.ToString())) return;
 
         UserItem occupant = Player.Character.Items.FirstOrDefault(x => x.Grid == p.GridTo && x.Slot == p.SlotTo && x != item);
 
@@ -133,13 +144,59 @@ public partial class PlayerConnection
             return;
         }
 
-        // Across grids the slot must be free; the item leaves one grid and arrives in the other.
-        if (occupant != null) return;
+        // Across grids the amount asked goes onto a matching stack up to its size, or onto a free
+        // slot; a whole item put on worn one sends that back where the item was.
+        int amount = (int)Math.Min(p.Amount, item.Amount);
+        if (amount <= 0) return;
+
+        if (occupant != null && occupant.IsMatch(item, false) && occupant.Amount < item.Info.StackSize)
+        {
+            amount = Math.Min(amount, item.Info.StackSize - occupant.Amount);
+            occupant.Amount += amount;
+            Send(new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = occupant.Amount });
+            TakeItem(item, amount);
+            return;
+        }
+
+        if (occupant != null && (p.GridTo != GridType.Equipment || amount < item.Amount)) return;
+
+        if (amount < item.Amount)
+        {
+            SplitItem(item, amount, p.GridTo, p.SlotTo);
+            return;
+        }
 
         Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+        if (occupant != null)
+        {
+            Send(new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = 0 });
+            (occupant.Grid, occupant.Slot) = (item.Grid, item.Slot);
+            Send(new ItemGained { Item = occupant, Gained = false });
+        }
+
         item.Grid = p.GridTo;
         item.Slot = p.SlotTo;
         Send(new ItemGained { Item = item, Gained = false });
+    }
+
+    /// <summary>Splits amount off a stack onto the first free slot of its grid.</summary>
+    public void Process(ItemSplit p)
+    {
+        if (Player == null) return;
+
+        UserItem item = Player.Character.FindItem(p.Grid, p.ItemId);
+        if (item == null || item.IsLocked || !MovableGrids.Contains(p.Grid) || p.Amount <= 0 || p.Amount >= item.Amount) return;
+
+        SplitItem(item, (int)p.Amount, item.Grid, Functions.GetFreeSlot(Player.Character.Items.Where(x => x.Grid == item.Grid)));
+    }
+
+    public void Process(ItemLock p)
+    {
+        UserItem item = Player?.Character.FindItem(p.Grid, p.Id);
+        if (item == null) return;
+
+        item.IsLocked = p.Lock;
+        Send(new ItemLock { Grid = item.Grid, Id = item.Id, Lock = item.IsLocked });
     }
 
     #endregion

@@ -47,7 +47,7 @@ public class CharacterRecord
         Id = Id, Name = Name, Class = Class, Gender = Gender, Level = Level, Location = Map, LastAccess = LastAccess, IsOnline = online,
     };
 
-    /// <summary>The character's stats from its class and level.</summary>
+    /// <summary>The character's stats from its class and level, with what it wears.</summary>
     public Stats GetStats()
     {
         Stats stats = new();
@@ -60,6 +60,15 @@ public class CharacterRecord
         stats.Set(StatType.MinSC, Class == MirClass.Taoist ? 1 : 0);
         stats.Set(StatType.MaxSC, Class == MirClass.Taoist ? 2 + Level / 2 : 0);
         stats.Set(StatType.MaxAC, Level / 3);
+        stats.Set(StatType.WeaponWeight, 10 + Level);
+        stats.Set(StatType.BagWeight, 40 + Level * 2);
+        foreach (UserItem item in Items.Where(x => x.Grid == GridType.Equipment))
+        {
+            stats.Add(item.Info.GetStats(Class, Level));
+            stats.Add(item.Stats);
+        }
+        stats.Set(StatType.MaxHP, stats[StatType.HP]);
+        stats.Set(StatType.MaxMP, stats[StatType.MP]);
         return stats;
     }
 }

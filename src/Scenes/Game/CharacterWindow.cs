@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using DXLibrary.Controls;
+using Game.Models;
 using Shared;
 using Shared.Enums;
 using Shared.Models;
@@ -258,7 +259,7 @@ namespace Game.Scenes.Game
 
             Grid = new ItemGridControl(CharacterPage, Scene)
             {
-                GridType = GridType.CharacterInspect,
+                GridType = GridType.Equipment,
                 X = 15,
                 Y = 15,
                 Width = 265,
@@ -402,9 +403,33 @@ namespace Game.Scenes.Game
             }
         }
 
+        /// <summary>Fills the Stats tab from the user; a Min stat row shows its range up to the Max stat.</summary>
+        public void UpdateStats()
+        {
+            UserObject user = Scene.User;
+            if (user == null) return;
+
+            LevelLabel.Text = user.Level.ToString();
+            ExperienceLabel.Text = $"{user.Experience:n0}/{user.MaxExperience:n0}";
+            ClassLabel.Text = Scene.Envir.Language.GetEnumDescription(user.Class);
+            PKPointsLabel.Text = user.PKPoints.ToString();
+            HandWeightLabel.Text = $"{user.HandWeight}/{user.Stats[StatType.WeaponWeight]}";
+            BodyWeightLabel.Text = $"{user.BodyWeight}/{user.Stats[StatType.BagWeight]}";
+            AttackSpeedLabel.Text = user.Stats[StatType.AttackSpeed].ToString();
+
+            foreach (KeyValuePair<StatType, DXLabelControl> pair in StatLabels)
+            {
+                string name = pair.Key.ToString();
+                pair.Value.Text = name.StartsWith("Min")
+                    ? $"{user.Stats[pair.Key]}-{user.Stats[(StatType)Enum.Parse(typeof(StatType), "Max" + name.Substring(3))]}"
+                    : user.Stats[pair.Key].ToString();
+            }
+        }
+
         public override void Show()
         {
             base.Show();
+            UpdateStats();
             // Informs the scene every time the window is shown.
             Scene.WindowOpened(WindowType.CharacterInfo);
         }
