@@ -132,6 +132,38 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void ASwordDoubleClickedInTheBagIsWornAndLeavesTheBag()
+    {
+        Start(x => x.Items.Add(new UserItem(Info("Wooden Sword")) { Id = _world.NextItemId(), Grid = GridType.Inventory, Slot = 1 }));
+
+        _scene.InventoryWindow.Grid[1].OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+        Pump(() => _scene.CharacterWindow.Grid.Items.Count == 1);
+
+        Assert.Equal((int)EquipmentSlot.Weapon, _scene.CharacterWindow.Grid.Items.Single(x => x.Info.ItemName == "Wooden Sword").Slot);
+        Assert.Equal(0, Held(_scene.InventoryWindow.Grid, "Wooden Sword"));
+        Assert.Equal(GridType.Equipment, _character.Items.Single(x => x.Info.ItemName == "Wooden Sword").Grid);
+    }
+
+    [Fact]
+    public void AStackSplitWithShiftClickLeavesTwoStacksThatAddUp()
+    {
+        Start();
+
+        // Shift held, as the manager keeps it from the key pressed.
+        var shift = _client.Envir.DXManager.GetType().GetProperty("Shift");
+        shift.SetValue(_client.Envir.DXManager, true);
+        _scene.InventoryWindow.Grid[0].InvokeMouseClick();
+        shift.SetValue(_client.Envir.DXManager, false);
+        ItemAmountWindow window = Find<ItemAmountWindow>(_scene);
+        window.NumberPad.Value = 2;
+        window.ConfirmButton.InvokeMouseClick();
+        Pump(() => _scene.InventoryWindow.Grid.Items.Count == 2);
+
+        Assert.Equal(new[] { 3, 2 }, _scene.InventoryWindow.Grid.Items.OrderBy(x => x.Slot).Select(x => x.Amount));
+        Assert.Equal(new[] { 3, 2 }, _character.Items.OrderBy(x => x.Slot).Select(x => x.Amount));
+    }
+
+    [Fact]
     public void BuyingFromTheMerchantThenSellingBackChangesGoldAndBag()
     {
         Start();
@@ -144,6 +176,7 @@ public class PlayJobTests : StandInWorld
         buy.ConfirmButton.InvokeMouseClick();
         Pump(() => Held(_scene.InventoryWindow.Grid, "Health Potion") == 8);
         Assert.Equal(100 - 30, _scene.Gold);
+        Assert.Equal("70", _scene.InventoryWindow.GoldLabel.Text);
 
         TalkToMerchant(2);
         Pump(() => _scene.NPCSellWindow.IsVisible);
