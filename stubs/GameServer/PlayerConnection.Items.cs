@@ -145,7 +145,7 @@ public partial class PlayerConnection
         }
 
         // Across grids the amount asked goes onto a matching stack up to its size, or onto a free
-        // slot; a whole item put on worn one sends that back where the item was.
+        // slot; a whole item put on a worn one sends that back where the item was.
         int amount = (int)Math.Min(p.Amount, item.Amount);
         if (amount <= 0) return;
 
@@ -190,6 +190,7 @@ public partial class PlayerConnection
         SplitItem(item, (int)p.Amount, item.Grid, Functions.GetFreeSlot(Player.Character.Items.Where(x => x.Grid == item.Grid)));
     }
 
+    /// <summary>Locks or unlocks an item; a locked item is not moved, split, dropped or sold.</summary>
     public void Process(ItemLock p)
     {
         UserItem item = Player?.Character.FindItem(p.Grid, p.Id);
