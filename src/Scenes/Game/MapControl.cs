@@ -284,8 +284,6 @@ namespace Game.Scenes.Game
 
             MirDirection dir = GetDirection();
 
-            if (dir == MirDirection.Up) return;
-
             // Auto-run ignores the mouse buttons. It runs toward the pointer on every MoveFrame
             // and cancels any auto-move destination.
             if (AutoRun)

@@ -1,7 +1,9 @@
 using System.Drawing;
+using System.Windows.Forms;
 using Game.Envir;
 using Game.Models;
 using Game.Scenes;
+using Game.Scenes.Game;
 using Shared;
 using Shared.Enums;
 using Shared.Models;
@@ -91,6 +93,23 @@ public class WorldTests : ConnectedScene
         Assert.Equal(new Point(11, 10), _scene.User.Location);
         Assert.Contains(_scene.User, _scene.MapControl.ObjectsRows[11, 10]);
         Assert.Null(_scene.MapControl.ObjectsRows[11, 9]);
+    }
+
+    [Fact]
+    public void TheButtonHeldStraightAboveTheUserWalksUpAndTheServerConfirmsIt()
+    {
+        WaitUntilFree();
+        MapControl map = _scene.MapControl;
+        map.MouseLocation = new Point((10 - map.StartX) * GameScene.CellWidth + 1, (9 - map.StartY) * GameScene.CellHeight + 1);
+        _client.Envir.DXManager.MouseControl = map;
+        map.MapButtons = MouseButtons.Left;
+
+        _client.PumpUntil(() => _server.Received.OfType<Walk>().Any(), _server);
+        map.MapButtons = MouseButtons.None;
+        Assert.Equal(MirDirection.Up, _server.Received.OfType<Walk>().Single().Direction);
+
+        _scene.Process(new UserLocation { Location = new Point(10, 9), Direction = MirDirection.Up });
+        Assert.Equal(new Point(10, 9), _scene.User.Location);
     }
 
     [Fact]
