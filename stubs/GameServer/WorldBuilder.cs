@@ -201,6 +201,8 @@ public static class WorldBuilder
         map.FileName = fileName;
         map.MapName = name;
         map.Light = light;
+        // Its image in the mini map library (missing art: the mini and big map draw it blank).
+        map.MiniMap = map.Index;
         return map;
     }
 
