@@ -414,7 +414,7 @@ public partial class PlayerConnection : Connection
 
     /// <summary>
     /// Casts a spell the character knows if it has the mana: a healing spell heals its player target
-    /// (or the caster), any other hurts the monster aimed at.
+    /// (or the caster), any other hurts the monster aimed at or standing on the cast location.
     /// </summary>
     public void Process(Magic p)
     {
@@ -432,7 +432,7 @@ public partial class PlayerConnection : Connection
         SendLocation();
         if (magic.Cost > 0) Send(new ManaChanged { Change = -magic.Cost });
 
-        WorldObject target = _world.FindObject(p.Target);
+        WorldObject target = _world.FindObject(p.Target) ?? _world.Objects.FirstOrDefault(x => x.Map == Player.Map && x.Location == p.Location && x.Blocking);
         if (target != null && (target.Map != Player.Map || !target.Location.InRange(Player.Location, 10))) target = null;
 
         ObjectMagic cast = new() { ObjectId = Player.ObjectId, Location = Player.Location, Direction = Player.Direction, Type = p.Type, Locations = [p.Location] };

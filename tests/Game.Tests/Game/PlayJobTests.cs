@@ -47,10 +47,10 @@ public class PlayJobTests : StandInWorld
     }
 
     /// <summary>A warrior with 5 health potions (inventory slot 0) and 100 gold, in town next to the merchant.</summary>
-    private void Start(Action<CharacterRecord> prepare = null)
+    private void Start(Action<CharacterRecord> prepare = null, MirClass job = MirClass.Warrior)
     {
         _client.Envir.Enqueue(new Login { EMailAddress = "ann@test", Password = "pass" });
-        _client.Envir.Enqueue(new CreateCharacter { Name = "Ann", Class = MirClass.Warrior, Gender = MirGender.Female });
+        _client.Envir.Enqueue(new CreateCharacter { Name = "Ann", Class = job, Gender = MirGender.Female });
         Pump(() => _world.AllCharacters.Any() && _client.Envir.Characters.Any(x => x.Id == _world.AllCharacters.Single().Id));
 
         _character = _world.AllCharacters.Single();
@@ -195,6 +195,21 @@ public class PlayJobTests : StandInWorld
         _scene.AutoSettingsWindow.HealthPotionBar.Value = 30;
         Pump(() => Held(_scene.InventoryWindow.Grid, "Sun Potion") == 2);
         Pump(() => _scene.User.CurrentHealth == Math.Min(health + 50, _scene.User.Stats[StatType.HP]));
+    }
+
+    [Fact]
+    public void FireBallFromItsKeyHurtsTheMonsterOnTheCellUnderTheMouse()
+    {
+        // A wizard outside the safe zone, below the boar (16, 14); Fire Ball is on F1.
+        Start(x => x.Location = new Point(16, 18), MirClass.Wizard);
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+
+        _scene.MapControl.MouseMapX = boar.Location.X;
+        _scene.MapControl.MouseMapY = boar.Location.Y;
+        _scene.OnKeyDown(new KeyEventArgs(Keys.F1));
+
+        Pump(() => boar.Health < boar.MaxHealth);
     }
 
     [Fact]
