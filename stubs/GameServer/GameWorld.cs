@@ -183,12 +183,15 @@ public class GameWorld
         attacker.Connection.Send(new GainExperience { Amount = experience });
         attacker.Connection.MonsterKilled(monster);
 
-        // Every drop falls, each one in two times; gold comes as a handful by the monster's level.
+        // Every drop falls, each one in two times, beside the monster (off its home, where it comes back); gold comes as a
+        // handful by the monster's level.
+        Point spot = Enumerable.Range(1, 8).Select(x => monster.Location.Move((MirDirection)x, 1))
+            .Where(x => x != monster.Home && IsFree(monster.Map, x)).DefaultIfEmpty(monster.Location).First();
         foreach (DropInfo drop in monster.Info.Drops)
         {
             if (Random.Next(2) == 0) continue;
             int amount = drop.Item.Effect == ItemEffect.Gold ? monster.Info.Level * 10 + Random.Next(monster.Info.Level * 10) : 1;
-            DropItem(new UserItem(drop.Item) { Id = NextItemId(), Amount = amount }, monster.Map, monster.Location);
+            DropItem(new UserItem(drop.Item) { Id = NextItemId(), Amount = amount }, monster.Map, spot);
         }
     }
 
