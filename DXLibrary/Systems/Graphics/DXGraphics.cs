@@ -127,6 +127,8 @@ public sealed class DXGraphics : IDisposable
         Sprite.Flush();
         CurrentSurface = surface;
         Device.SetRenderTarget(0, surface);
+        // Blend states a control set on the device for its own surface (the map's light pass) end there.
+        ApplyBlendState();
     }
 
     public void SetOpacity(float opacity = 1F)
@@ -155,6 +157,7 @@ public sealed class DXGraphics : IDisposable
     private void ApplyBlendState()
     {
         Device.SetRenderState(RenderState.AlphaBlendEnable, true);
+        Device.SetRenderState(RenderState.BlendOperation, BlendOperation.Add);
 
         // Opacity scales each texel's alpha through the texture factor, so transparent pixels stay
         // transparent.
