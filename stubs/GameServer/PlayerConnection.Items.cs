@@ -271,13 +271,17 @@ public partial class PlayerConnection
         public PlayerConnection Partner(PlayerConnection connection) => connection == First ? Second : First;
     }
 
-    /// <summary>Opens a trade with the named player, who must stand near on the same map and not be trading.</summary>
+    /// <summary>
+    /// Opens a trade with the named player, or without a name the one on the cell faced, who must stand near
+    /// on the same map and not be trading.
+    /// </summary>
     public void Process(TradeOpen p)
     {
         if (Player == null || _trade != null || Player.Dead) return;
 
-        PlayerConnection partner = _world.PlayersOn(Player.Map)
-            .FirstOrDefault(x => x != Player && string.Equals(x.Character.Name, p.Name, StringComparison.OrdinalIgnoreCase))?.Connection;
+        Point front = Player.Location.Move(Player.Direction, 1);
+        PlayerConnection partner = _world.PlayersOn(Player.Map).FirstOrDefault(x => x != Player &&
+            (string.IsNullOrEmpty(p.Name) ? x.Location == front : string.Equals(x.Character.Name, p.Name, StringComparison.OrdinalIgnoreCase)))?.Connection;
         if (partner == null || partner._trade != null || partner.Player.Dead || !partner.Player.Location.InRange(Player.Location, 3)) return;
 
         Trade trade = new() { First = this, Second = partner };

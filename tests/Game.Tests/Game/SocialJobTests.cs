@@ -1,8 +1,12 @@
 using System.Net.Sockets;
 using DXLibrary.Controls;
 using Game.Envir;
+using Game.Models;
 using Game.Scenes;
+using Game.Scenes.Game;
 using GameServer;
+using Shared;
+using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;
 using Shared.Network.Game;
@@ -64,8 +68,8 @@ public class SocialJobTests : StandInWorld
         return condition();
     });
 
-    /// <summary>Types the name into the box the button opened and confirms it.</summary>
-    private void AskFor(DXButtonControl button, string name)
+    /// <summary>Types the name (or amount) into the box the control opened and confirms it.</summary>
+    private void AskFor(DXControl button, string name)
     {
         button.InvokeMouseClick();
         DXTextInputWindow box = _scene.Children.OfType<DXTextInputWindow>().Last();
@@ -135,6 +139,40 @@ public class SocialJobTests : StandInWorld
 
         _bobLink.Enqueue(new GroupLeave());
         Pump(() => _scene.GroupWindow.Members.Count == 0);
+    }
+
+    [Fact]
+    public void ATradeOpenedByFacingMovesAnItemAndGoldBothWays()
+    {
+        _bob.Gold = 300;
+        _bob.Items.Add(new UserItem(_world.Context.GetItems<ItemInfo>().Single(x => x.ItemName == "Ruby")) { Id = _world.NextItemId(), Amount = 2, Grid = GridType.Inventory });
+        Pump(() => _scene.MailWindow.MailListBox.Count == 1);
+        _scene.MailWindow.CollectAllButton.InvokeMouseClick();
+        MapObject bob = null;
+        Pump(() => _scene.InventoryWindow.Grid.Items.Count == 1 && (bob = _scene.MapControl.Objects.FirstOrDefault(x => x.Name == "Bob")) != null);
+
+        // Ann turns to face Bob, who stands beside her, and presses the trade key (Alt+=), which sends no name.
+        _client.Envir.Enqueue(new Turn { Direction = _scene.User.Location.DirectionFromPoint(bob.Location) });
+        _client.Envir.Enqueue(new TradeOpen());
+        Pump(() => _scene.TradeWindow.IsVisible && _bobLink.Received.OfType<TradeOpen>().Any());
+        Assert.Equal("Bob", _scene.TradeWindow.PartnerNameLabel.Text);
+
+        _scene.InventoryWindow.Grid[0].InvokeMouseClick();
+        _scene.TradeWindow.UserItemGrid[0].InvokeMouseClick();
+        Find<ItemAmountWindow>(_scene)?.ConfirmButton.InvokeMouseClick();
+        AskFor(_scene.TradeWindow.UserGoldLabel, "100");
+        _bobLink.Enqueue(new ItemMove { GridFrom = GridType.Inventory, GridTo = GridType.TradeYour, ItemId = _bob.Items.Last().Id });
+        _bobLink.Enqueue(new TradeGold { Amount = 250 });
+        Pump(() => _scene.TradeWindow.PartnerGoldLabel.Text == "250" && _scene.TradeWindow.UserGoldLabel.Text == "100" && _scene.TradeWindow.PartnerItemGrid.Items.Any());
+
+        _scene.TradeWindow.ConfirmButton.InvokeMouseClick();
+        _bobLink.Enqueue(new TradeConfirm());
+        Pump(() => !_scene.TradeWindow.IsVisible && _scene.InventoryWindow.Grid.Items.Any(x => x.Info.ItemName == "Ruby"));
+
+        Assert.Equal(PlayerConnection.GuildCreationCost + 500 - 100 + 250, _scene.Gold);
+        Assert.Equal(300 - 250 + 100, _bob.Gold);
+        Assert.Equal(2, _scene.InventoryWindow.Grid.Items.Single().Amount);
+        Assert.Equal(3, _bob.Items.Single(x => x.Info.ItemName == "Health Potion").Amount);
     }
 
     [Fact]
