@@ -49,6 +49,19 @@ public partial class PlayerConnection
     /// <summary>Whether the owner of this record has blocked that character.</summary>
     private static bool Blocks(CharacterRecord owner, CharacterRecord other) => Social(owner).Blocked.Contains(other);
 
+    /// <summary>Shows the named character's name, class, gender, level, guild and what it wears.</summary>
+    public void Process(Shared.Network.Game.InspectPlayer p)
+    {
+        CharacterRecord target = FindCharacter(p.Name);
+        if (Player == null || target == null) return;
+
+        Send(new Shared.Network.Server.InspectPlayer
+        {
+            Name = target.Name, GuildName = GuildOf(target)?.Name, Class = target.Class, Gender = target.Gender, Level = target.Level,
+            Items = target.Items.Where(x => x.Grid == GridType.Equipment).ToList(),
+        });
+    }
+
     /// <summary>Called once the player stands on its map (end of Process(StartGame)): sends its social, group, guild and mail state.</summary>
     partial void EnterGame();
 
