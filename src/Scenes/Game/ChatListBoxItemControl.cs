@@ -102,10 +102,11 @@ namespace Game.Scenes.Game
                 return;
             }
 
-            // Any type not listed here keeps the previous colours and text.
+            // Any type not listed here (map, global, combat and gain lines) shows as a normal line.
             switch (Item.Type)
             {
                 case MessageType.Normal:
+                default:
                     BackColour = Color.White;
                     FontColour = Color.Black;
                     Text = $"[{Item.DateTime:T}] - " + (string.IsNullOrEmpty(Item.Sender) ? Item.Message : Item.Sender + ": " + Item.Message);

@@ -77,6 +77,7 @@ namespace Game.Scenes.Game
                         return;
                     break;
                 case MessageType.Map:
+                case MessageType.Shout:
                     if (!Settings.Map)
                         return;
                     break;
