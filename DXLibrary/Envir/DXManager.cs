@@ -94,7 +94,8 @@ public sealed class DXManager : IDisposable
         form.MouseDoubleClick += (o, e) => Dispatch(() => Scene?.HandleMouseDoubleClick(e));
         form.MouseWheel += (o, e) => Dispatch(() => Scene?.HandleMouseWheel(e));
         form.KeyDown += (o, e) => Dispatch(() => { UpdateModifiers(e); Scene?.HandleKeyDown(e); });
-        form.KeyUp += (o, e) => Dispatch(() => { UpdateModifiers(e); Scene?.HandleKeyUp(e); });
+        // Print Screen saves a screenshot; the key raises only KeyUp on Windows.
+        form.KeyUp += (o, e) => Dispatch(() => { UpdateModifiers(e); if (e.KeyCode == Keys.PrintScreen) CaptureScreenShot?.Invoke(); Scene?.HandleKeyUp(e); });
         form.KeyPress += (o, e) => Dispatch(() => Scene?.HandleKeyPress(e));
         // Keys released while another window has focus never arrive, so the modifiers are dropped.
         form.Deactivate += (o, e) => Shift = Ctrl = Alt = false;
