@@ -820,10 +820,10 @@ namespace Game.Scenes.Game
 
             InfoGuildNameTextBox.Text = Guild.GuildName;
             InfoGuildNoticeTextBox.Text = Guild.GuildNotice;
-            // Only Enforcer and Rank3 may invite and edit the notice. The same two ranks are the
-            // only ones allowed to change storage further down.
-            MemberInviteButton.IsEnabled = Guild != null && (Rank == GuildRank.Enforcer || Rank == GuildRank.Rank3);
-            InfoEditNoticeButton.IsEnabled = Guild != null && (Rank == GuildRank.Enforcer || Rank == GuildRank.Rank3);
+            // The leader, the vice leader, Enforcer and Rank3 may invite and edit the notice; only
+            // Enforcer and Rank3 may change storage further down.
+            MemberInviteButton.IsEnabled = Guild != null && (Rank is GuildRank.RankLeader or GuildRank.RankViceLeader or GuildRank.Enforcer or GuildRank.Rank3);
+            InfoEditNoticeButton.IsEnabled = MemberInviteButton.IsEnabled;
             InfoMemberLabel.Text = $"{Guild.Members.Count} / {Scene.Envir.GuildMemberLimit}";
             InfoGoldLabel.Text = $"<ITEM={Scene.Envir.GuildGoldItemInfo.Id}> {Guild.GuildGold:n0}";
             InfoExperienceLabel.Text = $"<ITEM={Scene.Envir.GuildExperienceItemInfo.Id}> {Guild.GuildExperience:n0}";
