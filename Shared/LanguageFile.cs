@@ -280,7 +280,7 @@ public class LanguageFile
         [LanguageKey.GuildRemoveMember] = "Remove {0} from the guild? You can confirm in {1} seconds.",
         [LanguageKey.GuildRemoveMemberReady] = "Remove {0} from the guild?",
         [LanguageKey.GuildRemoveMemberTitle] = "Remove Member",
-        [LanguageKey.GuildWarInstigatedAlert] = "{0} has declared war on your guild!",
+        [LanguageKey.GuildWarInstigatedAlert] = "Your guild is now at war with {0}!",
         [LanguageKey.Guild_Close] = "You have unsaved changes. Close anyway?",
         [LanguageKey.HandWeight] = "Hand Weight",
         [LanguageKey.HealthDisplayMode] = "Health in percent",
