@@ -70,7 +70,7 @@ public partial class PlayerConnection
                     ChangeGold(reward.Amount);
                     break;
                 case ItemEffect.Experience:
-                    Player.Character.Experience += reward.Amount;
+                    Player.Character.GainExperience(reward.Amount);
                     Send(new GainExperience { Amount = reward.Amount });
                     break;
                 default:

@@ -42,6 +42,12 @@ public class CharacterRecord
 
     public UserItem FindItem(GridType grid, long id) => Items.FirstOrDefault(x => x.Grid == grid && x.Id == id);
 
+    /// <summary>Adds experience and levels up as the client's level table asks (100 × level² to pass a level).</summary>
+    public void GainExperience(long amount)
+    {
+        for (Experience += amount; Experience >= 100L * Level * Level; Level++) Experience -= 100L * Level * Level;
+    }
+
     public SelectCharacterInfo ToSelectInfo(bool online) => new()
     {
         Id = Id, Name = Name, Class = Class, Gender = Gender, Level = Level, Location = Map, LastAccess = LastAccess, IsOnline = online,
