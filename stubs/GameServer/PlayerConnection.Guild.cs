@@ -1,4 +1,4 @@
-// Stand-in game server: guilds (creating, inviting, ranks, the notice, leaving, skills, wars), kept in memory per world.
+// Stand-in game server: guilds (creating, inviting, ranks, the notice, leaving, skills, wars, storage), kept in memory per world.
 using System.Runtime.CompilerServices;
 using Shared;
 using Shared.DbModels;
@@ -19,6 +19,7 @@ public class GuildRecord
     public int ExperienceTax { get; set; }
     public List<GuildMemberRecord> Members { get; } = new();
     public List<GuildSkillInfo> Skills { get; } = new();
+    public List<UserItem> Storage { get; } = new();
 }
 
 public class GuildMemberRecord
@@ -30,18 +31,19 @@ public class GuildMemberRecord
 public partial class PlayerConnection
 {
     // As the server's SharedSettings tell the client.
-    public const long GuildCreationCost = 100000;
-    public const int GuildCreationLevel = 20, GuildMemberLimit = 50, GuildNoticeLength = 500;
+    public const int GuildCreationCost = 100, GuildCreationLevel = 2, GuildMemberLimit = 50, GuildNoticeLength = 500;
     // As the server's SharedSettings tell the client.
     public const long GuildWarGoldCost = 200000, GuildWarExperienceCost = 1000;
     public static readonly TimeSpan GuildWarDuration = TimeSpan.FromHours(2);
-    /// <summary>The slots the guild window's storage bar counts against (the stand-in keeps no guild storage).</summary>
+    /// <summary>The slots the guild window's storage bar counts against.</summary>
     public const int GuildStorageLimit = 100;
 
     /// <summary>The ranks that may invite and edit the notice: the leaders and those the client lets do it.</summary>
     private static readonly GuildRank[] InviteRanks = [GuildRank.RankLeader, GuildRank.RankViceLeader, GuildRank.Rank3, GuildRank.Enforcer];
     /// <summary>The ranks that may change ranks and remove members (the client's edit button).</summary>
     private static readonly GuildRank[] ManageRanks = [GuildRank.RankLeader, GuildRank.RankViceLeader];
+    /// <summary>The ranks that may take items out of the guild storage (the client's storage grid is editable for them alone).</summary>
+    private static readonly GuildRank[] StorageRanks = [GuildRank.Rank3, GuildRank.Enforcer];
     /// <summary>The ranks the client's rank box doesn't offer.</summary>
     private static readonly GuildRank[] UnassignableRanks = [GuildRank.None, GuildRank.RankLeader, GuildRank.RankOfficial];
 
@@ -74,7 +76,7 @@ public partial class PlayerConnection
     private UserGuild InfoOf(GuildRecord guild) => new()
     {
         GuildName = guild.Name, GuildNotice = guild.Notice, GuildGold = guild.Gold, GuildExperience = guild.Experience, GoldTax = guild.GoldTax,
-        ExperienceTax = guild.ExperienceTax, StorageLimit = GuildStorageLimit,
+        ExperienceTax = guild.ExperienceTax, StorageLimit = GuildStorageLimit, Storage = guild.Storage.ToList(),
         Members = guild.Members.Select(x => RowOf(x, Online(x.Character) != null)).ToList(), Skills = guild.Skills.ToList(), GuildWars = WarsOf(guild).ToList(),
     };
 

@@ -12,7 +12,7 @@ namespace GameServer;
 public partial class PlayerConnection
 {
     /// <summary>The grids a request may move items between; the rest the stand-in doesn't keep.</summary>
-    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage];
+    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage, GridType.GuildStorage];
 
     private NPCObject _npc;
     private Trade _trade;
@@ -40,6 +40,16 @@ public partial class PlayerConnection
         item.Slot = Functions.GetFreeSlot(inventory);
         Player.Character.Items.Add(item);
         Send(new ItemGained { Item = item, Gained = gained });
+    }
+
+    /// <summary>Where a grid's items are kept: the guild's storage (null out of a guild) or the character's own items.</summary>
+    private List<UserItem> ItemsIn(GridType grid) => grid == GridType.GuildStorage ? GuildOf(Player.Character)?.Storage : Player.Character.Items;
+
+    /// <summary>Tells the user of a change to its grid; a change to the guild storage, every member in the game.</summary>
+    private void SendGrid(GridType grid, Shared.Network.Interfaces.IPacket packet)
+    {
+        if (grid == GridType.GuildStorage) SendGuild(GuildOf(Player.Character), packet);
+        else Send(packet);
     }
 
     /// <summary>Takes amount off an item; the client drops a stack that reaches 0.</summary>
@@ -93,15 +103,17 @@ public partial class PlayerConnection
     }
 
     /// <summary>
-    /// Moves an item to a slot of the inventory, belt or storage (swapping with what is there),
-    /// offers it in the open trade, or, let go over the map (no grid), drops it there.
+    /// Moves an item to a slot of the inventory, belt, storage or guild storage (swapping with what
+    /// is there; any member puts in, the storage ranks take out), offers it in the open trade, or,
+    /// let go over the map (no grid), drops it there.
     /// </summary>
     public void Process(ItemMove p)
     {
         if (Player == null) return;
 
-        UserItem item = Player.Character.FindItem(p.GridFrom, p.ItemId);
-        if (item == null || item.IsLocked) return;
+        List<UserItem> from = ItemsIn(p.GridFrom), to = ItemsIn(p.GridTo);
+        UserItem item = from?.FirstOrDefault(x => x.Grid == p.GridFrom && x.Id == p.ItemId);
+        if (item == null || item.IsLocked || (p.GridFrom == GridType.GuildStorage && (p.GridTo == GridType.TradeYour || !StorageRanks.Contains(Membership(GuildOf(Player.Character)).Rank)))) return;
 
         // An inventory item let go over the map falls under the user.
         if (p.GridTo == GridType.None && p.GridFrom == GridType.Inventory)
@@ -116,30 +128,32 @@ public partial class PlayerConnection
             return;
         }
 
-        if (!MovableGrids.Contains(p.GridFrom) || !MovableGrids.Contains(p.GridTo) || p.SlotTo < 0) return;
+        if (!MovableGrids.Contains(p.GridFrom) || !MovableGrids.Contains(p.GridTo) || to == null || p.SlotTo < 0) return;
 
-        UserItem occupant = Player.Character.Items.FirstOrDefault(x => x.Grid == p.GridTo && x.Slot == p.SlotTo && x != item);
+        UserItem occupant = to.FirstOrDefault(x => x.Grid == p.GridTo && x.Slot == p.SlotTo && x != item);
 
         if (p.GridFrom == p.GridTo)
         {
             if (occupant != null)
             {
                 occupant.Slot = item.Slot;
-                Send(new ItemSlotChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Slot = occupant.Slot });
+                SendGrid(p.GridTo, new ItemSlotChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Slot = occupant.Slot });
             }
 
             item.Slot = p.SlotTo;
-            Send(new ItemSlotChanged { Grid = item.Grid, Id = (int)item.Id, Slot = item.Slot });
+            SendGrid(p.GridTo, new ItemSlotChanged { Grid = item.Grid, Id = (int)item.Id, Slot = item.Slot });
             return;
         }
 
         // Across grids the slot must be free; the item leaves one grid and arrives in the other.
         if (occupant != null) return;
 
-        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+        from.Remove(item);
+        SendGrid(p.GridFrom, new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
         item.Grid = p.GridTo;
         item.Slot = p.SlotTo;
-        Send(new ItemGained { Item = item, Gained = false });
+        to.Add(item);
+        SendGrid(p.GridTo, new ItemGained { Item = item, Gained = false });
     }
 
     #endregion
