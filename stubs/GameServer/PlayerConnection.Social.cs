@@ -1,4 +1,4 @@
-// Stand-in game server: friends, the block list and groups, kept per character in memory.
+// Stand-in game server: friends, the block list, mentors and groups, kept per character in memory.
 using System.Runtime.CompilerServices;
 using Shared.Enums;
 using Shared.Models;
@@ -12,6 +12,8 @@ public class SocialRecord
 {
     public List<CharacterRecord> Friends { get; } = new();
     public List<CharacterRecord> Blocked { get; } = new();
+    public CharacterRecord Mentor { get; set; }
+    public List<CharacterRecord> Apprentices { get; } = new();
     public bool AllowFriend { get; set; } = true;
     public bool AllowGroup { get; set; } = true;
     public bool AllowGuild { get; set; } = true;
@@ -31,10 +33,12 @@ public partial class PlayerConnection
     public const int FriendLimit = 25;
     /// <summary>The group size the server's SharedSettings gives the client.</summary>
     public const int GroupMemberLimit = 11;
+    /// <summary>As many as the client lets a mentor take (it hides its offer button at 5).</summary>
+    public const int ApprenticeLimit = 5;
 
     private static readonly ConditionalWeakTable<CharacterRecord, SocialRecord> SocialRecords = new();
 
-    private PlayerConnection _friendInviter, _groupInviter;
+    private PlayerConnection _friendInviter, _groupInviter, _mentorInviter;
     private PlayerGroup _group;
 
     public static SocialRecord Social(CharacterRecord character) => SocialRecords.GetValue(character, _ => new SocialRecord());
@@ -65,6 +69,7 @@ public partial class PlayerConnection
         Send(new FriendList { List = social.Friends.Select(x => FriendOf(x, Online(x) != null)).ToList() });
         Send(new BlockList { List = social.Blocked.Select(x => x.Name).ToList() });
         TellFriends(true);
+        SendMentor(me);
 
         GuildOnline(true);
         SendMailList();
@@ -73,7 +78,7 @@ public partial class PlayerConnection
     partial void LeaveGame()
     {
         LeaveGroup();
-        _friendInviter = _groupInviter = null;
+        _friendInviter = _groupInviter = _mentorInviter = null;
         TellFriends(false);
         GuildOnline(false);
     }
@@ -214,6 +219,77 @@ public partial class PlayerConnection
 
         social.Blocked.Remove(target);
         Send(new BlockRemove { Name = target.Name });
+    }
+
+    #endregion
+
+    #region Mentor
+
+    /// <summary>The character's mentor and apprentices, for its social window, when it is in the game.</summary>
+    private static void SendMentor(CharacterRecord character) =>
+        Online(character)?.Send(new MentorUpdate { MentorName = Social(character).Mentor?.Name, Apprentices = Social(character).Apprentices.Select(x => x.Name).ToList() });
+
+    /// <summary>A user with no mentor and room for an apprentice offers to mentor a player who is online, has no mentor and hasn't blocked the user.</summary>
+    public void Process(MentorInvite p)
+    {
+        if (Player == null) return;
+
+        CharacterRecord me = Player.Character, target = FindCharacter(p.Name);
+        PlayerConnection other = target == null ? null : Online(target);
+
+        if (other == null) SystemMessage($"{p.Name} is not online.");
+        else if (target == me) SystemMessage("You cannot mentor yourself.");
+        else if (Social(me).Mentor != null || Social(me).Apprentices.Count >= ApprenticeLimit) SystemMessage("You cannot take another apprentice.");
+        else if (Social(target).Mentor != null) SystemMessage($"{target.Name} already has a mentor.");
+        else if (Blocks(target, me) || other._mentorInviter != null) SystemMessage($"{target.Name} is not taking mentor offers.");
+        else
+        {
+            other._mentorInviter = this;
+            other.Send(new MentorInvite { Name = me.Name });
+        }
+    }
+
+    /// <summary>An accepted offer makes the inviter the user's mentor; both see it.</summary>
+    public void Process(MentorResponse p)
+    {
+        PlayerConnection inviter = _mentorInviter;
+        _mentorInviter = null;
+        if (Player == null || inviter?.Player == null) return;
+
+        CharacterRecord me = Player.Character, mentor = inviter.Player.Character;
+        if (!p.Accept)
+        {
+            inviter.SystemMessage($"{me.Name} declined your mentor offer.");
+            return;
+        }
+
+        if (Social(me).Mentor != null || Social(mentor).Mentor != null || Social(mentor).Apprentices.Count >= ApprenticeLimit) return;
+
+        Social(me).Mentor = mentor;
+        Social(mentor).Apprentices.Add(me);
+        SendMentor(me);
+        SendMentor(mentor);
+    }
+
+    public void Process(MentorLeave p)
+    {
+        if (Player != null) EndMentoring(Social(Player.Character).Mentor, Player.Character);
+    }
+
+    public void Process(MentorDismiss p)
+    {
+        if (Player != null) EndMentoring(Player.Character, Social(Player.Character).Apprentices.FirstOrDefault(x => x.Name == p.Name));
+    }
+
+    /// <summary>Parts a mentor and an apprentice; both see it.</summary>
+    private static void EndMentoring(CharacterRecord mentor, CharacterRecord apprentice)
+    {
+        if (mentor == null || apprentice == null) return;
+
+        Social(mentor).Apprentices.Remove(apprentice);
+        Social(apprentice).Mentor = null;
+        SendMentor(mentor);
+        SendMentor(apprentice);
     }
 
     #endregion
