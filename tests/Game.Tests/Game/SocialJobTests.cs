@@ -3,6 +3,7 @@ using DXLibrary.Controls;
 using Game.Envir;
 using Game.Scenes;
 using GameServer;
+using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;
 using Shared.Network.Game;
@@ -138,7 +139,22 @@ public class SocialJobTests : StandInWorld
     }
 
     [Fact]
-    public void AFoundedGuildTakesItsCostAndMakesTheFounderItsLeader()
+    public void AnAcceptedMentorOfferListsTheApprenticeUntilItLeaves()
+    {
+        AskFor(_scene.SocialWindow.OfferMentorButton, "Bob");
+        Assert.Equal("Ann", WaitFor<MentorInvite>().Name);
+        _bobLink.Enqueue(new MentorResponse { Accept = true });
+        Pump(() => _scene.SocialWindow.Apprentices.Count == 1);
+
+        Assert.Equal("Bob", _scene.SocialWindow.Apprentices.Items.Single());
+        Pump(() => _bobLink.Received.OfType<ServerPackets.MentorUpdate>().Last().MentorName == "Ann");
+
+        _bobLink.Enqueue(new MentorLeave());
+        Pump(() => _scene.SocialWindow.Apprentices.Count == 0);
+    }
+
+    [Fact]
+    public void AFoundedGuildTakesItsCostAndAnInvitedMemberStoresAnItem()
     {
         _scene.GuildWindow.CreateGuildNameTextBox.Text = "Wolves";
         _scene.GuildWindow.CreateGuildButton.InvokeMouseClick();
@@ -147,6 +163,18 @@ public class SocialJobTests : StandInWorld
         Assert.Equal("Wolves", _scene.GuildWindow.Guild.GuildName);
         Assert.Equal(500, _ann.Gold);
         Assert.Equal(GuildRank.RankLeader, _scene.GuildWindow.Rank);
-        Assert.Equal("Ann", _scene.GuildWindow.Guild.Members.Single().Name);
+
+        AskFor(_scene.GuildWindow.MemberInviteButton, "Bob");
+        Assert.Equal("Wolves", WaitFor<ServerPackets.GuildInvite>().GuildName);
+        _bobLink.Enqueue(new GuildResponse { Accept = true });
+        Pump(() => _scene.GuildWindow.Guild.Members.Count == 2);
+        Assert.Equal(GuildRank.Member, _scene.GuildWindow.Guild.Members.Single(x => x.Name == "Bob").Rank);
+
+        UserItem item = new(_world.Context.GetItems<ItemInfo>().First()) { Id = _world.NextItemId(), Amount = 1, Grid = GridType.Inventory };
+        _bob.Items.Add(item);
+        _bobLink.Enqueue(new ItemMove { GridFrom = GridType.Inventory, GridTo = GridType.GuildStorage, ItemId = item.Id, SlotTo = 4 });
+        Pump(() => _scene.GuildWindow.StorageGrid.Items.Count == 1);
+        Assert.Equal(4, _scene.GuildWindow.Guild.Storage.Single().Slot);
+        Assert.DoesNotContain(item, _bob.Items);
     }
 }
