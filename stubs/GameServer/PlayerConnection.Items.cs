@@ -12,7 +12,7 @@ namespace GameServer;
 public partial class PlayerConnection
 {
     /// <summary>The grids a request may move items between; the rest the stand-in doesn't keep.</summary>
-    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage, GridType.Equipment];
+    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage, GridType.Equipment, GridType.GuildStorage];
 
     private NPCObject _npc;
     private Trade _trade;
@@ -42,12 +42,22 @@ public partial class PlayerConnection
         Send(new ItemGained { Item = item, Gained = gained });
     }
 
+    /// <summary>Where a grid's items are kept: the guild's storage (null out of a guild) or the character's own items.</summary>
+    private List<UserItem> ItemsIn(GridType grid) => grid == GridType.GuildStorage ? GuildOf(Player.Character)?.Storage : Player.Character.Items;
+
+    /// <summary>Tells the user of a change to its grid; a change to the guild storage, every member in the game.</summary>
+    private void SendGrid(GridType grid, Shared.Network.Interfaces.IPacket packet)
+    {
+        if (grid == GridType.GuildStorage) SendGuild(GuildOf(Player.Character), packet);
+        else Send(packet);
+    }
+
     /// <summary>Takes amount off an item; the client drops a stack that reaches 0.</summary>
     private void TakeItem(UserItem item, int amount)
     {
         item.Amount -= amount;
-        if (item.Amount <= 0) Player.Character.Items.Remove(item);
-        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = Math.Max(0, item.Amount) });
+        if (item.Amount <= 0) ItemsIn(item.Grid).Remove(item);
+        SendGrid(item.Grid, new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = Math.Max(0, item.Amount) });
     }
 
     /// <summary>Takes amount off a stack into a new stack on a slot of a grid.</summary>
@@ -55,8 +65,8 @@ public partial class PlayerConnection
     {
         UserItem part = new(item) { Id = _world.NextItemId(), Amount = amount, Grid = grid, Slot = slot };
         TakeItem(item, amount);
-        Player.Character.Items.Add(part);
-        Send(new ItemGained { Item = part, Gained = false });
+        ItemsIn(grid).Add(part);
+        SendGrid(grid, new ItemGained { Item = part, Gained = false });
     }
 
     #region Items
@@ -102,15 +112,17 @@ public partial class PlayerConnection
     }
 
     /// <summary>
-    /// Moves an item to a slot of the inventory, belt, storage or equipment (swapping with what is
-    /// there), offers it in the open trade, or, let go over the map (no grid), drops it there.
+    /// Moves an item to a slot of the inventory, belt, storage, equipment or guild storage (swapping
+    /// with what is there; any member puts in, the storage ranks take out), offers it in the open
+    /// trade, or, let go over the map (no grid), drops it there.
     /// </summary>
     public void Process(ItemMove p)
     {
         if (Player == null) return;
 
-        UserItem item = Player.Character.FindItem(p.GridFrom, p.ItemId);
-        if (item == null || item.IsLocked) return;
+        List<UserItem> from = ItemsIn(p.GridFrom), to = ItemsIn(p.GridTo);
+        UserItem item = from?.FirstOrDefault(x => x.Grid == p.GridFrom && x.Id == p.ItemId);
+        if (item == null || item.IsLocked || (p.GridFrom == GridType.GuildStorage && (p.GridTo == GridType.TradeYour || !StorageRanks.Contains(Membership(GuildOf(Player.Character)).Rank)))) return;
 
         // An inventory item let go over the map falls under the user.
         if (p.GridTo == GridType.None && p.GridFrom == GridType.Inventory)
@@ -125,22 +137,22 @@ public partial class PlayerConnection
             return;
         }
 
-        if (!MovableGrids.Contains(p.GridFrom) || !MovableGrids.Contains(p.GridTo) || p.SlotTo < 0) return;
+        if (!MovableGrids.Contains(p.GridFrom) || !MovableGrids.Contains(p.GridTo) || to == null || p.SlotTo < 0) return;
         // An item is worn only on the slot of its kind (a ring on RingL or RingR).
         if (p.GridTo == GridType.Equipment && !((EquipmentSlot)p.SlotTo).ToString().StartsWith(item.Info.Type.ToString())) return;
 
-        UserItem occupant = Player.Character.Items.FirstOrDefault(x => x.Grid == p.GridTo && x.Slot == p.SlotTo && x != item);
+        UserItem occupant = to.FirstOrDefault(x => x.Grid == p.GridTo && x.Slot == p.SlotTo && x != item);
 
         if (p.GridFrom == p.GridTo)
         {
             if (occupant != null)
             {
                 occupant.Slot = item.Slot;
-                Send(new ItemSlotChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Slot = occupant.Slot });
+                SendGrid(p.GridTo, new ItemSlotChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Slot = occupant.Slot });
             }
 
             item.Slot = p.SlotTo;
-            Send(new ItemSlotChanged { Grid = item.Grid, Id = (int)item.Id, Slot = item.Slot });
+            SendGrid(p.GridTo, new ItemSlotChanged { Grid = item.Grid, Id = (int)item.Id, Slot = item.Slot });
             return;
         }
 
@@ -153,7 +165,7 @@ public partial class PlayerConnection
         {
             amount = Math.Min(amount, item.Info.StackSize - occupant.Amount);
             occupant.Amount += amount;
-            Send(new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = occupant.Amount });
+            SendGrid(occupant.Grid, new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = occupant.Amount });
             TakeItem(item, amount);
             return;
         }
@@ -166,17 +178,20 @@ public partial class PlayerConnection
             return;
         }
 
-        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+        from.Remove(item);
+        SendGrid(p.GridFrom, new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
         if (occupant != null)
         {
-            Send(new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = 0 });
+            to.Remove(occupant);
+            SendGrid(p.GridTo, new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = 0 });
             (occupant.Grid, occupant.Slot) = (item.Grid, item.Slot);
-            Send(new ItemGained { Item = occupant, Gained = false });
+            from.Add(occupant);
+            SendGrid(p.GridFrom, new ItemGained { Item = occupant, Gained = false });
         }
-
         item.Grid = p.GridTo;
         item.Slot = p.SlotTo;
-        Send(new ItemGained { Item = item, Gained = false });
+        to.Add(item);
+        SendGrid(p.GridTo, new ItemGained { Item = item, Gained = false });
     }
 
     /// <summary>Splits amount off a stack onto the first free slot of its grid.</summary>
