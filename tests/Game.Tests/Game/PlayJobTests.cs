@@ -164,6 +164,21 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void PartOfAStackGoesToStorageAndTheRestMergesOntoIt()
+    {
+        Start();
+
+        _scene.StorageWindow.Show();
+        Move(_scene.InventoryWindow.Grid[0], _scene.StorageWindow.Grid[3], 2);
+        Pump(() => Held(_scene.StorageWindow.Grid, "Health Potion") == 2);
+        Assert.Equal(3, Held(_scene.InventoryWindow.Grid, "Health Potion"));
+
+        Move(_scene.InventoryWindow.Grid[0], _scene.StorageWindow.Grid[3]);
+        Pump(() => _scene.InventoryWindow.Grid.Items.Count == 0);
+        Assert.Equal(5, _scene.StorageWindow.Grid.Items.Single().Amount);
+    }
+
+    [Fact]
     public void BuyingFromTheMerchantThenSellingBackChangesGoldAndBag()
     {
         Start();
