@@ -16,12 +16,13 @@ public partial class PlayerConnection
 
     private List<UserQuest> Quests => CharacterQuests.GetOrCreateValue(Player.Character);
 
-    /// <summary>What the client is told when its character enters the game: quests, market orders, store purchases and the rankings' sizes.</summary>
+    /// <summary>What the client is told when its character enters the game: quests, market orders, store purchases, progress and the rankings' sizes.</summary>
     public void SendTradeJobs()
     {
         Send(new QuestList { Quests = Quests.ToList() });
         SendMarketOrders();
         SendStoreSales();
+        SendProgress();
         Send(new RankingInformation
         {
             RankingCounts = new Dictionary<RankingType, int> { [RankingType.Level] = _world.AllCharacters.Count() },
@@ -111,12 +112,13 @@ public partial class PlayerConnection
         }
     }
 
-    /// <summary>A monster this player killed counts for its kill and hunt quests.</summary>
+    /// <summary>A monster this player killed counts for its kill and hunt quests and the player's progress.</summary>
     public void MonsterKilled(MonsterObject monster)
     {
         if (Player == null) return;
         QuestStep(x => (x.Map == null || x.Map == monster.Map) && (x.Monster == null || x.Monster == monster.Info),
             QuestType.KillMonster, QuestType.TaskKillMonster, QuestType.MonsterHunt);
+        Hunted(monster);
     }
 
     /// <summary>The client says a window opened that a window quest under way asks for.</summary>

@@ -79,6 +79,7 @@ public static class WorldBuilder
         boar.ViewRange = 7;
         boar.MoveSpeed = 1500;
         boar.HuntingLogExperience = 100;
+        boar.HuntingLogOrder = 1;
         Drop(db, boar, gold);
         Drop(db, boar, ore);
 

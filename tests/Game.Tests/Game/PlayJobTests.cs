@@ -217,4 +217,31 @@ public class PlayJobTests : StandInWorld
         Pump(() => _scene.AutoAttack.Target == boar);
         Pump(() => boar.Health < boar.MaxHealth);
     }
+
+    [Fact]
+    public void ABoarKilledCountsForTheAchievementAndTheHuntingLog()
+    {
+        // Straight below the boar (16, 14), which has one health left.
+        Start(x => x.Location = new Point(16, 15));
+        _world.Objects.OfType<GameServer.MonsterObject>().First(x => x.Map == _character.Map).Health = 1;
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+
+        _scene.MapControl.MouseObject = boar;
+        _scene.MapControl.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+        Pump(() => _scene.AchievementStats.Kills == 1);
+
+        _scene.HuntingLogWindow.Show();
+        Pump(() => _scene.HuntingLogWindow.KillCountLabel.Text == "1");
+        Assert.Equal(boar.MonsterInfo, _scene.HuntingLogWindow.HuntingLogList.SelectedItem);
+
+        // The rows are built again when the completed ones are shown too; "First Hunt" can now be claimed for its ruby.
+        _scene.AchievementWindow.Show();
+        _scene.AchievementWindow.ShowCompletedCheck.Checked = true;
+        AchievementInfoListItem row = Find<AchievementInfoListItem>(_scene.AchievementWindow.AchievementList);
+        AchievementInfo achievement = row.Item;
+        Assert.True(row.ActionButton.IsVisible);
+        row.ActionButton.InvokeMouseClick();
+        Pump(() => achievement.Achieved && Held(_scene.InventoryWindow.Grid, "Ruby") == 1);
+    }
 }

@@ -155,4 +155,26 @@ public class TradeJobTests : StandInWorld
 
         Assert.Equal(2, Held("Iron Ore"));
     }
+
+    [Fact]
+    public void TheDonatedOutfitCompletesItsCollection()
+    {
+        UserItem cap = Item("Leather Cap", 1);
+        cap.Slot = 11;
+        Start(x => x.Items.AddRange([Item("Cloth Robe", 1), cap]));
+
+        _scene.CollectionWindow.Show();
+        CollectionInfoListItem row = Find<CollectionInfoListItem>(_scene.CollectionWindow.CollectionListBox);
+        CollectionInfo outfit = row.Item;
+        foreach (CollectionItemControl slot in new[] { row.Slot1, row.Slot2 })
+        {
+            slot.InvokeMouseClick();
+            Find<ItemAmountWindow>(_scene).ConfirmButton.InvokeMouseClick();
+            Pump(() => slot.Target.Complete);
+        }
+
+        Pump(() => outfit.Complete);
+        Assert.Equal("Town Outfit", outfit.CollectionName);
+        Assert.Equal(0, Held("Cloth Robe") + Held("Leather Cap"));
+    }
 }
