@@ -84,7 +84,7 @@ namespace Game.Scenes.Game
                 XPercent = 0.5F,
                 XPivot = 0.5F,
                 Y = itemLabel.Area.Bottom + 10,
-                GridType = GridType.SellGrid,
+                GridType = GridType.Market,
                 GridWidth = 1,
                 GridHeight = 1,
                 GridLength = 1
