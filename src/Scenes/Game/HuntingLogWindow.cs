@@ -362,22 +362,22 @@ public class HuntingLogWindow : DXWindowControl
         damageTakenLabel.TranslationKey = LanguageKey.HuntingLog_DamageTaken;
 
         DamageDealtLabel = new DXLabelControl(RightPanel);
-        DamageDealtLabel.CopyFrom(killCountLabel);
+        DamageDealtLabel.CopyFrom(damageDealtLabel);
         DamageDealtLabel.XPivot = 0;
         DamageDealtLabel.X += 5;
         
         DamageTakenLabel = new DXLabelControl(RightPanel);
-        DamageTakenLabel.CopyFrom(deathCountLabel);
+        DamageTakenLabel.CopyFrom(damageTakenLabel);
         DamageTakenLabel.XPivot = 0;
         DamageTakenLabel.X += 5;
         
         KillCountLabel = new DXLabelControl(RightPanel);
-        KillCountLabel.CopyFrom(damageDealtLabel);
+        KillCountLabel.CopyFrom(killCountLabel);
         KillCountLabel.XPivot = 0;
         KillCountLabel.X += 5;
         
         DeathCountLabel = new DXLabelControl(RightPanel);
-        DeathCountLabel.CopyFrom(damageTakenLabel);
+        DeathCountLabel.CopyFrom(deathCountLabel);
         DeathCountLabel.XPivot = 0;
         DeathCountLabel.X += 5;
 
