@@ -95,7 +95,7 @@ public static class WorldBuilder
         stall.Y = 10;
         merchant.Respawns.Add(stall);
         int order = 0;
-        foreach (ItemInfo good in new[] { healthPotion, manaPotion, sunPotion, scroll, sword, robe })
+        foreach (ItemInfo good in new[] { healthPotion, manaPotion, sunPotion, scroll, sword, robe, helmet })
         {
             NPCGoodInfo sale = db.CreateObject<NPCGoodInfo>();
             sale.NPC = merchant;
