@@ -84,6 +84,24 @@ public class TradeJobTests : StandInWorld
     }
 
     [Fact]
+    public void AStackDraggedToTheSellCellIsListed()
+    {
+        Start();
+
+        MarketSellOrderWindow sell = _scene.MarketSellOrderWindow;
+        sell.Show();
+        _scene.InventoryWindow.Grid[0].InvokeMouseClick();
+        sell.SelectedItemGrid[0].InvokeMouseClick();
+        sell.SellAmountBox.Value = 3;
+        sell.SellPriceBox.Value = 15;
+        sell.RegisterButton.InvokeMouseClick();
+        Pump(() => _scene.MarketWindow.MarketSellOrders.Count == 1);
+
+        Assert.Equal((3, 15), (_scene.MarketWindow.MarketSellOrders[0].Item.Amount, _scene.MarketWindow.MarketSellOrders[0].Price));
+        Assert.Equal(2, Held("Health Potion"));
+    }
+
+    [Fact]
     public void TheStoreListsItsItemAndSellsItForGold()
     {
         Start(x => x.Gold = 1500);
