@@ -168,7 +168,7 @@ public static class WorldBuilder
         GameStoreInfo store = db.CreateObject<GameStoreInfo>();
         store.Item = book;
         store.Currency = gold;
-        store.Price = 1000;
+        store.Price = 50;
         store.Category = StoreCategory.All;
 
         GuildSkillInfo guildSkill = db.CreateObject<GuildSkillInfo>();

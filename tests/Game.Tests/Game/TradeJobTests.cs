@@ -104,7 +104,7 @@ public class TradeJobTests : StandInWorld
     [Fact]
     public void TheStoreListsItsItemAndSellsItForGold()
     {
-        Start(x => x.Gold = 1500);
+        Start();
 
         _scene.GameStoreWindow.Show();
         GameStoreInfo book = Assert.Single(_scene.GameStoreWindow.StoreItems);
@@ -113,7 +113,7 @@ public class TradeJobTests : StandInWorld
         Buy(_scene.GameStoreWindow.ItemPanels[0], 1);
         Pump(() => Held("Spell Book") == 1);
 
-        Assert.Equal(500, _scene.Gold);
+        Assert.Equal(100 - 50, _scene.Gold);
         Assert.Equal(1, book.Sale.PurchaseCount);
     }
 
