@@ -79,6 +79,7 @@ public static class WorldBuilder
         boar.ViewRange = 7;
         boar.MoveSpeed = 1500;
         boar.HuntingLogExperience = 100;
+        boar.HuntingLogOrder = 1;
         Drop(db, boar, gold);
         Drop(db, boar, ore);
 
@@ -94,7 +95,7 @@ public static class WorldBuilder
         stall.Y = 10;
         merchant.Respawns.Add(stall);
         int order = 0;
-        foreach (ItemInfo good in new[] { healthPotion, manaPotion, sunPotion, scroll, sword, robe })
+        foreach (ItemInfo good in new[] { healthPotion, manaPotion, sunPotion, scroll, sword, robe, helmet })
         {
             NPCGoodInfo sale = db.CreateObject<NPCGoodInfo>();
             sale.NPC = merchant;
@@ -167,7 +168,7 @@ public static class WorldBuilder
         GameStoreInfo store = db.CreateObject<GameStoreInfo>();
         store.Item = book;
         store.Currency = gold;
-        store.Price = 1000;
+        store.Price = 50;
         store.Category = StoreCategory.All;
 
         GuildSkillInfo guildSkill = db.CreateObject<GuildSkillInfo>();

@@ -84,9 +84,27 @@ public class TradeJobTests : StandInWorld
     }
 
     [Fact]
+    public void AStackDraggedToTheSellCellIsListed()
+    {
+        Start();
+
+        MarketSellOrderWindow sell = _scene.MarketSellOrderWindow;
+        sell.Show();
+        _scene.InventoryWindow.Grid[0].InvokeMouseClick();
+        sell.SelectedItemGrid[0].InvokeMouseClick();
+        sell.SellAmountBox.Value = 3;
+        sell.SellPriceBox.Value = 15;
+        sell.RegisterButton.InvokeMouseClick();
+        Pump(() => _scene.MarketWindow.MarketSellOrders.Count == 1);
+
+        Assert.Equal((3, 15), (_scene.MarketWindow.MarketSellOrders[0].Item.Amount, _scene.MarketWindow.MarketSellOrders[0].Price));
+        Assert.Equal(2, Held("Health Potion"));
+    }
+
+    [Fact]
     public void TheStoreListsItsItemAndSellsItForGold()
     {
-        Start(x => x.Gold = 1500);
+        Start();
 
         _scene.GameStoreWindow.Show();
         GameStoreInfo book = Assert.Single(_scene.GameStoreWindow.StoreItems);
@@ -95,7 +113,7 @@ public class TradeJobTests : StandInWorld
         Buy(_scene.GameStoreWindow.ItemPanels[0], 1);
         Pump(() => Held("Spell Book") == 1);
 
-        Assert.Equal(500, _scene.Gold);
+        Assert.Equal(100 - 50, _scene.Gold);
         Assert.Equal(1, book.Sale.PurchaseCount);
     }
 
@@ -154,5 +172,27 @@ public class TradeJobTests : StandInWorld
         Pump(() => Held("Silver Ring") == 1);
 
         Assert.Equal(2, Held("Iron Ore"));
+    }
+
+    [Fact]
+    public void TheDonatedOutfitCompletesItsCollection()
+    {
+        UserItem cap = Item("Leather Cap", 1);
+        cap.Slot = 11;
+        Start(x => x.Items.AddRange([Item("Cloth Robe", 1), cap]));
+
+        _scene.CollectionWindow.Show();
+        CollectionInfoListItem row = Find<CollectionInfoListItem>(_scene.CollectionWindow.CollectionListBox);
+        CollectionInfo outfit = row.Item;
+        foreach (CollectionItemControl slot in new[] { row.Slot1, row.Slot2 })
+        {
+            slot.InvokeMouseClick();
+            Find<ItemAmountWindow>(_scene).ConfirmButton.InvokeMouseClick();
+            Pump(() => slot.Target.Complete);
+        }
+
+        Pump(() => outfit.Complete);
+        Assert.Equal("Town Outfit", outfit.CollectionName);
+        Assert.Equal(0, Held("Cloth Robe") + Held("Leather Cap"));
     }
 }
