@@ -178,7 +178,7 @@ public partial class PlayerConnection
         {
             case 1:
                 NPCResponse goods = NPCPage("Have a look at my goods.\n\n<B=0>Goodbye</B>");
-                goods.Sales = _npc.Respawn.NPC.Sales.Select(x => new ClientSale { Info = x }).ToList();
+                goods.Sales = _npc.Respawn.NPC.Sales.Select(x => new ClientSale { Info = x, AutoBuyAmount = Player.Character.AutoBuyAmounts.GetValueOrDefault(x) }).ToList();
                 Send(goods);
                 break;
             case 2:
@@ -213,6 +213,24 @@ public partial class PlayerConnection
 
         ChangeGold(-cost);
         GiveItem(new UserItem(good) { Id = _world.NextItemId(), Amount = (int)p.Amount }, true);
+    }
+
+    /// <summary>Keeps how many of one of the open NPC's auto-buy goods the character tops its bag up to.</summary>
+    public void Process(NPCAutoBuySetAmount p)
+    {
+        NPCGoodInfo good = _npc?.Respawn.NPC.Sales.FirstOrDefault(x => x.Index == p.Id && x.CanAutoBuy);
+        if (Player == null || good == null || p.Amount < 0) return;
+
+        Player.Character.AutoBuyAmounts[good] = (int)p.Amount;
+        Send(new ClientSaleUpdate { Sale = new ClientSale { Info = good, AutoBuyAmount = (int)p.Amount } });
+    }
+
+    /// <summary>Buys each row of the auto-buy list as a purchase of its own, then takes the next order.</summary>
+    public void Process(NPCAutoBuyItems p)
+    {
+        foreach (ItemAmount row in p.BuyList)
+            Process(new NPCBuyItem { Id = (int)row.Id, Amount = row.Amount });
+        Send(new NPCAutoBuyItems());
     }
 
     /// <summary>Sells inventory items to the open NPC for half their worth.</summary>

@@ -39,6 +39,8 @@ public class CharacterRecord
     public DateTime LastAccess { get; set; }
     public List<UserItem> Items { get; } = new();
     public List<UserMagic> Magics { get; } = new();
+    /// <summary>How many of each NPC good the character tops its bag up to.</summary>
+    public Dictionary<NPCGoodInfo, int> AutoBuyAmounts { get; } = new();
 
     public UserItem FindItem(GridType grid, long id) => Items.FirstOrDefault(x => x.Grid == grid && x.Id == id);
 

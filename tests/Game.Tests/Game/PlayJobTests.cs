@@ -156,6 +156,27 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void AutoBuyTopsAPotionUpToTheAmountSetAtTheMerchant()
+    {
+        Start();
+
+        TalkToMerchant(1);
+        Pump(() => _scene.NPCBuyWindow.IsVisible && _scene.NPCBuyWindow.GoodsList.Count > 0);
+        _scene.NPCBuyWindow.BuySettingsButton.InvokeMouseClick();
+        ClientSale potion = _scene.NPCBuyWindow.GoodsList.Items.First(x => x.Info.Item.ItemName == "Health Potion");
+        _scene.NPCBuyWindow.GoodsList.SelectedItem = potion;
+        BuyItemAmountWindow amount = Find<BuyItemAmountWindow>(_scene);
+        amount.NumberPad.Value = 8;
+        amount.ConfirmButton.InvokeMouseClick();
+        Pump(() => potion.AutoBuyAmount == 8);
+
+        _scene.NPCBuyWindow.BuyAllButton.InvokeMouseClick();
+        _scene.NPCBuyWindow.AutoBuyWindow.BuyButton.InvokeMouseClick();
+        Pump(() => Held(_scene.InventoryWindow.Grid, "Health Potion") == 8 && _scene.NPCBuyWindow.AutoBuyWindow.BuyButton.IsEnabled);
+        Assert.Equal(100 - 3 * 10, _scene.Gold);
+    }
+
+    [Fact]
     public void TheMerchantRepairsAWornSwordForWhatTheWindowQuotes()
     {
         Start(x => x.Items.Add(new UserItem(Info("Wooden Sword")) { Id = _world.NextItemId(), Durability = 500, Grid = GridType.Inventory, Slot = 1 }));
