@@ -5,6 +5,6 @@ public enum PickUpRule
     None,
     Always,
     Never,
-    Include,
+    Include = Never,
     IncludeNoStat,
 }

@@ -1,4 +1,5 @@
-// Stand-in game server: the automated-play settings the client keeps on the server (a skill's auto use).
+// Stand-in game server: the automated-play settings the client keeps on the server (a skill's auto use, the item filter).
+using Shared.Models;
 using Shared.Network.Game;
 
 namespace GameServer;
@@ -12,5 +13,14 @@ public partial class PlayerConnection
 
         var magic = Player.Character.Magics.FirstOrDefault(x => x.Info.Type == p.MagicType);
         if (magic != null) magic.AutoUse = p.AutoUse;
+    }
+
+    /// <summary>Keeps the item filter's pick-up rule and auto-sell for an item kind.</summary>
+    public void Process(ItemFilter p)
+    {
+        if (Player == null) return;
+
+        Player.Character.Filters.RemoveAll(x => x.Item == p.Item);
+        Player.Character.Filters.Add(new DropFilter { Item = p.Item, Rule = p.Rule, AutoSell = p.AutoSell });
     }
 }

@@ -39,6 +39,7 @@ public class CharacterRecord
     public DateTime LastAccess { get; set; }
     public List<UserItem> Items { get; } = new();
     public List<UserMagic> Magics { get; } = new();
+    public List<DropFilter> Filters { get; } = new();
     /// <summary>How many of each NPC good the character tops its bag up to.</summary>
     public Dictionary<NPCGoodInfo, int> AutoBuyAmounts { get; } = new();
 

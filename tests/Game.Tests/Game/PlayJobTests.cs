@@ -219,6 +219,22 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void AnItemSetToNeverInTheFilterIsLeftUnnamedAndUnpicked()
+    {
+        Start();
+        ItemObject potion = null;
+        Pump(() => (potion = _scene.MapControl.Objects.OfType<ItemObject>().FirstOrDefault()) != null);
+        Assert.True(_scene.IsValidFilter(potion));
+
+        _scene.ItemFilterWindow.Show();
+        _scene.ItemFilterWindow.TypeFilter.SelectedItem = ItemType.Potion;
+        _scene.ItemFilterWindow.Grid.Cells.First(x => x.Item?.Info == potion.Item.Info).OnMouseClick(new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
+        Pump(() => _character.Filters.Any(x => x.Item == Info("Health Potion") && x.Rule == PickUpRule.Never));
+
+        Assert.False(_scene.IsValidFilter(potion));
+    }
+
+    [Fact]
     public void AutoPlayPicksTheMonsterAndFightsIt()
     {
         // Outside the town's safe zone (started inside it, auto-play does its town work first), straight
