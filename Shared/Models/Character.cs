@@ -1,6 +1,7 @@
 using System.Drawing;
 using Shared.DbModels;
 using Shared.Enums;
+using Shared.Network.Interfaces;
 
 namespace Shared.Models;
 
@@ -16,7 +17,8 @@ public class SelectCharacterInfo
     public bool IsOnline { get; set; }
 }
 
-public class HeroInformation
+/// <summary>Also the server's packet telling the client about the character's hero.</summary>
+public class HeroInformation : IPacket
 {
     public bool HasHero { get; set; }
     public string Name { get; set; }

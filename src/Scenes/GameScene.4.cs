@@ -388,6 +388,16 @@ public partial class GameScene : DXSceneControl
 
     #endregion
 
+    #region Hero
+
+    public void Process(HeroInformation p) => HeroWindow.Apply(p);
+
+    public void Process(HeroMagicList p) => HeroWindow.ApplyMagicList(p);
+
+    public void Process(HeroInventory p) => HeroInventoryWindow.Apply(p);
+
+    #endregion
+
     #region Light
     public void Process(LightChanged p)
     {

@@ -73,6 +73,7 @@ public partial class PlayerConnection
     partial void LeaveGame()
     {
         LeaveGroup();
+        DismissHero();
         _friendInviter = _groupInviter = null;
         TellFriends(false);
         GuildOnline(false);

@@ -292,6 +292,7 @@ public partial class PlayerConnection : Connection
             Equipment = character.Items.Where(x => x.Grid == GridType.Equipment).ToList(),
         });
         Send(new MagicList { Magics = character.Magics.ToList() });
+        SendHero();
         Send(new LightChanged { Light = _world.Light });
 
         _world.Enter(Player);

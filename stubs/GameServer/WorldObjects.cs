@@ -42,6 +42,7 @@ public class CharacterRecord
     public List<DropFilter> Filters { get; } = new();
     /// <summary>How many of each NPC good the character tops its bag up to.</summary>
     public Dictionary<NPCGoodInfo, int> AutoBuyAmounts { get; } = new();
+    public HeroRecord Hero { get; set; }
 
     public UserItem FindItem(GridType grid, long id) => Items.FirstOrDefault(x => x.Grid == grid && x.Id == id);
 

@@ -10,6 +10,8 @@ using GameServer;
 using NPCObject = Game.Models.NPCObject;
 using MonsterObject = Game.Models.MonsterObject;
 using ItemObject = Game.Models.ItemObject;
+using PlayerObject = Game.Models.PlayerObject;
+using Shared;
 using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;
@@ -253,5 +255,21 @@ public class PlayJobTests : StandInWorld
 
         Pump(() => _scene.AutoAttack.Target == boar);
         Pump(() => boar.Health < boar.MaxHealth);
+    }
+
+    [Fact]
+    public void TheHeroIsSummonedBesideTheUserWithItsSpellsAndBagAndKeepsItsAutoPotion()
+    {
+        Start();
+        Pump(() => _scene.HeroWindow.Info?.HasHero == true && _scene.HeroInventoryWindow.InventoryGrid.Items.Count > 0);
+        Assert.Contains(_scene.HeroWindow.Magics, x => x.Info.Type == MagicType.Heal);
+
+        _scene.HeroWindow.ClientArea.Children.OfType<DXButtonControl>().First().InvokeMouseClick();
+        PlayerObject hero = null;
+        Pump(() => (hero = _scene.MapControl.Objects.OfType<PlayerObject>().FirstOrDefault(x => x.IsHero)) != null && _scene.HeroWindow.Info.Summoned);
+        Assert.True(hero.Location.InRange(_scene.User.Location, 1));
+
+        Find<DXCheckControl>(_scene.HeroWindow).Checked = true;
+        Pump(() => _character.Hero.AutoPot);
     }
 }
