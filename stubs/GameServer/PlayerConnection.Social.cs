@@ -91,6 +91,7 @@ public partial class PlayerConnection
     partial void LeaveGame()
     {
         LeaveGroup();
+        DismissHero();
         _friendInviter = _groupInviter = _mentorInviter = null;
         TellFriends(false);
         GuildOnline(false);

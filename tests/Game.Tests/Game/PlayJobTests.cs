@@ -10,6 +10,8 @@ using GameServer;
 using NPCObject = Game.Models.NPCObject;
 using MonsterObject = Game.Models.MonsterObject;
 using ItemObject = Game.Models.ItemObject;
+using PlayerObject = Game.Models.PlayerObject;
+using Shared;
 using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;
@@ -204,6 +206,27 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void AutoBuyTopsAPotionUpToTheAmountSetAtTheMerchant()
+    {
+        Start();
+
+        TalkToMerchant(1);
+        Pump(() => _scene.NPCBuyWindow.IsVisible && _scene.NPCBuyWindow.GoodsList.Count > 0);
+        _scene.NPCBuyWindow.BuySettingsButton.InvokeMouseClick();
+        ClientSale potion = _scene.NPCBuyWindow.GoodsList.Items.First(x => x.Info.Item.ItemName == "Health Potion");
+        _scene.NPCBuyWindow.GoodsList.SelectedItem = potion;
+        BuyItemAmountWindow amount = Find<BuyItemAmountWindow>(_scene);
+        amount.NumberPad.Value = 8;
+        amount.ConfirmButton.InvokeMouseClick();
+        Pump(() => potion.AutoBuyAmount == 8);
+
+        _scene.NPCBuyWindow.BuyAllButton.InvokeMouseClick();
+        _scene.NPCBuyWindow.AutoBuyWindow.BuyButton.InvokeMouseClick();
+        Pump(() => Held(_scene.InventoryWindow.Grid, "Health Potion") == 8 && _scene.NPCBuyWindow.AutoBuyWindow.BuyButton.IsEnabled);
+        Assert.Equal(100 - 3 * 10, _scene.Gold);
+    }
+
+    [Fact]
     public void TheMerchantRepairsAWornSwordForWhatTheWindowQuotes()
     {
         Start(x => x.Items.Add(new UserItem(Info("Wooden Sword")) { Id = _world.NextItemId(), Durability = 500, Grid = GridType.Inventory, Slot = 1 }));
@@ -261,6 +284,22 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void AnItemSetToNeverInTheFilterIsLeftUnnamedAndUnpicked()
+    {
+        Start();
+        ItemObject potion = null;
+        Pump(() => (potion = _scene.MapControl.Objects.OfType<ItemObject>().FirstOrDefault()) != null);
+        Assert.True(_scene.IsValidFilter(potion));
+
+        _scene.ItemFilterWindow.Show();
+        _scene.ItemFilterWindow.TypeFilter.SelectedItem = ItemType.Potion;
+        _scene.ItemFilterWindow.Grid.Cells.First(x => x.Item?.Info == potion.Item.Info).OnMouseClick(new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
+        Pump(() => _character.Filters.Any(x => x.Item == Info("Health Potion") && x.Rule == PickUpRule.Never));
+
+        Assert.False(_scene.IsValidFilter(potion));
+    }
+
+    [Fact]
     public void AutoPlayPicksTheMonsterAndFightsIt()
     {
         // Outside the town's safe zone (started inside it, auto-play does its town work first), straight
@@ -306,5 +345,21 @@ public class PlayJobTests : StandInWorld
         Assert.True(row.ActionButton.IsVisible);
         row.ActionButton.InvokeMouseClick();
         Pump(() => achievement.Achieved && Held(_scene.InventoryWindow.Grid, "Ruby") == 1);
+    }
+
+    [Fact]
+    public void TheHeroIsSummonedBesideTheUserWithItsSpellsAndBagAndKeepsItsAutoPotion()
+    {
+        Start();
+        Pump(() => _scene.HeroWindow.Info?.HasHero == true && _scene.HeroInventoryWindow.InventoryGrid.Items.Count > 0);
+        Assert.Contains(_scene.HeroWindow.Magics, x => x.Info.Type == MagicType.Heal);
+
+        _scene.HeroWindow.ClientArea.Children.OfType<DXButtonControl>().First().InvokeMouseClick();
+        PlayerObject hero = null;
+        Pump(() => (hero = _scene.MapControl.Objects.OfType<PlayerObject>().FirstOrDefault(x => x.IsHero)) != null && _scene.HeroWindow.Info.Summoned);
+        Assert.True(hero.Location.InRange(_scene.User.Location, 1));
+
+        Find<DXCheckControl>(_scene.HeroWindow).Checked = true;
+        Pump(() => _character.Hero.AutoPot);
     }
 }
