@@ -326,6 +326,7 @@ public partial class PlayerConnection
             group = new PlayerGroup();
             group.Members.Add(inviter);
             inviter._group = group;
+            inviter.Send(new GroupGainMode { Mode = group.GainMode });
         }
 
         group.Members.Add(this);
