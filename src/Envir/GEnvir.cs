@@ -704,7 +704,7 @@ public class GEnvir
             // The white pass is drawn last, over the four black copies offset one pixel up, down,
             // left and right, so the caption keeps a dark outline on any background.
             g.DrawString(text, fontShadow, Brushes.White, 4, 23);
-            string folderPath = Path.Combine(System.Windows.Forms.Application.StartupPath, @"Screenshots\");
+            string folderPath = Path.Combine(System.Windows.Forms.Application.StartupPath, "Screenshots");
             if (!Directory.Exists(folderPath))
                 Directory.CreateDirectory(folderPath);
 
