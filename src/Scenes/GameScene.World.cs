@@ -24,6 +24,7 @@ public partial class GameScene
         User.Load(p);
 
         Gold = p.Gold;
+        BindPoint = p.BindPoint;
         AttackMode = p.AttackMode;
         PetMode = p.PetMode;
         Connected = true;

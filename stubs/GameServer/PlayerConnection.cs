@@ -283,6 +283,7 @@ public partial class PlayerConnection : Connection
         {
             ObjectId = Player.ObjectId, CharacterId = character.Id, Name = character.Name, Level = character.Level, Class = character.Class,
             Gender = character.Gender, MapInfo = Player.Map, Location = Player.Location, Direction = Player.Direction, Health = Player.Health,
+            BindPoint = _world.Context.GetItems<SafeZoneInfo>().First(x => x.Map == _world.StartMap),
             Mana = Player.Mana, Stats = stats, Experience = character.Experience, Gold = character.Gold, Dead = Player.Dead,
             AttackMode = character.AttackMode, PetMode = character.PetMode,
         });

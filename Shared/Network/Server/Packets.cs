@@ -114,6 +114,8 @@ public class StartInformation : IPacket
     public MapInfo MapInfo { get; set; }
     public Point Location { get; set; }
     public MirDirection Direction { get; set; }
+    /// <summary>The safe zone the character returns to (the town it starts in).</summary>
+    public SafeZoneInfo BindPoint { get; set; }
     public int Health { get; set; }
     public int Mana { get; set; }
     public Stats Stats { get; set; }

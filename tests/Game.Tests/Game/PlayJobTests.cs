@@ -232,4 +232,17 @@ public class PlayJobTests : StandInWorld
         Pump(() => _scene.AutoAttack.Target == boar);
         Pump(() => boar.Health < boar.MaxHealth);
     }
+
+    [Fact]
+    public void AutoPlayStartedInTheSafeZoneGoesOutToTheMonster()
+    {
+        // In town, auto-play does its town work at the bind point the start names, then hunts.
+        Start();
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+
+        _scene.AutoControlWindow.FightButton.InvokeMouseClick();
+
+        Pump(() => _scene.AutoAttack.Target == boar);
+    }
 }
