@@ -362,4 +362,17 @@ public class PlayJobTests : StandInWorld
         Find<DXCheckControl>(_scene.HeroWindow).Checked = true;
         Pump(() => _character.Hero.AutoPot);
     }
+
+    [Fact]
+    public void AutoPlayStartedInTheSafeZoneGoesOutToTheMonster()
+    {
+        // In town, auto-play does its town work at the bind point the start names, then hunts.
+        Start();
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+
+        _scene.AutoControlWindow.FightButton.InvokeMouseClick();
+
+        Pump(() => _scene.AutoAttack.Target == boar);
+    }
 }
