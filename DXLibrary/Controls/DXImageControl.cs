@@ -68,11 +68,11 @@ public class DXImageControl : DXControl
         HeightSet = heightSet;
     }
 
-    /// <summary>A control whose image is missing and whose size is not set spans its children, so a panel of controls still lays them out.</summary>
+    /// <summary>A control whose image is missing and whose size is neither set nor a share of its parent's spans its children, so a panel of controls still lays them out.</summary>
     public override void Process()
     {
         base.Process();
-        if (WidthSet || HeightSet || TryGetImage(Index, out DXImage _)) return;
+        if (WidthSet || HeightSet || WidthPercent != 0 || HeightPercent != 0 || TryGetImage(Index, out DXImage _)) return;
         SizeF content = ContentSize(0);
         SetDefaultSize(Math.Max(Width, content.Width), Math.Max(Height, content.Height));
     }
