@@ -579,7 +579,7 @@ public partial class PlayerConnection : Connection
         magic.Key = p.Key;
     }
 
-    /// <summary>A dead user comes back to life at the town's start.</summary>
+    /// <summary>A dead user comes back to life at the town's start (beside it where the start is taken).</summary>
     public void Process(TownRevive p)
     {
         if (Player == null || !Player.Dead) return;
@@ -588,7 +588,8 @@ public partial class PlayerConnection : Connection
         int health = Player.Character.GetStats()[StatType.HP];
         Player.Health = health;
         Player.Map = _world.StartMap;
-        Player.Location = _world.StartLocation;
+        Player.Location = new[] { _world.StartLocation }.Concat(Enumerable.Range(1, 8).Select(x => _world.StartLocation.Move((MirDirection)x, 1)))
+            .Where(x => _world.IsFree(Player.Map, x)).DefaultIfEmpty(_world.StartLocation).First();
         Send(new MapChanged { MapInfo = Player.Map, Location = Player.Location, Direction = Player.Direction });
         Send(new ObjectRevive { ObjectId = Player.ObjectId, Location = Player.Location });
         Send(new HealthChanged { ObjectId = Player.ObjectId, Change = health });
