@@ -12,7 +12,7 @@ namespace GameServer;
 public partial class PlayerConnection
 {
     /// <summary>The grids a request may move items between; the rest the stand-in doesn't keep.</summary>
-    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage];
+    private static readonly GridType[] MovableGrids = [GridType.Inventory, GridType.Belt, GridType.Storage, GridType.Equipment, GridType.GuildStorage];
 
     private NPCObject _npc;
     private Trade _trade;
@@ -42,12 +42,31 @@ public partial class PlayerConnection
         Send(new ItemGained { Item = item, Gained = gained });
     }
 
+    /// <summary>Where a grid's items are kept: the guild's storage (null out of a guild) or the character's own items.</summary>
+    private List<UserItem> ItemsIn(GridType grid) => grid == GridType.GuildStorage ? GuildOf(Player.Character)?.Storage : Player.Character.Items;
+
+    /// <summary>Tells the user of a change to its grid; a change to the guild storage, every member in the game.</summary>
+    private void SendGrid(GridType grid, Shared.Network.Interfaces.IPacket packet)
+    {
+        if (grid == GridType.GuildStorage) SendGuild(GuildOf(Player.Character), packet);
+        else Send(packet);
+    }
+
     /// <summary>Takes amount off an item; the client drops a stack that reaches 0.</summary>
     private void TakeItem(UserItem item, int amount)
     {
         item.Amount -= amount;
-        if (item.Amount <= 0) Player.Character.Items.Remove(item);
-        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = Math.Max(0, item.Amount) });
+        if (item.Amount <= 0) ItemsIn(item.Grid).Remove(item);
+        SendGrid(item.Grid, new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = Math.Max(0, item.Amount) });
+    }
+
+    /// <summary>Takes amount off a stack into a new stack on a slot of a grid.</summary>
+    private void SplitItem(UserItem item, int amount, GridType grid, int slot)
+    {
+        UserItem part = new(item) { Id = _world.NextItemId(), Amount = amount, Grid = grid, Slot = slot };
+        TakeItem(item, amount);
+        ItemsIn(grid).Add(part);
+        SendGrid(grid, new ItemGained { Item = part, Gained = false });
     }
 
     #region Items
@@ -93,15 +112,17 @@ public partial class PlayerConnection
     }
 
     /// <summary>
-    /// Moves an item to a slot of the inventory, belt or storage (swapping with what is there),
-    /// offers it in the open trade, or, let go over the map (no grid), drops it there.
+    /// Moves an item to a slot of the inventory, belt, storage, equipment or guild storage (swapping
+    /// with what is there; any member puts in, the storage ranks take out), offers it in the open
+    /// trade, or, let go over the map (no grid), drops it there.
     /// </summary>
     public void Process(ItemMove p)
     {
         if (Player == null) return;
 
-        UserItem item = Player.Character.FindItem(p.GridFrom, p.ItemId);
-        if (item == null || item.IsLocked) return;
+        List<UserItem> from = ItemsIn(p.GridFrom), to = ItemsIn(p.GridTo);
+        UserItem item = from?.FirstOrDefault(x => x.Grid == p.GridFrom && x.Id == p.ItemId);
+        if (item == null || item.IsLocked || (p.GridFrom == GridType.GuildStorage && (p.GridTo == GridType.TradeYour || !StorageRanks.Contains(Membership(GuildOf(Player.Character)).Rank)))) return;
 
         // An inventory item let go over the map falls under the user.
         if (p.GridTo == GridType.None && p.GridFrom == GridType.Inventory)
@@ -116,30 +137,82 @@ public partial class PlayerConnection
             return;
         }
 
-        if (!MovableGrids.Contains(p.GridFrom) || !MovableGrids.Contains(p.GridTo) || p.SlotTo < 0) return;
+        if (!MovableGrids.Contains(p.GridFrom) || !MovableGrids.Contains(p.GridTo) || to == null || p.SlotTo < 0) return;
+        // An item is worn only on the slot of its kind (a ring on RingL or RingR).
+        if (p.GridTo == GridType.Equipment && !((EquipmentSlot)p.SlotTo).ToString().StartsWith(item.Info.Type.ToString())) return;
 
-        UserItem occupant = Player.Character.Items.FirstOrDefault(x => x.Grid == p.GridTo && x.Slot == p.SlotTo && x != item);
+        UserItem occupant = to.FirstOrDefault(x => x.Grid == p.GridTo && x.Slot == p.SlotTo && x != item);
 
         if (p.GridFrom == p.GridTo)
         {
             if (occupant != null)
             {
                 occupant.Slot = item.Slot;
-                Send(new ItemSlotChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Slot = occupant.Slot });
+                SendGrid(p.GridTo, new ItemSlotChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Slot = occupant.Slot });
             }
 
             item.Slot = p.SlotTo;
-            Send(new ItemSlotChanged { Grid = item.Grid, Id = (int)item.Id, Slot = item.Slot });
+            SendGrid(p.GridTo, new ItemSlotChanged { Grid = item.Grid, Id = (int)item.Id, Slot = item.Slot });
             return;
         }
 
-        // Across grids the slot must be free; the item leaves one grid and arrives in the other.
-        if (occupant != null) return;
+        // Across grids the amount asked goes onto a matching stack up to its size, or onto a free
+        // slot; a whole item put on a worn one sends that back where the item was.
+        int amount = (int)Math.Min(p.Amount, item.Amount);
+        if (amount <= 0) return;
 
-        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+        if (occupant != null && occupant.IsMatch(item, false) && occupant.Amount < item.Info.StackSize)
+        {
+            amount = Math.Min(amount, item.Info.StackSize - occupant.Amount);
+            occupant.Amount += amount;
+            SendGrid(occupant.Grid, new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = occupant.Amount });
+            TakeItem(item, amount);
+            return;
+        }
+
+        if (occupant != null && (p.GridTo != GridType.Equipment || amount < item.Amount)) return;
+
+        if (amount < item.Amount)
+        {
+            SplitItem(item, amount, p.GridTo, p.SlotTo);
+            return;
+        }
+
+        from.Remove(item);
+        SendGrid(p.GridFrom, new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+        if (occupant != null)
+        {
+            to.Remove(occupant);
+            SendGrid(p.GridTo, new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = 0 });
+            (occupant.Grid, occupant.Slot) = (item.Grid, item.Slot);
+            from.Add(occupant);
+            SendGrid(p.GridFrom, new ItemGained { Item = occupant, Gained = false });
+        }
         item.Grid = p.GridTo;
         item.Slot = p.SlotTo;
-        Send(new ItemGained { Item = item, Gained = false });
+        to.Add(item);
+        SendGrid(p.GridTo, new ItemGained { Item = item, Gained = false });
+    }
+
+    /// <summary>Splits amount off a stack onto the first free slot of its grid.</summary>
+    public void Process(ItemSplit p)
+    {
+        if (Player == null) return;
+
+        UserItem item = Player.Character.FindItem(p.Grid, p.ItemId);
+        if (item == null || item.IsLocked || !MovableGrids.Contains(p.Grid) || p.Amount <= 0 || p.Amount >= item.Amount) return;
+
+        SplitItem(item, (int)p.Amount, item.Grid, Functions.GetFreeSlot(Player.Character.Items.Where(x => x.Grid == item.Grid)));
+    }
+
+    /// <summary>Locks or unlocks an item; a locked item is not moved, split, dropped or sold.</summary>
+    public void Process(ItemLock p)
+    {
+        UserItem item = Player?.Character.FindItem(p.Grid, p.Id);
+        if (item == null) return;
+
+        item.IsLocked = p.Lock;
+        Send(new ItemLock { Grid = item.Grid, Id = item.Id, Lock = item.IsLocked });
     }
 
     #endregion
@@ -178,7 +251,7 @@ public partial class PlayerConnection
         {
             case 1:
                 NPCResponse goods = NPCPage("Have a look at my goods.\n\n<B=0>Goodbye</B>");
-                goods.Sales = _npc.Respawn.NPC.Sales.Select(x => new ClientSale { Info = x }).ToList();
+                goods.Sales = _npc.Respawn.NPC.Sales.Select(x => new ClientSale { Info = x, AutoBuyAmount = Player.Character.AutoBuyAmounts.GetValueOrDefault(x) }).ToList();
                 Send(goods);
                 break;
             case 2:
@@ -213,6 +286,24 @@ public partial class PlayerConnection
 
         ChangeGold(-cost);
         GiveItem(new UserItem(good) { Id = _world.NextItemId(), Amount = (int)p.Amount }, true);
+    }
+
+    /// <summary>Keeps how many of one of the open NPC's auto-buy goods the character tops its bag up to.</summary>
+    public void Process(NPCAutoBuySetAmount p)
+    {
+        NPCGoodInfo good = _npc?.Respawn.NPC.Sales.FirstOrDefault(x => x.Index == p.Id && x.CanAutoBuy);
+        if (Player == null || good == null || p.Amount < 0) return;
+
+        Player.Character.AutoBuyAmounts[good] = (int)p.Amount;
+        Send(new ClientSaleUpdate { Sale = new ClientSale { Info = good, AutoBuyAmount = (int)p.Amount } });
+    }
+
+    /// <summary>Buys each row of the auto-buy list as a purchase of its own, then takes the next order.</summary>
+    public void Process(NPCAutoBuyItems p)
+    {
+        foreach (ItemAmount row in p.BuyList)
+            Process(new NPCBuyItem { Id = (int)row.Id, Amount = row.Amount });
+        Send(new NPCAutoBuyItems());
     }
 
     /// <summary>Sells inventory items to the open NPC for half their worth.</summary>
@@ -271,13 +362,17 @@ public partial class PlayerConnection
         public PlayerConnection Partner(PlayerConnection connection) => connection == First ? Second : First;
     }
 
-    /// <summary>Opens a trade with the named player, who must stand near on the same map and not be trading.</summary>
+    /// <summary>
+    /// Opens a trade with the named player, or without a name the one on the cell faced, who must stand near
+    /// on the same map and not be trading.
+    /// </summary>
     public void Process(TradeOpen p)
     {
         if (Player == null || _trade != null || Player.Dead) return;
 
-        PlayerConnection partner = _world.PlayersOn(Player.Map)
-            .FirstOrDefault(x => x != Player && string.Equals(x.Character.Name, p.Name, StringComparison.OrdinalIgnoreCase))?.Connection;
+        Point front = Player.Location.Move(Player.Direction, 1);
+        PlayerConnection partner = _world.PlayersOn(Player.Map).FirstOrDefault(x => x != Player &&
+            (string.IsNullOrEmpty(p.Name) ? x.Location == front : string.Equals(x.Character.Name, p.Name, StringComparison.OrdinalIgnoreCase)))?.Connection;
         if (partner == null || partner._trade != null || partner.Player.Dead || !partner.Player.Location.InRange(Player.Location, 3)) return;
 
         Trade trade = new() { First = this, Second = partner };

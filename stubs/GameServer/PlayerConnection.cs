@@ -99,8 +99,8 @@ public partial class PlayerConnection : Connection
             GroupMemberLimit = 11,
             MarketTax = 0.07,
             MarketDuration = TimeSpan.FromDays(7),
-            GuildCreationCost = 100000,
-            GuildCreationLevel = 20,
+            GuildCreationCost = GuildCreationCost,
+            GuildCreationLevel = GuildCreationLevel,
             GuildMemberLimit = 50,
             GuildNoticeLength = 500,
             GuildWarGoldCost = 200000,
@@ -283,6 +283,7 @@ public partial class PlayerConnection : Connection
         {
             ObjectId = Player.ObjectId, CharacterId = character.Id, Name = character.Name, Level = character.Level, Class = character.Class,
             Gender = character.Gender, MapInfo = Player.Map, Location = Player.Location, Direction = Player.Direction, Health = Player.Health,
+            BindPoint = _world.Context.GetItems<SafeZoneInfo>().First(x => x.Map == _world.StartMap),
             Mana = Player.Mana, Stats = stats, Experience = character.Experience, Gold = character.Gold, Dead = Player.Dead,
             AttackMode = character.AttackMode, PetMode = character.PetMode,
         });
@@ -292,6 +293,7 @@ public partial class PlayerConnection : Connection
             Equipment = character.Items.Where(x => x.Grid == GridType.Equipment).ToList(),
         });
         Send(new MagicList { Magics = character.Magics.ToList() });
+        SendHero();
         Send(new LightChanged { Light = _world.Light });
 
         _world.Enter(Player);
@@ -414,7 +416,7 @@ public partial class PlayerConnection : Connection
 
     /// <summary>
     /// Casts a spell the character knows if it has the mana: a healing spell heals its player target
-    /// (or the caster), any other hurts the monster aimed at.
+    /// (or the caster), any other hurts the monster aimed at or standing on the cast location.
     /// </summary>
     public void Process(Magic p)
     {
@@ -432,7 +434,7 @@ public partial class PlayerConnection : Connection
         SendLocation();
         if (magic.Cost > 0) Send(new ManaChanged { Change = -magic.Cost });
 
-        WorldObject target = _world.FindObject(p.Target);
+        WorldObject target = _world.FindObject(p.Target) ?? _world.Objects.FirstOrDefault(x => x.Map == Player.Map && x.Location == p.Location && x.Blocking);
         if (target != null && (target.Map != Player.Map || !target.Location.InRange(Player.Location, 10))) target = null;
 
         ObjectMagic cast = new() { ObjectId = Player.ObjectId, Location = Player.Location, Direction = Player.Direction, Type = p.Type, Locations = [p.Location] };
@@ -578,7 +580,7 @@ public partial class PlayerConnection : Connection
         magic.Key = p.Key;
     }
 
-    /// <summary>A dead user comes back to life at the town's start.</summary>
+    /// <summary>A dead user comes back to life at the town's start (beside it where the start is taken).</summary>
     public void Process(TownRevive p)
     {
         if (Player == null || !Player.Dead) return;
@@ -587,7 +589,8 @@ public partial class PlayerConnection : Connection
         int health = Player.Character.GetStats()[StatType.HP];
         Player.Health = health;
         Player.Map = _world.StartMap;
-        Player.Location = _world.StartLocation;
+        Player.Location = new[] { _world.StartLocation }.Concat(Enumerable.Range(1, 8).Select(x => _world.StartLocation.Move((MirDirection)x, 1)))
+            .Where(x => _world.IsFree(Player.Map, x)).DefaultIfEmpty(_world.StartLocation).First();
         Send(new MapChanged { MapInfo = Player.Map, Location = Player.Location, Direction = Player.Direction });
         Send(new ObjectRevive { ObjectId = Player.ObjectId, Location = Player.Location });
         Send(new HealthChanged { ObjectId = Player.ObjectId, Change = health });

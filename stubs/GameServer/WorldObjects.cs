@@ -39,15 +39,25 @@ public class CharacterRecord
     public DateTime LastAccess { get; set; }
     public List<UserItem> Items { get; } = new();
     public List<UserMagic> Magics { get; } = new();
+    public List<DropFilter> Filters { get; } = new();
+    /// <summary>How many of each NPC good the character tops its bag up to.</summary>
+    public Dictionary<NPCGoodInfo, int> AutoBuyAmounts { get; } = new();
+    public HeroRecord Hero { get; set; }
 
     public UserItem FindItem(GridType grid, long id) => Items.FirstOrDefault(x => x.Grid == grid && x.Id == id);
+
+    /// <summary>Adds experience and levels up as the client's level table asks (100 × level² to pass a level).</summary>
+    public void GainExperience(long amount)
+    {
+        for (Experience += amount; Experience >= 100L * Level * Level; Level++) Experience -= 100L * Level * Level;
+    }
 
     public SelectCharacterInfo ToSelectInfo(bool online) => new()
     {
         Id = Id, Name = Name, Class = Class, Gender = Gender, Level = Level, Location = Map, LastAccess = LastAccess, IsOnline = online,
     };
 
-    /// <summary>The character's stats from its class and level.</summary>
+    /// <summary>The character's stats from its class and level, with what it wears.</summary>
     public Stats GetStats()
     {
         Stats stats = new();
@@ -60,6 +70,15 @@ public class CharacterRecord
         stats.Set(StatType.MinSC, Class == MirClass.Taoist ? 1 : 0);
         stats.Set(StatType.MaxSC, Class == MirClass.Taoist ? 2 + Level / 2 : 0);
         stats.Set(StatType.MaxAC, Level / 3);
+        stats.Set(StatType.WeaponWeight, 10 + Level);
+        stats.Set(StatType.BagWeight, 40 + Level * 2);
+        foreach (UserItem item in Items.Where(x => x.Grid == GridType.Equipment))
+        {
+            stats.Add(item.Info.GetStats(Class, Level));
+            stats.Add(item.Stats);
+        }
+        stats.Set(StatType.MaxHP, stats[StatType.HP]);
+        stats.Set(StatType.MaxMP, stats[StatType.MP]);
         return stats;
     }
 }

@@ -10,6 +10,8 @@ using GameServer;
 using NPCObject = Game.Models.NPCObject;
 using MonsterObject = Game.Models.MonsterObject;
 using ItemObject = Game.Models.ItemObject;
+using PlayerObject = Game.Models.PlayerObject;
+using Shared;
 using Shared.DbModels;
 using Shared.Enums;
 using Shared.Models;
@@ -47,10 +49,10 @@ public class PlayJobTests : StandInWorld
     }
 
     /// <summary>A warrior with 5 health potions (inventory slot 0) and 100 gold, in town next to the merchant.</summary>
-    private void Start(Action<CharacterRecord> prepare = null)
+    private void Start(Action<CharacterRecord> prepare = null, MirClass job = MirClass.Warrior)
     {
         _client.Envir.Enqueue(new Login { EMailAddress = "ann@test", Password = "pass" });
-        _client.Envir.Enqueue(new CreateCharacter { Name = "Ann", Class = MirClass.Warrior, Gender = MirGender.Female });
+        _client.Envir.Enqueue(new CreateCharacter { Name = "Ann", Class = job, Gender = MirGender.Female });
         Pump(() => _world.AllCharacters.Any() && _client.Envir.Characters.Any(x => x.Id == _world.AllCharacters.Single().Id));
 
         _character = _world.AllCharacters.Single();
@@ -132,6 +134,53 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void ASwordDoubleClickedInTheBagIsWornAndLeavesTheBag()
+    {
+        Start(x => x.Items.Add(new UserItem(Info("Wooden Sword")) { Id = _world.NextItemId(), Grid = GridType.Inventory, Slot = 1 }));
+
+        _scene.InventoryWindow.Grid[1].OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+        Pump(() => _scene.CharacterWindow.Grid.Items.Count == 1);
+
+        Assert.Equal((int)EquipmentSlot.Weapon, _scene.CharacterWindow.Grid.Items.Single(x => x.Info.ItemName == "Wooden Sword").Slot);
+        Assert.Equal(0, Held(_scene.InventoryWindow.Grid, "Wooden Sword"));
+        Assert.Equal(GridType.Equipment, _character.Items.Single(x => x.Info.ItemName == "Wooden Sword").Grid);
+    }
+
+    [Fact]
+    public void AStackSplitWithShiftClickLeavesTwoStacksThatAddUp()
+    {
+        Start();
+
+        // Shift held, as the manager keeps it from the key pressed.
+        var shift = _client.Envir.DXManager.GetType().GetProperty("Shift");
+        shift.SetValue(_client.Envir.DXManager, true);
+        _scene.InventoryWindow.Grid[0].InvokeMouseClick();
+        shift.SetValue(_client.Envir.DXManager, false);
+        ItemAmountWindow window = Find<ItemAmountWindow>(_scene);
+        window.NumberPad.Value = 2;
+        window.ConfirmButton.InvokeMouseClick();
+        Pump(() => _scene.InventoryWindow.Grid.Items.Count == 2);
+
+        Assert.Equal(new[] { 3, 2 }, _scene.InventoryWindow.Grid.Items.OrderBy(x => x.Slot).Select(x => x.Amount));
+        Assert.Equal(new[] { 3, 2 }, _character.Items.OrderBy(x => x.Slot).Select(x => x.Amount));
+    }
+
+    [Fact]
+    public void PartOfAStackGoesToStorageAndTheRestMergesOntoIt()
+    {
+        Start();
+
+        _scene.StorageWindow.Show();
+        Move(_scene.InventoryWindow.Grid[0], _scene.StorageWindow.Grid[3], 2);
+        Pump(() => Held(_scene.StorageWindow.Grid, "Health Potion") == 2);
+        Assert.Equal(3, Held(_scene.InventoryWindow.Grid, "Health Potion"));
+
+        Move(_scene.InventoryWindow.Grid[0], _scene.StorageWindow.Grid[3]);
+        Pump(() => _scene.InventoryWindow.Grid.Items.Count == 0);
+        Assert.Equal(5, _scene.StorageWindow.Grid.Items.Single().Amount);
+    }
+
+    [Fact]
     public void BuyingFromTheMerchantThenSellingBackChangesGoldAndBag()
     {
         Start();
@@ -144,6 +193,7 @@ public class PlayJobTests : StandInWorld
         buy.ConfirmButton.InvokeMouseClick();
         Pump(() => Held(_scene.InventoryWindow.Grid, "Health Potion") == 8);
         Assert.Equal(100 - 30, _scene.Gold);
+        Assert.Equal("70", _scene.InventoryWindow.GoldLabel.Text);
 
         TalkToMerchant(2);
         Pump(() => _scene.NPCSellWindow.IsVisible);
@@ -153,6 +203,27 @@ public class PlayJobTests : StandInWorld
 
         Assert.Equal(70 + 4 * 10 / 2, _scene.Gold);
         Assert.Equal(_scene.Gold, _character.Gold);
+    }
+
+    [Fact]
+    public void AutoBuyTopsAPotionUpToTheAmountSetAtTheMerchant()
+    {
+        Start();
+
+        TalkToMerchant(1);
+        Pump(() => _scene.NPCBuyWindow.IsVisible && _scene.NPCBuyWindow.GoodsList.Count > 0);
+        _scene.NPCBuyWindow.BuySettingsButton.InvokeMouseClick();
+        ClientSale potion = _scene.NPCBuyWindow.GoodsList.Items.First(x => x.Info.Item.ItemName == "Health Potion");
+        _scene.NPCBuyWindow.GoodsList.SelectedItem = potion;
+        BuyItemAmountWindow amount = Find<BuyItemAmountWindow>(_scene);
+        amount.NumberPad.Value = 8;
+        amount.ConfirmButton.InvokeMouseClick();
+        Pump(() => potion.AutoBuyAmount == 8);
+
+        _scene.NPCBuyWindow.BuyAllButton.InvokeMouseClick();
+        _scene.NPCBuyWindow.AutoBuyWindow.BuyButton.InvokeMouseClick();
+        Pump(() => Held(_scene.InventoryWindow.Grid, "Health Potion") == 8 && _scene.NPCBuyWindow.AutoBuyWindow.BuyButton.IsEnabled);
+        Assert.Equal(100 - 3 * 10, _scene.Gold);
     }
 
     [Fact]
@@ -198,6 +269,37 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void FireBallFromItsKeyHurtsTheMonsterOnTheCellUnderTheMouse()
+    {
+        // A wizard outside the safe zone, below the boar (16, 14); Fire Ball is on F1.
+        Start(x => x.Location = new Point(16, 18), MirClass.Wizard);
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+
+        _scene.MapControl.MouseMapX = boar.Location.X;
+        _scene.MapControl.MouseMapY = boar.Location.Y;
+        _scene.OnKeyDown(new KeyEventArgs(Keys.F1));
+
+        Pump(() => boar.Health < boar.MaxHealth);
+    }
+
+    [Fact]
+    public void AnItemSetToNeverInTheFilterIsLeftUnnamedAndUnpicked()
+    {
+        Start();
+        ItemObject potion = null;
+        Pump(() => (potion = _scene.MapControl.Objects.OfType<ItemObject>().FirstOrDefault()) != null);
+        Assert.True(_scene.IsValidFilter(potion));
+
+        _scene.ItemFilterWindow.Show();
+        _scene.ItemFilterWindow.TypeFilter.SelectedItem = ItemType.Potion;
+        _scene.ItemFilterWindow.Grid.Cells.First(x => x.Item?.Info == potion.Item.Info).OnMouseClick(new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
+        Pump(() => _character.Filters.Any(x => x.Item == Info("Health Potion") && x.Rule == PickUpRule.Never));
+
+        Assert.False(_scene.IsValidFilter(potion));
+    }
+
+    [Fact]
     public void AutoPlayPicksTheMonsterAndFightsIt()
     {
         // Outside the town's safe zone (started inside it, auto-play does its town work first), straight
@@ -216,5 +318,61 @@ public class PlayJobTests : StandInWorld
 
         Pump(() => _scene.AutoAttack.Target == boar);
         Pump(() => boar.Health < boar.MaxHealth);
+    }
+
+    [Fact]
+    public void ABoarKilledCountsForTheAchievementAndTheHuntingLog()
+    {
+        // Straight below the boar (16, 14), which has one health left.
+        Start(x => x.Location = new Point(16, 15));
+        _world.Objects.OfType<GameServer.MonsterObject>().First(x => x.Map == _character.Map).Health = 1;
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+
+        _scene.MapControl.MouseObject = boar;
+        _scene.MapControl.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+        Pump(() => _scene.AchievementStats.Kills == 1);
+
+        _scene.HuntingLogWindow.Show();
+        Pump(() => _scene.HuntingLogWindow.KillCountLabel.Text == "1");
+        Assert.Equal(boar.MonsterInfo, _scene.HuntingLogWindow.HuntingLogList.SelectedItem);
+
+        // The rows are built again when the completed ones are shown too; "First Hunt" can now be claimed for its ruby.
+        _scene.AchievementWindow.Show();
+        _scene.AchievementWindow.ShowCompletedCheck.Checked = true;
+        AchievementInfoListItem row = Find<AchievementInfoListItem>(_scene.AchievementWindow.AchievementList);
+        AchievementInfo achievement = row.Item;
+        Assert.True(row.ActionButton.IsVisible);
+        row.ActionButton.InvokeMouseClick();
+        Pump(() => achievement.Achieved && Held(_scene.InventoryWindow.Grid, "Ruby") == 1);
+    }
+
+    [Fact]
+    public void TheHeroIsSummonedBesideTheUserWithItsSpellsAndBagAndKeepsItsAutoPotion()
+    {
+        Start();
+        Pump(() => _scene.HeroWindow.Info?.HasHero == true && _scene.HeroInventoryWindow.InventoryGrid.Items.Count > 0);
+        Assert.Contains(_scene.HeroWindow.Magics, x => x.Info.Type == MagicType.Heal);
+
+        _scene.HeroWindow.ClientArea.Children.OfType<DXButtonControl>().First().InvokeMouseClick();
+        PlayerObject hero = null;
+        Pump(() => (hero = _scene.MapControl.Objects.OfType<PlayerObject>().FirstOrDefault(x => x.IsHero)) != null && _scene.HeroWindow.Info.Summoned);
+        Assert.True(hero.Location.InRange(_scene.User.Location, 1));
+
+        Find<DXCheckControl>(_scene.HeroWindow).Checked = true;
+        Pump(() => _character.Hero.AutoPot);
+    }
+
+    [Fact]
+    public void AutoPlayStartedInTheSafeZoneGoesOutToTheMonster()
+    {
+        // In town, auto-play does its town work at the bind point the start names, then hunts.
+        Start();
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+
+        _scene.AutoControlWindow.FightButton.InvokeMouseClick();
+
+        Pump(() => _scene.AutoAttack.Target == boar);
     }
 }
