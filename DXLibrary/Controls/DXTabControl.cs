@@ -52,6 +52,8 @@ public class DXTabControl : DXControl
         Pages.Add(page);
         page.IsVisible = ActivePage == null;
         if (ActivePage == null) ActivePage = page;
+        // The buttons stay in front of the pages, so a page whose content spills past its top leaves them clickable.
+        ButtonContainer.BringToFront();
         UpdateButtons();
     }
 
