@@ -74,7 +74,7 @@ namespace Game.Scenes.Game
         {
             // The row grows with wrapped text plus 4 pixels of padding, and never shrinks below
             // one 20-pixel line.
-            Height = Math.Max(20f, Area.Height + 4f);
+            Height = Math.Max(20f, GetAutoHeight() + 4f);
         }
 
         public override bool HasMouseWheel() => true;
