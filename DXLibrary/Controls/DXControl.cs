@@ -366,8 +366,9 @@ public class DXControl : INotifyPropertyChanged, IDXObject, IDisposable
         get => _TranslationKey;
         set
         {
-            if (HasTranslationKey && Text == GetText(_TranslationKey, TranslationParameters)) Text = string.Empty;
+            string keyText = HasTranslationKey ? GetText(_TranslationKey, TranslationParameters) : null;
             _TranslationKey = value;
+            if (keyText != null && !HasTranslationKey && Text == keyText) Text = string.Empty;
             RegisterKey();
         }
     }
