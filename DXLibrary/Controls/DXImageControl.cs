@@ -55,15 +55,15 @@ public class DXImageControl : DXControl
         return index >= 0 && Library != null && Library.TryGetImage(index, out image) && image != null;
     }
 
-    /// <summary>Auto-sized controls take the image's size.</summary>
+    /// <summary>Auto-sized controls take the image's size; a control sized by a share of its parent keeps that size.</summary>
     protected void UpdateImageSize()
     {
         if (WidthSet && HeightSet) return;
         if (!TryGetImage(Index, out DXImage image)) return;
 
         bool widthSet = WidthSet, heightSet = HeightSet;
-        if (!widthSet) Width = image.Width;
-        if (!heightSet) Height = image.Height;
+        if (!widthSet && WidthPercent == 0) Width = image.Width;
+        if (!heightSet && HeightPercent == 0) Height = image.Height;
         WidthSet = widthSet;
         HeightSet = heightSet;
     }
