@@ -1,5 +1,6 @@
 // Stand-in game server: the small world it builds in code, saved as the client's encrypted
-// Data/SystemData.bin (with Data/SystemData.key) and one Maps/<FileName>.MMap per map.
+// Data/SystemData.bin (with Data/SystemData.key), one Maps/<FileName>.MMap per map and the mini map
+// libraries drawn from those maps.
 using System.Drawing;
 using Shared.DbModels;
 using Shared.Enums;
@@ -193,7 +194,44 @@ public static class WorldBuilder
             maps[map] = format;
         }
 
+        MiniMapLibraries(settings.DatabasePath, maps);
+
         return (db, maps);
+    }
+
+    /// <summary>
+    /// Writes the mini map and big map libraries (.Dxl) that are missing from the data folder: each
+    /// map's image at its MiniMap index, a few pixels per cell (the mini map's fits its window), open
+    /// cells light and walls dark.
+    /// </summary>
+    private static void MiniMapLibraries(string dataFolder, Dictionary<MapInfo, MapFormat> maps)
+    {
+        foreach (var (file, cell) in new[] { (DXImageFile.MiniMap, 4), (DXImageFile.MiniMaps, 8) })
+        {
+            string path = Path.Combine(dataFolder, Shared.Globals.LibraryPaths[file]);
+            if (File.Exists(path)) continue;
+
+            using BinaryWriter writer = new(File.Create(path));
+            writer.Write("DXL1".ToCharArray());
+            int[] positions = new int[maps.Keys.Max(x => x.MiniMap) + 1];
+            int position = 4 + 4 + positions.Length * 4;
+            foreach (KeyValuePair<MapInfo, MapFormat> map in maps)
+            {
+                positions[map.Key.MiniMap] = position;
+                position += 8 + map.Value.Width * cell * map.Value.Height * cell * 4;
+            }
+            writer.Write(positions.Length);
+            foreach (int p in positions) writer.Write(p);
+
+            foreach (MapFormat format in maps.Values)
+            {
+                writer.Write((short)(format.Width * cell)); writer.Write((short)(format.Height * cell));
+                writer.Write((short)0); writer.Write((short)0);
+                for (int y = 0; y < format.Height * cell; y++)
+                    for (int x = 0; x < format.Width * cell; x++)
+                        writer.Write(format.Walls[x / cell + y / cell * format.Width] ? unchecked((int)0xFF303030) : unchecked((int)0xFF7A8A68));
+            }
+        }
     }
 
     private static MapInfo Map(DbContext db, string fileName, string name, LightSetting light)
@@ -202,7 +240,7 @@ public static class WorldBuilder
         map.FileName = fileName;
         map.MapName = name;
         map.Light = light;
-        // Its image in the mini map library (missing art: the mini and big map draw it blank).
+        // Its image in the mini map libraries, which Build writes from the map's cells.
         map.MiniMap = map.Index;
         return map;
     }
