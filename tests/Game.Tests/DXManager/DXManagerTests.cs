@@ -123,6 +123,18 @@ public sealed class DXManagerTests : IDisposable
     }
 
     [Fact]
+    public void ImageControlSizedByAShareOfItsParentKeepsThatSizeAndAnotherTakesItsImages()
+    {
+        DXImageLibrary library = new(_manager, WriteLibrary((4, 3, 0, 0, [])));
+        DXControl parent = new(new DXSceneControl(_manager)) { Size = new Size(100, 80) };
+        DXImageControl shared = new(parent) { WidthPercent = 1F, HeightPercent = 1F, Library = library, Index = 0 };
+        DXImageControl fitted = new(parent) { Library = library, Index = 0 };
+
+        Assert.Equal(new SizeF(100, 80), shared.Area.Size);
+        Assert.Equal(new SizeF(4, 3), fitted.Area.Size);
+    }
+
+    [Fact]
     public void FileOfAnotherLayoutGivesALibraryThatDrawsNothing()
     {
         string path = Path.Combine(_folder, "Other.Dxl");
