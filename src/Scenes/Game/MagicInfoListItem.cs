@@ -178,8 +178,8 @@ namespace Game.Scenes.Game
 
             // Spell learned: the level line switches to the spell's current level and the toggle
             // shows its stored state.
-            LevelLabel.TranslationKey = LanguageKey.Level;
-            LevelLabel.TranslationParameters = new object[] { magic.Level };
+            LevelLabel.TranslationKey = LanguageKey.None;
+            LevelLabel.Text = $"{Scene.Envir.Language[LanguageKey.Level]}: {magic.Level}";
                 
             AutoUseCheckBox.Checked = magic.AutoUse;
             AutoUseCheckBox.IsEnabled = true;

@@ -308,9 +308,11 @@ public class PlayJobTests : StandInWorld
         MonsterObject boar = null;
         Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
 
-        // The basic attack is left to the automation in the magic window.
+        // The basic attack, learned, shows its level and is left to the automation in the magic window.
         _scene.MagicWindow.Show();
-        Find<MagicInfoListItem>(_scene.MagicWindow.CommonList).AutoUseCheckBox.Checked = true;
+        MagicInfoListItem basicAttack = Find<MagicInfoListItem>(_scene.MagicWindow.CommonList);
+        Assert.Equal("Level: " + _character.Magics.Single(x => x.Info.Type == MagicType.TwoHandSword).Level, basicAttack.LevelLabel.Text);
+        basicAttack.AutoUseCheckBox.Checked = true;
         Pump(() => _character.Magics.Single(x => x.Info.Type == MagicType.TwoHandSword).AutoUse);
 
         _scene.AutoControlWindow.FightButton.InvokeMouseClick();
