@@ -133,7 +133,7 @@ public partial class PlayerConnection
 
         if (p.GridTo == GridType.TradeYour)
         {
-            OfferItem(item);
+            OfferItem(item, (int)Math.Min(p.Amount, item.Amount));
             return;
         }
 
@@ -385,13 +385,21 @@ public partial class PlayerConnection
         }
     }
 
-    private void OfferItem(UserItem item)
+    private void OfferItem(UserItem item, int amount)
     {
-        if (_trade == null || !MovableGrids.Contains(item.Grid)) return;
+        if (_trade == null || !MovableGrids.Contains(item.Grid) || amount <= 0) return;
 
         _trade.Confirmed.Clear();
-        Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
-        Player.Character.Items.Remove(item);
+        if (amount < item.Amount)
+        {
+            TakeItem(item, amount);
+            item = new UserItem(item) { Id = _world.NextItemId(), Amount = amount };
+        }
+        else
+        {
+            Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+            Player.Character.Items.Remove(item);
+        }
         _trade.Items[this].Add(item);
 
         Send(new ItemGained { Item = new UserItem(item) { Grid = GridType.TradeYour, Slot = _trade.Items[this].Count - 1 }, Gained = false });

@@ -159,9 +159,11 @@ public class SocialJobTests : StandInWorld
 
         _scene.InventoryWindow.Grid[0].InvokeMouseClick();
         _scene.TradeWindow.UserItemGrid[0].InvokeMouseClick();
-        Find<ItemAmountWindow>(_scene)?.ConfirmButton.InvokeMouseClick();
+        ItemAmountWindow amount = Find<ItemAmountWindow>(_scene);
+        amount.NumberPad.Value = 2;
+        amount.ConfirmButton.InvokeMouseClick();
         AskFor(_scene.TradeWindow.UserGoldLabel, "100");
-        _bobLink.Enqueue(new ItemMove { GridFrom = GridType.Inventory, GridTo = GridType.TradeYour, ItemId = _bob.Items.Last().Id });
+        _bobLink.Enqueue(new ItemMove { GridFrom = GridType.Inventory, GridTo = GridType.TradeYour, ItemId = _bob.Items.Last().Id, Amount = 2 });
         _bobLink.Enqueue(new TradeGold { Amount = 250 });
         Pump(() => _scene.TradeWindow.PartnerGoldLabel.Text == "250" && _scene.TradeWindow.UserGoldLabel.Text == "100" && _scene.TradeWindow.PartnerItemGrid.Items.Any());
 
@@ -171,8 +173,9 @@ public class SocialJobTests : StandInWorld
 
         Assert.Equal(PlayerConnection.GuildCreationCost + 500 - 100 + 250, _scene.Gold);
         Assert.Equal(300 - 250 + 100, _bob.Gold);
-        Assert.Equal(2, _scene.InventoryWindow.Grid.Items.Single().Amount);
-        Assert.Equal(3, _bob.Items.Single(x => x.Info.ItemName == "Health Potion").Amount);
+        Assert.Equal(2, _scene.InventoryWindow.Grid.Items.Single(x => x.Info.ItemName == "Ruby").Amount);
+        Assert.Equal(1, _scene.InventoryWindow.Grid.Items.Single(x => x.Info.ItemName == "Health Potion").Amount);
+        Assert.Equal(2, _bob.Items.Single(x => x.Info.ItemName == "Health Potion").Amount);
     }
 
     [Fact]
