@@ -8,15 +8,15 @@ namespace DXLibrary.Controls;
 
 /// <summary>
 /// Text drawn with System.Drawing into the control's texture. Unless Width/Height are set the label
-/// fits its text. The text may hold colour runs (&lt;C=Red&gt;..&lt;/C&gt;, a colour name or ARGB
-/// number), item icons (&lt;ITEM=id&gt;) and buttons (&lt;B=n&gt;..&lt;/B&gt;, each a DXTextControl in
+/// fits its text. The text may hold colour runs (&lt;C=Red&gt;..&lt;/C&gt; or &lt;COLOUR=Red&gt;..&lt;/COLOUR&gt;,
+/// a colour name or ARGB number), item icons (&lt;ITEM=id&gt;) and buttons (&lt;B=n&gt;..&lt;/B&gt;, each a DXTextControl in
 /// Buttons). TextX/TextY and the Text*Percent/Pivot values place the text inside the label.
 /// </summary>
 public class DXLabelControl : DXControl
 {
     private static readonly Graphics Measure = Graphics.FromImage(new Bitmap(1, 1));
     private static readonly StringFormat TextFormat = CreateTextFormat();
-    private static readonly Regex Markup = new(@"<(C|ITEM|B)=([^>]*)>|</(C|B)>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex Markup = new(@"<(C|COLOUR|ITEM|B)=([^>]*)>|</(C|COLOUR|B)>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     public float FontSize { get => _FontSize; set { if (SetProperty(ref _FontSize, value)) UpdateLabel(); } }
     private float _FontSize = 9F;
@@ -205,7 +205,7 @@ public class DXLabelControl : DXControl
 
             if (match.Groups[3].Success)
             {
-                if (match.Groups[3].Value.Equals("C", StringComparison.OrdinalIgnoreCase))
+                if (!match.Groups[3].Value.Equals("B", StringComparison.OrdinalIgnoreCase))
                     colour = colours.Count > 0 ? colours.Pop() : null;
                 else
                     button = -1;
@@ -216,6 +216,7 @@ public class DXLabelControl : DXControl
             switch (match.Groups[1].Value.ToUpperInvariant())
             {
                 case "C":
+                case "COLOUR":
                     colours.Push(colour);
                     colour = ParseColour(value);
                     break;

@@ -105,6 +105,11 @@ public sealed class DXControlTests : IDisposable
         label.Width = 50;
         label.Text = "Another rather long text for the label";
         Assert.Equal(50, label.Width);
+
+        // Colour runs, written either way, take no room of their own.
+        float plain = new DXLabelControl(_scene) { Text = "Durability 2/2" }.Width;
+        Assert.Equal(plain, new DXLabelControl(_scene) { Text = "Durability <C=Red>2/2</C>" }.Width);
+        Assert.Equal(plain, new DXLabelControl(_scene) { Text = "Durability <COLOUR=WHITE>2/2</COLOUR>" }.Width);
     }
 
     [Fact]
