@@ -155,12 +155,12 @@ public class DXListBoxControl<T> : DXControl
                     rowControl.Width = Area.Width - (ScrollBar.IsVisible ? ScrollBar.Area.Width : 0) - rowControl.X;
                 }
 
-                // A row given the entry it already shows is still redrawn, as the entry may have changed.
-                if (this[index] != null && EqualityComparer<T>.Default.Equals(row.Item, this[index])) rowControl.RaisePropertyChanged(nameof(row.Item));
+                // A row given the entry it already shows (or still waits for) is still redrawn, shown, as the entry may have changed.
+                rowControl.IsVisible = true;
+                if (EqualityComparer<T>.Default.Equals(row.Item, this[index])) rowControl.RaisePropertyChanged(nameof(row.Item));
                 else row.Item = this[index];
                 row.Selected = IsSelected(row.Item);
                 rowControl.Y = y;
-                rowControl.IsVisible = true;
                 y += rowControl.Area.Height;
                 if (y <= Area.Height) shown++;
             }

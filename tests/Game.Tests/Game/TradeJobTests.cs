@@ -68,9 +68,10 @@ public class TradeJobTests : StandInWorld
         bob.Process(new MarketPlaceSellOrder { Grid = GridType.Inventory, ItemId = seller.Items.Last().Id, Amount = 3, PriceEach = 30 });
         Start();
 
+        // The search the window makes as it opens shows the rubies; a search after it shows them again.
         _scene.MarketWindow.Show();
+        Pump(() => _scene.MarketWindow.MarketListings.Count == 1 && _scene.MarketWindow.MarketListings[0] != null);
         _scene.MarketWindow.ItemNameSearchEdit.Text = "rub";
-        Pump(() => _scene.MarketWindow.SearchButton.IsEnabled);
         _scene.MarketWindow.SearchButton.InvokeMouseClick();
         Pump(() => _scene.MarketWindow.MarketListings.Count == 1 && _scene.MarketWindow.MarketListings[0] != null);
         Assert.Equal(30, _scene.MarketWindow.MarketListings[0].Price);
