@@ -761,12 +761,12 @@ public partial class GameScene : DXSceneControl
         MainUI.QuestAlert.IsVisible = Envir.Context.GetItems<QuestInfo>().Any(ShowQuestAlert);
 
         // Map markers are redrawn because quest state can change what an object shows.
-        foreach (KeyValuePair<MapObject, DXControl> pair in BigMapWindow.MapObjects)
+        foreach (KeyValuePair<MapObject, DXControl> pair in BigMapWindow.MapObjects.ToList())
         {
             BigMapWindow.ObjectUpdate(pair.Key);
         }
 
-        foreach (KeyValuePair<MapObject, DXControl> pair in MiniMapWindow.MapObjects)
+        foreach (KeyValuePair<MapObject, DXControl> pair in MiniMapWindow.MapObjects.ToList())
         {
             MiniMapWindow.ObjectUpdate(pair.Key);
         }
@@ -796,12 +796,12 @@ public partial class GameScene : DXSceneControl
             QuestWindow.UpdateDisplay();
             MainUI.QuestAlert.IsVisible = Envir.Context.GetItems<QuestInfo>().Any(ShowQuestAlert);
 
-            foreach (KeyValuePair<MapObject, DXControl> pair in BigMapWindow.MapObjects)
+            foreach (KeyValuePair<MapObject, DXControl> pair in BigMapWindow.MapObjects.ToList())
             {
                 BigMapWindow.ObjectUpdate(pair.Key);
             }
 
-            foreach (KeyValuePair<MapObject, DXControl> pair in MiniMapWindow.MapObjects)
+            foreach (KeyValuePair<MapObject, DXControl> pair in MiniMapWindow.MapObjects.ToList())
             {
                 MiniMapWindow.ObjectUpdate(pair.Key);
             }

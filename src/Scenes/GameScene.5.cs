@@ -77,12 +77,12 @@ namespace Game.Scenes
 
             // Every marker on both maps is refreshed because quest state can change the marker
             // shown for any map object, not only the quest's own target.
-            foreach (KeyValuePair<MapObject, DXControl> mapObject in BigMapWindow.MapObjects)
+            foreach (KeyValuePair<MapObject, DXControl> mapObject in BigMapWindow.MapObjects.ToList())
             {
                 BigMapWindow.ObjectUpdate(mapObject.Key);
             }
 
-            foreach (KeyValuePair<MapObject, DXControl> mapObject in MiniMapWindow.MapObjects)
+            foreach (KeyValuePair<MapObject, DXControl> mapObject in MiniMapWindow.MapObjects.ToList())
             {
                 MiniMapWindow.ObjectUpdate(mapObject.Key);
             }
@@ -102,12 +102,12 @@ namespace Game.Scenes
             QuestTrackerWindow.UpdateDisplay();
             QuestWindow.UpdateDisplay();
 
-            foreach (KeyValuePair<MapObject, DXControl> mapObject in BigMapWindow.MapObjects)
+            foreach (KeyValuePair<MapObject, DXControl> mapObject in BigMapWindow.MapObjects.ToList())
             {
                 BigMapWindow.ObjectUpdate(mapObject.Key);
             }
 
-            foreach (KeyValuePair<MapObject, DXControl> mapObject in MiniMapWindow.MapObjects)
+            foreach (KeyValuePair<MapObject, DXControl> mapObject in MiniMapWindow.MapObjects.ToList())
             {
                 MiniMapWindow.ObjectUpdate(mapObject.Key);
             }
