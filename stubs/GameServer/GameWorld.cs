@@ -113,6 +113,10 @@ public class GameWorld
         return !Objects.Any(x => x.Map == map && x.Location == location && x.Blocking);
     }
 
+    /// <summary>The free cells next to a location, clockwise from the one above it.</summary>
+    public IEnumerable<Point> FreeCellsAround(MapInfo map, Point location) =>
+        Enum.GetValues(typeof(MirDirection)).Cast<MirDirection>().Select(x => location.Move(x, 1)).Where(x => IsFree(map, x));
+
     public bool InSafeZone(MapInfo map, Point location) =>
         Context.GetItems<SafeZoneInfo>().Any(x => x.Map == map && location.InRange(new Point(x.X, x.Y), x.Size));
 
@@ -185,8 +189,7 @@ public class GameWorld
 
         // Every drop falls, each one in two times, beside the monster (off its home, where it comes back); gold comes as a
         // handful by the monster's level.
-        Point spot = Enumerable.Range(1, 8).Select(x => monster.Location.Move((MirDirection)x, 1))
-            .Where(x => x != monster.Home && IsFree(monster.Map, x)).DefaultIfEmpty(monster.Location).First();
+        Point spot = FreeCellsAround(monster.Map, monster.Location).Where(x => x != monster.Home).DefaultIfEmpty(monster.Location).First();
         foreach (DropInfo drop in monster.Info.Drops)
         {
             if (Random.Next(2) == 0) continue;

@@ -36,7 +36,7 @@ public partial class PlayerConnection
         {
             HasHero = true, Name = hero.Name, Class = hero.Class, Gender = hero.Gender, Level = hero.Level, Health = stats[StatType.HP],
             MaxHealth = stats[StatType.HP], Mana = stats[StatType.MP], MaxMana = stats[StatType.MP], Experience = hero.Experience,
-            MaxExperience = 100L * hero.Level * hero.Level, Summoned = _hero != null, AutoPot = hero.AutoPot, AutoHPPercent = hero.AutoHPPercent,
+            MaxExperience = hero.MaxExperience, Summoned = _hero != null, AutoPot = hero.AutoPot, AutoHPPercent = hero.AutoHPPercent,
         };
     }
 
@@ -64,8 +64,7 @@ public partial class PlayerConnection
             DismissHero();
         else
         {
-            Point location = Enum.GetValues(typeof(MirDirection)).Cast<MirDirection>().Select(x => Player.Location.Move(x, 1))
-                .FirstOrDefault(x => _world.IsFree(Player.Map, x));
+            Point location = _world.FreeCellsAround(Player.Map, Player.Location).FirstOrDefault();
             if (Player.Dead || location.IsEmpty) return;
 
             _hero = new HeroObject { ObjectId = _world.NextObjectId(), Character = Player.Character.Hero, Map = Player.Map, Location = location, Direction = Player.Direction };
@@ -112,10 +111,13 @@ public class HeroObject : WorldObject
     public HeroRecord Character { get; init; }
     public override bool Blocking => true;
 
-    public override IPacket GetInfoPacket() => new ObjectPlayer
+    public override IPacket GetInfoPacket()
     {
-        Id = ObjectId, MapInfo = Map, Location = Location, Direction = Direction, Name = Character.Name, Level = Character.Level,
-        Gender = Character.Gender, Class = Character.Class, Health = Character.GetStats()[StatType.HP], MaxHealth = Character.GetStats()[StatType.HP],
-        IsHero = true,
-    };
+        int health = Character.GetStats()[StatType.HP];
+        return new ObjectPlayer
+        {
+            Id = ObjectId, MapInfo = Map, Location = Location, Direction = Direction, Name = Character.Name, Level = Character.Level,
+            Gender = Character.Gender, Class = Character.Class, Health = health, MaxHealth = health, IsHero = true,
+        };
+    }
 }

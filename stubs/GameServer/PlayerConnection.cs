@@ -589,8 +589,8 @@ public partial class PlayerConnection : Connection
         int health = Player.Character.GetStats()[StatType.HP];
         Player.Health = health;
         Player.Map = _world.StartMap;
-        Player.Location = new[] { _world.StartLocation }.Concat(Enumerable.Range(1, 8).Select(x => _world.StartLocation.Move((MirDirection)x, 1)))
-            .Where(x => _world.IsFree(Player.Map, x)).DefaultIfEmpty(_world.StartLocation).First();
+        Player.Location = new[] { _world.StartLocation }.Where(x => _world.IsFree(Player.Map, x))
+            .Concat(_world.FreeCellsAround(Player.Map, _world.StartLocation)).DefaultIfEmpty(_world.StartLocation).First();
         Send(new MapChanged { MapInfo = Player.Map, Location = Player.Location, Direction = Player.Direction });
         Send(new ObjectRevive { ObjectId = Player.ObjectId, Location = Player.Location });
         Send(new HealthChanged { ObjectId = Player.ObjectId, Change = health });

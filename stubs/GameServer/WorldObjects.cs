@@ -46,10 +46,13 @@ public class CharacterRecord
 
     public UserItem FindItem(GridType grid, long id) => Items.FirstOrDefault(x => x.Grid == grid && x.Id == id);
 
-    /// <summary>Adds experience and levels up as the client's level table asks (100 × level² to pass a level).</summary>
+    /// <summary>The experience that passes the current level, as the client's level table has it (100 × level²).</summary>
+    public long MaxExperience => 100L * Level * Level;
+
+    /// <summary>Adds experience and levels up as the client's level table asks.</summary>
     public void GainExperience(long amount)
     {
-        for (Experience += amount; Experience >= 100L * Level * Level; Level++) Experience -= 100L * Level * Level;
+        for (Experience += amount; Experience >= MaxExperience; Level++) Experience -= MaxExperience;
     }
 
     public SelectCharacterInfo ToSelectInfo(bool online) => new()
