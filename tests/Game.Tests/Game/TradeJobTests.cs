@@ -112,7 +112,8 @@ public class TradeJobTests : StandInWorld
         Assert.Equal("Spell Book", book.Item.ItemName);
 
         Buy(_scene.GameStoreWindow.ItemPanels[0], 1);
-        Pump(() => Held("Spell Book") == 1);
+        // The sale's count comes in a packet after the book's, maybe a frame later.
+        Pump(() => Held("Spell Book") == 1 && book.Sale != null);
 
         Assert.Equal(100 - 50, _scene.Gold);
         Assert.Equal(1, book.Sale.PurchaseCount);
