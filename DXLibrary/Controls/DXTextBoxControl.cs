@@ -325,7 +325,7 @@ public class DXNumberBox<T> : DXTextBoxControl where T : struct, IComparable<T>
 
     private bool _reading;
 
-    /// <summary>Typed text becomes Value; a number out of range is put back in range.</summary>
+    /// <summary>Typed text becomes Value; a number above MaxValue is put back in range, one below MinValue stays as typed (Value keeps the last number in range).</summary>
     private void ReadText()
     {
         if (_reading) return;
@@ -344,7 +344,7 @@ public class DXNumberBox<T> : DXTextBoxControl where T : struct, IComparable<T>
                 return;
             }
 
-            Value = parsed;
+            if (parsed.CompareTo(MinValue) >= 0) Value = parsed;
         }
         finally
         {

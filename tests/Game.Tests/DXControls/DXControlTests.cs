@@ -254,6 +254,20 @@ public sealed class DXControlTests : IDisposable
     }
 
     [Fact]
+    public void NumberBox_KeepsANumberBelowItsMinimumWhileItIsTyped()
+    {
+        DXNumberBox<int> box = new(_scene, 50, 90);
+
+        box.SetFocus();
+        box.TextBox.SelectAll();
+        Type("7");
+        Assert.Equal("7", box.Text);
+
+        Type("0");
+        Assert.Equal(70, box.Value);
+    }
+
+    [Fact]
     public void ListBox_SelectsClickedRowsAndScrolls()
     {
         DXListBoxControl<string> list = new(_scene) { Width = 100, Height = 18 * 3 };
