@@ -405,6 +405,7 @@ public class DXNumberPadControl : DXControl
                 Text = key,
             };
             button.MouseClick += (_, _) => Press(key);
+            button.MouseDoubleClick += (_, _) => Press(key);
         }
 
         DXButtonControl max = new(this)
