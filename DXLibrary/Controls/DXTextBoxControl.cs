@@ -112,7 +112,7 @@ public class DXTextBoxControl : DXControl
         if (e.Handled) return;
 
         base.OnKeyPress(e);
-        if (e.Handled || !FinalEnabled || !IsActive) return;
+        if (e.Handled || !FinalEnabled || !IsActive || Manager.Alt && !Manager.Ctrl) return;
 
         switch (e.KeyChar)
         {
