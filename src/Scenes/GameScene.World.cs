@@ -63,6 +63,13 @@ public partial class GameScene
         UpdateSafeZoneBuff();
     }
 
+    public void Process(StatsUpdate p)
+    {
+        User.Stats = p.Stats;
+        User.MaxHealth = User.Stats[StatType.HP];
+        CharacterWindow.UpdateStats();
+    }
+
     #region Objects coming into view
 
     /// <summary>Puts a new object on the map in place of any older copy with its id.</summary>

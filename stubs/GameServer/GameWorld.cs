@@ -183,7 +183,7 @@ public class GameWorld
         Broadcast(monster.Map, new ObjectDied { ObjectId = monster.ObjectId, Location = monster.Location, Direction = monster.Direction });
 
         long experience = monster.Info.Level * 10L;
-        attacker.Character.GainExperience(experience);
+        if (attacker.Character.GainExperience(experience)) attacker.Connection.Send(new StatsUpdate { Stats = attacker.Character.GetStats() });
         attacker.Connection.Send(new GainExperience { Amount = experience });
         attacker.Connection.MonsterKilled(monster);
 

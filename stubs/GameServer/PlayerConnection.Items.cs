@@ -192,6 +192,7 @@ public partial class PlayerConnection
         item.Slot = p.SlotTo;
         to.Add(item);
         SendGrid(p.GridTo, new ItemGained { Item = item, Gained = false });
+        if (p.GridFrom == GridType.Equipment || p.GridTo == GridType.Equipment) Send(new StatsUpdate { Stats = Player.Character.GetStats() });
     }
 
     /// <summary>Splits amount off a stack onto the first free slot of its grid.</summary>

@@ -71,7 +71,7 @@ public partial class PlayerConnection
                     ChangeGold(reward.Amount);
                     break;
                 case ItemEffect.Experience:
-                    Player.Character.GainExperience(reward.Amount);
+                    if (Player.Character.GainExperience(reward.Amount)) Send(new StatsUpdate { Stats = Player.Character.GetStats() });
                     Send(new GainExperience { Amount = reward.Amount });
                     break;
                 default:

@@ -49,10 +49,12 @@ public class CharacterRecord
     /// <summary>The experience that passes the current level, as the client's level table has it (100 × level²).</summary>
     public long MaxExperience => 100L * Level * Level;
 
-    /// <summary>Adds experience and levels up as the client's level table asks.</summary>
-    public void GainExperience(long amount)
+    /// <summary>Adds experience and levels up as the client's level table asks; true when a level was gained.</summary>
+    public bool GainExperience(long amount)
     {
+        int level = Level;
         for (Experience += amount; Experience >= MaxExperience; Level++) Experience -= MaxExperience;
+        return Level > level;
     }
 
     public SelectCharacterInfo ToSelectInfo(bool online) => new()

@@ -334,6 +334,12 @@ public class CharacterItems : IPacket
     public List<UserItem> AutoBuff { get; set; } = new();
 }
 
+/// <summary>The user's stats, sent again when what it wears or its level changes them.</summary>
+public class StatsUpdate : IPacket
+{
+    public Stats Stats { get; set; }
+}
+
 public class LevelUp : IPacket
 {
     public int Level { get; set; }

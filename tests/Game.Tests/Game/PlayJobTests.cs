@@ -147,6 +147,37 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void TheStatsTabShowsTheServersStatsAfterTheSwordIsWornAndTakenOffAndALevelIsGained()
+    {
+        // Straight below the boar (16, 14), ten experience short of level 2.
+        Start(x =>
+        {
+            x.Location = new Point(16, 15);
+            x.Experience = 90;
+            x.Items.Add(new UserItem(Info("Wooden Sword")) { Id = _world.NextItemId(), Grid = GridType.Inventory, Slot = 1 });
+        });
+        _scene.CharacterWindow.Show();
+        DXLabelControl dc = _scene.CharacterWindow.StatLabels[StatType.MinDC], health = _scene.CharacterWindow.StatLabels[StatType.MaxHP];
+        Assert.Equal("1-5", dc.Text);
+
+        // The sword brings 4 more DC.
+        _scene.InventoryWindow.Grid[1].OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+        Pump(() => dc.Text == "1-9");
+        Move(_scene.CharacterWindow.Grid[Equipment.Weapon], _scene.InventoryWindow.Grid[1]);
+        Pump(() => dc.Text == "1-5");
+
+        // The boar, with one health left, is killed for 30 experience; a warrior's level brings 15 health.
+        Assert.Equal("65", health.Text);
+        _world.Objects.OfType<GameServer.MonsterObject>().First(x => x.Map == _character.Map).Health = 1;
+        MonsterObject boar = null;
+        Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
+        _scene.MapControl.MouseObject = boar;
+        _scene.MapControl.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+        Pump(() => health.Text == "80");
+        Assert.Equal(80, _scene.User.MaxHealth);
+    }
+
+    [Fact]
     public void AStackSplitWithShiftClickLeavesTwoStacksThatAddUp()
     {
         Start();
