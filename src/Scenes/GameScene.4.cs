@@ -465,6 +465,7 @@ public partial class GameScene : DXSceneControl
                 p.Amount,
                 Envir.ExperienceItemInfo));
 
+        CharacterWindow.UpdateStats();
     }
 
     public virtual void Process(GainGold p)
