@@ -79,6 +79,8 @@ public class CharacterRecord
         stats.Set(StatType.BagWeight, 40 + Level * 2);
         // The bag's cells, as many as the inventory window's grid holds (auto town reads a full bag from it).
         stats.Set(StatType.Slot, 40);
+        stats.Set(StatType.MarketSellLimit, 10);
+        stats.Set(StatType.MarketBuyLimit, 10);
         foreach (UserItem item in Items.Where(x => x.Grid == GridType.Equipment))
         {
             stats.Add(item.Info.GetStats(Class, Level));
