@@ -159,7 +159,8 @@ namespace Game.Scenes.Game
                 X = 23,
                 Y = 3,
                 Index = 57,
-                Format = "{3:n0}"
+                Format = "{3:n0}",
+                MaxValue = Grid.GridLength,
             };
 
             // Hook AutoSort changed so we can save the setting

@@ -116,6 +116,7 @@ namespace Game.Scenes.Game
                 },
 
                 Format = "{3:n0}",
+                MaxValue = Scene.InventoryWindow.Grid.GridLength,
             };
 
             LevelLabel = new DXLabelControl(this)
