@@ -208,6 +208,7 @@ public class GameWorld
 
         Broadcast(player.Map, new ObjectStruck { ObjectId = player.ObjectId, Location = player.Location, Direction = player.Direction, AttackerId = attacker.ObjectId });
         Broadcast(player.Map, new HealthChanged { ObjectId = player.ObjectId, Change = -damage });
+        player.Connection.Wear(EquipmentSlot.Armour);
 
         if (player.Dead)
             Broadcast(player.Map, new ObjectDied { ObjectId = player.ObjectId, Location = player.Location, Direction = player.Direction });

@@ -411,7 +411,18 @@ public partial class PlayerConnection : Connection
         if (magic != null)
             damage += magic.Info.GetMinPower(magic.Level) + _world.Random.Next(magic.Info.GetMaxPower(magic.Level) - magic.Info.GetMinPower(magic.Level) + 1);
 
+        Wear(EquipmentSlot.Weapon);
         _world.Damage(target, damage, Player);
+    }
+
+    /// <summary>A hit wears the item worn in the slot by a point of its durability panel (a hundredth of its kind's durability), down to 0.</summary>
+    public void Wear(EquipmentSlot slot)
+    {
+        UserItem item = Player.Character.Items.FirstOrDefault(x => x.Grid == GridType.Equipment && x.Slot == (int)slot);
+        if (item == null || item.Durability <= 0) return;
+
+        item.Durability = Math.Max(0, item.Durability - item.Info.Durability / 100);
+        Send(new ItemDurabilityChanged { Grid = item.Grid, Id = item.Id, Durability = item.Durability });
     }
 
     /// <summary>
