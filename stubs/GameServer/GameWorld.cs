@@ -175,6 +175,7 @@ public class GameWorld
 
         Broadcast(monster.Map, new ObjectStruck { ObjectId = monster.ObjectId, Location = monster.Location, Direction = monster.Direction, AttackerId = attacker.ObjectId });
         Broadcast(monster.Map, new HealthChanged { ObjectId = monster.ObjectId, Change = -damage });
+        attacker.Connection.Fought(monster, damage, 0);
 
         if (!monster.Dead) return;
 
@@ -209,6 +210,7 @@ public class GameWorld
         Broadcast(player.Map, new ObjectStruck { ObjectId = player.ObjectId, Location = player.Location, Direction = player.Direction, AttackerId = attacker.ObjectId });
         Broadcast(player.Map, new HealthChanged { ObjectId = player.ObjectId, Change = -damage });
         player.Connection.Wear(EquipmentSlot.Armour);
+        if (attacker is MonsterObject monster) player.Connection.Fought(monster, 0, damage);
 
         if (player.Dead)
             Broadcast(player.Map, new ObjectDied { ObjectId = player.ObjectId, Location = player.Location, Direction = player.Direction });

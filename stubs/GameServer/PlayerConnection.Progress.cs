@@ -42,12 +42,29 @@ public partial class PlayerConnection
         Record.Stats.Kills++;
         Send(new AchievementStatsUpdate { Stats = Record.Stats });
 
-        MonsterInfo info = monster.Info.HuntingLog ?? monster.Info;
-        if (!Record.HuntingLogs.TryGetValue(info, out UserHuntingLog log)) Record.HuntingLogs[info] = log = new UserHuntingLog { Monster = info };
+        UserHuntingLog log = HuntingLog(monster);
         log.KillCount++;
         log.Experience += monster.Info.Level * 10L;
-        log.Complete = info.HuntingLogExperience > 0 && log.Experience >= info.HuntingLogExperience;
+        log.Complete = log.Monster.HuntingLogExperience > 0 && log.Experience >= log.Monster.HuntingLogExperience;
         Send(new HuntingLogList { List = Record.HuntingLogs.Values.ToList() });
+    }
+
+    /// <summary>A hit in a fight counts in the monster's hunting log: the damage the character dealt or took, and its death by it.</summary>
+    public void Fought(MonsterObject monster, int dealt, int taken)
+    {
+        UserHuntingLog log = HuntingLog(monster);
+        log.DamageDealt += dealt;
+        log.DamageTaken += taken;
+        if (taken > 0 && Player.Dead) log.DeathCount++;
+        Send(new HuntingLogList { List = Record.HuntingLogs.Values.ToList() });
+    }
+
+    /// <summary>The hunting log of the monster (or of the one it counts toward), begun at its first use.</summary>
+    private UserHuntingLog HuntingLog(MonsterObject monster)
+    {
+        MonsterInfo info = monster.Info.HuntingLog ?? monster.Info;
+        if (!Record.HuntingLogs.TryGetValue(info, out UserHuntingLog log)) Record.HuntingLogs[info] = log = new UserHuntingLog { Monster = info };
+        return log;
     }
 
     /// <summary>Claims an achievement whose count has reached its target: it is marked achieved and its rewards for the class are given.</summary>
