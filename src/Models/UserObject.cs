@@ -193,7 +193,7 @@ public class UserObject : PlayerObject
     public void ChangeMap(MapInfo map, Point location, MirDirection direction)
     {
         foreach (MapObject ob in MapControl.Objects.ToList())
-            if (ob != this) ob.Remove();
+            if (ob != this) Scene.Process(new ObjectRemove { ObjectId = ob.Id });
 
         ActionList.Clear();
         ActionSentTime = DateTime.MinValue;
