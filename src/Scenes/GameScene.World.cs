@@ -219,6 +219,7 @@ public partial class GameScene
         ob.ActionList.Add(new ActionInformation { Action = MirAction.Revive, MapInfo = ob.MapInfo, Location = p.Location, Direction = ob.Direction });
         ob.FinalLocation = p.Location;
         ob.Dead = false;
+        ob.UpdateMaps();
 
         if (ob == User)
         {
