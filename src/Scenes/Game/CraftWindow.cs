@@ -329,6 +329,7 @@ public class CraftWindow : DXWindowControl
     public override void Show()
     {
         base.Show();
+        AutoSelect();
 
         Scene.WindowOpened(WindowType.CraftWindow);
     }
