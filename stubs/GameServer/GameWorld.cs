@@ -182,9 +182,9 @@ public class GameWorld
         monster.CorpseTime = Time.CurrentTime.AddSeconds(10);
         Broadcast(monster.Map, new ObjectDied { ObjectId = monster.ObjectId, Location = monster.Location, Direction = monster.Direction });
 
-        long experience = monster.Info.Level * 10L;
+        long tax = attacker.Connection.GuildTax(monster.Info.Level * 10L, false), experience = monster.Info.Level * 10L - tax;
         attacker.Character.GainExperience(experience);
-        attacker.Connection.Send(new GainExperience { Amount = experience });
+        attacker.Connection.Send(new GainExperience { Amount = experience, Tax = tax });
         attacker.Connection.MonsterKilled(monster);
 
         // Every drop falls, each one in two times, beside the monster (off its home, where it comes back); gold comes as a

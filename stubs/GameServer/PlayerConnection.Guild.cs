@@ -26,14 +26,16 @@ public class GuildMemberRecord
 {
     public CharacterRecord Character { get; init; }
     public GuildRank Rank { get; set; }
+    public long GoldGained { get; set; }
+    public long ExperienceGained { get; set; }
 }
 
 public partial class PlayerConnection
 {
     // As the server's SharedSettings tell the client.
     public const int GuildCreationCost = 100, GuildCreationLevel = 2, GuildMemberLimit = 50, GuildNoticeLength = 500;
-    // As the server's SharedSettings tell the client.
-    public const long GuildWarGoldCost = 200000, GuildWarExperienceCost = 1000;
+    // As the server's SharedSettings tell the client: a few hunts' taxes.
+    public const long GuildWarGoldCost = 100, GuildWarExperienceCost = 30;
     public static readonly TimeSpan GuildWarDuration = TimeSpan.FromHours(2);
     /// <summary>The slots the guild window's storage bar counts against.</summary>
     public const int GuildStorageLimit = 100;
@@ -70,6 +72,7 @@ public partial class PlayerConnection
             Name = member.Character.Name, Class = member.Character.Class, Level = member.Character.Level, Rank = member.Rank, IsOnline = online,
             LastOnline = online ? _world.Time.CurrentTime : member.Character.LastAccess,
             MapInfo = player?.Map ?? member.Character.Map, Location = player?.Location ?? member.Character.Location,
+            GuildGoldGained = member.GoldGained, GuildExperienceGained = member.ExperienceGained,
         };
     }
 
@@ -251,6 +254,27 @@ public partial class PlayerConnection
         GuildMemberRecord heir = guild.Members.OrderBy(x => x.Rank).First();
         heir.Rank = GuildRank.RankLeader;
         SendGuild(guild, new GuildMemberUpdate { Member = RowOf(heir, Online(heir.Character) != null) });
+    }
+
+    /// <summary>
+    /// Takes the guild's tax (the percentage its notice sets) off a member's gain of gold or experience
+    /// into the guild, and tells the members; returns the tax.
+    /// </summary>
+    public long GuildTax(long amount, bool gold)
+    {
+        GuildRecord guild = GuildOf(Player.Character);
+        long tax = guild == null ? 0 : amount * (gold ? guild.GoldTax : guild.ExperienceTax) / 100;
+        if (tax <= 0) return 0;
+
+        GuildMemberRecord member = Membership(guild);
+        if (gold) (guild.Gold, member.GoldGained) = (guild.Gold + tax, member.GoldGained + tax);
+        else (guild.Experience, member.ExperienceGained) = (guild.Experience + tax, member.ExperienceGained + tax);
+        SendGuild(guild, new GuildStorageUpdate
+        {
+            GuildGold = guild.Gold, GuildExperience = guild.Experience,
+            Updates = [new GuildStorageMemberUpdate { Name = member.Character.Name, GuildGoldGained = member.GoldGained, GuildExperienceGained = member.ExperienceGained }],
+        });
+        return tax;
     }
 
     /// <summary>A leader unlocks a skill the guild lacks (after the one before it) with the guild's gold and experience.</summary>

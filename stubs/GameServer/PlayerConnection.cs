@@ -103,8 +103,8 @@ public partial class PlayerConnection : Connection
             GuildCreationLevel = GuildCreationLevel,
             GuildMemberLimit = 50,
             GuildNoticeLength = 500,
-            GuildWarGoldCost = 200000,
-            GuildWarExperienceCost = 1000,
+            GuildWarGoldCost = GuildWarGoldCost,
+            GuildWarExperienceCost = GuildWarExperienceCost,
             ProtectionExperienceRate = 1,
             ProtectionDropRate = 1,
             Launched = true,
@@ -481,8 +481,9 @@ public partial class PlayerConnection : Connection
 
         if (ob.Item.Info.Effect == ItemEffect.Gold)
         {
-            Player.Character.Gold += ob.Item.Amount;
-            Send(new GainGold { Amount = ob.Item.Amount });
+            long tax = GuildTax(ob.Item.Amount, true);
+            Player.Character.Gold += ob.Item.Amount - tax;
+            Send(new GainGold { Amount = ob.Item.Amount - tax, Tax = tax });
             return;
         }
 

@@ -217,4 +217,24 @@ public class SocialJobTests : StandInWorld
         Assert.Equal(4, _scene.GuildWindow.Guild.Storage.Single().Slot);
         Assert.DoesNotContain(item, _bob.Items);
     }
+
+    [Fact]
+    public void TheGoldTaxTheLeaderSetsIsTakenFromAPickUpIntoTheGuildGold()
+    {
+        _scene.GuildWindow.CreateGuildNameTextBox.Text = "Wolves";
+        _scene.GuildWindow.CreateGuildButton.InvokeMouseClick();
+        Pump(() => _scene.GuildWindow.Guild != null);
+        _scene.GuildWindow.InfoEditNoticeButton.InvokeMouseClick();
+        _scene.GuildWindow.InfoGoldTaxBox.Value = 10;
+        _scene.GuildWindow.InfoSaveNoticeButton.InvokeMouseClick();
+
+        ItemInfo gold = _world.Context.GetItems<ItemInfo>().Single(x => x.Effect == ItemEffect.Gold);
+        _world.DropItem(new UserItem(gold) { Id = _world.NextItemId(), Amount = 50 }, _world.StartMap, _scene.User.Location);
+        Pump(() => _scene.MapControl.ObjectsRows[_scene.User.Location.X, _scene.User.Location.Y]?.OfType<Models.ItemObject>().Any() == true);
+        _scene.PickUp();
+        Pump(() => _scene.GuildWindow.Guild.GuildGold == 5);
+
+        Assert.Equal(500 + 45, _scene.Gold);
+        Assert.Equal(5, _scene.GuildWindow.Guild.Members.Single().GuildGoldGained);
+    }
 }
