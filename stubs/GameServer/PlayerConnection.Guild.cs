@@ -20,6 +20,7 @@ public class GuildRecord
     public List<GuildMemberRecord> Members { get; } = new();
     public List<GuildSkillInfo> Skills { get; } = new();
     public List<UserItem> Storage { get; } = new();
+    public List<UserStorageRequest> Requests { get; } = new();
 }
 
 public class GuildMemberRecord
@@ -81,6 +82,7 @@ public partial class PlayerConnection
         GuildName = guild.Name, GuildNotice = guild.Notice, GuildGold = guild.Gold, GuildExperience = guild.Experience, GoldTax = guild.GoldTax,
         ExperienceTax = guild.ExperienceTax, StorageLimit = GuildStorageLimit, Storage = guild.Storage.ToList(),
         Members = guild.Members.Select(x => RowOf(x, Online(x.Character) != null)).ToList(), Skills = guild.Skills.ToList(), GuildWars = WarsOf(guild).ToList(),
+        GuildRequests = guild.Requests.ToList(),
     };
 
     /// <summary>Sends the packet to every member in the game, but the one excepted.</summary>
@@ -275,6 +277,63 @@ public partial class PlayerConnection
             Updates = [new GuildStorageMemberUpdate { Name = member.Character.Name, GuildGoldGained = member.GoldGained, GuildExperienceGained = member.ExperienceGained }],
         });
         return tax;
+    }
+
+    /// <summary>A member asks for (part of) a stack of the guild storage; the request is listed for the guild.</summary>
+    public void Process(Shared.Network.Game.GuildStorageRequest p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        UserItem item = guild?.Storage.FirstOrDefault(x => x.Id == p.ItemId);
+        if (item == null || p.Amount <= 0 || p.Amount > item.Amount || guild.Requests.Any(x => x.ItemId == item.Id && x.CharacterId == Player.Character.Id)) return;
+
+        UserStorageRequest request = new()
+        {
+            ItemId = item.Id, CharacterId = Player.Character.Id, CharacterName = Player.Character.Name, Item = new UserItem(item) { Amount = (int)p.Amount },
+        };
+        guild.Requests.Add(request);
+        SendGuild(guild, new Shared.Network.Server.GuildStorageRequest { Request = request });
+    }
+
+    /// <summary>A leader or deputy denies a request, or accepts it: the amount asked goes from the storage into the bag of the requester, who must be in the game.</summary>
+    public void Process(GuildStorageAccept p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        UserStorageRequest request = guild?.Requests.FirstOrDefault(x => x.ItemId == p.ItemId && x.CharacterId == p.CharacterId);
+        if (request == null || !ManageRanks.Contains(Membership(guild).Rank)) return;
+
+        UserItem item = guild.Storage.FirstOrDefault(x => x.Id == p.ItemId);
+        PlayerConnection requester = guild.Members.Where(x => x.Character.Id == p.CharacterId).Select(x => Online(x.Character)).FirstOrDefault();
+        if (p.Accept && (item == null || item.Amount < request.Item.Amount || requester == null))
+        {
+            SystemMessage($"{request.CharacterName} cannot take that item now.");
+            return;
+        }
+
+        DropStorageRequest(guild, request);
+        if (!p.Accept) return;
+
+        TakeItem(item, request.Item.Amount);
+        requester.GiveItem(new UserItem(request.Item) { Id = _world.NextItemId() }, false);
+    }
+
+    /// <summary>The requester takes back its own request.</summary>
+    public void Process(GuildStorageCancel p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        UserStorageRequest request = guild?.Requests.FirstOrDefault(x => x.ItemId == p.ItemId && x.CharacterId == Player.Character.Id);
+        if (request != null) DropStorageRequest(guild, request);
+    }
+
+    private static void DropStorageRequest(GuildRecord guild, UserStorageRequest request)
+    {
+        guild.Requests.Remove(request);
+        SendGuild(guild, new GuildStorageRequestCancel { CharacterId = request.CharacterId, ItemId = request.ItemId });
     }
 
     /// <summary>A leader unlocks a skill the guild lacks (after the one before it) with the guild's gold and experience.</summary>

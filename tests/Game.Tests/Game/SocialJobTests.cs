@@ -237,4 +237,26 @@ public class SocialJobTests : StandInWorld
         Assert.Equal(500 + 45, _scene.Gold);
         Assert.Equal(5, _scene.GuildWindow.Guild.Members.Single().GuildGoldGained);
     }
+
+    [Fact]
+    public void AnAcceptedStorageRequestMovesTheItemIntoTheRequestersBag()
+    {
+        _scene.GuildWindow.CreateGuildNameTextBox.Text = "Wolves";
+        _scene.GuildWindow.CreateGuildButton.InvokeMouseClick();
+        Pump(() => _scene.GuildWindow.Guild != null);
+        AskFor(_scene.GuildWindow.MemberInviteButton, "Bob");
+        WaitFor<ServerPackets.GuildInvite>();
+        _bobLink.Enqueue(new GuildResponse { Accept = true });
+        UserItem item = new(_world.Context.GetItems<ItemInfo>().Single(x => x.ItemName == "Ruby")) { Id = _world.NextItemId(), Amount = 3, Grid = GridType.Inventory };
+        _bob.Items.Add(item);
+        _bobLink.Enqueue(new ItemMove { GridFrom = GridType.Inventory, GridTo = GridType.GuildStorage, ItemId = item.Id, Amount = 3 });
+        _bobLink.Enqueue(new GuildStorageRequest { ItemId = item.Id, Amount = 2 });
+        Pump(() => _scene.GuildWindow.StorageRequestList.Count == 1);
+
+        Find<GuildStorageRequestListItem>(_scene.GuildWindow.StorageRequestList).AcceptButton.InvokeMouseClick();
+        Pump(() => _scene.GuildWindow.StorageRequestList.Count == 0 && _scene.GuildWindow.StorageGrid.Items.Single().Amount == 1);
+
+        Assert.Equal(2, _bob.Items.Single(x => x.Grid == GridType.Inventory && x.Info.ItemName == "Ruby").Amount);
+        Assert.Equal(2, _bobLink.Received.OfType<ServerPackets.ItemGained>().Last().Item.Amount);
+    }
 }
