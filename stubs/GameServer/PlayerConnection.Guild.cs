@@ -20,20 +20,23 @@ public class GuildRecord
     public List<GuildMemberRecord> Members { get; } = new();
     public List<GuildSkillInfo> Skills { get; } = new();
     public List<UserItem> Storage { get; } = new();
+    public List<UserStorageRequest> Requests { get; } = new();
 }
 
 public class GuildMemberRecord
 {
     public CharacterRecord Character { get; init; }
     public GuildRank Rank { get; set; }
+    public long GoldGained { get; set; }
+    public long ExperienceGained { get; set; }
 }
 
 public partial class PlayerConnection
 {
     // As the server's SharedSettings tell the client.
     public const int GuildCreationCost = 100, GuildCreationLevel = 2, GuildMemberLimit = 50, GuildNoticeLength = 500;
-    // As the server's SharedSettings tell the client.
-    public const long GuildWarGoldCost = 200000, GuildWarExperienceCost = 1000;
+    // As the server's SharedSettings tell the client: a few hunts' taxes.
+    public const long GuildWarGoldCost = 100, GuildWarExperienceCost = 30;
     public static readonly TimeSpan GuildWarDuration = TimeSpan.FromHours(2);
     /// <summary>The slots the guild window's storage bar counts against.</summary>
     public const int GuildStorageLimit = 100;
@@ -70,6 +73,7 @@ public partial class PlayerConnection
             Name = member.Character.Name, Class = member.Character.Class, Level = member.Character.Level, Rank = member.Rank, IsOnline = online,
             LastOnline = online ? _world.Time.CurrentTime : member.Character.LastAccess,
             MapInfo = player?.Map ?? member.Character.Map, Location = player?.Location ?? member.Character.Location,
+            GuildGoldGained = member.GoldGained, GuildExperienceGained = member.ExperienceGained,
         };
     }
 
@@ -78,6 +82,7 @@ public partial class PlayerConnection
         GuildName = guild.Name, GuildNotice = guild.Notice, GuildGold = guild.Gold, GuildExperience = guild.Experience, GoldTax = guild.GoldTax,
         ExperienceTax = guild.ExperienceTax, StorageLimit = GuildStorageLimit, Storage = guild.Storage.ToList(),
         Members = guild.Members.Select(x => RowOf(x, Online(x.Character) != null)).ToList(), Skills = guild.Skills.ToList(), GuildWars = WarsOf(guild).ToList(),
+        GuildRequests = guild.Requests.ToList(),
     };
 
     /// <summary>Sends the packet to every member in the game, but the one excepted.</summary>
@@ -251,6 +256,84 @@ public partial class PlayerConnection
         GuildMemberRecord heir = guild.Members.OrderBy(x => x.Rank).First();
         heir.Rank = GuildRank.RankLeader;
         SendGuild(guild, new GuildMemberUpdate { Member = RowOf(heir, Online(heir.Character) != null) });
+    }
+
+    /// <summary>
+    /// Takes the guild's tax (the percentage its notice sets) off a member's gain of gold or experience
+    /// into the guild, and tells the members; returns the tax.
+    /// </summary>
+    public long GuildTax(long amount, bool gold)
+    {
+        GuildRecord guild = GuildOf(Player.Character);
+        long tax = guild == null ? 0 : amount * (gold ? guild.GoldTax : guild.ExperienceTax) / 100;
+        if (tax <= 0) return 0;
+
+        GuildMemberRecord member = Membership(guild);
+        if (gold) (guild.Gold, member.GoldGained) = (guild.Gold + tax, member.GoldGained + tax);
+        else (guild.Experience, member.ExperienceGained) = (guild.Experience + tax, member.ExperienceGained + tax);
+        SendGuild(guild, new GuildStorageUpdate
+        {
+            GuildGold = guild.Gold, GuildExperience = guild.Experience,
+            Updates = [new GuildStorageMemberUpdate { Name = member.Character.Name, GuildGoldGained = member.GoldGained, GuildExperienceGained = member.ExperienceGained }],
+        });
+        return tax;
+    }
+
+    /// <summary>A member asks for (part of) a stack of the guild storage; the request is listed for the guild.</summary>
+    public void Process(Shared.Network.Game.GuildStorageRequest p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        UserItem item = guild?.Storage.FirstOrDefault(x => x.Id == p.ItemId);
+        if (item == null || p.Amount <= 0 || p.Amount > item.Amount || guild.Requests.Any(x => x.ItemId == item.Id && x.CharacterId == Player.Character.Id)) return;
+
+        UserStorageRequest request = new()
+        {
+            ItemId = item.Id, CharacterId = Player.Character.Id, CharacterName = Player.Character.Name, Item = new UserItem(item) { Amount = (int)p.Amount },
+        };
+        guild.Requests.Add(request);
+        SendGuild(guild, new Shared.Network.Server.GuildStorageRequest { Request = request });
+    }
+
+    /// <summary>A leader or deputy denies a request, or accepts it: the amount asked goes from the storage into the bag of the requester, who must be in the game.</summary>
+    public void Process(GuildStorageAccept p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        UserStorageRequest request = guild?.Requests.FirstOrDefault(x => x.ItemId == p.ItemId && x.CharacterId == p.CharacterId);
+        if (request == null || !ManageRanks.Contains(Membership(guild).Rank)) return;
+
+        UserItem item = guild.Storage.FirstOrDefault(x => x.Id == p.ItemId);
+        PlayerConnection requester = guild.Members.Where(x => x.Character.Id == p.CharacterId).Select(x => Online(x.Character)).FirstOrDefault();
+        if (p.Accept && (item == null || item.Amount < request.Item.Amount || requester == null))
+        {
+            SystemMessage($"{request.CharacterName} cannot take that item now.");
+            return;
+        }
+
+        DropStorageRequest(guild, request);
+        if (!p.Accept) return;
+
+        TakeItem(item, request.Item.Amount);
+        requester.GiveItem(new UserItem(request.Item) { Id = _world.NextItemId() }, false);
+    }
+
+    /// <summary>The requester takes back its own request.</summary>
+    public void Process(GuildStorageCancel p)
+    {
+        if (Player == null) return;
+
+        GuildRecord guild = GuildOf(Player.Character);
+        UserStorageRequest request = guild?.Requests.FirstOrDefault(x => x.ItemId == p.ItemId && x.CharacterId == Player.Character.Id);
+        if (request != null) DropStorageRequest(guild, request);
+    }
+
+    private static void DropStorageRequest(GuildRecord guild, UserStorageRequest request)
+    {
+        guild.Requests.Remove(request);
+        SendGuild(guild, new GuildStorageRequestCancel { CharacterId = request.CharacterId, ItemId = request.ItemId });
     }
 
     /// <summary>A leader unlocks a skill the guild lacks (after the one before it) with the guild's gold and experience.</summary>
