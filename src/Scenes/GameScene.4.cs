@@ -298,9 +298,8 @@ public partial class GameScene : DXSceneControl
             HeroInventoryWindow.UpdateHeroAppearance();
         if (p.Grid == GridType.Inventory)
             CollectionWindow.UpdateCollections(item);
-        // Guild storage drops the item whatever its new amount, so a partial change also removes
-        // it from that list.
-        if (p.Grid == GridType.GuildStorage && GuildWindow.Guild != null)
+        // Guild storage drops the item from that list once its amount reaches zero.
+        if (p.Grid == GridType.GuildStorage && GuildWindow.Guild != null && item.Amount == 0)
             GuildWindow.Guild.Storage.Remove(item);
 
     }

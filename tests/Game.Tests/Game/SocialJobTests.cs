@@ -256,6 +256,7 @@ public class SocialJobTests : StandInWorld
         Find<GuildStorageRequestListItem>(_scene.GuildWindow.StorageRequestList).AcceptButton.InvokeMouseClick();
         Pump(() => _scene.GuildWindow.StorageRequestList.Count == 0 && _scene.GuildWindow.StorageGrid.Items.Single().Amount == 1);
 
+        Assert.Equal(1, _scene.GuildWindow.Guild.Storage.Single().Amount);
         Assert.Equal(2, _bob.Items.Single(x => x.Grid == GridType.Inventory && x.Info.ItemName == "Ruby").Amount);
         Assert.Equal(2, _bobLink.Received.OfType<ServerPackets.ItemGained>().Last().Item.Amount);
     }
