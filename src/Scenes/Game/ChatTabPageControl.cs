@@ -117,6 +117,7 @@ namespace Game.Scenes.Game
                         return;
                     break;
                 case MessageType.Experience:
+                case MessageType.GoldChanges:
                     if (!Settings.Experience)
                         return;
                     break;

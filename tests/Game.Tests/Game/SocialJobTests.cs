@@ -227,6 +227,7 @@ public class SocialJobTests : StandInWorld
         _scene.GuildWindow.InfoEditNoticeButton.InvokeMouseClick();
         _scene.GuildWindow.InfoGoldTaxBox.Value = 10;
         _scene.GuildWindow.InfoSaveNoticeButton.InvokeMouseClick();
+        _client.Envir.Settings.ShowGoldExperienceChat = true;
 
         ItemInfo gold = _world.Context.GetItems<ItemInfo>().Single(x => x.Effect == ItemEffect.Gold);
         _world.DropItem(new UserItem(gold) { Id = _world.NextItemId(), Amount = 50 }, _world.StartMap, _scene.User.Location);
@@ -236,6 +237,7 @@ public class SocialJobTests : StandInWorld
 
         Assert.Equal(500 + 45, _scene.Gold);
         Assert.Equal(5, _scene.GuildWindow.Guild.Members.Single().GuildGoldGained);
+        Assert.Contains(_scene.ChatTabControl.ChatPages.SelectMany(x => x.ChatList.ItemsList), x => x.Type == MessageType.GoldChanges);
     }
 
     [Fact]
