@@ -183,9 +183,8 @@ public class GameWorld
         monster.CorpseTime = Time.CurrentTime.AddSeconds(10);
         Broadcast(monster.Map, new ObjectDied { ObjectId = monster.ObjectId, Location = monster.Location, Direction = monster.Direction });
 
-        long tax = attacker.Connection.GuildTax(monster.Info.Level * 10L, false), experience = monster.Info.Level * 10L - tax;
-        if (attacker.Character.GainExperience(experience)) attacker.Connection.Send(new StatsUpdate { Stats = attacker.Character.GetStats() });
-        attacker.Connection.Send(new GainExperience { Amount = experience, Tax = tax });
+        long experience = monster.Info.Level * 10L, tax = attacker.Connection.GuildTax(experience, false);
+        attacker.Connection.GiveExperience(experience - tax, tax);
         attacker.Connection.MonsterKilled(monster);
 
         // Every drop falls, each one in two times, beside the monster (off its home, where it comes back); gold comes as a

@@ -23,6 +23,13 @@ public partial class PlayerConnection
         Send(new GainGold { Amount = amount });
     }
 
+    /// <summary>Gives the character experience (what the guild's tax left) and tells the client, with the new stats when a level is gained.</summary>
+    public void GiveExperience(long amount, long tax)
+    {
+        if (Player.Character.GainExperience(amount)) Send(new StatsUpdate { Stats = Player.Character.GetStats() });
+        Send(new GainExperience { Amount = amount, Tax = tax });
+    }
+
     /// <summary>Adds an item to the inventory, stacking onto a stack of the same kind with room.</summary>
     private void GiveItem(UserItem item, bool gained)
     {

@@ -71,8 +71,7 @@ public partial class PlayerConnection
                     ChangeGold(reward.Amount);
                     break;
                 case ItemEffect.Experience:
-                    if (Player.Character.GainExperience(reward.Amount)) Send(new StatsUpdate { Stats = Player.Character.GetStats() });
-                    Send(new GainExperience { Amount = reward.Amount });
+                    GiveExperience(reward.Amount, 0);
                     break;
                 default:
                     GiveItem(new UserItem(reward.Item) { Id = _world.NextItemId(), Amount = reward.Amount, Stats = new Stats(reward.Stats) }, true);
