@@ -60,6 +60,22 @@ public class DXLabelControl : DXControl
     public List<DXTextControl> Buttons { get; } = new();
     private readonly List<DXImageControl> _itemIcons = new();
 
+    /// <summary>A text set anew, even the same text, gets new buttons: the old ones go with the handlers wired to them.</summary>
+    public override string Text
+    {
+        get => base.Text;
+        set
+        {
+            if (Buttons.Count > 0)
+            {
+                foreach (DXTextControl button in Buttons) button.Dispose();
+                Buttons.Clear();
+                if (value == base.Text) PlaceRuns();
+            }
+            base.Text = value;
+        }
+    }
+
     private List<Run> _runs = new();
     private SizeF _textSize, _textureSize;
     private bool _updating;

@@ -347,7 +347,11 @@ public partial class PlayerConnection
 
             long cost = (int)(item.GetPrice(item.Amount) / 3F / item.Info.Durability * (item.Info.Durability - item.Durability));
             if (item.Info.Type == ItemType.Weapon) cost *= 3;
-            if (cost > Player.Character.Gold) break;
+            if (cost > Player.Character.Gold)
+            {
+                SystemMessage("You do not have enough gold to repair that.");
+                break;
+            }
 
             ChangeGold(-cost);
             item.Durability = item.Info.Durability;

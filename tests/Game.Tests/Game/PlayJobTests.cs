@@ -1,4 +1,6 @@
 using System.Drawing;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DXLibrary.Controls;
 using Game.Envir;
@@ -225,6 +227,22 @@ public class PlayJobTests : StandInWorld
         Pump(() => Held(_scene.InventoryWindow.Grid, "Health Potion") == 8);
         Assert.Equal(100 - 30, _scene.Gold);
         Assert.Equal("70", _scene.InventoryWindow.GoldLabel.Text);
+
+        // The second visit's answer follows the Buy page's: one click on its Buy link is one request.
+        TextWriter console = Console.Out;
+        StringWriter log = new();
+        Console.SetOut(TextWriter.Synchronized(log));
+        try
+        {
+            TalkToMerchant(1);
+            DateTime settled = DateTime.UtcNow.AddMilliseconds(300);
+            Pump(() => DateTime.UtcNow >= settled);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Single(Regex.Matches(log.ToString(), "IN  NPCButton"));
 
         TalkToMerchant(2);
         Pump(() => _scene.NPCSellWindow.IsVisible);
