@@ -17,10 +17,11 @@ public partial class PlayerConnection
     private NPCObject _npc;
     private Trade _trade;
 
-    private void ChangeGold(long amount)
+    /// <summary>Changes the character's gold and tells the client, with the guild's tax taken from a gain.</summary>
+    private void ChangeGold(long amount, long tax = 0)
     {
         Player.Character.Gold += amount;
-        Send(new GainGold { Amount = amount });
+        Send(new GainGold { Amount = amount, Tax = tax });
     }
 
     /// <summary>Gives the character experience (what the guild's tax left) and tells the client, with the new stats when a level is gained.</summary>

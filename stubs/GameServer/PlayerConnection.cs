@@ -493,8 +493,7 @@ public partial class PlayerConnection : Connection
         if (ob.Item.Info.Effect == ItemEffect.Gold)
         {
             long tax = GuildTax(ob.Item.Amount, true);
-            Player.Character.Gold += ob.Item.Amount - tax;
-            Send(new GainGold { Amount = ob.Item.Amount - tax, Tax = tax });
+            ChangeGold(ob.Item.Amount - tax, tax);
             return;
         }
 
