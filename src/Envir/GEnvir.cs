@@ -708,10 +708,12 @@ public class GEnvir
             if (!Directory.Exists(folderPath))
                 Directory.CreateDirectory(folderPath);
 
-            // The file number is the count of existing PNGs, so the first capture is "Image
-            // 0.png"; if a file has been deleted, the next name can match a file still present and
-            // that file is overwritten.
+            // The file number starts at the count of existing PNGs, so the first capture is "Image
+            // 0.png"; the number is raised past any name already present, so no file is
+            // overwritten.
             int images = Directory.GetFiles(folderPath, @"*.png").Length;
+            while (File.Exists(Path.Combine(folderPath, $@"Image {images}.png")))
+                images++;
 
             string imageName = $@"Image {images}.png";
 
