@@ -2900,21 +2900,26 @@ public class AutoAttack
             return true;
         }
 
+        var equipTime = AutoEquipTime;
+
         if (LastPoisonType != ItemEffect.None && TryEquipItem(ItemType.Poison, LastPoisonType, EquipmentSlot.Poison))
         {
             return false;
         }
 
+        AutoEquipTime = equipTime;
         if (TryEquipItem(ItemType.Poison, ItemEffect.SlownessPoison, EquipmentSlot.Poison))
         {
             return false;
         }
 
+        AutoEquipTime = equipTime;
         if (TryEquipItem(ItemType.Poison, ItemEffect.DecreaseDefencePoison, EquipmentSlot.Poison))
         {
             return false;
         }
 
+        AutoEquipTime = equipTime;
         TryEquipItem(ItemType.Poison, ItemEffect.DecreaseMagicDefencePoison, EquipmentSlot.Poison);
         return false;
     }
