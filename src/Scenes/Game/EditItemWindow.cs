@@ -186,9 +186,10 @@ public class EditItemWindow : DXWindowControl
 
         foreach (var statString in StatList.Text.Split([Environment.NewLine, ","], StringSplitOptions.RemoveEmptyEntries))
         {
-            // Splitting on \W breaks "Max DC 5" into words; the last piece is read as the value
-            // and the rest rejoined with spaces as the name.
-            string[] split = Regex.Split(statString, @"\W");
+            // Splitting on non-word characters other than '-' breaks "Max DC 5" into words and
+            // keeps a sign on the value; the last piece is read as the value and the rest
+            // rejoined with spaces as the name.
+            string[] split = Regex.Split(statString, @"[^\w-]");
             // A line with no separators is taken whole as the name and gets value 1 below, since
             // its last piece is not a number.
             string statText = split.Length == 1 ? statString : string.Join(" ", split[..^1]);
