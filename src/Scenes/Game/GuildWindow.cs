@@ -662,6 +662,7 @@ namespace Game.Scenes.Game
                 Scene.Envir.Settings.AutoSortGuildStorage = AutoSort.Checked;
                 StorageGrid.AutoSort = AutoSort.Checked;
             };
+            StorageGrid.AutoSort = AutoSort.Checked;
         }
         #endregion
 
