@@ -333,12 +333,12 @@ namespace Game.Scenes.Game
                     return Functions.GetMergeOrFreeSlot(Scene.HeroInventoryWindow.InventoryGrid.Items, item.Info);
                 case GridType.HeroEquipment:
                     // Torches and mounts go into their fixed equipment slots. Other hero equipment
-                    // falls back to a merge or free slot in the hero inventory grid.
+                    // goes to its recommended equipment slot.
                     if (item.Info.Type == ItemType.Torch)
                         return (int)EquipmentSlot.Torch;
                     if (item.Info.Type == ItemType.Mount)
                         return (int)EquipmentSlot.Mount;
-                    return Functions.GetMergeOrFreeSlot(Scene.HeroInventoryWindow.InventoryGrid.Items, item.Info);
+                    return (int)Scene.GetRecommendedEquipmentSlot(item.Info.Type);
                 case GridType.Equipment:
                     return (int)Scene.GetRecommendedEquipmentSlot(item.Info.Type);
                 case GridType.Storage:
@@ -574,6 +574,8 @@ namespace Game.Scenes.Game
 
                             // Clearing the pick-up rule also drops the filter entry, but only when
                             // auto-sell is off, so an auto-sell setting is not lost.
+                            filter.Rule = PickUpRule.None;
+
                             if (filter.AutoSell == false)
                                 Scene.DropFilterList.Remove(filter);
 
@@ -623,12 +625,13 @@ namespace Game.Scenes.Game
                             // the player chooses an amount between 1 and the full stack.
                             if (Item is { Amount: > 1 } && !Manager.Ctrl)
                             {
+                                UserItem withdrawItem = Item;
                                 var box = new ItemAmountWindow(Scene, new UserItem(Item), LanguageKey.Withdraw, 1, Item.Amount);
                                 box.ConfirmButton.MouseClick += (_, _) =>
                                 {
                                     Scene.Envir.Enqueue(new GuildStorageRequest
                                     {
-                                        ItemId = Item.Id,
+                                        ItemId = withdrawItem.Id,
                                         Amount = box.Amount
                                     });
                                     box.Dispose();
