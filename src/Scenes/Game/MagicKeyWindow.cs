@@ -149,9 +149,9 @@ namespace Game.Scenes.Game
             ClearButton.MouseClick += (a, b) =>
             {
                 SelectedKey = -1;
-                // Clear removes every binding the user has, not just this spell's, sending one
-                // unbind message for each bound spell.
-                foreach (UserMagic magic in Scene.Magics.Where(m => m.Info != null && m.Key >= 0))
+                // Clear removes only this spell's binding, sending one unbind message if it was
+                // bound.
+                foreach (UserMagic magic in Scene.Magics.Where(m => m == Magic && m.Info != null && m.Key >= 0))
                 {
                     magic.Key = -1;
                     Scene.Envir.Enqueue(new MagicKeyBind { MagicType = magic.Info.Type, Key = -1 });

@@ -325,6 +325,10 @@ public class PlayJobTests : StandInWorld
         MonsterObject boar = null;
         Pump(() => (boar = _scene.MapControl.Objects.OfType<MonsterObject>().FirstOrDefault()) != null);
 
+        // Clearing the unbound basic attack's key leaves Fire Ball on F1.
+        _scene.MagicKeyWindow.Magic = _scene.Magics.First(x => x.Key < 0);
+        _scene.MagicKeyWindow.ClearButton.InvokeMouseClick();
+
         _scene.MapControl.MouseMapX = boar.Location.X;
         _scene.MapControl.MouseMapY = boar.Location.Y;
         _scene.OnKeyDown(new KeyEventArgs(Keys.F1));
