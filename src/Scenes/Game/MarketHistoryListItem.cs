@@ -146,7 +146,7 @@ public class MarketHistoryListItem : DXControl, IDXListBoxItem<MarketHistory>
     }
     private void UpdateColour()
     {
-        if (Item == null || !CanUpdateColour)
+        if (Item == null || !CanUpdateColour || (Manager.MouseControl != this && !Selected))
         {
             BackColour = Color.Empty;
             return;
