@@ -277,9 +277,9 @@ public class MarketListItem : DXControl, IDXListBoxItem<UserMarket>
 
                         if (invItem != null)
                         {
-                            // Between the two sources, the stack with the smaller amount is kept,
-                            // e.g. an inventory stack of 5 and a storage stack of 3 gives 3.
-                            if (bestItem == null || invItem.Amount < bestItem.Amount)
+                            // Between the two sources, the stack with the larger amount is kept,
+                            // e.g. an inventory stack of 3 and a storage stack of 5 gives 5.
+                            if (bestItem == null || invItem.Amount > bestItem.Amount)
                                 bestItem = invItem;
                         }
                     }
