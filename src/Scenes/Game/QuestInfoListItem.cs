@@ -165,14 +165,14 @@ public class QuestInfoListItem : DXControl, IDXListBoxItem<QuestInfo>
 		else
 		{
 			var messageBox = new DXMessageBoxControl(Scene, LanguageKey.AbandonQuestTitle, LanguageKey.AbandonQuestPrompt, DXMessageButton.YesNo);
-			// The yes action reads Item when it runs rather than when the box opens, so if this
-			// list item is given another quest while the prompt is open, the abandon request
-			// carries the new quest's Id.
+			// The quest Id is taken when the box opens, so if this list item is given another
+			// quest while the prompt is open, the abandon request still names the chosen quest.
+			var questId = Item.Id;
 			messageBox.YesAction = () =>
 			{
 				Scene.Envir.Enqueue(new QuestAbandon
 				{
-					QuestId = Item.Id,
+					QuestId = questId,
 				});
 			};
 		}
