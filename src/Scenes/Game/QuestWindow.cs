@@ -81,10 +81,9 @@ namespace Game.Scenes.Game
                 Y = CategoryList.Y,
                 XPercent = 1,
                 XPivot = 1,
-                LabelTranslationKey = LanguageKey.HideCompleted
+                LabelTranslationKey = LanguageKey.ShowCompleted
             };
-            // Despite its name, this box is labelled "hide completed", yet the filters below hide
-            // completed quests when it is unchecked.
+            // The filters below hide completed quests until this box is checked.
             ShowCompletedCheck.PropertyChanged += (o, e) =>
             {
                 if (e.PropertyName != nameof(DXCheckControl.Checked)) return;
