@@ -530,6 +530,8 @@ public class LanguageFile
         [LanguageKey.MagicDescBlink] = "Jumps to the chosen spot.\n<C={0}>{1} - {2}</C>",
         [LanguageKey.MagicDescStormEscape] = "Escapes in a burst of lightning. Reload {0} seconds.",
         [LanguageKey.MagicDescMeditation] = "<C={0}>Power {1} - {2}</C>",
+        [LanguageKey.MagicDescFireBang] = "Bursts into fire around the target.\n<C={0}>Damage {1} - {2}</C>",
+        [LanguageKey.MagicDescMPEater] = "Drains the target's mana.\n<C={0}>Drain {1} - {2}</C>",
         [LanguageKey.MagicDescHealing] = "Heals the target.\n<C={0}>Heals {1} - {2}</C>",
         [LanguageKey.MagicDescImmortalSkin] = "Hardens your skin. <C={0}>{2}</C> <C={1}>+{3}</C>",
         [LanguageKey.MagicDescMassHealing] = "Heals everyone in an area.\n<C={1}>Uses a healing gem</C>, <C={3}>heals {4}</C>, <C={5}>{6} - {7} seconds</C>",

@@ -454,6 +454,8 @@ public enum LanguageKey
     MagicDescBlink,
     MagicDescStormEscape,
     MagicDescMeditation,
+    MagicDescFireBang,
+    MagicDescMPEater,
     MagicDescHealing,
     MagicDescImmortalSkin,
     MagicDescMassHealing,

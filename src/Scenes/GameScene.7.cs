@@ -491,7 +491,7 @@ public partial class GameScene : DXSceneControl
                 // The total is doubled after the stat and power are added.
                 int fireBangMin = (User.Stats[StatType.MinSC] + MouseMagic.GetMinPower(level)) * 2;
                 int fireBangMax = (User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level)) * 2;
-                mainLabel.TranslationKey = LanguageKey.MagicDescMeditation;
+                mainLabel.TranslationKey = LanguageKey.MagicDescFireBang;
                 mainLabel.TranslationParameters = [
                     tempBlue,
                     fireBangMin,
@@ -502,7 +502,7 @@ public partial class GameScene : DXSceneControl
                 // The total is multiplied by six after the stat and power are added.
                 int mpEaterMin = (User.Stats[StatType.MinSC] + MouseMagic.GetMinPower(level)) * 6;
                 int mpEaterMax = (User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level)) * 6;
-                mainLabel.TranslationKey = LanguageKey.MagicDescMeditation;
+                mainLabel.TranslationKey = LanguageKey.MagicDescMPEater;
                 mainLabel.TranslationParameters = [
                     tempBlue,
                     mpEaterMin,
