@@ -1038,7 +1038,7 @@ public class AutoAttack
     {
         var usedMagic = false;
 
-        var canCastAnython = true;
+        var canKeepDistance = true;
 
         usedMagic |= TryMagicShield();
         usedMagic |= TryMirroring();
@@ -1062,7 +1062,7 @@ public class AutoAttack
             // if we can't use magic AND we can't walk around, we're basically broken, so just sit there and attack
             if (!canWalkAround)
             {
-                canCastAnython = false;
+                canKeepDistance = false;
             }
         }
 
@@ -1076,14 +1076,14 @@ public class AutoAttack
                 case MagicType.ThunderStorm:
                     if (magic.AutoUse && Scene.MeetRequirement(magic.Info))
                     {
-                        canCastAnython = false;
+                        canKeepDistance = false;
                     }
                     break;
             }
         }
 
         // if we used a spell but didn't melee, keep our distance
-        if (usedMagic && !attacked && canCastAnython)
+        if (usedMagic && !attacked && canKeepDistance)
         {
             ClearTargetLocation();
             TryRunAway();
@@ -1331,11 +1331,11 @@ public class AutoAttack
 
         if (UserAction != null) return false;
 
-        var flameDisruptorMagic = Scene.Magics.FirstOrDefault(m => m.Info.Type == MagicType.ElectricShock && m.AutoUse && Scene.MeetRequirement(m.Info) && !(m.Cost > User.CurrentMana));
-        var thunderBoltMagic = Scene.Magics.FirstOrDefault(m => m.Info.Type == MagicType.FlameDisruptor && m.AutoUse && Scene.MeetRequirement(m.Info) && !(m.Cost > User.CurrentMana));
+        var electricShockMagic = Scene.Magics.FirstOrDefault(m => m.Info.Type == MagicType.ElectricShock && m.AutoUse && Scene.MeetRequirement(m.Info) && !(m.Cost > User.CurrentMana));
+        var flameDisruptorMagic = Scene.Magics.FirstOrDefault(m => m.Info.Type == MagicType.FlameDisruptor && m.AutoUse && Scene.MeetRequirement(m.Info) && !(m.Cost > User.CurrentMana));
         // Undead prefer the ElectricShock magic and others the FlameDisruptor magic. If only one
         // is learned, it is used either way.
-        var magic = (!Target.Undead ? (thunderBoltMagic ?? flameDisruptorMagic) : (flameDisruptorMagic ?? thunderBoltMagic));
+        var magic = (!Target.Undead ? (flameDisruptorMagic ?? electricShockMagic) : (electricShockMagic ?? flameDisruptorMagic));
         if (magic == null) return false;
 
         if (!Scene.MagicInRange(magic, Target.FinalLocation))

@@ -178,9 +178,7 @@ public class AutoMove
         // different map and the environment allows it.
         if (locationSet && Scene.AutoPlay && AutoHuntReturnMapInfo != null && TargetMapInfo == AutoHuntReturnMapInfo && UserMapInfo != AutoHuntReturnMapInfo && Scene.Envir.AllowAutoReturnTeleport)
         {
-            var autoTown = AutoTown;
-
-            if (autoTown is { NeedTown: false, DoingTown: false } && Scene.Manager.GameTime > AutoHuntReturnTime && !User.Dead)
+            if (AutoTown is { NeedTown: false, DoingTown: false } && Scene.Manager.GameTime > AutoHuntReturnTime && !User.Dead)
             {
                 // Requests are throttled to one every 5 seconds of game time. Clearing the manual
                 // target keeps it from overriding the return.

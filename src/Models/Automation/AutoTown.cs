@@ -463,7 +463,7 @@ namespace Game.Models.Automation
                 // Restocking items are capped by remaining stock. Stock 10 with 4 purchased caps
                 // the amount at 6.
                 if (item.Info.Restock != RestockType.None)
-                    amount = Math.Min(amount, (long)(item.Info.Stock - item.PurchaseCount));
+                    amount = Math.Min(amount, item.Info.Stock - item.PurchaseCount);
 
                 if (amount <= 0) continue;
 
@@ -549,7 +549,7 @@ namespace Game.Models.Automation
                 var amount = Math.Max(0L, item.AutoBuyAmount - Scene.InventoryWindow.GetAmount(item.Info.Item));
 
                 if (item.Info.Restock != RestockType.None)
-                    amount = Math.Min(amount, (long)(item.Info.Stock - item.PurchaseCount));
+                    amount = Math.Min(amount, item.Info.Stock - item.PurchaseCount);
 
                 if (amount <= 0) continue;
 
@@ -577,7 +577,7 @@ namespace Game.Models.Automation
 
             // Torches are left out of the request list. The cost loop below does include them.
             var repairItems = Scene.CharacterWindow.Grid.Items.Where(x => x.Durability < x.Info.Durability && x.Info.CanRepair && x.Info.Type != ItemType.Torch).ToList();
-            var benefit = 0;
+            var repairCost = 0;
             var itemCount = 0;
             var repairCount = 0;
 
@@ -597,7 +597,7 @@ namespace Game.Models.Automation
 
                 if (item.Info.Type == ItemType.Weapon) cost *= 3;
 
-                benefit += cost;
+                repairCost += cost;
             }
 
             if (repairCount == 0)
@@ -608,7 +608,7 @@ namespace Game.Models.Automation
 
             // An estimated total above current gold skips repair entirely. No partial repair is
             // made.
-            if (benefit > Scene.Gold)
+            if (repairCost > Scene.Gold)
             {
                 AutoRepairFailMessage = "[Auto Repair] Not enough gold to repair.";
                 return true;

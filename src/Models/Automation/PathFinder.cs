@@ -218,10 +218,10 @@ public class PathFinder
 
         if (startMap == endMap)
         {
-            var (path, flag) = CalculatePath(startLocation, endLocation, startMap, int.MaxValue);
+            var (path, wasPartPath) = CalculatePath(startLocation, endLocation, startMap, int.MaxValue);
             if (path != null)
             {
-                route = (new List<RouteFinderNode>(), path, flag);
+                route = (new List<RouteFinderNode>(), path, wasPartPath);
                 // The return below makes this assignment have no effect on later code.
                 bestTotal = path.Count;
                 return route;
