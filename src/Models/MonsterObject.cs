@@ -72,9 +72,7 @@ namespace Game.Models
         {
             get
             {
-                var y = base.MapDrawY;
-
-                return y;
+                return base.MapDrawY;
             }
         }
 
@@ -1312,8 +1310,8 @@ namespace Game.Models
 
         protected override void SetAnimation()
         {
-            // 0 marks that no animation was chosen.
-            MirAnimation animation = 0;
+            // None marks that no animation was chosen.
+            MirAnimation animation = MirAnimation.None;
 
             switch (CurrentAction.Action)
             {
@@ -1440,12 +1438,12 @@ namespace Game.Models
                     break;
             }
 
-            // Covers two cases. In the first, no animation was picked and animation is still 0;
+            // Covers two cases. In the first, no animation was picked and animation is still None;
             // this happens for a Revive on an image not listed above. In the second, the image's
             // table lacks the animation. Skeleton, for example, maps to Harvested, which in this
             // table only images 75, 76 and 77 define. Both cases get Frame.Empty instead of a
             // failed lookup.
-            if (animation == 0 || !Frames.TryGetValue(animation, out CurrentFrame))
+            if (animation == MirAnimation.None || !Frames.TryGetValue(animation, out CurrentFrame))
             {
                 CurrentFrame = Frame.Empty;
             }
@@ -1572,8 +1570,8 @@ namespace Game.Models
                             // Image 145 fires at objects and at ground points alike.
                             foreach (MapObject target in CurrentAction.Targets)
                                 Projectile.CreateProjectile(Scene, this, ProjectileType.Snake_Fly).Target = target;
-                            foreach (Point target2 in CurrentAction.TargetLocations)
-                                Projectile.CreateProjectile(Scene, this, ProjectileType.Snake_Fly).TargetLocation = target2;
+                            foreach (Point targetLocation in CurrentAction.TargetLocations)
+                                Projectile.CreateProjectile(Scene, this, ProjectileType.Snake_Fly).TargetLocation = targetLocation;
                             break;
                         case (MonsterImage)151:
                             foreach (MapObject target in CurrentAction.Targets)
@@ -1584,10 +1582,10 @@ namespace Game.Models
                                 effect.Owner = target;
                                 Scene.Envir.PlaySound(SoundFile.GhostSpell, SoundType.Game);
                             }
-                            foreach (Point target2 in CurrentAction.TargetLocations)
+                            foreach (Point targetLocation in CurrentAction.TargetLocations)
                             {
                                 Effect effect = Effect.CreateEffect(Scene, (EffectType)30);
-                                effect.Location = target2;
+                                effect.Location = targetLocation;
                                 Scene.Envir.PlaySound(SoundFile.GhostSpell, SoundType.Game);
                             }
                             break;
@@ -1609,18 +1607,18 @@ namespace Game.Models
                             }
                             // Ground-targeted shots get no EndAction, so only shots at objects
                             // show the impact effect and its sound.
-                            foreach (Point target2 in CurrentAction.TargetLocations)
+                            foreach (Point targetLocation in CurrentAction.TargetLocations)
                             {
                                 Projectile c = Projectile.CreateProjectile(Scene, this, ProjectileType.Zomba_Fly);
-                                c.TargetLocation = target2;
+                                c.TargetLocation = targetLocation;
                                 Scene.Envir.PlaySound(SoundFile.IncarnatedGhoulHit, SoundType.Game);
                             }
                             break;
                         case (MonsterImage)153:
                             foreach (MapObject target in CurrentAction.Targets)
                                 Effect.CreateEffect(Scene, (EffectType)130).Owner = target;
-                            foreach (Point target2 in CurrentAction.TargetLocations)
-                                Effect.CreateEffect(Scene, (EffectType)130).Location = target2;
+                            foreach (Point targetLocation in CurrentAction.TargetLocations)
+                                Effect.CreateEffect(Scene, (EffectType)130).Location = targetLocation;
                             break;
                         case (MonsterImage)154:
                             foreach (MapObject target in CurrentAction.Targets)
@@ -1636,10 +1634,10 @@ namespace Game.Models
                                     Scene.Envir.PlaySound(SoundFile.IncarnatedCentipedePoison, SoundType.Game);
                                 };
                             }
-                            foreach (Point target2 in CurrentAction.TargetLocations)
+                            foreach (Point targetLocation in CurrentAction.TargetLocations)
                             {
                                 Projectile c = Projectile.CreateProjectile(Scene, this, ProjectileType.IncarnatedCentipede_Fly);
-                                c.TargetLocation = target2;
+                                c.TargetLocation = targetLocation;
                                 Scene.Envir.PlaySound(SoundFile.IncarnatedCentipedeHit, SoundType.Game);
                             }
                             break;
@@ -1655,11 +1653,11 @@ namespace Game.Models
                                 effect.Owner = target;
                                 Scene.Envir.PlaySound(SoundFile.GhostSpell, SoundType.Game);
                             }
-                            foreach (Point target2 in CurrentAction.TargetLocations)
+                            foreach (Point targetLocation in CurrentAction.TargetLocations)
                             {
                                 Effect effect = Effect.CreateEffect(Scene, (EffectType)104);
                                 effect.FrameStartTime = Manager.GameTime.AddMilliseconds(Random.Shared.Next(1000));
-                                effect.Location = target2;
+                                effect.Location = targetLocation;
                                 Scene.Envir.PlaySound(SoundFile.GhostSpell, SoundType.Game);
                             }
                             break;
@@ -1698,17 +1696,17 @@ namespace Game.Models
                                 Effect.CreateEffect(Scene, (EffectType)186).Owner = target;
                             };
                         }
-                        foreach (Point target2 in CurrentAction.TargetLocations)
+                        foreach (Point targetLocation in CurrentAction.TargetLocations)
                         {
                             Projectile c = Projectile.CreateProjectile(Scene, this, (ProjectileType)14);
-                            c.TargetLocation = target2;
+                            c.TargetLocation = targetLocation;
                             c.Explode = true;
                             // Shots at ground points explode there and leave the impact effect on
-                            // that tile. target2 is captured per iteration like target above.
+                            // that tile. targetLocation is captured per iteration like target above.
                             c.EndAction = () =>
                             {
                                 Effect effect = Effect.CreateEffect(Scene, (EffectType)186);
-                                effect.Location = target2;
+                                effect.Location = targetLocation;
                                 effect.Process();
                             };
                         }

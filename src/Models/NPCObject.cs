@@ -251,17 +251,17 @@ public class NPCObject : MapObject
             return;
 
         // The overlay frame sits 30 indices after the current body frame.
-        if (BodyLibrary == null || !BodyLibrary.TryGetImage(RenderFrameIndex + 30, out var image2))
+        if (BodyLibrary == null || !BodyLibrary.TryGetImage(RenderFrameIndex + 30, out var overlayImage))
             return;
 
-        if (!image2.TryGetTexture(out var texture))
+        if (!overlayImage.TryGetTexture(out var texture))
             return;
 
         Manager.Graphics.SetBlend(true, 1F);
 
         Manager.Graphics.Sprite.Transform = SlimDX.Matrix.Translation(
-            DrawX - ObjectArea.X + image2.OffsetX,
-            DrawY - ObjectArea.Y + image2.OffsetY,
+            DrawX - ObjectArea.X + overlayImage.OffsetX,
+            DrawY - ObjectArea.Y + overlayImage.OffsetY,
             0);
 
         Manager.Graphics.Sprite.Draw(texture, Color.White);

@@ -418,7 +418,7 @@ namespace Game.Models
 
         protected override void SetAnimation()
         {
-            MirAnimation animation = 0;
+            MirAnimation animation = MirAnimation.None;
             switch (CurrentAction.Action)
             {
                 case MirAction.Standing:
@@ -523,9 +523,9 @@ namespace Game.Models
                     break;
             }
 
-            // Zero means no case matched, e.g. an unlisted action; that, like an animation absent
+            // None means no case matched, e.g. an unlisted action; that, like an animation absent
             // from the table, yields Frame.Empty.
-            if (animation == 0)
+            if (animation == MirAnimation.None)
                 CurrentFrame = Frame.Empty;
             else if (!ActiveFrames.TryGetValue(animation, out CurrentFrame))
                 CurrentFrame = Frame.Empty;
@@ -539,12 +539,12 @@ namespace Game.Models
 
         public override void DrawName()
         {
-            int oX = 0;
+            int offsetY = 0;
             // The guild name sits below the name by the label height less 7 pixels, or at 0 when
             // no label came back.
             if (DrawLabel(Name, FontStyle.Regular, 12, 0, NameColour) is DXLabelControl label)
-                oX = (int)label.Height - 7;
-            DrawLabel(GuildName, FontStyle.Regular, 12, oX, NameColour);
+                offsetY = (int)label.Height - 7;
+            DrawLabel(GuildName, FontStyle.Regular, 12, offsetY, NameColour);
         }
 
         public override void BeginDraw(bool blend = false)
@@ -610,7 +610,7 @@ namespace Game.Models
 
             // The current render target is kept so it can be restored after the layers are drawn
             // into this player's texture.
-            Surface zBuffer = Manager.Graphics.CurrentSurface;
+            Surface oldSurface = Manager.Graphics.CurrentSurface;
             Manager.Graphics.SetSurface(Surface);
             // Clearing to zero leaves fully transparent pixels, so the previous frame doesn't show
             // through.
@@ -662,7 +662,7 @@ namespace Game.Models
                     DrawImage(WeaponLibrary, RenderFrameIndex, -ObjectArea.X, -ObjectArea.Y, Color.White);
             }
 
-            Manager.Graphics.SetSurface(zBuffer);
+            Manager.Graphics.SetSurface(oldSurface);
         }
 
         /// <summary>
