@@ -161,8 +161,8 @@ public class Effect
         {
             // Cells are 48 by 32 pixels, measured from the map's top-left visible cell. For
             // example, Location.X 105, StartX 100 and area X -10 give 5 * 48 - 10 = 230.
-            DrawX = (Location.X - Scene.MapControl.StartX) * 48 + ObjectArea.X;
-            DrawY = (Location.Y - Scene.MapControl.StartY) * 32 + ObjectArea.Y;
+            DrawX = (Location.X - Scene.MapControl.StartX) * GameScene.CellWidth + ObjectArea.X;
+            DrawY = (Location.Y - Scene.MapControl.StartY) * GameScene.CellHeight + ObjectArea.Y;
             // Subtracting the user's movement offset keeps the effect fixed to the ground while
             // the view scrolls between cells.
             DrawX -= Scene.User.MovementX;
@@ -278,7 +278,7 @@ public class Effect
             Scene.Manager.Graphics.SetBlend(true, BlendRate);
         }
 
-        Scene.Manager.Graphics.Sprite.Transform = SlimDX.Matrix.Translation((float)DrawX, (float)DrawY, 0);
+        Scene.Manager.Graphics.Sprite.Transform = SlimDX.Matrix.Translation(DrawX, DrawY, 0);
         Scene.Manager.Graphics.Sprite.Draw(texture, Color.White);
 
         if (Blend)

@@ -118,8 +118,8 @@ namespace Game.Models
             rectArea.Height = (int)(rectArea.Height * Scale);
             // Centres the scaled image in a 48x32 cell. For example, 40x30 at scale 0.5 becomes
             // 20x15, offset by 14 and 8.
-            rectArea.X += (48 - rectArea.Width) / 2;
-            rectArea.Y += (32 - rectArea.Height) / 2;
+            rectArea.X += (CellWidth - rectArea.Width) / 2;
+            rectArea.Y += (CellHeight - rectArea.Height) / 2;
 
             ObjectArea = rectArea;
         }

@@ -69,8 +69,8 @@ public class Projectile : Effect
         {
             // Cells are 48 pixels wide and 32 high, so a cell offset becomes a pixel offset; for
             // example, 2 cells right and 1 down gives (96, 32).
-            changeX = (TargetLocation.X - Scene.MapControl.StartX) * 48;
-            changeY = (TargetLocation.Y - Scene.MapControl.StartY) * 32;
+            changeX = (TargetLocation.X - Scene.MapControl.StartX) * GameScene.CellWidth;
+            changeY = (TargetLocation.Y - Scene.MapControl.StartY) * GameScene.CellHeight;
         }
 
         var start = Location;
