@@ -15,7 +15,7 @@ namespace Game.Scenes.Game
     /// </summary>
     public sealed class HeroInventoryWindow : DXWindowControl
     {
-        private const float PreviewYOffset = 20F;
+        private const float BagLabelHeight = 20F;
 
         private readonly DXCheckControl _autoPotCheck;
         private readonly DXNumberBox<int> _autoPotPercentBox;
@@ -45,7 +45,7 @@ namespace Game.Scenes.Game
 
             DXLabelControl invLabel = new DXLabelControl(ClientArea)
             {
-                X = 210, Y = 8, Width = 180, Height = PreviewYOffset,
+                X = 210, Y = 8, Width = 180, Height = BagLabelHeight,
                 Text = "Bag (double-click gear to equip)",
                 FontColour = Color.Gold,
             };

@@ -233,13 +233,13 @@ public class HuntingLogWindow : DXWindowControl
             Height = 25,
         };
 
-        DXLabelControl searchLabel2 = new DXLabelControl(ClientArea);
-        searchLabel2.CopyFrom(searchLabel);
-        searchLabel2.X = SearchBox.Area.Right + 55;
-        searchLabel2.TranslationKey = LanguageKey.HuntingLog_FilterByDrop;
+        DXLabelControl dropSearchLabel = new DXLabelControl(ClientArea);
+        dropSearchLabel.CopyFrom(searchLabel);
+        dropSearchLabel.X = SearchBox.Area.Right + 55;
+        dropSearchLabel.TranslationKey = LanguageKey.HuntingLog_FilterByDrop;
         DropSearchBox = new DXTextBoxControl(ClientArea)
         {
-            X = searchLabel2.Area.Right + 5,
+            X = dropSearchLabel.Area.Right + 5,
             Y = 10,
             Width = 200,
             Height = 25,

@@ -402,8 +402,7 @@ namespace Game.Scenes.Game
                     {
                         if (Manager.Ctrl && Item != null && Grid.GridType is GridType.Inventory or GridType.Equipment or GridType.Storage or GridType.Belt or GridType.DropItem)
                         {
-                            GridType gridType = Grid.GridType;
-                            switch (gridType)
+                            switch (Grid.GridType)
                             {
                                 case GridType.Inventory:
                                     if (Scene.TradeWindow.IsVisible)
@@ -820,30 +819,30 @@ namespace Game.Scenes.Game
                 // targets, which always take the whole stack or a copy.
                 if (selected.Item.Amount > 1 && selected.Grid != Grid && Grid.GridType != GridType.Equipment && Grid.GridType != GridType.HeroEquipment && this is not QuickCellControl && Grid.GridType != GridType.Market && Grid.GridType != GridType.NPCRepair && Grid.GridType != GridType.CraftMaterial)
                 {
-                    LanguageKey l;
+                    LanguageKey titleKey;
                     switch (Grid.GridType)
                     {
                         case GridType.NPCSell:
-                            l = LanguageKey.Sell;
+                            titleKey = LanguageKey.Sell;
                             break;
                         case GridType.Storage:
-                            l = LanguageKey.Store;
+                            titleKey = LanguageKey.Store;
                             break;
                         case GridType.TradeYour:
-                            l = LanguageKey.Trade;
+                            titleKey = LanguageKey.Trade;
                             break;
                         case GridType.Inventory when selected.Grid.GridType == GridType.Storage:
-                            l = LanguageKey.Retrieve;
+                            titleKey = LanguageKey.Retrieve;
                             break;
                         default:
-                            l = LanguageKey.Choose;
+                            titleKey = LanguageKey.Choose;
                             break;
                     }
 
                     var amountBox = new ItemAmountWindow(
                         Scene,
                         new UserItem(selected.Item),
-                        l, 1, selected.Item.Amount);
+                        titleKey, 1, selected.Item.Amount);
                     amountBox.ConfirmButton.MouseClick += (a, b) =>
                     {
                         // Selling only adds a client-side copy to the sell grid with the chosen

@@ -46,11 +46,11 @@ public class MailWindow : DXWindowControl
             TranslationKey = LanguageKey.Sender
         };
 
-        DXControl messageLabel = new DXLabelControl(ClientArea);
-        messageLabel.CopyFrom(senderLabel);
-        messageLabel.X = senderLabel.Area.Right;
-        messageLabel.Width = 100;
-        messageLabel.TranslationKey = LanguageKey.Expires;
+        DXControl expiryLabel = new DXLabelControl(ClientArea);
+        expiryLabel.CopyFrom(senderLabel);
+        expiryLabel.X = senderLabel.Area.Right;
+        expiryLabel.Width = 100;
+        expiryLabel.TranslationKey = LanguageKey.Expires;
 
         MailListBox = new DXListBoxControl<UserMail>(ClientArea, item => new MailListItem(item, Scene))
         {

@@ -193,7 +193,7 @@ namespace Game.Scenes.Game
                 Scene.MarketSellOrderWindow.Show();
             };
 
-            DXLabelControl sellOrderLimitLabel = new DXLabelControl(SellOrdersPage)
+            SellOrderLimitLabel = new DXLabelControl(SellOrdersPage)
             {
                 X = RegisterSellOrderButton.Area.Left - 5,
                 Y = RegisterSellOrderButton.Y,
@@ -205,8 +205,6 @@ namespace Game.Scenes.Game
                 TranslationKey = LanguageKey.MarketSellOrderCountLabel,
                 TranslationParameters = [0, 0],
             };
-
-            SellOrderLimitLabel = sellOrderLimitLabel;
 
             MarketSellOrders = new DXListBoxControl<UserMarket>(SellOrdersPage, (p) => new MarketListItem(p, Scene)
             {
@@ -265,7 +263,7 @@ namespace Game.Scenes.Game
 
             // Placed relative to RegisterSellOrderButton and uses the sell-order count key, not
             // the pre-order button or key; both buttons share the same X, Y and size.
-            DXLabelControl preOrderLimitLabel = new DXLabelControl(PreOrdersPage)
+            PreOrderLimitLabel = new DXLabelControl(PreOrdersPage)
             {
                 X = RegisterSellOrderButton.Area.Left - 5,
                 Y = RegisterSellOrderButton.Y,
@@ -277,8 +275,6 @@ namespace Game.Scenes.Game
                 TranslationKey = LanguageKey.MarketSellOrderCountLabel,
                 TranslationParameters = [0, 0],
             };
-
-            PreOrderLimitLabel = preOrderLimitLabel;
 
             MarketPreOrders = new DXListBoxControl<UserMarket>(PreOrdersPage, (p) => new MarketListItem(p, Scene)
             {

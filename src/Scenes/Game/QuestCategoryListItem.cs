@@ -82,9 +82,7 @@ namespace Game.Scenes.Game
 
         public void UpdateDisplay() //Sets the Display based on the Item
         {
-            QuestCategory category = Item;
-
-            NameLabel.Text = Functions.GetEnumDescription(category);
+            NameLabel.Text = Functions.GetEnumDescription(Item);
 
             bool alert = false;
 
@@ -108,8 +106,6 @@ namespace Game.Scenes.Game
 
         private void UpdateColour()
         {
-            QuestCategory category = Item;
-
             // A disabled row, or one with colour updates turned off, is drawn gray with no
             // background. The selection, focus and hover states are then ignored.
             if (!CanUpdateColour || !IsEnabled)

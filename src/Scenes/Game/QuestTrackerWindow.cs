@@ -57,14 +57,13 @@ namespace Game.Scenes.Game
         {
             // Clearing the list resets scrolling, so the position is saved here and restored after
             // the items are re-added.
-            float stop = ActiveQuests.ScrollBar.Value;
+            float scrollValue = ActiveQuests.ScrollBar.Value;
             ActiveQuests.ClearItems();
 
             List<UserQuest> activeQuests = Scene.Envir.Context.GetItems<QuestInfo>()
                 .Where(x =>
                 {
-                    var questInfo = x.ClientQuest;
-                    return questInfo is { IsAccepted: true, IsCompleted: false, Track: true };
+                    return x.ClientQuest is { IsAccepted: true, IsCompleted: false, Track: true };
                 })
                 .Select(x => x.ClientQuest).ToList();
 
@@ -79,7 +78,7 @@ namespace Game.Scenes.Game
             // whenever this runs.
             Scene.QuestWindow.ActiveQuestsLabel.TranslationParameters = new object[] { textColor.ToArgb(), ActiveQuests.Count, Scene.User.Stats[StatType.QuestLimit] };
 
-            ActiveQuests.ScrollBar.Value = stop;
+            ActiveQuests.ScrollBar.Value = scrollValue;
         }
 
         private void SortQuestList(List<UserQuest> list)
