@@ -40,7 +40,7 @@ public partial class PlayerConnection
         if (stack != null)
         {
             stack.Amount += item.Amount;
-            Send(new ItemAmountChanged { Grid = GridType.Inventory, Id = (int)stack.Id, Amount = stack.Amount });
+            Send(new ItemAmountChanged { Grid = GridType.Inventory, Id = stack.Id, Amount = stack.Amount });
             return;
         }
 
@@ -65,7 +65,7 @@ public partial class PlayerConnection
     {
         item.Amount -= amount;
         if (item.Amount <= 0) ItemsIn(item.Grid).Remove(item);
-        SendGrid(item.Grid, new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = Math.Max(0, item.Amount) });
+        SendGrid(item.Grid, new ItemAmountChanged { Grid = item.Grid, Id = item.Id, Amount = Math.Max(0, item.Amount) });
     }
 
     /// <summary>Takes amount off a stack into a new stack on a slot of a grid.</summary>
@@ -156,11 +156,11 @@ public partial class PlayerConnection
             if (occupant != null)
             {
                 occupant.Slot = item.Slot;
-                SendGrid(p.GridTo, new ItemSlotChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Slot = occupant.Slot });
+                SendGrid(p.GridTo, new ItemSlotChanged { Grid = occupant.Grid, Id = occupant.Id, Slot = occupant.Slot });
             }
 
             item.Slot = p.SlotTo;
-            SendGrid(p.GridTo, new ItemSlotChanged { Grid = item.Grid, Id = (int)item.Id, Slot = item.Slot });
+            SendGrid(p.GridTo, new ItemSlotChanged { Grid = item.Grid, Id = item.Id, Slot = item.Slot });
             return;
         }
 
@@ -173,7 +173,7 @@ public partial class PlayerConnection
         {
             amount = Math.Min(amount, item.Info.StackSize - occupant.Amount);
             occupant.Amount += amount;
-            SendGrid(occupant.Grid, new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = occupant.Amount });
+            SendGrid(occupant.Grid, new ItemAmountChanged { Grid = occupant.Grid, Id = occupant.Id, Amount = occupant.Amount });
             TakeItem(item, amount);
             return;
         }
@@ -187,11 +187,11 @@ public partial class PlayerConnection
         }
 
         from.Remove(item);
-        SendGrid(p.GridFrom, new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+        SendGrid(p.GridFrom, new ItemAmountChanged { Grid = item.Grid, Id = item.Id, Amount = 0 });
         if (occupant != null)
         {
             to.Remove(occupant);
-            SendGrid(p.GridTo, new ItemAmountChanged { Grid = occupant.Grid, Id = (int)occupant.Id, Amount = 0 });
+            SendGrid(p.GridTo, new ItemAmountChanged { Grid = occupant.Grid, Id = occupant.Id, Amount = 0 });
             (occupant.Grid, occupant.Slot) = (item.Grid, item.Slot);
             from.Add(occupant);
             SendGrid(p.GridFrom, new ItemGained { Item = occupant, Gained = false });
@@ -356,7 +356,7 @@ public partial class PlayerConnection
 
             ChangeGold(-cost);
             item.Durability = item.Info.Durability;
-            Send(new ItemDurabilityChanged { Grid = item.Grid, Id = (int)item.Id, Durability = item.Durability });
+            Send(new ItemDurabilityChanged { Grid = item.Grid, Id = item.Id, Durability = item.Durability });
         }
     }
 
@@ -410,7 +410,7 @@ public partial class PlayerConnection
         }
         else
         {
-            Send(new ItemAmountChanged { Grid = item.Grid, Id = (int)item.Id, Amount = 0 });
+            Send(new ItemAmountChanged { Grid = item.Grid, Id = item.Id, Amount = 0 });
             Player.Character.Items.Remove(item);
         }
         _trade.Items[this].Add(item);

@@ -215,7 +215,7 @@ public partial class PlayerConnection
         if (order == null || p.Amount <= 0 || p.Amount > order.Item.Amount) return;
 
         order.Item.Amount -= (int)p.Amount;
-        ChangeGold((long)order.Price * p.Amount);
+        ChangeGold(order.Price * p.Amount);
         Send(new MarketUpdate { Market = order.ToClient() });
     }
 
