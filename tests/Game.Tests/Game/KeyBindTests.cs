@@ -17,8 +17,7 @@ public class KeyBindTests
     [Fact]
     public void DefaultsFollowTheBarsAndNoTwoActionsShareAKey()
     {
-        KeyBindInfo magic13 = Default(KeyBindAction.Magic13);
-        Assert.True(magic13.IsMatch(true, false, false, Keys.F1));
+        Assert.True(Default(KeyBindAction.Magic13).IsMatch(true, false, false, Keys.F1));
         Assert.True(Default(KeyBindAction.Magic12).IsMatch(false, false, false, Keys.F12));
         Assert.True(Default(KeyBindAction.W).IsMatch(false, false, false, Keys.D2));
 
