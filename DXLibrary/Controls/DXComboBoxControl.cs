@@ -30,7 +30,7 @@ public class DXComboBoxControl<T> : DXControl
     public DXComboBoxControl()
     {
         BackColour = Color.FromArgb(16, 16, 16);
-        BorderColour = Color.FromArgb(198, 166, 99);
+        BorderColour = DXButtonControl.FrameColour;
         Width = 100;
         Height = 20;
 

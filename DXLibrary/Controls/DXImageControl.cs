@@ -190,7 +190,7 @@ public class DXAnimatedControl : DXImageControl
         {
             if (FrameCount <= 0 || FrameInterval <= TimeSpan.Zero || Manager == null) return 0;
 
-            long frame = (long)((Manager.GameTime - AnimationStart).Ticks / FrameInterval.Ticks);
+            long frame = (Manager.GameTime - AnimationStart).Ticks / FrameInterval.Ticks;
             if (frame < 0) return 0;
             return (int)(Loop ? frame % FrameCount : Math.Min(frame, FrameCount - 1));
         }

@@ -61,7 +61,7 @@ public class DXListBoxControl<T> : DXControl
     public DXListBoxControl(DXControl parent, Func<DXControl, IDXListBoxItem<T>> createItem = null) : base(parent)
     {
         _createItem = createItem ?? (list => new DXListBoxLabelItem<T>(list));
-        BorderColour = Color.FromArgb(198, 166, 99);
+        BorderColour = DXButtonControl.FrameColour;
         ClipControls = true;
 
         ScrollBar = new DXScrollBarControl(this, Orientation.Vertical) { MaxValue = 0 };

@@ -48,7 +48,7 @@ public class DXTextBoxControl : DXControl
     public DXTextBoxControl(DXControl parent) : base(parent)
     {
         BackColour = Color.FromArgb(16, 16, 16);
-        BorderColour = Color.FromArgb(198, 166, 99);
+        BorderColour = DXButtonControl.FrameColour;
         Width = 100;
         Height = 20;
 

@@ -335,14 +335,14 @@ public class GConnection : Connection
         foreach (QuestInfo quest in Envir.Context.GetItems<QuestInfo>())
             quest.ClientQuest = null;
         
-        foreach (CollectionInfo quest in Envir.Context.GetItems<CollectionInfo>())
-            quest.Complete = false;
+        foreach (CollectionInfo collection in Envir.Context.GetItems<CollectionInfo>())
+            collection.Complete = false;
 
-        foreach (CollectionTargetInfo quest in Envir.Context.GetItems<CollectionTargetInfo>())
-            quest.Complete = false;
+        foreach (CollectionTargetInfo target in Envir.Context.GetItems<CollectionTargetInfo>())
+            target.Complete = false;
 
-        foreach (MonsterInfo quest in Envir.Context.GetItems<MonsterInfo>())
-            quest.ClientHuntingLog = null;
+        foreach (MonsterInfo monster in Envir.Context.GetItems<MonsterInfo>())
+            monster.ClientHuntingLog = null;
     }
 
 }

@@ -129,7 +129,7 @@ public class GEnvir
         LoadLibraries();
 
         DXManager.InterfaceLibrary = GetLibrary(DXImageFile.Interface);
-        DXManager.DefaultButtonSound = (DXSound)GetSound(SoundFile.ButtonA, SoundType.System);
+        DXManager.DefaultButtonSound = GetSound(SoundFile.ButtonA, SoundType.System);
 
         // GlobalContext is static and shared across instances; the lock and null check make only
         // the first instance load it.

@@ -161,8 +161,7 @@ public sealed class DXGraphics : IDisposable
 
         // Opacity scales each texel's alpha through the texture factor, so transparent pixels stay
         // transparent.
-        int factor = new Color4(_opacity, 1F, 1F, 1F).ToArgb();
-        Device.SetRenderState(RenderState.TextureFactor, factor);
+        Device.SetRenderState(RenderState.TextureFactor, new Color4(_opacity, 1F, 1F, 1F).ToArgb());
         Device.SetTextureStageState(0, TextureStage.AlphaOperation, TextureOperation.Modulate);
         Device.SetTextureStageState(0, TextureStage.AlphaArg1, TextureArgument.Texture);
         Device.SetTextureStageState(0, TextureStage.AlphaArg2, _opacity < 1F ? TextureArgument.TFactor : TextureArgument.Diffuse);
