@@ -49,10 +49,10 @@ namespace Game.Scenes
                     return helpTarget;
 
                 case MagicType.Revive:
-                    var pet = MapControl.MouseObject;
+                    var mouseObject = MapControl.MouseObject;
                     // Revive only resolves a dead player under the mouse; anything else yields no
                     // target.
-                    if (pet != null && pet is PlayerObject && pet.Dead)
+                    if (mouseObject != null && mouseObject is PlayerObject && mouseObject.Dead)
                         return MapControl.MouseObject;
                     return null;
 
@@ -412,10 +412,10 @@ namespace Game.Scenes
             if (MapControl.MapFormat.Walls[(p.X + p.Y * MapControl.MapFormat.Width)])
                 return true;
 
-            List<MapObject> walls = MapControl.ObjectsRows[p.X, p.Y];
+            List<MapObject> objects = MapControl.ObjectsRows[p.X, p.Y];
 
-            if (walls == null) return false;
-            return walls.Any(ob => ob.Blocking);
+            if (objects == null) return false;
+            return objects.Any(ob => ob.Blocking);
         }
 
         public bool HasBlockingObject(Point p)
@@ -431,11 +431,11 @@ namespace Game.Scenes
             if (MapControl.MapFormat.Walls[(p.X + p.Y * MapControl.MapFormat.Width)])
                 return false;
 
-            List<MapObject> walls = MapControl.ObjectsRows[p.X, p.Y];
-            if (walls == null)
+            List<MapObject> objects = MapControl.ObjectsRows[p.X, p.Y];
+            if (objects == null)
                 return false;
 
-            return walls.Any(ob => ob.Blocking);
+            return objects.Any(ob => ob.Blocking);
         }
 
         public void PickUp()
@@ -592,7 +592,7 @@ namespace Game.Scenes
                             // The target gender is fixed when the dialog opens, so a gender change
                             // before confirming does not alter what gets sent.
                             string genderText = newGender == MirGender.Male ? "Male" : "Female";
-                            var dialog = new DXMessageBoxControl(this, (LanguageKey)0, (LanguageKey)0, DXMessageButton.YesNo);
+                            var dialog = new DXMessageBoxControl(this, LanguageKey.None, LanguageKey.None, DXMessageButton.YesNo);
                             dialog.Title.Text = "Change gender";
                             dialog.Message.Text = "Change your gender to " + genderText + "? This consumes the scroll.";
                             dialog.YesAction = () =>
@@ -759,7 +759,7 @@ namespace Game.Scenes
                     // Left is the default. Shift forces the right slot, and so does a filled left
                     // slot (6) with an empty right slot (7), so a second bracelet goes to the free
                     // hand. Rings do the same with slots 8 and 9.
-                    if (Manager.Shift || (grid.Items.FirstOrDefault(x => x.Slot == 6) != null && grid.Items.FirstOrDefault(x => x.Slot == 7) == null)) slot = EquipmentSlot.BraceletR;
+                    if (Manager.Shift || (grid.Items.FirstOrDefault(x => x.Slot == (int)EquipmentSlot.BraceletL) != null && grid.Items.FirstOrDefault(x => x.Slot == (int)EquipmentSlot.BraceletR) == null)) slot = EquipmentSlot.BraceletR;
 
                     return slot;
 
@@ -769,7 +769,7 @@ namespace Game.Scenes
                     ItemGridControl grid = CharacterWindow.Grid;
 
                     var slot = EquipmentSlot.RingL;
-                    if (Manager.Shift || (grid.Items.FirstOrDefault(x => x.Slot == 8) != null && grid.Items.FirstOrDefault(x => x.Slot == 9) == null)) slot = EquipmentSlot.RingR;
+                    if (Manager.Shift || (grid.Items.FirstOrDefault(x => x.Slot == (int)EquipmentSlot.RingL) != null && grid.Items.FirstOrDefault(x => x.Slot == (int)EquipmentSlot.RingR) == null)) slot = EquipmentSlot.RingR;
 
                     return slot;
                 }

@@ -415,12 +415,12 @@ namespace Game.Scenes
                     case KeyBindAction.AttackMode:
                         // Same pattern as pet mode: the mode after PeaceSafe wraps to Peace, and
                         // only the request is sent.
-                        AttackMode mode2 = AttackMode + 1;
+                        AttackMode attackMode = AttackMode + 1;
 
-                        if (mode2 > AttackMode.PeaceSafe)
-                            mode2 = AttackMode.Peace;
+                        if (attackMode > AttackMode.PeaceSafe)
+                            attackMode = AttackMode.Peace;
 
-                        Envir.Enqueue(new ChangeAttackMode { Mode = mode2 });
+                        Envir.Enqueue(new ChangeAttackMode { Mode = attackMode });
                         break;
                     case KeyBindAction.Inventory:
                         InventoryWindow.Toggle();

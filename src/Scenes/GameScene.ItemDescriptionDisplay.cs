@@ -211,23 +211,23 @@ public partial class GameScene : DXSceneControl
 
             if (slotStock != null)
             {
-                Stats mouseStats = new();
-                mouseStats.Add(slotStock.Info.GetStats(InspectWindow.Class, InspectWindow.Level));
-                mouseStats.Add(slotStock.Stats);
-                mouseStats.Add(slotStock.SealedStats);
+                Stats stockStats = new();
+                stockStats.Add(slotStock.Info.GetStats(InspectWindow.Class, InspectWindow.Level));
+                stockStats.Add(slotStock.Stats);
+                stockStats.Add(slotStock.SealedStats);
 
                 percentBonus = item.Info.Type switch
                 {
-                    ItemType.Weapon => mouseStats[StatType.CurseWeapon],
-                    ItemType.Armour => mouseStats[StatType.CurseArmour],
-                    ItemType.Helmet => mouseStats[StatType.CurseHelmet],
-                    ItemType.Torch => mouseStats[StatType.CurseTorch],
-                    ItemType.Necklace => mouseStats[StatType.CurseNecklace],
-                    ItemType.Bracelet => mouseStats[StatType.CurseBracelet],
-                    ItemType.Ring => mouseStats[StatType.CurseRing],
-                    ItemType.Shoes => mouseStats[StatType.CurseShoes],
-                    ItemType.Amulet => mouseStats[StatType.CurseAmulet],
-                    ItemType.Belt => mouseStats[StatType.CurseBelt],
+                    ItemType.Weapon => stockStats[StatType.CurseWeapon],
+                    ItemType.Armour => stockStats[StatType.CurseArmour],
+                    ItemType.Helmet => stockStats[StatType.CurseHelmet],
+                    ItemType.Torch => stockStats[StatType.CurseTorch],
+                    ItemType.Necklace => stockStats[StatType.CurseNecklace],
+                    ItemType.Bracelet => stockStats[StatType.CurseBracelet],
+                    ItemType.Ring => stockStats[StatType.CurseRing],
+                    ItemType.Shoes => stockStats[StatType.CurseShoes],
+                    ItemType.Amulet => stockStats[StatType.CurseAmulet],
+                    ItemType.Belt => stockStats[StatType.CurseBelt],
                     _ => 0,
                 };
 

@@ -126,7 +126,7 @@ public partial class GameScene : DXSceneControl
         int blue = Color.Cyan.ToArgb();
         int gold = Color.Gold.ToArgb();
         int dodge = Color.DeepSkyBlue.ToArgb();
-        int tempBlue = Color.Coral.ToArgb();
+        int coral = Color.Coral.ToArgb();
         int green = Color.Lime.ToArgb();
         int red = Color.IndianRed.ToArgb();
         int chartreuse = Color.Chartreuse.ToArgb();
@@ -146,13 +146,13 @@ public partial class GameScene : DXSceneControl
         switch (MouseMagic.Type)
         {
             case MagicType.Fencing:
-                int atk = User.Stats[StatType.MinAC];
-                int def = User.Stats[StatType.MaxAC];
+                int minDefence = User.Stats[StatType.MinAC];
+                int maxDefence = User.Stats[StatType.MaxAC];
                 mainLabel.TranslationKey = LanguageKey.MagicDescFencing;
                 mainLabel.TranslationParameters = [
                     dodge,
-                    atk,
-                    def,
+                    minDefence,
+                    maxDefence,
                 ];
                 break;
             case MagicType.Slaying:
@@ -309,7 +309,7 @@ public partial class GameScene : DXSceneControl
                 int fireMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescTemptationOfFire;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     fireMin,
                     fireMax,
                 ];
@@ -336,7 +336,7 @@ public partial class GameScene : DXSceneControl
                 int bounceMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescFireBounce;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     bounceMin,
                     bounceMax,
                 ];
@@ -346,7 +346,7 @@ public partial class GameScene : DXSceneControl
                 int wallMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescFireWall;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     wallMin,
                     wallMax,
                 ];
@@ -356,7 +356,7 @@ public partial class GameScene : DXSceneControl
                 int thunderMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescThunderStrike;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     thunderMin,
                     thunderMax,
                 ];
@@ -366,7 +366,7 @@ public partial class GameScene : DXSceneControl
                 int frostNovaMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescFrostNova;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     frostNovaMin,
                     frostNovaMax,
                 ];
@@ -381,7 +381,7 @@ public partial class GameScene : DXSceneControl
                 string airMaxSecs = Functions.GetString(TimeSpan.FromSeconds(Math.Min(60, Math.Max(5, (10 * (level + 1) / 4) + User.Stats[StatType.MaxSC]))));
                 mainLabel.TranslationKey = LanguageKey.MagicDescAirBlast;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     airMin,
                     airMax,
                     gold,
@@ -394,7 +394,7 @@ public partial class GameScene : DXSceneControl
                 int iceMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescIceStorm;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     iceMin,
                     iceMax,
                 ];
@@ -404,7 +404,7 @@ public partial class GameScene : DXSceneControl
                 int lightningBallMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescLightningBall;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     lightningBallMin,
                     lightningBallMax,
                 ];
@@ -414,7 +414,7 @@ public partial class GameScene : DXSceneControl
                 int chainLightningMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescChainLightning;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     chainLightningMin,
                     chainLightningMax,
                 ];
@@ -441,7 +441,7 @@ public partial class GameScene : DXSceneControl
                 int talismanMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescExplodingTalisman;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     talismanMin,
                     talismanMax,
                     red,
@@ -453,7 +453,7 @@ public partial class GameScene : DXSceneControl
                 int teleportMax = User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescTeleport;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     teleportMin,
                     teleportMax,
                 ];
@@ -463,7 +463,7 @@ public partial class GameScene : DXSceneControl
                 int blinkMax = User.Stats[StatType.MaxSC]+ MouseMagic.GetMaxPower(level);
                 mainLabel.TranslationKey = LanguageKey.MagicDescBlink;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     blinkMin,
                     blinkMax,
                 ];
@@ -482,7 +482,7 @@ public partial class GameScene : DXSceneControl
                 int meditationMax = (((12 + (5 * level)) * User.Stats[StatType.MaxSC]) + (12 * level * User.Stats[StatType.MinSC])) / 10;
                 mainLabel.TranslationKey = LanguageKey.MagicDescMeditation;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     meditationMin,
                     meditationMax
                 ];
@@ -493,7 +493,7 @@ public partial class GameScene : DXSceneControl
                 int fireBangMax = (User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level)) * 2;
                 mainLabel.TranslationKey = LanguageKey.MagicDescFireBang;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     fireBangMin,
                     fireBangMax
                 ];
@@ -504,7 +504,7 @@ public partial class GameScene : DXSceneControl
                 int mpEaterMax = (User.Stats[StatType.MaxSC] + MouseMagic.GetMaxPower(level)) * 6;
                 mainLabel.TranslationKey = LanguageKey.MagicDescMPEater;
                 mainLabel.TranslationParameters = [
-                    tempBlue,
+                    coral,
                     mpEaterMin,
                     mpEaterMax
                 ];
@@ -668,7 +668,7 @@ public partial class GameScene : DXSceneControl
                 mainLabel.TranslationParameters = [
                     dodge,
                     Envir.Language.GetEnumDescription(StatType.MagicAttack),
-                    tempBlue,
+                    coral,
                     Envir.Language.GetEnumDescription(StatType.MagicDefence),
                     green,
                     Envir.Language.GetEnumDescription(StatType.MaxMagicAttack),
@@ -710,7 +710,7 @@ public partial class GameScene : DXSceneControl
                 mainLabel.TranslationParameters = [
                     dodge,
                     Envir.Language.GetEnumDescription(StatType.MagicAttack),
-                    tempBlue,
+                    coral,
                     Envir.Language.GetEnumDescription(StatType.MagicDefence),
                     green,
                     Envir.Language.GetEnumDescription(StatType.MaxMagicAttack),

@@ -70,7 +70,7 @@ public class SelectScene : DXSceneControl
             Library = Envir.GetLibrary(DXImageFile.Interface3),
         };
 
-        var col1 = new DXLabelControl(Background)
+        var titleLabel = new DXLabelControl(Background)
         {
             XPercent = 0.5F,
             XPivot = 0.5F,
@@ -353,7 +353,7 @@ public class SelectScene : DXSceneControl
     /// Logging out returns to the login scene, then disposes this one and forces a collection to
     /// free its resources.
     /// </summary>
-    public void Process(SelectLogout a)
+    public void Process(SelectLogout p)
     {
         Envir.StopSound(SoundFile.BGM42_Yui_Character);
         Manager.Scene = new LoginScene(Envir);
@@ -370,7 +370,7 @@ public class SelectScene : DXSceneControl
         CharacterListWindow.CharacterLimitLabel.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
     }
           
-    public void Process(SelectUpdate a)
+    public void Process(SelectUpdate p)
     {
         UpdateCharacters();
         CharacterListWindow.CharacterLimitLabel.TranslationParameters = [Envir.Characters.Count, Envir.MaxCharacters];
