@@ -104,11 +104,11 @@ namespace Game.Scenes.Game
                 double progress1 = Functions.GetProgress(x1, Scene.AchievementStats) / x1.TargetAmount;
                 
                 // The operands are reversed (x2 compared to x1) to get descending progress.
-                int progress = (Functions.GetProgress(x2, Scene.AchievementStats) / x2.TargetAmount).CompareTo(progress1);
+                int comparison = (Functions.GetProgress(x2, Scene.AchievementStats) / x2.TargetAmount).CompareTo(progress1);
                 
-                if (progress != 0)
+                if (comparison != 0)
                 {
-                    return progress;
+                    return comparison;
                 }
 
                 return x1.Order.CompareTo(x2.Order);

@@ -102,29 +102,29 @@ namespace Game.Scenes.Game
 
             // CreateStatLabel returns the row height, so adding it to y moves the cursor to the
             // next row.
-            y += CreateStatLabel(0, y, out nameLabel, out valueLabel);
+            y += CreateStatLabel(StatType.None, y, out nameLabel, out valueLabel);
             nameLabel.TranslationKey = LanguageKey.Level;
             LevelLabel = valueLabel;
 
-            y += CreateStatLabel(0, y, out nameLabel, out valueLabel);
+            y += CreateStatLabel(StatType.None, y, out nameLabel, out valueLabel);
             nameLabel.TranslationKey = LanguageKey.EXP;
             ExperienceLabel = valueLabel;
 
-            y += CreateStatLabel(0, y, out nameLabel, out valueLabel) + 15;
+            y += CreateStatLabel(StatType.None, y, out nameLabel, out valueLabel) + 15;
             nameLabel.TranslationKey = LanguageKey.Class;
             ClassLabel = valueLabel;
 
-            y += CreateStatLabel(0, y, out nameLabel, out valueLabel);
+            y += CreateStatLabel(StatType.None, y, out nameLabel, out valueLabel);
             nameLabel.TranslationKey = LanguageKey.PkPoints;
             PKPointsLabel = valueLabel;
             // Starts at "0" instead of the usual "-" placeholder.
             valueLabel.Text = "0";
 
-            y += CreateStatLabel(0, y, out nameLabel, out valueLabel);
+            y += CreateStatLabel(StatType.None, y, out nameLabel, out valueLabel);
             nameLabel.TranslationKey = LanguageKey.HandWeight;
             HandWeightLabel = valueLabel;
 
-            y += CreateStatLabel(0, y, out nameLabel, out valueLabel) + 15;
+            y += CreateStatLabel(StatType.None, y, out nameLabel, out valueLabel) + 15;
             nameLabel.TranslationKey = LanguageKey.Equipment;
             BodyWeightLabel = valueLabel;
 
@@ -148,11 +148,11 @@ namespace Game.Scenes.Game
             y += CreateStatLabel(StatType.MpRate, y, out nameLabel, out valueLabel);
             y += CreateStatLabel(StatType.MpDrainRate, y, out valueLabel, out nameLabel) + 15;
 
-            y += CreateStatLabel(0, y, out nameLabel, out valueLabel);
+            y += CreateStatLabel(StatType.None, y, out nameLabel, out valueLabel);
             nameLabel.TranslationKey = LanguageKey.AttackSpeed;
             AttackSpeedLabel = valueLabel;
 
-            y += CreateStatLabel(0, y, out nameLabel, out valueLabel) + 15;
+            y += CreateStatLabel(StatType.None, y, out nameLabel, out valueLabel) + 15;
             nameLabel.TranslationKey = LanguageKey.CastSpeed;
             CastSpeedLabel = valueLabel;
 

@@ -224,10 +224,10 @@ namespace Game.Scenes.Game
             return Grid.Items.Where(x => x.Info == info).Sum(x => x.Amount);
         }
 
-        public UserItem GetMarketItem(UserItem itemItem)
+        public UserItem GetMarketItem(UserItem item)
         {
             // Picks the smallest matching stack first, so larger stacks are left intact.
-            return Grid.Items.OrderBy(x => x.Amount).FirstOrDefault(x => x.IsMatch(itemItem, true));
+            return Grid.Items.OrderBy(x => x.Amount).FirstOrDefault(x => x.IsMatch(item, true));
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace Game.Scenes.Game
                 Height = 440
             };
 
-            DXTabPageControl page = new DXTabPageControl(tabViewer)
+            CommonPage = new DXTabPageControl(tabViewer)
             {
                 TabButton =
                 {
@@ -59,7 +59,6 @@ namespace Game.Scenes.Game
                 },
                 ButtonTranslationKey = LanguageKey.Basic
             };
-            CommonPage = page;
             CommonList = new DXListBoxControl<MagicInfo>(CommonPage, item => new MagicInfoListItem(item, scene))
             {
                 WidthPercent = 1f,
@@ -68,7 +67,7 @@ namespace Game.Scenes.Game
                 FullItemWidth = true
             };
 
-            DXTabPageControl _page = new DXTabPageControl(tabViewer)
+            WarriorTab = new DXTabPageControl(tabViewer)
             {
                 TabButton =
                 {
@@ -76,7 +75,6 @@ namespace Game.Scenes.Game
                 },
                 ButtonTranslationKey = LanguageKey.Warrior
             };
-            WarriorTab = _page;
             WarriorList = new DXListBoxControl<MagicInfo>(WarriorTab, item => new MagicInfoListItem(item, scene))
             {
                 WidthPercent = 1f,
@@ -85,7 +83,7 @@ namespace Game.Scenes.Game
                 FullItemWidth = true
             };
 
-            DXTabPageControl __page = new DXTabPageControl(tabViewer)
+            WizardTab = new DXTabPageControl(tabViewer)
             {
                 TabButton =
                 {
@@ -93,7 +91,6 @@ namespace Game.Scenes.Game
                 },
                 ButtonTranslationKey = LanguageKey.Wizard
             };
-            WizardTab = __page;
             WizardList = new DXListBoxControl<MagicInfo>(WizardTab, item => new MagicInfoListItem(item, scene))
             {
                 WidthPercent = 1f,
@@ -102,7 +99,7 @@ namespace Game.Scenes.Game
                 FullItemWidth = true
             };
 
-            DXTabPageControl page4 = new DXTabPageControl(tabViewer)
+            TaoistTab = new DXTabPageControl(tabViewer)
             {
                 TabButton =
                 {
@@ -110,7 +107,6 @@ namespace Game.Scenes.Game
                 },
                 ButtonTranslationKey = LanguageKey.Taoist
             };
-            TaoistTab = page4;
             TaoistList = new DXListBoxControl<MagicInfo>(TaoistTab, item => new MagicInfoListItem(item, scene))
             {
                 WidthPercent = 1f,
@@ -119,7 +115,7 @@ namespace Game.Scenes.Game
                 FullItemWidth = true
             };            
 
-            DXTabPageControl page5 = new DXTabPageControl(tabViewer)
+            AssassinTab = new DXTabPageControl(tabViewer)
             {
                 TabButton =
                 {
@@ -127,7 +123,6 @@ namespace Game.Scenes.Game
                 },
                 ButtonTranslationKey = LanguageKey.Assassin
             };
-            AssassinTab = page5;
             AssassinList = new DXListBoxControl<MagicInfo>(AssassinTab, item => new MagicInfoListItem(item, scene))
             {
                 WidthPercent = 1f,

@@ -464,8 +464,8 @@ namespace Game.Scenes.Game
             float midPointY = Height / CellHeight / 2;
 
             PointF screenCenter = new PointF(midPointX * CellWidth + CellWidth / 2, midPointY * CellHeight + CellHeight / 2);
-            PointF topRight = screenCenter;
-            topRight.Y = 0;
+            PointF topCentre = screenCenter;
+            topCentre.Y = 0;
 
             PointF target = MouseLocation;
 
@@ -475,7 +475,7 @@ namespace Game.Scenes.Game
             screenCenter.Y += hypotenuse;
             target.Y += hypotenuse;
 
-            double a = Functions.Distance(target, topRight);
+            double a = Functions.Distance(target, topCentre);
             // The triangle has two sides of length hypotenuse, so this gives the clockwise angle
             // from straight up, from 0 to 180. The X test below extends it to 360.
             double b = Math.Acos((hypotenuse * hypotenuse + hypotenuse * hypotenuse - a * a) / (2F * hypotenuse * hypotenuse));
@@ -497,7 +497,7 @@ namespace Game.Scenes.Game
 
             // direction is a neighbour of dir on one side, and left mirrors it onto the other
             // side. With dir 3 and direction 4, left is dir shifted by -1.
-            MirDirection left = dir.ShiftDirection(-(int)(direction - dir));
+            MirDirection left = dir.ShiftDirection(-(direction - dir));
 
             //What direction is closest to mouse and can be travelled
             if (CanMoveDirection(direction, distance))
@@ -701,9 +701,9 @@ namespace Game.Scenes.Game
                                 // Any other image is aligned to the bottom of its cell, so taller
                                 // images rise into the rows above. An image 100 high on screen row
                                 // 5 starts at 6 × CellHeight − 100.
-                                bool twoWideMiddle = image.Width == 48 && image.Height == 32 || image.Width == 96 && image.Height == 64;
+                                bool topAligned = image.Width == 48 && image.Height == 32 || image.Width == 96 && image.Height == 64;
                                 int drawX = ((x - StartX) * CellWidth) - Scene.User.MovementX;
-                                int drawY = (twoWideMiddle) ? ((y - StartY) * CellHeight) - Scene.User.MovementY
+                                int drawY = (topAligned) ? ((y - StartY) * CellHeight) - Scene.User.MovementY
                                                             : ((y - StartY + 1) * CellHeight) - image.Height - Scene.User.MovementY;
 
                                 if (outside)
@@ -891,7 +891,7 @@ namespace Game.Scenes.Game
                         // centring the sprite on the cell centre.
                         float scale = tile.Light / 5F;
 
-                        Manager.Graphics.Sprite.Transform = Matrix.Scaling(scale, scale, 0) * Matrix.Translation(drawX - 1024F * scale / 2F, drawY - 768F * scale / 2F, 0);
+                        Manager.Graphics.Sprite.Transform = Matrix.Scaling(scale, scale, 0) * Matrix.Translation(drawX - LightTexture.Width * scale / 2F, drawY - LightTexture.Height * scale / 2F, 0);
                         Manager.Graphics.Sprite.Draw(Scene.Envir.LightTexture.Texture, Color.White); 
                     }
                 }
@@ -906,7 +906,7 @@ namespace Game.Scenes.Game
                     // Object and effect lights are capped at 15, so the largest scale is 1.5.
                     float scale = Math.Min(ob.Light, 15) / 10F;
 
-                    Manager.Graphics.Sprite.Transform = Matrix.Scaling(scale, scale, 0) * Matrix.Translation(drawX - 1024F * scale / 2F, drawY - 768F * scale / 2F, 0);
+                    Manager.Graphics.Sprite.Transform = Matrix.Scaling(scale, scale, 0) * Matrix.Translation(drawX - LightTexture.Width * scale / 2F, drawY - LightTexture.Height * scale / 2F, 0);
                     // Players, guards and wanderers give white light. Other monsters give red
                     // light.
                     Color c = ob is PlayerObject ? Color.White : ob is MonsterObject mob ? (mob.MonsterInfo.AI is MonsterAI.Guard or MonsterAI.Wanderer ? Color.White : Color.IndianRed) : Color.White;
@@ -923,7 +923,7 @@ namespace Game.Scenes.Game
 
                     float scale = Math.Min(effect.Light, 15) / 10F;
 
-                    Manager.Graphics.Sprite.Transform = Matrix.Scaling(scale, scale, 0) * Matrix.Translation(drawX - 1024F * scale / 2F, drawY - 768F * scale / 2F, 0);
+                    Manager.Graphics.Sprite.Transform = Matrix.Scaling(scale, scale, 0) * Matrix.Translation(drawX - LightTexture.Width * scale / 2F, drawY - LightTexture.Height * scale / 2F, 0);
                     Manager.Graphics.Sprite.Draw(Scene.Envir.LightTexture.Texture, effect.LightColour);
                 }
             }
@@ -1146,8 +1146,8 @@ namespace Game.Scenes.Game
             var midPointY = Height / CellHeight / 2F;
 
             PointF screenCenter = new PointF(midPointX * CellWidth + CellWidth / 2, midPointY * CellHeight + CellHeight / 2);
-            PointF topRight = screenCenter;
-            topRight.Y = 0;
+            PointF topCentre = screenCenter;
+            topCentre.Y = 0;
 
             // mPoint is the centre of the mouse cell in screen pixels, so the angle ignores where
             // inside the cell the pointer is.
@@ -1156,13 +1156,13 @@ namespace Game.Scenes.Game
             var hypotenuse = (float)Functions.Distance(screenCenter, mPoint);
 
             // Relative to the shifted target, the centre now sits exactly one hypotenuse below
-            // topRight, so topRight lies on the same circle as the target. With the mouse straight
+            // topCentre, so topCentre lies on the same circle as the target. With the mouse straight
             // to the right, a = hypotenuse × √2, cos b = 0 and b = 90°.
             mPoint.Y -= screenCenter.Y;
             screenCenter.Y += hypotenuse;
             mPoint.Y += hypotenuse;
 
-            double a = Functions.Distance(mPoint, topRight);
+            double a = Functions.Distance(mPoint, topCentre);
             double b = Math.Acos((hypotenuse * hypotenuse + hypotenuse * hypotenuse - a * a) / (2F * hypotenuse * hypotenuse));
             b *= (180 / Math.PI);
 

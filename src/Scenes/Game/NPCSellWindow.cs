@@ -147,12 +147,10 @@ namespace Game.Scenes.Game
         {
             if (Grid.Items.Count == 0) return;
             
-            NPCItemSell packet = new NPCItemSell
+            Scene.Envir.Enqueue(new NPCItemSell
             {
                 Sales = Grid.Items.Select(x => new ItemAmount { Id = x.Id, Amount = x.Amount }).ToList()
-            };
-            
-            Scene.Envir.Enqueue(packet);
+            });
             
             Grid.Items.Clear();
             
