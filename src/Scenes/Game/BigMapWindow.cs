@@ -157,17 +157,17 @@ namespace Game.Scenes.Game
                 }
                 // A source area with no centre inside the map bounds yields null and gets no
                 // marker.
-                Point? spawn = movement.SourceArea.GetCenter(MapData.Width, MapData.Height);
+                Point? exitPoint = movement.SourceArea.GetCenter(MapData.Width, MapData.Height);
 
-                if (!spawn.HasValue)
+                if (!exitPoint.HasValue)
                 {
                     continue;
                 }
 
                 DXImageControl marker = new DXImageControl(MapImage)
                 {
-                    X = (int)(scaleX * spawn.Value.X),
-                    Y = (int)(scaleY * spawn.Value.Y),
+                    X = (int)(scaleX * exitPoint.Value.X),
+                    Y = (int)(scaleY * exitPoint.Value.Y),
                     XPivot = 0.5F,
                     YPivot = 0.5F,
                     Hint = Scene.Envir.Language.GetName(movement.DestinationArea.Map),

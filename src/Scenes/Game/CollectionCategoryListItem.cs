@@ -89,7 +89,7 @@ namespace Game.Scenes.Game
             NameLabel.Text = Scene.Envir.Language.GetEnumDescription(Item);
 
             bool hasItems = false;
-            bool complete = false;
+            bool canHandIn = false;
 
             foreach (var collectionInfo in Scene.Envir.Context.GetItems<Shared.DbModels.CollectionInfo>())
             {
@@ -118,18 +118,18 @@ namespace Game.Scenes.Game
                     if (target.Item == null) continue;
                     if (collectionInfo.Complete || target.Complete || !target.HasItem) continue;
 
-                    complete = true;
+                    canHandIn = true;
                     break;
                 }
 
                 // Once both flags are true no later collection can change the outcome, so the scan
                 // stops early.
-                if (hasItems && complete)
+                if (hasItems && canHandIn)
                     break;
             }
 
             IsEnabled = hasItems;
-            AlertIcon.IsVisible = complete;
+            AlertIcon.IsVisible = canHandIn;
 
             UpdateColour();
         }

@@ -417,8 +417,8 @@ namespace Game.Scenes.Game
             string verify = verifying != decimal.Zero ? $"   <C=ORANGE>(£ {verifying:n2})</C>" : string.Empty;
             // A positive balance means money is owed and is shown in red. Zero or negative is
             // shown in lime.
-            Color bC = balance > decimal.Zero ? Color.Red : Color.Lime;
-            OutstandingLabel.Text = $"<C={bC.ToArgb()}>£ {balance:n2}</C>{verify}";
+            Color balanceColour = balance > decimal.Zero ? Color.Red : Color.Lime;
+            OutstandingLabel.Text = $"<C={balanceColour.ToArgb()}>£ {balance:n2}</C>{verify}";
             Balance = Math.Abs(balance) + Math.Abs(verifying);
         }
 

@@ -243,7 +243,7 @@ namespace Game.Scenes.Game
                 WidthPercent = 1
             };
 
-            DXLabelControl levelLabel = new DXLabelControl(infoPanel)
+            DXLabelControl membersLabel = new DXLabelControl(infoPanel)
             {
                 X = 100,
                 XPivot = 1,
@@ -255,8 +255,8 @@ namespace Game.Scenes.Game
 
             InfoMemberLabel = new DXLabelControl(infoPanel)
             {
-                X = levelLabel.X + 5,
-                Y = levelLabel.Y,
+                X = membersLabel.X + 5,
+                Y = membersLabel.Y,
                 Width = 100,
                 Height = 25,
                 BorderColour = System.Drawing.Color.Gray,
@@ -266,9 +266,9 @@ namespace Game.Scenes.Game
             };
 
             DXLabelControl goldLabel = new DXLabelControl(infoPanel);
-            goldLabel.CopyFrom(levelLabel);
+            goldLabel.CopyFrom(membersLabel);
             goldLabel.TranslationKey = LanguageKey.Gold;
-            goldLabel.Y = levelLabel.Area.Bottom + 5;
+            goldLabel.Y = membersLabel.Area.Bottom + 5;
 
             InfoGoldLabel = new DXLabelControl(infoPanel);
             InfoGoldLabel.CopyFrom(InfoMemberLabel);

@@ -273,14 +273,14 @@ public class MarketListItem : DXControl, IDXListBoxItem<UserMarket>
 
                     if (bestItem == null || bestItem.Amount < Item.Item.Amount)
                     {
-                        UserItem invItem = Scene.StorageWindow.GetMarketItem(Item.Item);
+                        UserItem storageItem = Scene.StorageWindow.GetMarketItem(Item.Item);
 
-                        if (invItem != null)
+                        if (storageItem != null)
                         {
                             // Between the two sources, the stack with the larger amount is kept,
                             // e.g. an inventory stack of 3 and a storage stack of 5 gives 5.
-                            if (bestItem == null || invItem.Amount > bestItem.Amount)
-                                bestItem = invItem;
+                            if (bestItem == null || storageItem.Amount > bestItem.Amount)
+                                bestItem = storageItem;
                         }
                     }
 

@@ -92,7 +92,7 @@ namespace Game.Scenes.Game
             RankingsListBox = new DXListBoxControl<ClientRanking>(ClientArea, p => new RankingListItem(p, Scene))
             {
                 Location = new Point(label.Location.X, (int)nameLabelHeader.Area.Bottom),
-                Width = (int)ValueLabelHeader.Area.Right - (int)rankLabel.Location.X + 10,
+                Width = (int)ValueLabelHeader.Area.Right - rankLabel.Location.X + 10,
                 Height = 300,
                 CanSelect = false,
                 FullItemWidth = true,
