@@ -332,10 +332,8 @@ namespace Game.Scenes.Game
                 case GridType.HeroInventory:
                     return Functions.GetMergeOrFreeSlot(Scene.HeroInventoryWindow.InventoryGrid.Items, item.Info);
                 case GridType.HeroEquipment:
-                    // Torches and mounts go into their fixed equipment slots. Other hero equipment
-                    // goes to its recommended equipment slot.
-                    if (item.Info.Type == ItemType.Torch)
-                        return (int)EquipmentSlot.Torch;
+                    // Mounts go into their fixed equipment slot, which GetRecommendedEquipmentSlot
+                    // leaves out. Other hero equipment goes to its recommended equipment slot.
                     if (item.Info.Type == ItemType.Mount)
                         return (int)EquipmentSlot.Mount;
                     return (int)Scene.GetRecommendedEquipmentSlot(item.Info.Type);
