@@ -231,7 +231,7 @@ namespace Game.Scenes.Game
                             // Step 1: If the object is directly under the mouse, select it immediately
                             if (MouseMapX == dx && MouseMapY == dy || ob.MouseOver(MouseLocation.X, MouseLocation.Y))
                             {
-                                if (ob.Dead && ob is MonsterObject && Scene.Envir.Settings.TargetDeadMonsters)
+                                if (ob.Dead && ob is MonsterObject && !Scene.Envir.Settings.TargetDeadMonsters)
                                     continue;
 
                                 if (ob.Dead) // Allow selecting corpses if the setting is configured to.
@@ -1185,8 +1185,8 @@ namespace Game.Scenes.Game
             base.OnMouseMove(e);
 
             MouseLocation = new Point(
-                (int)Math.Round(e.X / (Scene.Scale.Width * Scale.Width * Scale.Width)),
-                (int)Math.Round(e.Y / (Scene.Scale.Height * Scale.Height * Scale.Height)));
+                (int)Math.Round(e.X / (Scene.Scale.Width * Scale.Width)),
+                (int)Math.Round(e.Y / (Scene.Scale.Height * Scale.Height)));
         }
 
         public override void OnMouseDown(MouseEventArgs e)

@@ -388,6 +388,14 @@ public class PlayJobTests : StandInWorld
         _scene.MapControl.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
         Pump(() => _scene.AchievementStats.Kills == 1);
 
+        // The corpse under the mouse is passed over, unless dead monsters are set to be targeted.
+        _scene.MapControl.MouseMapX = boar.Location.X;
+        _scene.MapControl.MouseMapY = boar.Location.Y;
+        Pump(() => boar.Dead && _scene.MapControl.MouseObject != boar);
+        _client.Envir.Settings.TargetDeadMonsters = true;
+        Pump(() => _scene.MapControl.MouseObject == boar);
+        _client.Envir.Settings.TargetDeadMonsters = false;
+
         _scene.HuntingLogWindow.Show();
         Pump(() => _scene.HuntingLogWindow.KillCountLabel.Text == "1");
         Assert.Equal(boar.MonsterInfo, _scene.HuntingLogWindow.HuntingLogList.SelectedItem);
