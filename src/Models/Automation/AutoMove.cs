@@ -210,8 +210,6 @@ public class AutoMove
         CurrentMapInfo = null;
         HasLocation = false;
 
-        CalculatingPath = false;
-
         PathLocation = Point.Empty;
         PathMapInfo = null;
 

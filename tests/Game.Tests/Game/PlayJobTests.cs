@@ -427,6 +427,38 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void ADestinationDroppedWhileItsRouteIsWorkedOutStartsNoSecondRouteUntilThatOneEnds()
+    {
+        Start();
+        HeldPathFinder finder = new(_scene);
+        _scene.PathFinder = finder;
+
+        // A point more than 10 cells away is routed on a background task.
+        _scene.AutoMove.UserTargetMapInfo = _scene.User.MapInfo;
+        _scene.AutoMove.UserTargetLocation = new Point(30, 30);
+        Pump(() => finder.Started.IsSet);
+
+        _scene.AutoPlayOff();
+        Assert.True(_scene.AutoMove.CalculatingPath);
+
+        finder.Release.Set();
+        Pump(() => !_scene.AutoMove.CalculatingPath);
+    }
+
+    /// <summary>A path finder whose searches wait at their first cell until the test lets them go on.</summary>
+    private class HeldPathFinder(GameScene scene) : GamePathFinder(scene)
+    {
+        public readonly ManualResetEventSlim Started = new(), Release = new();
+
+        public override bool IsObjectBlocking(RouteMapData mapData, Point p)
+        {
+            Started.Set();
+            Release.Wait(TimeSpan.FromSeconds(10));
+            return base.IsObjectBlocking(mapData, p);
+        }
+    }
+
+    [Fact]
     public void AutoPlayStartedInTheSafeZoneGoesOutToTheMonster()
     {
         // In town, auto-play does its town work at the bind point the start names, then hunts.
