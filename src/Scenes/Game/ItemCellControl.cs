@@ -281,6 +281,10 @@ namespace Game.Scenes.Game
             if (source == null)
                 return;
 
+            // The target grid changes only when the server answers, so each slot sent to in this
+            // pass is held here and counts as full for the moves after it.
+            List<UserItem> sent = new List<UserItem>();
+
             // The list is copied first, because moves can change Grid.Items while it is being
             // walked.
             foreach (UserItem item in Grid.Items.ToList())
@@ -294,11 +298,11 @@ namespace Game.Scenes.Game
                     continue;
 
                 if (!Scene.LockedItems.Contains(item.Id))
-                    MoveItemTo(gridTo, item);
+                    MoveItemTo(gridTo, item, sent);
             }
         }
 
-        private void MoveItemTo(GridType gridTo, UserItem item)
+        private void MoveItemTo(GridType gridTo, UserItem item, List<UserItem> sent = null)
         {
             if (item == null)
                 return;
@@ -320,12 +324,14 @@ namespace Game.Scenes.Game
                     if (!Grid.LinkedGrid && Scene.LockedItems.Any(x => x == item.Id))
                         return;
 
-                    Scene.Envir.Enqueue(new ItemMove { GridFrom = item.Grid, GridTo = gridTo, ItemId = item.Id, Amount = item.Amount, SlotTo = ResolveSlotTo(gridTo, item) });
+                    int slotTo = ResolveSlotTo(gridTo, item, sent ?? []);
+                    Scene.Envir.Enqueue(new ItemMove { GridFrom = item.Grid, GridTo = gridTo, ItemId = item.Id, Amount = item.Amount, SlotTo = slotTo });
+                    sent?.Add(new UserItem { Slot = slotTo });
                     break;
             }
         }
 
-        private int ResolveSlotTo(GridType gridTo, UserItem item)
+        private int ResolveSlotTo(GridType gridTo, UserItem item, List<UserItem> sent)
         {
             switch (gridTo)
             {
@@ -340,7 +346,7 @@ namespace Game.Scenes.Game
                 case GridType.Equipment:
                     return (int)Scene.GetRecommendedEquipmentSlot(item.Info.Type);
                 case GridType.Storage:
-                    return Functions.GetMergeOrFreeSlot(Scene.StorageWindow.Grid.Items, item.Info);
+                    return Functions.GetMergeOrFreeSlot(Scene.StorageWindow.Grid.Items.Where(x => sent.All(s => s.Slot != x.Slot)).Concat(sent), item.Info);
                 case GridType.AutoBuff:
                     return Functions.GetMergeOrFreeSlot(Scene.AutoSettingsWindow.AutoBuffsGrid.Items, item.Info);
                 case GridType.AutoPot:
@@ -348,7 +354,7 @@ namespace Game.Scenes.Game
                 case GridType.Belt:
                     return Functions.GetMergeOrFreeSlot(Scene.BeltWindow.Grid.Items, item.Info);
                 case GridType.Inventory:
-                    return Functions.GetMergeOrFreeSlot(Scene.InventoryWindow.Grid.Items, item.Info);
+                    return Functions.GetMergeOrFreeSlot(Scene.InventoryWindow.Grid.Items.Where(x => sent.All(s => s.Slot != x.Slot)).Concat(sent), item.Info);
                 default:
                     // Targets without their own lookup, such as trade and guild storage, send slot
                     // 0.

@@ -136,6 +136,40 @@ public class PlayJobTests : StandInWorld
     }
 
     [Fact]
+    public void CtrlShiftClickStoresEveryStackOfTheItemEachWhereItFits()
+    {
+        // Potions in the bag's slots 0 and 5, and a stack of 95 (of 100) put in storage; three swords in the bag.
+        Start(x =>
+        {
+            x.Items.Add(new UserItem(Info("Health Potion")) { Id = _world.NextItemId(), Amount = 95, Grid = GridType.Inventory, Slot = 4 });
+            x.Items.Add(new UserItem(Info("Health Potion")) { Id = _world.NextItemId(), Amount = 5, Grid = GridType.Inventory, Slot = 5 });
+            for (int slot = 1; slot <= 3; slot++)
+                x.Items.Add(new UserItem(Info("Wooden Sword")) { Id = _world.NextItemId(), Grid = GridType.Inventory, Slot = slot });
+        });
+        _scene.StorageWindow.Show();
+        Move(_scene.InventoryWindow.Grid[4], _scene.StorageWindow.Grid[0]);
+        Pump(() => Held(_scene.StorageWindow.Grid, "Health Potion") == 95);
+
+        // Ctrl and Shift held for the click, as the manager keeps them from the keys pressed.
+        void CtrlShiftClick(ItemCellControl cell)
+        {
+            foreach (bool held in new[] { true, false })
+            {
+                foreach (string key in new[] { "Ctrl", "Shift" })
+                    _client.Envir.DXManager.GetType().GetProperty(key).SetValue(_client.Envir.DXManager, held);
+                if (held) cell.InvokeMouseClick();
+            }
+        }
+
+        // The first potion stack fills the stored one, the second takes a free slot; so does each sword.
+        CtrlShiftClick(_scene.InventoryWindow.Grid[0]);
+        Pump(() => Held(_scene.StorageWindow.Grid, "Health Potion") == 105);
+        Assert.Equal(new[] { 100, 5 }, _scene.StorageWindow.Grid.Items.Where(x => x.Info.ItemName == "Health Potion").OrderBy(x => x.Slot).Select(x => x.Amount));
+        CtrlShiftClick(_scene.InventoryWindow.Grid[1]);
+        Pump(() => Held(_scene.StorageWindow.Grid, "Wooden Sword") == 3);
+    }
+
+    [Fact]
     public void ASwordDoubleClickedInTheBagIsWornAndLeavesTheBag()
     {
         Start(x => x.Items.Add(new UserItem(Info("Wooden Sword")) { Id = _world.NextItemId(), Grid = GridType.Inventory, Slot = 1 }));
