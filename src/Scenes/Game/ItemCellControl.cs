@@ -333,6 +333,9 @@ namespace Game.Scenes.Game
 
         private int ResolveSlotTo(GridType gridTo, UserItem item, List<UserItem> sent)
         {
+            // A slot sent to earlier in the same pass stands in for what the grid still shows there.
+            IEnumerable<UserItem> WithSent(IEnumerable<UserItem> items) => items.Where(x => sent.All(s => s.Slot != x.Slot)).Concat(sent);
+
             switch (gridTo)
             {
                 case GridType.HeroInventory:
@@ -346,7 +349,7 @@ namespace Game.Scenes.Game
                 case GridType.Equipment:
                     return (int)Scene.GetRecommendedEquipmentSlot(item.Info.Type);
                 case GridType.Storage:
-                    return Functions.GetMergeOrFreeSlot(Scene.StorageWindow.Grid.Items.Where(x => sent.All(s => s.Slot != x.Slot)).Concat(sent), item.Info);
+                    return Functions.GetMergeOrFreeSlot(WithSent(Scene.StorageWindow.Grid.Items), item.Info);
                 case GridType.AutoBuff:
                     return Functions.GetMergeOrFreeSlot(Scene.AutoSettingsWindow.AutoBuffsGrid.Items, item.Info);
                 case GridType.AutoPot:
@@ -354,7 +357,7 @@ namespace Game.Scenes.Game
                 case GridType.Belt:
                     return Functions.GetMergeOrFreeSlot(Scene.BeltWindow.Grid.Items, item.Info);
                 case GridType.Inventory:
-                    return Functions.GetMergeOrFreeSlot(Scene.InventoryWindow.Grid.Items.Where(x => sent.All(s => s.Slot != x.Slot)).Concat(sent), item.Info);
+                    return Functions.GetMergeOrFreeSlot(WithSent(Scene.InventoryWindow.Grid.Items), item.Info);
                 default:
                     // Targets without their own lookup, such as trade and guild storage, send slot
                     // 0.
